@@ -1,0 +1,70 @@
+using System;
+using System.Drawing;
+using System.Drawing.Printing;
+
+namespace Ride.hardware.printer.model
+{
+    /// <summary>
+    /// Prints a product label through the Windows print spooler rather than raw printer commands.
+    /// </summary>
+    public class LabelCommand
+    {
+        private PrintDocument printDocument;
+
+        public LabelCommand()
+        {
+            printDocument = new PrintDocument();
+            printDocument.PrintPage += new PrintPageEventHandler(OnPrintPage);
+        }
+
+        public void PrintLabel(string productName, string price, string description)
+        {
+            // labelContent is built but never passed to the page handler, so the page draws its
+            // own fixed text.
+            string labelContent = "Product: " + productName + "\nPrice: " + price + "\nDescription: " + description;
+            
+            // The job always goes to the printer with this fixed queue name; if no queue by that
+            // name exists, Print throws.
+            printDocument.PrinterSettings.PrinterName = "XP-58"; 
+            printDocument.PrinterSettings.Copies = 1; 
+            printDocument.DocumentName = "ProductLabelDpp";
+
+            try
+            {
+                printDocument.Print();
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine(ex);
+                // The exception is logged to the console and then rethrown, so callers still see
+                // the failure.
+                throw;
+            }
+        }
+
+        private static void OnPrintPage(object sender, PrintPageEventArgs e)
+        {
+            // Paper size is in hundredths of an inch, so 118 by 157 is about 1.18 by 1.57 inches.
+            e.PageSettings.PaperSize = new PaperSize("Custom", 118, 157);
+
+            Graphics graphics = e.Graphics;
+            Font font = new Font("Arial", 12);
+
+            float x = 10;
+            float y = 10;
+
+            graphics.DrawString("Product Label", font, Brushes.Black, x, y);
+            // Each line moves down 20 units, which fits the 12-point font; a larger font would
+            // make the lines overlap.
+            y += 20;
+
+            graphics.DrawString("Product Name: Product A", font, Brushes.Black, x, y);
+            y += 20;
+
+            graphics.DrawString("Price: $19.99", font, Brushes.Black, x, y);
+            y += 20;
+
+            graphics.DrawString("Description: Lorem ipsum...", font, Brushes.Black, x, y);
+        }
+    }
+}

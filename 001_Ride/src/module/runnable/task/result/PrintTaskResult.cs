@@ -1,0 +1,7 @@
+namespace Ride.module.runnable.task.result
+{
+    public class PrintTaskResult
+    {
+        public bool Succeed;
+    }
+}

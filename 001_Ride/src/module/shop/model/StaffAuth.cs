@@ -1,0 +1,8 @@
+namespace Ride.module.shop.model
+{
+    public class StaffAuth
+    {
+        public string name { get; set; } = "";
+        public string value { get; set; } = "否";
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+
+namespace Ride.util {
+    public class ParamsMap : Map<String, String> {
+        /// <summary>
+        /// This hides the base Get; with the same key both return null when it is missing.
+        /// </summary>
+        public String Get(String key) {
+            return ContainsKey(key) ? this[key] : null;
+        }
+
+        public ParamsMap Put(String key, String value) {
+            Put(key, value, KeyAlreadyExistAction.REPLACE);
+            return this;
+        }
+
+        public ParamsMap Put(string key, float value) {
+            // float.ToString uses the current culture, so the decimal mark can be a comma.
+            return Put(key, value.ToString() ?? "");
+        }
+    }
+}
