@@ -1,7 +1,6 @@
 namespace Ride.util
 {
 
-    using OpenLogging;
     using System;
 
     public static class Base64Utils

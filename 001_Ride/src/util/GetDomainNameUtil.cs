@@ -10,7 +10,6 @@ namespace Ride.util
     using Ride.module.database.dbhelper;
 	using net;
 	using net.RestCsharp;
-    using OpenLogging;
     using System.Linq;
 	using @global;
 	using net.util;

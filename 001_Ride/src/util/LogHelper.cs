@@ -1,7 +1,6 @@
     using System;
     using log4net;
     using Ride.module.shop;
-    using Ride.module.widget.test;
 
 namespace Ride.util
 {

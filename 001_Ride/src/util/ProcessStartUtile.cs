@@ -2,19 +2,13 @@ using Ride.module.shop;
 using Ride.net.Result;
 using Ride.net.RestCsharp;
 using Ride.net;
-using Ride.util.Device;
 using Microsoft.Win32;
 using Ride.view.dialog;
-using Ride.util.invoice;
-using Ride.util.websocket;
 using System;
 using System.Windows;
 using Ride.module.order.model;
-using Ride.print;
 using System.Diagnostics;
-using Ride.module.style;
 using HandyControl.Controls;
-using Ride.util.widget;
 using System.Net.Http;
 
 namespace Ride.util

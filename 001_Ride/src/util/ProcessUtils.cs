@@ -2,7 +2,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows;
 using Microsoft.Win32;
-using Ride.module.pay;
 
 namespace Ride.util
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Ride.@global;
 using Ride.module.database.dbhelper;
-using Ride.module.member.actions;
 using Ride.module.member.model;
 using Ride.module.order.model;
 using Ride.module.order.model.hanguporder;
@@ -13,7 +12,6 @@ using Ride.module.runnable.task.result;
 using Ride.module.setting;
 using Ride.util;
 using Ride.view;
-using Ride.module.AlliPayPersonal;
 using Ride.module.shop;
 using MessageBox = System.Windows.MessageBox;
 using Ride.hardware.printer.model;
@@ -22,8 +20,6 @@ using System.Net.Sockets;
 using RestSharp.Extensions;
 using Ride.module.product.model;
 using Ride.hardware.printer.util;
-using Ride.com;
-using static Ride.module.AlliPayPersonal.AlipayInitInfo;
 
 namespace Ride.hardware.printer
 {

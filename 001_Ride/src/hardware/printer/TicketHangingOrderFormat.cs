@@ -9,7 +9,6 @@ using Ride.module.setting;
 using Ride.util;
 using Ride.module.shop;
 using Ride.module.member.model;
-using Ride.module.member.actions;
 
 namespace Ride.hardware.printer
 {

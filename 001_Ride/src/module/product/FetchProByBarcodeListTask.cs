@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Ride.module.log.Logging;
 using Ride.module.product.model;
 using Ride.module.runnable.task;
 using Ride.util;

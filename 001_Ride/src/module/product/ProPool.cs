@@ -1,4 +1,3 @@
-using Ride.module.log.Logging;
 using Ride.module.order;
 using Ride.module.product.model;
 using Ride.module.promotion.promotionplan;
@@ -7,7 +6,6 @@ using Ride.module.runnable.task.result;
 using Ride.module.setting;
 using Ride.net;
 using Ride.net.Result;
-using Ride.print;
 using Ride.util;
 using System;
 using System.Collections.Generic;

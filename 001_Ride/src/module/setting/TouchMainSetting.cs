@@ -1,8 +1,5 @@
-using Ride.db.service.pro;
 using Ride.hardware.printer;
 using Ride.module.setting.model;
-using Ride.ui;
-using Ride.ui.touch.model;
 using Ride.util;
 
 namespace Ride.module.setting {

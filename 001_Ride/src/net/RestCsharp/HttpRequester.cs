@@ -1,17 +1,10 @@
 using HandyControl.Controls;
-using HandyControl.Tools;
 using Ride.@global;
 using Ride.module.database;
 using Ride.module.database.dbhelper;
-using Ride.module.database.dbhelper.impl;
-using Ride.module.retail.bean;
-using Ride.module.stock.manager;
-using Ride.module.trade.enums;
-using Ride.module.util;
 using Ride.net;
 using Ride.net.Result;
 using Ride.net.util;
-using Ride.page.stock.stockadjustments;
 using Ride.util;
 using RestSharp;
 using System;

@@ -1,4 +1,3 @@
-using Pos.net.bean.response;
 using Ride.module.shop;
 using Ride.util;
 using System;

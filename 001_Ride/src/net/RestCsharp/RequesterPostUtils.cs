@@ -1,6 +1,5 @@
 using Org.BouncyCastle.Crypto.Parameters;
 using Org.BouncyCastle.Security;
-using Pos.net.bean.response;
 using Ride.global;
 using Ride.util;
 using System;

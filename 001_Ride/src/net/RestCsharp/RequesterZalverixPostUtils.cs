@@ -1,4 +1,3 @@
-using Pos.net.bean.response;
 using Ride.@global;
 using Ride.util;
 using System;

@@ -1,4 +1,3 @@
-using Pos.net.bean.response;
 using Ride.util;
 using System;
 using System.Net.Http;

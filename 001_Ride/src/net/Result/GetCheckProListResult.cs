@@ -1,8 +1,5 @@
 using Newtonsoft.Json;
 using Ride.module.product.model;
-using Ride.Module.CalculateResult;
-using Ride.Module.PurchaseOrder;
-using Ride.Module.PurchaseOrder.Model;
 using System.Collections.Generic;
 
 namespace Ride.net.result

@@ -1,5 +1,4 @@
 using Ride.module.order.model;
-using Ride.module.settings.model;
 using System.Collections.Generic;
 
 namespace Ride.net.result

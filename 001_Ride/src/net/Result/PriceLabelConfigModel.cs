@@ -1,4 +1,3 @@
-using Ride.module.price_label.model;
 using Ride.net.Result;
 
 namespace Ride.net.result

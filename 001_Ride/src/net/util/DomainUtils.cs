@@ -11,7 +11,6 @@ using System.Windows.Input;
 using Ride.net.RestCsharp;
 using Ride.net.result;
 using Ride.util;
-using static Ride.Views.user.DevInfo;
 
 namespace Ride.net.util
 {

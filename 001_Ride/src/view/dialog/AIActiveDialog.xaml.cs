@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ride.hardware.scale.aiscale;
-using Ride.model;
 using Ride.module.hotkey;
 using Ride.net;
 using Ride.net.sfresult;

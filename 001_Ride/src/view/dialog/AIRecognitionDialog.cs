@@ -7,7 +7,6 @@ using Ride.module.runnable;
 using Ride.module.runnable.task;
 using Ride.module.setting;
 using Ride.util;
-using Ride.util.http;
 
 using Growl = HandyControl.Controls.Growl;
 

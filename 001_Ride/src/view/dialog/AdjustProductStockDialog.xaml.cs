@@ -10,7 +10,6 @@ using Ride.module.database.dbhelper;
 using Ride.module.product;
 using Ride.module.product.model;
 using Ride.module.runnable;
-using Ride.module.runnable.task.inter;
 using Ride.module.runnable.task.result;
 using Ride.module.shop;
 using Ride.net;

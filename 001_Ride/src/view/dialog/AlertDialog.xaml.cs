@@ -4,7 +4,6 @@ using System.Windows.Input;
 using Ride.module.hotkey;
 using Ride.util;
 using Ride.view.control.keyboard;
-using Ride.view.toast;
 using Ride.view.window;
 
 namespace Ride.view.dialog

@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Input;
-using Ride.model;
 using Ride.module.hotkey;
 using Ride.net;
 using Ride.net.RestCsharp;

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using HandyControl.Controls;
 using HandyControl.Data;
-using Ride.model;
 using Ride.module.hotkey;
 using Ride.module.shop;
 using Ride.module.shop.model;

@@ -1,5 +1,4 @@
 using Ride.hardware.reader;
-using Ride.module.dual;
 using Ride.module.shop;
 using Ride.util;
 using Ride.view.control;
@@ -9,17 +8,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Ride.hardware.printer;
-using Ride.hardware.scaleV2;
-using Ride.hardware.serialport;
-using Ride.hardware.voice;
-using Ride.module.machine;
-using Ride.module.module;
-using Ride.module.pay;
 using Ride.module.hotkey;
-using Ride.view.page;
 using Brushes = System.Windows.Media.Brushes;
 using Ride.module;
-using Ride.util.http2socket.util;
 
 namespace Ride.view.dialog
 {

@@ -19,7 +19,6 @@ using Ride.net;
 using Ride.net.Result;
 using Ride.net.RestCsharp;
 using Ride.net.result;
-using Ride.service;
 using Ride.util;
 using Ride.view.control;
 using Ride.view.control.keyboard;

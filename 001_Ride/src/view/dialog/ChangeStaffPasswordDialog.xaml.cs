@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MUABLS.Toast;
 using Newtonsoft.Json;
 using Ride.module.hotkey;
 using Ride.net;

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using MUABLS.Toast;
 using Ride.hardware.scangun;
 using Ride.module.hotkey;
 using Ride.module.order;

@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Ride.module.hotkey;
 using Ride.module.order.model;
 using Ride.module.order.model.hanguporder;
-using Ride.module.remotelog;
 using Ride.util;
 
 namespace Ride.view.dialog

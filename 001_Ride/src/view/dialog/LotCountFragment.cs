@@ -12,7 +12,6 @@ using Ride.net.RestCsharp;
 using Ride.net.result;
 using Ride.net.Result;
 using Ride.util;
-using Ride.view.adapter;
 using Ride.view.control;
 using Ride.view.control.keyboard;
 using RestSharp;

@@ -10,7 +10,6 @@ using Ride.module.order.model;
 using Ride.net.result;
 using Ride.util;
 using Ride.view.dialog.InputDialog;
-using Ride.view.page.groupbooking;
 namespace Ride.view.dialog
 {
     /// <summary>

@@ -13,7 +13,6 @@ using Ride.net.RestCsharp;
 using Ride.net.result;
 using Ride.net.util;
 using Ride.util;
-using Ride.util.update;
 using Ride.hardware.printer;
 
 namespace Ride.view.dialog

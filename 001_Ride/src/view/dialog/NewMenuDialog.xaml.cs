@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using Ride.module.hotkey;
-using Ride.module.MenuSort;
 using Ride.module.shop;
 using Ride.util;
 using Ride.view.model;

@@ -25,7 +25,6 @@ namespace Ride.view.dialog
     using module.setting;
     using hardware.printer;
     using module.member.model;
-    using module.info;
     using view.control.keyboard;
 
     /// <summary>

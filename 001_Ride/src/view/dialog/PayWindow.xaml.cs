@@ -6,8 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
 using HandyControl.Controls;
-using HandyControl.Tools;
-using HandyControl.Tools.Extension;
 using Ride.hardware.scangun;
 using Ride.module.hotkey;
 using Ride.module.member.model;

@@ -14,7 +14,6 @@ using Ride.module.setting;
 using Ride.net;
 using Ride.net.result;
 using Ride.net.RestCsharp;
-using Ride.view.notifier;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;

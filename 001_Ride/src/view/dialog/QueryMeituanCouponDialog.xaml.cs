@@ -13,7 +13,6 @@ using Ride.net;
 using Ride.net.result;
 using Ride.net.RestCsharp;
 using Ride.util;
-using Ride.util.logger;
 using Ride.view.dialog.InputDialog;
 using System;
 using System.Collections.Generic;

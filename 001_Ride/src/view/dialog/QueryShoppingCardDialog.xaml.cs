@@ -7,22 +7,18 @@ using System.Windows.Media.Animation;
 using Ride.hardware.reader;
 using Ride.hardware.scangun;
 using Ride.module.hotkey;
-using Ride.module.pay.Listener;
 using Ride.module.runnable.task;
 using Ride.module.runnable.task.result;
 using Ride.module.shoppingcard;
 using Ride.util;
 using Ride.module.order.model;
-using Ride.module.pay;
 using Ride.net.RestCsharp;
 using Ride.net.result;
 using Ride.module.shop;
 using Ride.net;
 using Newtonsoft.Json;
-using Ride.module.staff.card;
 using Ride.module.order;
 using Ride.view.dialog.InputDialog;
-using Ride.net.third;
 using Ride.module.setting;
 
 namespace Ride.view.dialog

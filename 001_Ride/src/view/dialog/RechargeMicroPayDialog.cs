@@ -14,7 +14,6 @@ using System.Windows;
 using System.Windows.Input;
 
 using System.Windows.Media;
-using Ride.module.KeyboardEvent;
 using model = Ride.module.order.model;
 
 namespace Ride.view.dialog

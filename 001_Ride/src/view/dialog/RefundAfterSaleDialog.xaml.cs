@@ -1,6 +1,5 @@
 using HandyControl.Controls;
 using Ride.module.hotkey;
-using Ride.module.login;
 using Ride.util;
 using System;
 using System.Windows;

@@ -1,8 +1,6 @@
 using HandyControl.Controls;
 using Ride.hardware.printer;
-using Ride.model;
 using Ride.module.hotkey;
-using Ride.module.video.custom;
 using Ride.net;
 using Ride.net.Result;
 using Ride.net.result;

@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Ride.hardware.scangun;
 using Ride.module.hotkey;
 using Ride.module.member.model;
-using Ride.module.otherpay;
 using Ride.module.runnable;
 using Ride.net;
 using Ride.net.result;

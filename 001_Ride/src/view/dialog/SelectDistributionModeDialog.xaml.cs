@@ -1,5 +1,3 @@
-using Ride.content;
-using Ride.env;
 using Ride.module.hotkey;
 using Ride.module.product;
 using Ride.module.product.model;

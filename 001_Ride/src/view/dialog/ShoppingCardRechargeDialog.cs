@@ -11,7 +11,6 @@ using Ride.hardware;
 using Ride.hardware.printer;
 using Ride.hardware.printer.util;
 using Ride.view.dialog;
-using Ride.view.util;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -1,9 +1,7 @@
-using Ride.module.base_data.cloud;
 using Ride.module.runnable.task.pay;
 using Ride.module.runnable.task.result;
 using Ride.net.Result;
 using Ride.util;
-using Ride.view.loading;
 using Ride.view.window;
 using System;
 using Ride.hardware.scangun;

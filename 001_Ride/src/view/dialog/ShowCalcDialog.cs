@@ -5,8 +5,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using HandyControl.Controls;
 using HandyControl.Data;
-using HandyControl.Tools;
-using HandyControl.Tools.Extension;
 using Ride.module.hotkey;
 using Ride.util;
 using Ride.net;

@@ -2,15 +2,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using log4net;
-using Ride.module.device;
 using Ride.module.hotkey;
 using Ride.module.product.model;
 using Ride.net;
-using Ride.net.ms;
 using Ride.net.RestCsharp;
 using Ride.net.result;
 using Ride.util;
-using Ride.view.driver;
 using Ride.view.window;
 using HandyControl.Data;
 

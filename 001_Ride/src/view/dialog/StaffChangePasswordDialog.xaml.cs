@@ -1,53 +1,30 @@
 using HandyControl.Controls;
-using HandyControl.Tools;
-using Ride.module.dialog;
 using Ride.module.hotkey;
 using Ride.module.member.model;
 using Ride.module.runnable;
 using Ride.module.runnable.task;
 using Ride.module.runnable.task.result;
-using Ride.module.service;
 using Ride.module.shop;
 using Ride.module.order;
 using Ride.module.order.model;
-using Ride.module.service.audio;
-using Ride.module.service.subtitle;
-using Ride.module.order.cashdesk;
-using Ride.module.printer.model;
 using Ride.net;
 using Ride.net.result;
-using Ride.net.param;
 using Ride.net.RestCsharp;
 using Ride.net.sfresult;
-using Ride.net.sse;
 using Ride.util;
 using Ride.view.control;
 using Ride.view.control.keyboard;
 using System;
-using Ride.module.store;
-using Ride.printer;
 
 using System.Management.Instrumentation;
-using Ride.servicemaster;
 using System.Runtime.Remoting.Messaging;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
-using Ride.DBHelper;
-using Ride.utils;
 using System.Windows.Input;
 using System.Windows.Interop;
 using WinForms = System.Windows.Forms;
 
-using Ride.module.hardware;
-using Ride.module.progress;
-using Ride.module.hardware.pos;
-using Ride.module.order.share;
-using Ride.module.shop.share;
-using Ride.hardware.UsbScanner;
-using Ride.util.an;
-using Ride.module.pos.sm;
-using HID_Platform;
 using Ride.hardware.scale.aiscale;
 
 namespace Ride.view.dialog

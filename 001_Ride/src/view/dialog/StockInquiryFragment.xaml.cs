@@ -1,6 +1,5 @@
 namespace Ride.view.dialog;
 
-using LogUtils;
 
 using System.CodeDom.Compiler;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using Ride.module.runnable.task.pay;
 using Ride.module.runnable.task.result;
 using Ride.net.result;
 using Ride.util;
-using Ride.util.http;
 using Ride.view.window;
 
 using System;

@@ -1,4 +1,3 @@
-using Ride.env;
 using Ride.hardware.printer;
 using Ride.hardware.reader;
 using Ride.module.hotkey;

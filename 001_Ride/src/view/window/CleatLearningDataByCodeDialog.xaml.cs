@@ -1,4 +1,3 @@
-using HandyControl.Tools.Command;
 using Ride.hardware;
 using Ride.hardware.scale;
 using Ride.hardware.scale.aiscale;

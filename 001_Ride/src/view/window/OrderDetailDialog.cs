@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using HandyControl.Tools;
 using Newtonsoft.Json;
 using Ride.hardware.printer;
 using Ride.module.database.dbhelper;

@@ -4,7 +4,6 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Ride.model;
 using Ride.module.hotkey;
 using Ride.module.product;
 using Ride.net;

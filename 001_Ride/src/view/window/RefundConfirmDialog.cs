@@ -26,7 +26,6 @@ using Ride.net.result;
 using Ride.util;
 using Ride.view.dialog;
 using Ride.view.dialog.InputDialog;
-using Ride.view.login;
 using RestSharp;
 using DecimalExtensions = Ride.util.DecimalExtensions;
 using Ride.hardware.bankpos.hmg;

@@ -1,5 +1,4 @@
 using Microsoft.Web.WebView2.Core;
-using Ride.manager;
 using Ride.module.order.model;
 using Ride.module.setting;
 using Ride.net.RestCsharp;
@@ -8,7 +7,6 @@ using Ride.net.result;
 using Ride.net.util;
 using Ride.util;
 using Ride.view.dialog;
-using Ride.view.page.multifunction;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -10,12 +10,8 @@ using Microsoft.Web.WebView2.Wpf;
 using Newtonsoft.Json;
 using RestSharp;
 using Ride.@global;
-using Ride.hardware.ele_scale;
 using Ride.hardware.scale;
-using Ride.module.cashier;
 using Ride.module.database.dbhelper;
-using Ride.module.invitation;
-using Ride.module.lmp;
 using Ride.module.member.model;
 using Ride.module.order;
 using Ride.module.order.model;
@@ -23,25 +19,17 @@ using Ride.module.product;
 using Ride.module.product.model;
 using Ride.module.promotion.promotionactivity;
 using Ride.module.runnable.task.result;
-using Ride.module.scm;
 using Ride.module.setting;
 using Ride.module.shop;
-using Ride.module.ump;
-using Ride.module.verify;
 using Ride.net;
 using Ride.net.payresult;
 using Ride.net.RestCsharp;
 using Ride.net.result;
 using Ride.net.websocket;
 using Ride.util;
-using Ride.util.log;
-using Ride.util.nativefunction;
-using Ride.util.pay.alipay;
 using Ride.view.control;
 using Ride.view.control.keyboard;
 using Ride.view.dialog;
-using Ride.view.floatwindow;
-using Ride.view.setting.child;
 
 namespace Ride.view.window
 {

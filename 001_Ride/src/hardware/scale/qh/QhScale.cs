@@ -1,5 +1,4 @@
 using Ride.hardware.scale;
-using Ride.model;
 using Ride.module.setting;
 using Ride.util;
 using System;

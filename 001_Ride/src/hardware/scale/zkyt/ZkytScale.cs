@@ -1,5 +1,4 @@
 using HandyControl.Controls;
-using HandyControl.Tools;
 using Ride.module.runnable;
 using Ride.module.runnable.task.result;
 using Ride.util;

@@ -5,7 +5,6 @@ using System.Data.SQLite;
 using System.IO;
 using Newtonsoft.Json; 
 using Ride.util;
-using SQLiteExceptionHelper = Ride.module.database.exception.SQLiteExceptionHelper;
 
 namespace Ride.module.database.dbhelper
 {

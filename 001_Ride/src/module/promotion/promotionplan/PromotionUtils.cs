@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
-using Ride.logic.shopinfomanager;
 using Ride.module.database.dbhelper;
 using Ride.module.database.tablemodel;
-using Ride.module.logger;
 using Ride.module.order.model;
 using Ride.module.product.model;
 using Ride.module.promotion.promotionactivity;

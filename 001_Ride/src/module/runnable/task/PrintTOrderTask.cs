@@ -1,6 +1,5 @@
 using Ride.hardware.printer;
 using Ride.hardware.printer.util;
-using Ride.module.auth;
 using Ride.module.runnable.task.result;
 using Ride.module.setting;
 using Ride.net;

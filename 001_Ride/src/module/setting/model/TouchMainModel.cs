@@ -1,4 +1,3 @@
-using Ride.ui.touch.model;
 
 namespace Ride.module.setting.model {
     /// <summary>

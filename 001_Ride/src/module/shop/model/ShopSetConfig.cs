@@ -1,6 +1,5 @@
 using System;
 using Ride.util;
-using Ride.util.encrypt;
 using Newtonsoft.Json;
 
 namespace Ride.module.shop.model

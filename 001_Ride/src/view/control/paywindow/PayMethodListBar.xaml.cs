@@ -18,7 +18,6 @@ using Ride.module.order.model;
 using Ride.module.member.model;
 using Ride.module.setting;
 using Ride.@global;
-using Menu = Ride.module.shop.model.Menu;
 
 namespace Ride.view.control.paywindow
 {

@@ -1,4 +1,3 @@
-using Hardware;
 using System;
 using System.ComponentModel;
 using System.Windows;

@@ -1,15 +1,11 @@
 using HandyControl.Controls;
 using Newtonsoft.Json;
 using Ride.module.database.dbhelper;
-using Ride.module.faceId;
-using Ride.module.operate.scale;
-using Ride.module.order.helper;
 using Ride.module.order.model;
 using Ride.module.runnable.task;
 using Ride.module.runnable.task.result;
 using Ride.module.setting;
 using Ride.module.setting.model;
-using Ride.net.api;
 using Ride.net.result;
 using Ride.util;
 using Ride.view.dialog;

@@ -1,4 +1,3 @@
-using HandyControl.Tools.Extension;
 using Ride.module.setting;
 using Ride.module.setting.model;
 using Ride.module.shop;

@@ -13,7 +13,7 @@ using Ride.net.result;
 using Ride.util;
 using RadioButton = System.Windows.Controls.RadioButton;
 using System.Windows.Controls.Primitives;
-using Toast = Ride.util.Toast;
+using Toast = Ride.view.Toast;
 using System.Windows.Markup;
 using System.CodeDom.Compiler;
 using RepeatButton = System.Windows.Controls.Primitives.RepeatButton;

@@ -1,4 +1,3 @@
-using MUABLS.Tools;
 using Ride.abcp;
 using Ride.module.coupon;
 using Ride.module.hotkey;
@@ -8,7 +7,6 @@ using Ride.module.runnable;
 using Ride.module.runnable.task;
 using Ride.module.setting;
 using Ride.module.shop;
-using Ride.module.voice;
 using Ride.net;
 using Ride.net.Result;
 using Ride.net.RestCsharp;

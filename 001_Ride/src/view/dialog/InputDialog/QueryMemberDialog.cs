@@ -1,4 +1,3 @@
-using MUABLS.Tools.ext;
 using Newtonsoft.Json;
 using RestSharp;
 using Ride.abcp;
@@ -12,7 +11,6 @@ using Ride.net;
 using Ride.net.Result;
 using Ride.net.RestCsharp;
 using Ride.util;
-using Ride.view.dialog.MessageDialog;
 using System;
 using System.Text.RegularExpressions;
 using System.Windows;

@@ -1,4 +1,3 @@
-using Ride.manager;
 using Ride.module.order;
 using Ride.module.order.model;
 using Ride.module.product;

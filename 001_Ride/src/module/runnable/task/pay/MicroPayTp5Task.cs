@@ -1,13 +1,9 @@
 using System;
 using HandyControl.Controls;
 using Ride.util;
-using Alert = Ride.widget.modal.Alert;
 using Ride.net;
 using Ride.net.Result;
 using Ride.net.RestCsharp;
-using Ride.service.ipos;
-using Ride.widget.keyboardinput;
-using MessageBox = Ride.widget.modal.MessageBox;
 
 namespace Ride.module.runnable.task.pay;
 

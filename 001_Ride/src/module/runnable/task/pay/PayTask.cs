@@ -5,7 +5,6 @@ using Ride.net;
 using Ride.net.Result;
 using Ride.net.RestCsharp;
 using Ride.util;
-using Ride.net.RestCsharp.async;
 using System;
 
 namespace Ride.module.runnable.task.pay;

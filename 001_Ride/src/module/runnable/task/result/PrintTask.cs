@@ -3,7 +3,6 @@ using Ride.module.database.dbhelper;
 using Ride.hardware.printer;
 using Ride.hardware.printer.model;
 using Ride.util;
-using Ride.util.order;
 using Ride.view;
 
 namespace Ride.module.runnable.task.result
