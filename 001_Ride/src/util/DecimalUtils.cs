@@ -32,7 +32,7 @@ public static class DecimalUtils
     /// Midpoints round away from zero: 2.345 to 2 places gives 2.35 when the double holds that
     /// value exactly.
     /// </summary>
-    public static float Trim(double value, int decimals = 2)
+    public static float Trim(this double value, int decimals = 2)
     {
         return (float)Math.Round(value, decimals, MidpointRounding.AwayFromZero);
     }
@@ -69,7 +69,7 @@ public static class DecimalUtils
         return Trim2decimal(v1, decimals) == Trim2decimal(v2, decimals);
     }
 
-    public static float Trim(string value, int decimals = 2)
+    public static float Trim(this string value, int decimals = 2)
     {
         return Trim(Parse(value), decimals);
     }

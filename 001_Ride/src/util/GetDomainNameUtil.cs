@@ -264,7 +264,7 @@ namespace Ride.util
                             });
                         }
 
-                        LogHelper.Warn($"第{count}次获取域名池失败,接口返回接口错误", null);
+                        LogHelper.Warn($"第{count}次获取域名池失败,接口返回接口错误");
                         count++;
                     }
                    

@@ -190,7 +190,7 @@
                 }
             }
 
-            public void SearchProByBarCode(string code, bool exact)
+            public void SearchProByBarCode(string code, bool exact = true)
             {
                 if (!reportOpLog()) return;
                 var format = (exact ? "精确搜索" : "模糊搜索") + " ：" + code;

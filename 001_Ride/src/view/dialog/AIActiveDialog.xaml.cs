@@ -25,7 +25,7 @@ namespace Ride.view.dialog
         /// boxes, so a scanned code can be recognised on Enter.
         /// </summary>
         private String stringInput = "";
-        public AIActiveDialog(Window owner) : base(null)
+        public AIActiveDialog(Window owner = null) : base(null)
         {
             InitializeComponent();
         }

@@ -16,7 +16,7 @@ namespace Ride.view.dialog
         private Action _confirmAction;
         private Action _cancelAction;
 
-        public AlertDialog(Window owner) : base(owner)
+        public AlertDialog(Window owner = null) : base(owner)
         {
             InitializeComponent();
         }

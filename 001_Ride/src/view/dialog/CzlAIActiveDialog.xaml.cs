@@ -15,7 +15,7 @@ namespace Ride.view.dialog
     {
         private int timeCount = 3;
 
-        public CzlAIActiveDialog(Window owner) : base(null)
+        public CzlAIActiveDialog(Window owner = null) : base(null)
         {
             InitializeComponent();
         }

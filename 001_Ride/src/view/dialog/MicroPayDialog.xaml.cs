@@ -630,7 +630,7 @@ namespace Ride.view.dialog
             }
             catch (Exception e)
             {
-                LogHelper.Warn("刷码订单取消异常：" + e.Message, null);
+                LogHelper.Warn("刷码订单取消异常：" + e.Message);
                 // A failed cancel request still lets the dialog close; only the warning is logged.
                 return true;
             }

@@ -162,7 +162,7 @@ public class PrintData {
         printData.AddRange(pd);
     }
 
-    public void Center(string input, string paperSize, string fontSize)
+    public void Center(string input, string paperSize, string fontSize = "小号")
     {
         var t = fontSize.Equals("大号") ? 2 : 1;
         // Width is measured in bytes of the system default encoding, doubled for the large font.

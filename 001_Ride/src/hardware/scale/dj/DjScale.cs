@@ -207,7 +207,7 @@ namespace Ride.hardware.scale.dj
             }
             else
             {
-                LogHelper.Warn("顶尖秤打开失败", null);
+                LogHelper.Warn("顶尖秤打开失败");
             }
         }
 

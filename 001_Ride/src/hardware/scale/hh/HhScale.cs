@@ -67,7 +67,7 @@ namespace Ride.hardware.scale.hh
 
             // Exceptions from read_baseinfo are swallowed, so result 0 is logged as a possible
             // failure and polling still starts.
-            if (result != 0x00f0) LogHelper.Warn("辉宏开启可能失败：" + result, null);
+            if (result != 0x00f0) LogHelper.Warn("辉宏开启可能失败：" + result);
 
             loopTask = CreatSimpleTaskWithID();
 

@@ -50,7 +50,7 @@ namespace Ride.hardware.scale.hs
 
             // 0x00f0 is the code the native calls return on success. It is also the success case
             // in the poll loop.
-            if (result != 0x00f0) LogHelper.Warn("海石开启可能失败：" + result, null);
+            if (result != 0x00f0) LogHelper.Warn("海石开启可能失败：" + result);
 
             // The loop ends when mIsOpen turns false or when its own ID appears in
             // mListCancelList. The cancel list can stop this task even after a later open() has

@@ -49,7 +49,7 @@ public class SQNAI : AI
             if (!File.Exists(sqnSdkPath))
             {
                 Toast.WaringGlobal($"找不到小象/三青鸟Ai启动项，请检查{sqnSdkPath}是否存在", 2);
-                LogHelper.Warn($"找不到小象/三青鸟Ai启动项，请检查{sqnSdkPath}是否存在", null);
+                LogHelper.Warn($"找不到小象/三青鸟Ai启动项，请检查{sqnSdkPath}是否存在");
                 return;
             }
 
@@ -84,7 +84,7 @@ public class SQNAI : AI
         }
         catch (Exception e)
         {
-            LogHelper.Warn($"sanqingniaosdk process exited, exception message: {e}", null);
+            LogHelper.Warn($"sanqingniaosdk process exited, exception message: {e}");
         }
     }
 

@@ -276,7 +276,7 @@ namespace Ride.view.control.settingwindow.keyset
                      // move through it by index.
                      lvGrade.ItemsSource = memberGradeList;
                  },
-                 error: null
+                 err: null
             );
         }
 
