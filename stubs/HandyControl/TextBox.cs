@@ -29,6 +29,13 @@ namespace HandyControl.Controls
             base.OnPreviewTextInput(e);
         }
 
+        // Space does not arrive as text input in a WPF TextBox, so it is blocked here.
+        protected override void OnPreviewKeyDown(KeyEventArgs e)
+        {
+            if (TextType != TextType.Common && e.Key == Key.Space) e.Handled = true;
+            base.OnPreviewKeyDown(e);
+        }
+
         private bool Accepts(string input)
         {
             if (TextType == TextType.Common) return true;

@@ -1,4 +1,5 @@
 using HandyControl.Controls;
+using TextBox = System.Windows.Controls.TextBox;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Ride.module.database.dbhelper;

@@ -1,4 +1,5 @@
 using HandyControl.Controls;
+using Window = System.Windows.Window;
 using HandyControl.Data;
 using Newtonsoft.Json.Linq;
 using Ride.module.product.model;

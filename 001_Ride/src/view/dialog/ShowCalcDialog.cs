@@ -4,6 +4,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using HandyControl.Controls;
+using TextBox = System.Windows.Controls.TextBox;
+using Window = System.Windows.Window;
 using HandyControl.Data;
 using Ride.module.hotkey;
 using Ride.util;

@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using HandyControl.Controls;
+using Window = System.Windows.Window;
 using Ride.module.hotkey;
 using Ride.net;
 using Ride.net.result;

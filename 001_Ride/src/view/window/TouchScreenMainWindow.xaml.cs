@@ -21,7 +21,6 @@ using Newtonsoft.Json;
 using Ride.module.product;
 using Ride.module.runnable;
 using Ride.hardware.scale;
-using MessageBox = HandyControl.Controls.MessageBox;
 using Window = System.Windows.Window;
 using void_t = System.Int32;
 using Ride.module.other;

@@ -7,6 +7,7 @@ using Ride.module.hotkey;
 using Ride.util;
 using Ride.view.dialog;
 using HandyControl.Controls;
+using Window = System.Windows.Window;
 using Ride.module.shop;
 using Ride.net;
 using Ride.net.RestCsharp;

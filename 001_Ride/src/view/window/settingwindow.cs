@@ -7,7 +7,6 @@ using Ride.util;
 using Ride.view.control.settingwindow;
 using Ride.view.control.settingwindow.keyset;
 using Ride.view.dialog;
-using MessageBox = HandyControl.Controls.MessageBox;
 using Window = System.Windows.Window;
 using Ride.hardware.printer;
 

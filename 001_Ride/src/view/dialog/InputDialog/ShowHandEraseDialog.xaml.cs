@@ -1,4 +1,5 @@
 using HandyControl.Controls;
+using Window = System.Windows.Window;
 using Ride.module.hotkey;
 using Ride.module.order.model;
 using Ride.util;
