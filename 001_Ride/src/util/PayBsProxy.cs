@@ -275,7 +275,7 @@ namespace Ride.util
 
             if (fractionLimit <= 0)
             {
-                Toast.Waring("当前订单已不能抹零", Growl.InfoGlobal);
+                Toast.InfoGlobal("当前订单已不能抹零");
             }
             else
             {
@@ -289,7 +289,7 @@ namespace Ride.util
                     // the dialog opened.
                     if (fraction >= unpaidPrice)
                     {
-                        Toast.Waring("超出抹零限制", Growl.InfoGlobal);
+                        Toast.InfoGlobal("超出抹零限制");
                         return false;
                     }
 
@@ -614,7 +614,7 @@ namespace Ride.util
                             }
                             else
                             {
-                                Toast.Waring(msg, Growl.InfoGlobal);
+                                Toast.InfoGlobal(msg);
                             }
                         });
                     }
@@ -642,7 +642,7 @@ namespace Ride.util
                             }
                             else
                             {
-                                Toast.Waring(msg, Growl.InfoGlobal);
+                                Toast.InfoGlobal(msg);
                             }
                         });
                     }
@@ -673,7 +673,7 @@ namespace Ride.util
                         }
                         else
                         {
-                            Toast.Waring(msg, Growl.InfoGlobal);
+                            Toast.InfoGlobal(msg);
                         }
                     });
                 }
@@ -711,7 +711,7 @@ namespace Ride.util
             }
             else
             {
-                Toast.Waring(memberCouponResult == null ? "网络不给力" : memberCouponResult.getErrMsg(), Growl.InfoGlobal);
+                Toast.InfoGlobal(memberCouponResult == null ? "网络不给力" : memberCouponResult.getErrMsg());
             }
         }
     }

@@ -1,5 +1,6 @@
 using HandyControl.Controls;
 using HandyControl.Data;
+using HandyControl.Tools.Extension;
 using RestSharp;
 using Ride.module.database.dbhelper;
 using Ride.module.hotkey;
