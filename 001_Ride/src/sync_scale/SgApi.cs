@@ -35,7 +35,7 @@ namespace Ride.sync_scale
         /// </summary>
         private List<SyncProduct> _proList;
 
-        public SgApi(List<SyncScale> scale_list, List<SyncProduct> pro_list, SyncProgressActionWithId syncProgressActionWithId)
+        public SgApi(List<SyncScale> scale_list, List<SyncProduct> pro_list, SyncProgressActionWithId syncProgressActionWithId = null)
         {
             this._scaleList = scale_list;
             this._proList = pro_list;
