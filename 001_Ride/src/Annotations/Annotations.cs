@@ -7,6 +7,36 @@ using System;
 namespace Ride.Annotations
 {
     /// <summary>
+    /// The marked element may be null, so callers check it before use.
+    /// </summary>
+    [AttributeUsage(
+        AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+        AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event |
+        AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.GenericParameter)]
+    public sealed class CanBeNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// The marked element is never null.
+    /// </summary>
+    [AttributeUsage(
+        AttributeTargets.Method | AttributeTargets.Parameter | AttributeTargets.Property |
+        AttributeTargets.Delegate | AttributeTargets.Field | AttributeTargets.Event |
+        AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.GenericParameter)]
+    public sealed class NotNullAttribute : Attribute
+    {
+    }
+
+    /// <summary>
+    /// Marks the method that raises PropertyChanged with the name of the changed property.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public sealed class NotifyPropertyChangedInvocatorAttribute : Attribute
+    {
+    }
+
+    /// <summary>
     /// Marks a method that passes its sequence through lazily, so analysis treats enumeration of
     /// the result as enumeration of the source.
     /// </summary>

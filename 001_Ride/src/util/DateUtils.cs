@@ -5,7 +5,7 @@ namespace Ride.util;
 /// <summary>
 /// Timestamps are Unix epoch, UTC based; the formatted strings use local time.
 /// </summary>
-public class DateUtils
+public static class DateUtils
 {
     public static long getTimeStamp()
     {
@@ -48,7 +48,7 @@ public class DateUtils
         return dtStart.Add(toNow).ToString("yyyyMMddHHmmss");
     }
     
-    public static string SimpleFormat(DateTime dt)
+    public static string SimpleFormat(this DateTime dt)
     {
         return dt.ToString("yyyy-MM-dd");
     }

@@ -11,6 +11,9 @@ namespace Ride.util
         public static bool isBelveRio = false;
         public static bool isTianQue = false;
         public static bool isShouQianBa = false;
+        public static bool isMeiKe = false;
+        public static bool isSolteVo = false;
+        public static bool isSyviRio = false;
         public static bool isLorvaNor = true;
         public static bool isTouchModel = false;
         public static bool isAiScaleTouch = true;

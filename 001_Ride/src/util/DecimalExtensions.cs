@@ -25,6 +25,22 @@ namespace Ride.util
         {
             return DecimalUtils.Format(value);
         }
+
+        public static string Trim2Str(this float value, int scale = 2)
+        {
+            return DecimalUtils.Trim2Str(value, scale);
+        }
+
+        public static decimal Diff(this float value, double another, int scale = 2)
+        {
+            return DecimalUtils.Diff(value, another, scale);
+        }
+
+        public static float Down(this float value, int scale = 2)
+        {
+            return DecimalUtils.Down(value, scale);
+        }
+
         public static string Format3(this float value)
         {
             return DecimalUtils.Format3(value);

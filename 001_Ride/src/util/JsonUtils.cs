@@ -21,6 +21,10 @@ namespace Ride.util {
             return JsonConvert.SerializeObject(obj);
         }
 
+        public static String ToJson<T>(this List<T> list) {
+            return ToJson((Object)list);
+        }
+
         /// <summary>
         /// Returns default(T) on any parse error; the warning is logged only when ignoreError is
         /// true.

@@ -23,6 +23,10 @@ namespace Ride.util{
 			return DecimalUtils.Format(value);
 		}
 
+		public static string Format(this string value) => DecimalUtils.Format(value);
+
+		public static string Format3(this string value) => DecimalUtils.Format3(value);
+
 		public static bool IsEmpty(this string value)=>string.IsNullOrEmpty(value);
 
 		public static bool NotEmpty(this string value)=>!string.IsNullOrEmpty(value);
@@ -47,6 +51,16 @@ namespace Ride.util{
 		public static int GetBytesLenght(this string self, Encoding encoding = null){
 			return self.GetBytes(encoding).Length;
 		}
+
+		public static float Parse(this string value) => DecimalUtils.Parse(value);
+
+		public static int ParseInt(this string value) => DecimalUtils.ParseInt(value);
+
+		public static string GetMaskTel(this string tel) => Utils.GetMaskTel(tel);
+
+		public static bool IsPayAuthCode(this string code) => Utils.IsPayAuthCode(code);
+
+		public static bool isUnitOfWeight(this string unit) => ProductUtils.isUnitOfWeight(unit);
 
 		public static string[] SplitString(this string value){
 			char[] separator = { ',' };

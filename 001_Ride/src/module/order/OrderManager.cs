@@ -344,6 +344,42 @@ namespace Ride.module.order
         }
 
         /// <summary>
+        /// Joins lines that Equals takes for the same item into the first of them, as AddPro joins a
+        /// scan into a line (never loose or barcode-less lines, never in split mode), then sorts the
+        /// cart so the lines of one product stand together, in the order each product first appears.
+        /// </summary>
+        public void MergeAndResortPros(bool merge = true, bool resort = true)
+        {
+            List<OrderPro> list = GetPros();
+            if (merge && !IsSplitPro())
+            {
+                for (int i = 0; i < list.Count; i++)
+                {
+                    OrderPro pro = list[i];
+                    if (!CanMerge(pro)) continue;
+                    for (int j = list.Count - 1; j > i; j--)
+                    {
+                        if (!CanMerge(list[j]) || !list[j].Equals(pro)) continue;
+                        pro.AddNum(list[j].Num);
+                        list.RemoveAt(j);
+                    }
+                }
+            }
+
+            if (resort)
+            {
+                List<OrderPro> sorted = list.GroupBy(pro => pro.ProId).SelectMany(group => group).ToList();
+                list.Clear();
+                list.AddRange(sorted);
+            }
+        }
+
+        private static bool CanMerge(OrderPro pro)
+        {
+            return !pro.IsLoose && !pro.Type.Equals("散称") && pro.Barcode.NotEmpty();
+        }
+
+        /// <summary>
         /// The cart's overlay setting turned off means every scan becomes its own line.
         /// </summary>
         private static bool IsSplitPro()

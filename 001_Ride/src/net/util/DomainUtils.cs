@@ -40,6 +40,11 @@ namespace Ride.net.util
         public static string HOST_WWJ = "http://api.shop.example";
         public static string HOST_TP5 = Debug.debug ? "http://pre.kwyapi.shop.example" : "http://kwyapi.shop.example";
         public static string HOST_LORSALIA = "https://kapi.shop.example";
+        /// <summary>
+        /// Main host of the domain pool; GetDomainNameUtil and HttpRequester move it when the pool
+        /// changes or the host fails.
+        /// </summary>
+        public static string HOST_DRAROREN = "https://www.pos-main.example";
         private static readonly Map<string, List<string>> DomainMap = new Map<string, List<string>>();
 
         //如果HOST能用，返回原url。不能用返回跳转后的url
@@ -140,6 +145,12 @@ namespace Ride.net.util
         {
             if (host.IsEmpty()) { host = HOST_LORSALIA; }
             return host + "/v2" + method;
+        }
+
+        public static string draroren(string method, string host = null)
+        {
+            if (host.IsEmpty()) { host = HOST_DRAROREN; }
+            return host + method;
         }
 
         public static string wwj(string method, string host = null)

@@ -2,6 +2,7 @@ using Ride.net;
 using Ride.net.result;
 using Ride.util;
 using System;
+using Net = Ride.net;
 
 namespace Ride.module.runnable.task
 {

@@ -6,6 +6,7 @@ using Ride.util;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Net = Ride.net;
 
 namespace Ride.module.runnable.task
 {

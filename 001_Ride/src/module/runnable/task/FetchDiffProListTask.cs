@@ -5,6 +5,7 @@ using Ride.net;
 using Ride.net.result;
 using Ride.util;
 using System.Collections.Generic;
+using Net = Ride.net;
 
 namespace Ride.module.runnable.task
 {
