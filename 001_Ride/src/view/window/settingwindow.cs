@@ -88,7 +88,6 @@ namespace Ride.view.window
             // back to the main hotkey page.
             if (tag.Equals("快捷键") && (
                 mCurFragment is MainHotKeySettingControl
-                || mCurFragment is HandOverHotKeySettingControl
                 || mCurFragment is PayHotKeySettingControl))
             {
                 return;
@@ -131,7 +130,7 @@ namespace Ride.view.window
                 case "账号管理":frg = new ManagementSettingFragment(); break;
                 case "触屏主界面设置": frg = new TouchMainSettingFragment(); break;
                 case "快捷键":frg = new MainHotKeySettingControl();break;
-                case "交接班界面": frg = new HandOverHotKeySettingControl(); break;
+                case "交接班界面": frg = new MainHotKeySettingControl(); break;
                 case "收银界面": frg = new PayHotKeySettingControl(); break;
                 // An unknown tag returns null and is not cached.
                 default:break;
