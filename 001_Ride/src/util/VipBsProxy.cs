@@ -203,7 +203,7 @@ public class VipBsProxy : OrderEventWatcher
         {
             foreach (var orderPro in pros)
             {
-                MainWindow.mOrderPros.Add(orderPro);
+                TouchScreenMainWindowDialog.mOrderPros.Add(orderPro);
             }
         }
     }

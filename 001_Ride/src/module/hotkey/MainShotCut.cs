@@ -111,7 +111,7 @@ namespace Ride.module.hotkey {
 
         private static MainShotCut sInstance;
 
-        [JsonIgnore] public MainWindow Owner;
+        [JsonIgnore] public TouchScreenMainWindowDialog Owner;
 
         public static MainShotCut Get() {
             // Once loaded, the cached instance is returned; the fallback on the right is never
@@ -234,13 +234,12 @@ namespace Ride.module.hotkey {
             var w = Owner;
             if (w != null) {
                 // The Add key is shown as "+" on the pay label; other keys use their enum name.
-                w.tvPay.Text = "收银(" + (Pay == Key.Add ? "+" : Pay.ToString()) + ")";
+                w.tbFunction.Text = "收银(" + (Pay == Key.Add ? "+" : Pay.ToString()) + ")";
                 w.btnHangup.Content = "挂单(" + HangupOrder + ")";
                 w.tvClearOrder.Text = "清空(" + ClearOrder + ")";
-                w.crlOrderInfoBar.tvLastOrder.Text = "上一单(重打" + PrintLastOrder + ")";
+                w.tvLastOrder.Text = "上一单(重打" + PrintLastOrder + ")";
 
-                var bar = w.crlLeftMenuListBar;
-                var l = bar.mListMenu;
+                var l = (List<NewMenuItemModel>)w.ListViewMenu.ItemsSource;
                 // Shortcuts are applied by position only when the left menu has exactly four
                 // entries, in the order history, handover, settings, cash box.
                 if (l.Count == 4) {
@@ -248,12 +247,12 @@ namespace Ride.module.hotkey {
                     l[1].ShortCut = Handover;
                     l[2].ShortCut = SettingCenter;
                     l[3].ShortCut = OpenCashBox;
-                    bar.ListViewMenu.Items.Refresh();
+                    w.ListViewMenu.Items.Refresh();
                 }
             }
         }
 
-        public void Attach(MainWindow w) {
+        public void Attach(TouchScreenMainWindowDialog w) {
             // Reattaching the same window is a no-op, so its keys are not registered twice.
             if (Equals(Owner, w)) return;
             // Detach first so the manager drops the old map before the new owner's keys are added.
@@ -304,7 +303,7 @@ namespace Ride.module.hotkey {
             // 退换商品
             map.Put(ExchangePro, owner.ExchangePro, KeyAlreadyExistAction.REPLACE);
             // 查价
-            map.Put(QueryPrice, owner.QueryPrice, KeyAlreadyExistAction.REPLACE);
+            map.Put(QueryPrice, owner.SearchPrice, KeyAlreadyExistAction.REPLACE);
             // 查询商品价格
             map.Put(CheckProPrice, owner.CheckProPrice, KeyAlreadyExistAction.REPLACE);
             // 锁屏
@@ -342,22 +341,22 @@ namespace Ride.module.hotkey {
             // built-in key; the left-menu keys below can in turn override presets.
             foreach (var prePro in list) {
                 // Each lambda captures its own prePro, so each key looks up its own barcode.
-                map.Put(prePro.shortcut, () => { owner.findProByCode(prePro.bar_code, true); },
+                map.Put(prePro.shortcut, () => { owner.FindProByCode(prePro.bar_code, true); },
                     KeyAlreadyExistAction.REPLACE);
             }
 
             //左侧bar相关
             // 订单查询
-            map.Put(OrderList, (() => { owner.crlLeftMenuListBar.OnClickMenu("历史订单"); }),
+            map.Put(OrderList, (() => { owner.OnClickNewMenu("历史订单"); }),
                 KeyAlreadyExistAction.REPLACE);
             // 交接班
-            map.Put(Handover, (() => { owner.crlLeftMenuListBar.OnClickMenu("交接班"); }),
+            map.Put(Handover, (() => { owner.OnClickNewMenu("交接班"); }),
                 KeyAlreadyExistAction.REPLACE);
             // 设置中心
-            map.Put(SettingCenter, (() => { owner.crlLeftMenuListBar.OnClickMenu("设置中心"); }),
+            map.Put(SettingCenter, (() => { owner.OnClickNewMenu("设置中心"); }),
                 KeyAlreadyExistAction.REPLACE);
             //打开钱箱
-            map.Put(OpenCashBox, (() => { owner.crlLeftMenuListBar.OnClickMenu("开钱箱"); }),
+            map.Put(OpenCashBox, (() => { owner.OnClickNewMenu("开钱箱"); }),
                 KeyAlreadyExistAction.REPLACE);
             HotKeyManager.Get().Register(this, map);
         }

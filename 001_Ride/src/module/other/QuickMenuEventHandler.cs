@@ -6,7 +6,7 @@ using Ride.util;
 using Ride.view;
 using Ride.view.dialog;
 using Ride.view.window;
-using MainWindow = Ride.view.window.MainWindow;
+using MainWindow = Ride.view.window.TouchScreenMainWindowDialog;
 using SettingWindow = Ride.view.window.SettingWindow;
 
 namespace Ride.module.other
@@ -270,11 +270,10 @@ namespace Ride.module.other
                         return;
                     }
 
-                    // Only the main window has the left menu bar that runs the version check, so
-                    // other owners do nothing.
+                    // Only the main window runs the version check, so other owners do nothing.
                     if (mOwner is MainWindow mainWindow)
                     {
-                        mainWindow.crlLeftMenuListBar.CheckLatestVersion(true);
+                        mainWindow.CheckLatestVersion(true);
                     }
 
                     break;

@@ -1823,7 +1823,7 @@ namespace Ride.view.dialog
             }
             else
             {
-                MainWindow.mOrderPros.Clear();
+                TouchScreenMainWindowDialog.mOrderPros.Clear();
                 ivPayupStamp.Visibility = Visibility.Visible;
                 if (IsCloseFinalDialog)
                 {
@@ -2681,7 +2681,7 @@ namespace Ride.view.dialog
                         }
                         else
                         {
-                            MainWindow.mOrderPros.Clear();
+                            TouchScreenMainWindowDialog.mOrderPros.Clear();
                         }
 
                         PostDelay(Close, 3000);

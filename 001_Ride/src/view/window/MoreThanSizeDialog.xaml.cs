@@ -70,7 +70,7 @@ public partial class MoreThanOneSizeDialog : BaseDialog
     }
 
     /// <summary>
-    /// Adds the selected product through a newly constructed MainWindow rather than the owner, then
+    /// Adds the selected product through a newly constructed main window rather than the owner, then
     /// closes. With nothing selected, the dialog stays open.
     /// </summary>
     private void OnEnter()
@@ -80,7 +80,7 @@ public partial class MoreThanOneSizeDialog : BaseDialog
             Product arg = lvFindPro.SelectedItem as Product;
             if (arg != null)
             {
-                MainWindow mainNew = new MainWindow();
+                TouchScreenMainWindowDialog mainNew = new TouchScreenMainWindowDialog();
                 mainNew.Add2ShoppingCart(arg);
             }
 

@@ -466,6 +466,14 @@ namespace Ride.view.window
             dialog.ShowDialog();
         }
 
+        /// <summary>
+        /// 商品查询
+        /// </summary>
+        public void CheckProPrice()
+        {
+            new CheckProPriceDialog(this).ShowDialog();
+        }
+
         private void SetPresetProduct() {
             PersetProductDialog dialog = new PersetProductDialog(this);
             dialog.Closed += (sender,e) =>
