@@ -557,6 +557,40 @@ namespace Ride.view.window
             crlSearch.SelectionStart = crlSearch.Text.Length;
         }
 
+        /// <summary>
+        /// The on-screen keypad (crlKeyboard) types into the search box, like the full keyboard.
+        /// </summary>
+        public void OnClickNum(string num)
+        {
+            Append(num);
+        }
+
+        public void OnClickDot()
+        {
+            Append(".");
+        }
+
+        public void OnClickBackspace()
+        {
+            BackSpace();
+        }
+
+        /// <summary>
+        /// The function key is labelled "清空" in InitView.
+        /// </summary>
+        public void OnClickFunctionButton()
+        {
+            crlSearch.Clear();
+        }
+
+        /// <summary>
+        /// Same as Enter in the search box.
+        /// </summary>
+        public void OnClickConfirm()
+        {
+            OnEnter();
+        }
+
         protected override void OnActivated(EventArgs e)
         {
             base.OnActivated(e);
