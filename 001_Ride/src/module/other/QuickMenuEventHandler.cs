@@ -5,6 +5,7 @@ using Ride.module.shop;
 using Ride.util;
 using Ride.view;
 using Ride.view.dialog;
+using InputDialog = Ride.view.dialog.InputDialog;
 using Ride.view.window;
 using MainWindow = Ride.view.window.TouchScreenMainWindowDialog;
 using SettingWindow = Ride.view.window.SettingWindow;

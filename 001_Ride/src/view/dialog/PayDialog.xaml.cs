@@ -508,7 +508,7 @@ namespace Ride.view.dialog
                 }
                 else
                 {
-                    if (GlobalSetting.Get().DeviceSetting.DirectCallFacePay) QtUtils.Get().callFacePay("", true);
+                    if (GlobalSetting.Get().DeviceSetting.DirectCallFacePay) QtUtils.Get().callFacePay("", true, null);
                 }
             }
 
@@ -2312,7 +2312,7 @@ namespace Ride.view.dialog
 
             mMemberAndShoppingCardPay?.Close();
             mMemberAndShoppingCardPay =
-                new MemberAndShoppingCardPay(this, mOrder, cardNo, price, shoppingCard, payName, isInputVipNoQueryVip:
+                new MemberAndShoppingCardPay(this, mOrder, cardNo, price, shoppingCard, payName, isHandInputNoQuery:
                     isInputVipNoQueryVip);
             mMemberAndShoppingCardPay.SetListener(method =>
             {
@@ -2405,8 +2405,7 @@ namespace Ride.view.dialog
             var price = DecimalUtils.Trim(tvInputPrice.Text, 2);
             if (price <= 0) price = mOrder.getUnpaidPrice();
             mMemberAndShoppingCardPay?.Close();
-            mMemberAndShoppingCardPay = new MemberAndShoppingCardPay(this, mOrder, "", price, null, "会员余额",
-                isOnlyMemberPay: true);
+            mMemberAndShoppingCardPay = new MemberAndShoppingCardPay(this, mOrder, "", price, null, "会员余额");
             mMemberAndShoppingCardPay.SetListener(method =>
             {
                 mOrderMng.AddPay(method);

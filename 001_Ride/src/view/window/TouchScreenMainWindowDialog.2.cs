@@ -16,6 +16,7 @@ using Ride.net.websocket;
 using Ride.util;
 using Ride.view.control.keyboard;
 using Ride.view.dialog;
+using InputDialog = Ride.view.dialog.InputDialog;
 using System;
 using System.Globalization;
 using System.Linq;
@@ -496,7 +497,8 @@ namespace Ride.view.window
                 {
                     var comeOn = false;
                     var maxNum = 0f;
-                    new ApplyForRightDialog(this,"增加商品数量").SetListener(param =>
+                    var dialog = new ApplyForRightDialog(this,"增加商品数量");
+                    dialog.SetListener(param =>
                     {
                         comeOn = true;
                         // An empty authorization reply grants a default range of 100.
@@ -505,7 +507,8 @@ namespace Ride.view.window
                         {
                             comeOn = false;
                         }
-                    }).ShowDialog();
+                    });
+                    dialog.ShowDialog();
                     if (!comeOn)
                     {
                         // A zero maxNum means the dialog closed without authorization, so nothing
@@ -538,7 +541,8 @@ namespace Ride.view.window
                 {
                     var conmeOn = false;
                     float quantity = 0;
-                    new ApplyForRightDialog(this, "减少商品数量").SetListener(param =>
+                    var dialog = new ApplyForRightDialog(this, "减少商品数量");
+                    dialog.SetListener(param =>
                     {
                         conmeOn = true;
                         var a = param.IsEmpty() ? 100 : param.Trim(3);
@@ -547,7 +551,8 @@ namespace Ride.view.window
                             conmeOn = false;
                             quantity = pro.OriginalNum - a < 0 ? 0 : pro.OriginalNum - a;
                         }
-                    }).ShowDialog();
+                    });
+                    dialog.ShowDialog();
                     if (!conmeOn)
                     {
                         // quantity is only set when an authorized limit was exceeded; zero means

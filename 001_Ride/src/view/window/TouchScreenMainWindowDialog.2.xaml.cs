@@ -17,6 +17,7 @@ using Ride.Resources;
 using Ride.util;
 using Ride.view.control.keyboard;
 using Ride.view.dialog;
+using InputDialog = Ride.view.dialog.InputDialog;
 using Ride.view.model;
 using System;
 using System.Collections.Generic;

@@ -30,6 +30,8 @@ using Ride.util;
 using Ride.view.control;
 using Ride.view.control.keyboard;
 using Ride.view.dialog;
+using InputDialog = Ride.view.dialog.InputDialog;
+using RefundResult = Ride.net.result.RefundResult;
 
 namespace Ride.view.window
 {
@@ -686,7 +688,7 @@ namespace Ride.view.window
                     error =>
                     {
                         mLock = false;
-                        ToastError(error.error_msg);
+                        ToastError(error);
                     });
             }
             else // 移动支付
@@ -755,7 +757,7 @@ namespace Ride.view.window
                         {
                             // This is a synchronous call on the UI thread. A failure is logged and
                             // rethrown, and mLock stays set.
-                            result = ApiClient.TIANQUE_ORDER_REFUND.PostSync<GetRefundResult>(paramsMap, false);
+                            result = RequesterPostUtils.PostSync<GetRefundResult>(ApiClient.TIANQUE_ORDER_REFUND, paramsMap, false);
                         }
                         catch (Exception e)
                         {
@@ -830,7 +832,7 @@ namespace Ride.view.window
                             //  释放锁
                             mLock = false;
 
-                            ToastError(error.error_msg);
+                            ToastError(error);
                         });
                 }
             }
