@@ -26,6 +26,7 @@ using void_t = System.Int32;
 using Ride.module.other;
 using Ride.module.order.model;
 using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Drawing;
 using Growl = HandyControl.Controls.Growl;
 using System.Windows.Media.TextFormatting;
@@ -56,7 +57,7 @@ using Ride.@base.route.annotation;
 namespace Ride.view.window
 {
     [Route("TouchScreenMainWindowDialog", "触屏收银主页面", "TouchScreenMainWindow.xaml")]
-    public partial class TouchScreenMainWindowDialog : BaseWindow, WebSocketWatcher, ScaleWeighListener, KeyboardEventListener
+    public partial class TouchScreenMainWindowDialog : BaseWindow, WebSocketWatcher, ScaleWeighListener, KeyboardEventListener, INotifyPropertyChanged
     {
         private void_t widthCount = 0;
         private double IXPoint = 0.0;
@@ -369,6 +370,13 @@ namespace Ride.view.window
                 mOrderPros = value;
                 OnPropertyChanged("MOrderPros");
             }
+        }
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        protected virtual void OnPropertyChanged(string propertyName)
+        {
+            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
 
         private void InitTimer()

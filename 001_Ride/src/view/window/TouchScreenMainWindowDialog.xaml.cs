@@ -689,6 +689,80 @@ namespace Ride.view.window
             }
         }
 
+        /// <summary>
+        /// Marks the chosen bottom-menu button: it stays fully opaque and the others are dimmed.
+        /// An empty name, or a name that is not one of these buttons, shows all of them normally.
+        /// </summary>
+        private void SetMenuStyle(string name)
+        {
+            var menus = new Dictionary<string, UIElement>
+            {
+                { "挂单", btnHangup },
+                { "无码商品", rbCodeLess },
+                { "删除商品", rbDeletePro },
+                { "现金结算", rbCashPay },
+                { "功能菜单", crlMenu }
+            };
+            bool selected = menus.ContainsKey(name);
+            foreach (var menu in menus)
+            {
+                menu.Value.Opacity = !selected || menu.Key.Equals(name) ? 1 : 0.4;
+            }
+        }
+
+        /// <summary>
+        /// Registered for every element in the constructor, so a release anywhere ends a drag of the
+        /// window by its top bar, even when the pointer has left the bar.
+        /// </summary>
+        private void GlobalPreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            isDragging = false;
+        }
+
+        private void Grid_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (e.ChangedButton != MouseButton.Left) return;
+            isDragging = true;
+            startPoint = e.GetPosition(this);
+        }
+
+        private void Grid_MouseMove(object sender, MouseEventArgs e)
+        {
+            if (!isDragging) return;
+            Point currentPoint = e.GetPosition(this);
+            // The position is window-relative, so the point under the cursor stays fixed while
+            // dragging.
+            Left += currentPoint.X - startPoint.X;
+            Top += currentPoint.Y - startPoint.Y;
+        }
+
+        private void Grid_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            isDragging = false;
+        }
+
+        /// <summary>
+        /// 商品一级分类
+        /// </summary>
+        private void OnMouseLeftButtonDownGeneralities(object sender, MouseButtonEventArgs e)
+        {
+            if (!(ItemsControl.ContainerFromElement(lbProductGeneralities, e.OriginalSource as DependencyObject) is ListBoxItem item)) return;
+            item.IsSelected = true;
+            if (item.DataContext is ProGeneralities proGeneralities) OnClickProGeneralitiesTypeName(proGeneralities);
+            e.Handled = true;
+        }
+
+        /// <summary>
+        /// 商品二级分类
+        /// </summary>
+        private void OnMouseLeftButtonDownListName(object sender, MouseButtonEventArgs e)
+        {
+            if (!(ItemsControl.ContainerFromElement(lbProductListName, e.OriginalSource as DependencyObject) is ListBoxItem item)) return;
+            item.IsSelected = true;
+            if (item.DataContext is Cate cate) OnClickProTypeName(cate);
+            e.Handled = true;
+        }
+
         public void GetScreenMode()
         {
             var primaryScreen = System.Windows.Forms.Screen.PrimaryScreen;
