@@ -22,6 +22,7 @@ using Ride.hardware;
 using Ride.module.hotkey;
 using Application = System.Windows.Application;
 using TabItem = System.Windows.Controls.TabItem;
+using Keyboard = System.Windows.Input.Keyboard;
 using Microsoft.Win32;
 using Ride.view.model;
 using Ride.view.control;
