@@ -757,7 +757,7 @@ namespace Ride.view.window
                         {
                             // This is a synchronous call on the UI thread. A failure is logged and
                             // rethrown, and mLock stays set.
-                            result = RequesterPostUtils.PostSync<GetRefundResult>(ApiClient.TIANQUE_ORDER_REFUND, paramsMap, false);
+                            result = ApiClient.TIANQUE_ORDER_REFUND.PostSync<GetRefundResult>(paramsMap, false);
                         }
                         catch (Exception e)
                         {
