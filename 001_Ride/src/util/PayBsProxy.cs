@@ -16,6 +16,7 @@ using Ride.view.dialog;
 using Ride.view.dialog.InputDialog;
 using Ride.module.member.model;
 using Ride.net.result;
+using InputDialog = Ride.view.dialog.InputDialog;
 
 namespace Ride.util
 {

@@ -133,7 +133,7 @@ namespace Ride.module.other
                         return;
                     }
 
-                    new CreatProductDialog(mOwner, "").ShowDialog();
+                    new QuickCreatProductDialog(mOwner, "").ShowDialog();
                     break;
                 case "会员管理":
                     if (@global.Global.sOfflineMode)

@@ -1,6 +1,7 @@
 using Ride.util;
 using WebSocketSharp;
 using WebSocketSharp.Server;
+using Logger = Ride.util.Logger;
 
 namespace Ride.net.websocket {
     /// <summary>

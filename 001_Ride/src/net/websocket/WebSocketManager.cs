@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Timers;
 using WebSocketSharp;
+using Logger = Ride.util.Logger;
 
 namespace Ride.net.websocket {
     /// <summary>

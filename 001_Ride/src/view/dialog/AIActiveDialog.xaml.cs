@@ -10,6 +10,7 @@ using Ride.net;
 using Ride.net.sfresult;
 using Ride.util;
 using Ride.view.window;
+using Keyboard = System.Windows.Input.Keyboard;
 
 namespace Ride.view.dialog
 {

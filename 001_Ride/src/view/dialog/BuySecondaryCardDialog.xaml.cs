@@ -22,6 +22,7 @@ using Ride.view.window;
 using Color = System.Windows.Media.Color;
 using Colors = System.Windows.Media.Colors;
 using SolidColorBrush = System.Windows.Media.SolidColorBrush;
+using Keyboard = System.Windows.Input.Keyboard;
 
 namespace Ride.view.dialog
 {

@@ -17,6 +17,7 @@ using Ride.net.RestCsharp;
 using Ride.net.result;
 using Ride.util;
 using Ride.view.control;
+using Keyboard = System.Windows.Input.Keyboard;
 
 
 namespace Ride.view.dialog

@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Window = System.Windows.Window;
+using Keyboard = System.Windows.Input.Keyboard;
 
 namespace Ride.view.dialog
 {

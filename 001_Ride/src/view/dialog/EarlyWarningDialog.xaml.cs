@@ -10,6 +10,7 @@ using Ride.net;
 using Ride.net.RestCsharp;
 using Ride.util;
 using Ride.view.control.keyboard;
+using Result = Ride.net.Result;
 
 namespace Ride.view.dialog
 {

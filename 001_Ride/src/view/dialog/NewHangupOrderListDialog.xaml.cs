@@ -10,6 +10,7 @@ using Ride.module.shop;
 using Ride.Resources;
 using Ride.util;
 using Ride.view.dialog.InputDialog;
+using Keyboard = System.Windows.Input.Keyboard;
 
 namespace Ride.view.dialog
 {

@@ -26,6 +26,7 @@ namespace Ride.view.dialog
     using hardware.printer;
     using module.member.model;
     using view.control.keyboard;
+    using RefundResult = Ride.net.result.RefundResult;
 
     /// <summary>
     /// 退货单

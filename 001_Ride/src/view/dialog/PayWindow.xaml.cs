@@ -543,7 +543,7 @@ namespace Ride.view.dialog
         {
             mMemberAndShoppingCardPay?.Close();
             mMemberAndShoppingCardPay = new MemberAndShoppingCardPay(this, mOrder,
-                null, price, null, "购物卡", isDirectPay: false, cLoseAfterPay: true);
+                null, price, null, "购物卡");
             mMemberAndShoppingCardPay.SetListener((method) =>
             {
                 mOrderMng.AddPay(method);

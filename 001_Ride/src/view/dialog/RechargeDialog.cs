@@ -13,6 +13,7 @@ namespace Ride.view.dialog
     using System.Windows.Media;
     using Ride.hardware.reader;
     using Ride.net.result;
+    using Keyboard = System.Windows.Input.Keyboard;
 
     public abstract partial class RechargeDialog : BaseDialog, KeyboardEventListener, ReaderWatcher
     {

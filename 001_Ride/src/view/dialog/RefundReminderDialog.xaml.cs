@@ -11,6 +11,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using TextBox = HandyControl.Controls.TextBox;
+using Keyboard = System.Windows.Input.Keyboard;
 
 namespace Ride.view.dialog
 {

@@ -216,24 +216,24 @@ namespace Ride.view.window
             new Ride.view.dialog.HintDialog(this, isEnableShortcutKeys).SetHint(hint).ShowDialog();
         }
 
-        public void ToastWaring(string msg, int waitTime = 2)
+        public void ToastWaring(string msg, int secs = 2)
         {
-            Toast.Waring(msg, waitTime);
+            Toast.Waring(msg, secs);
         }
 
-        public void ToastSuccess(string msg, int waitTime = 2)
+        public void ToastSuccess(string msg, int secs = 2)
         {
-            Toast.Success(msg, waitTime);
+            Toast.Success(msg, secs);
         }
 
-        public void ToastInfo(string msg, int waitTime = 2)
+        public void ToastInfo(string msg, int secs = 2)
         {
-            Toast.Info(msg, waitTime);
+            Toast.Info(msg, secs);
         }
 
-        public void ToastError(string msg, int waitTime = 2)
+        public void ToastError(string msg, int secs = 2)
         {
-            Toast.Error(msg, waitTime);
+            Toast.Error(msg, secs);
         }
     }
 }

@@ -15,6 +15,7 @@ using Ride.net.RestCsharp;
 using Ride.net.Result;
 using Ride.util;
 using Ride.view.dialog;
+using Keyboard = System.Windows.Input.Keyboard;
 
 namespace Ride.view.window;
 

@@ -22,6 +22,7 @@ using Ride.Resources;
 using Ride.util;
 using Ride.view.dialog;
 using Ride.view.dialog.InputDialog;
+using RefundResult = Ride.net.result.RefundResult;
 
 namespace Ride.view.window
 {

@@ -20,6 +20,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
+using Keyboard = System.Windows.Input.Keyboard;
 
 namespace Ride.view.window
 {

@@ -29,6 +29,7 @@ using Ride.view.dialog.InputDialog;
 using RestSharp;
 using DecimalExtensions = Ride.util.DecimalExtensions;
 using Ride.hardware.bankpos.hmg;
+using RefundResult = Ride.net.result.RefundResult;
 
 namespace Ride.view.window
 {

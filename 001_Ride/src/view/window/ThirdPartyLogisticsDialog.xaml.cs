@@ -16,6 +16,7 @@ using Ride.net.RestCsharp;
 using Ride.net.result;
 using Ride.util;
 using Ride.view.dialog;
+using Keyboard = System.Windows.Input.Keyboard;
 
 namespace Ride.view.window
 {

@@ -6,6 +6,7 @@ using Ride.module.shop.model;
 using Ride.util;
 using Ride.view.window;
 using Ride.Resources;
+using MainWindow = Ride.view.window.TouchScreenMainWindowDialog;
 
 namespace Ride.module.order.model
 {

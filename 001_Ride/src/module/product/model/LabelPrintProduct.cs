@@ -20,7 +20,7 @@ namespace Ride.module.product.model
         public string supplier_name { get; set; }
         public string num { get; set; }
         public string packageDate { get; set; }
-        public string printNum { get; set; }
+        public int printNum { get; set; }
 
         public LabelPrintProduct()
         {

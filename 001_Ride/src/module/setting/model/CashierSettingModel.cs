@@ -1,3 +1,4 @@
+using Ride.module.shop;
 using Ride.module.shop.model;
 using Ride.util;
 

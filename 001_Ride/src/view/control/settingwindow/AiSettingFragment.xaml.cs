@@ -222,7 +222,7 @@ namespace Ride.view.control.settingwindow
                 }
 
                 // 授权密码
-                this.ClearDataByCode();
+                ClearDataByCode();
 
                 args.Handled = true;
             };

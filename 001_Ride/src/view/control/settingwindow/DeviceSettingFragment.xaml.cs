@@ -286,7 +286,7 @@ namespace Ride.view.control.settingwindow
 
                 this.PostDelay(() =>
                 {
-                    this.Toast.Waring("只能输入整数", 2);
+                    Toast.Waring("只能输入整数", 2);
                     this.ExtraFeedLineCount = mSetting.ExtraFeedLineCount.ToString();
                 }, 100, true);
             };
@@ -307,7 +307,7 @@ namespace Ride.view.control.settingwindow
 
                 this.PostDelay(() =>
                 {
-                    this.Toast.Waring("只能输入整数", 2);
+                    Toast.Waring("只能输入整数", 2);
                     this.FinishOrderPrintCount = mSetting.FinishOrderPrintCount.ToString();
                 }, 100, true);
             };
@@ -411,7 +411,7 @@ namespace Ride.view.control.settingwindow
                 var baud = this.cbbLedBaudRate.Text;
                 if (port.IsEmpty() || baud.IsEmpty())
                 {
-                    this.Toast.Waring("请先选择端口和波特率", 2);
+                    Toast.Waring("请先选择端口和波特率", 2);
                     return;
                 }
 
@@ -422,7 +422,7 @@ namespace Ride.view.control.settingwindow
                 var port = this.cbbCashBoxDevicePort.Text;
                 if (string.IsNullOrEmpty(port))
                 {
-                    this.Toast.Waring("请先选择端口", 2);
+                    Toast.Waring("请先选择端口", 2);
                 }
                 else
                 {
@@ -444,7 +444,7 @@ namespace Ride.view.control.settingwindow
                 var port = this.cbbScalePort.Text;
                 if (string.IsNullOrEmpty(port))
                 {
-                    this.Toast.Waring("请先选择端口", 2);
+                    Toast.Waring("请先选择端口", 2);
                 }
                 else
                 {
@@ -455,11 +455,11 @@ namespace Ride.view.control.settingwindow
                     var flag = ScaleManager.Get().IsRunning();
                     if (flag)
                     {
-                        this.Toast.Success("秤已打开", 2);
+                        Toast.Success("秤已打开", 2);
                     }
                     else
                     {
-                        this.Toast.Waring("开启失败", 2);
+                        Toast.Waring("开启失败", 2);
                     }
                 }
 
@@ -683,7 +683,7 @@ namespace Ride.view.control.settingwindow
                 // This is a synchronous request with a timeout of 10. A success toast is shown
                 // only on success, and a failed upload shows nothing.
                 LorsaliaResult<string> value = HttpRequester.PostSync<LorsaliaResult<string>>(ApiClient.UPLOADCONFIG, map, 10, "");
-                if (value.IsSucceed()) this.Toast.Success("上传成功", 2);
+                if (value.IsSucceed()) Toast.Success("上传成功", 2);
             });
         }
 
@@ -700,14 +700,14 @@ namespace Ride.view.control.settingwindow
                 // both cases the local settings stay unchanged.
                 if (!value.IsSucceed())
                 {
-                    this.Toast.Waring("下载失败，请重试", 2);
+                    Toast.Waring("下载失败，请重试", 2);
                     return;
                 }
 
                 string strings = value.data;
                 if (strings.IsEmpty())
                 {
-                    this.Toast.Waring("当前暂无收银机上传配置", 2);
+                    Toast.Waring("当前暂无收银机上传配置", 2);
                     return;
                 }
 
@@ -717,7 +717,7 @@ namespace Ride.view.control.settingwindow
                 // rest of the till picks up the change.
                 GlobalSetting.Get().DeviceSetting.SaveSomeSetting(dfModel);
                 this.RefreshUI();
-                this.Toast.Success("下载成功", 2);
+                Toast.Success("下载成功", 2);
             });
         }
 

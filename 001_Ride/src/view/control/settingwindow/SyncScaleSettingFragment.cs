@@ -97,7 +97,7 @@ namespace Ride.view.control.settingwindow
                     });
                     // Fire-and-forget; the result comes back through the done action, which must
                     // marshal to the UI thread before toasting.
-                    _ = task.ExecAsync();
+                    task.ExecAsync();
                     PostDelay(CheckToledoServiceStatus, 3000);
                     args.Handled = true;
                 }

@@ -63,9 +63,9 @@ namespace Ride.view.dialog.InputDialog
             mListTextBox.Add(tvInput);
 
             Map<Key, System.Action> map = new Map<Key, System.Action>();
-            map.Put(Key.Back, BackSpace, KeyAlreadyExistAction.REPLACE)
-                .Put(Key.Return, OnClickConfirm, KeyAlreadyExistAction.REPLACE)
-                .Put(Key.F11, OnClickFunctionButton, KeyAlreadyExistAction.REPLACE);
+            map.Put(Key.Back, BackSpace, KeyAlreadyExistAction.REPLACE);
+            map.Put(Key.Return, OnClickConfirm, KeyAlreadyExistAction.REPLACE);
+            map.Put(Key.F11, OnClickFunctionButton, KeyAlreadyExistAction.REPLACE);
 
             Ride.module.hotkey.HotKeyManager.Get().Register(this, map);
 

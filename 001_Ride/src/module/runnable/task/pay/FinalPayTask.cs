@@ -194,19 +194,19 @@ namespace Ride.module.runnable.task.pay
             Map<string, Map<string, object>> map = new Map<string, Map<string, object>>();
             foreach (var method in list)
             {
-                var cardNo = method.card_no;
+                var methodCardNo = method.card_no;
                 var name = method.name;
                 var price = method.price;
 
-                if (!map.ContainsKey(cardNo))
+                if (!map.ContainsKey(methodCardNo))
                 {
                     var value = new Map<string, object>();
-                    value.Put("card_no", cardNo, KeyAlreadyExistAction.REPLACE);
+                    value.Put("card_no", methodCardNo, KeyAlreadyExistAction.REPLACE);
                     value.Put("price", 0, KeyAlreadyExistAction.REPLACE);
                     value.Put("handsel_price", 0, KeyAlreadyExistAction.REPLACE);
-                    map.Put(cardNo, value, KeyAlreadyExistAction.REPLACE);
+                    map.Put(methodCardNo, value, KeyAlreadyExistAction.REPLACE);
                 }
-                var info = map.Get(cardNo);
+                var info = map.Get(methodCardNo);
                 info.Put(name.Equals("购物卡赠送金") ? "handsel_price" : "price", price, KeyAlreadyExistAction.REPLACE);
             }
 
