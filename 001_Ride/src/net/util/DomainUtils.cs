@@ -45,6 +45,10 @@ namespace Ride.net.util
         /// changes or the host fails.
         /// </summary>
         public static string HOST_DRAROREN = "https://www.pos-main.example";
+        /// <summary>
+        /// After-sales service queried at login (RequesterMKPostUtils).
+        /// </summary>
+        public static string HOST_MK = "https://service.example";
         private static readonly Map<string, List<string>> DomainMap = new Map<string, List<string>>();
 
         //如果HOST能用，返回原url。不能用返回跳转后的url
