@@ -89,7 +89,7 @@ namespace Ride.util
 				Ping pingSender = new Ping();
 				
 				try {
-					PingReply pingReply = pingSender.Send("www.baidu.com");
+					PingReply pingReply = pingSender.Send(DomainUtils.HOST_NET_CHECK);
 					isNetworkOk = pingReply.Status == IPStatus.Success;
 				} catch (Exception exception) {
 					isNetworkOk = false;
@@ -157,7 +157,7 @@ namespace Ride.util
                     };
                     // The fallback main host becomes the active host before the stored pool is
                     // rewritten.
-                    DomainUtils.HOST_DRAROREN = preHttp.main.protocol + "://" + preHttp.main.domain;
+                    DomainUtils.HOST_WWJ = preHttp.main.protocol + "://" + preHttp.main.domain;
                     DomainNameDao domainNameDao = DaoManager.Get().DomainNameDao();
                     // The table is cleared before inserting, so exactly one pool, main plus
                     // entries, is ever stored.
@@ -220,7 +220,7 @@ namespace Ride.util
                                 pool = JsonUtils.ToJson(domainHttp),
                                 create_time = DateUtils.GetCurFormatDate()
                             });
-                            DomainUtils.HOST_DRAROREN = domainHttp.main.protocol + "://" + domainHttp.main.domain;
+                            DomainUtils.HOST_WWJ = domainHttp.main.protocol + "://" + domainHttp.main.domain;
                         }
                         else
                         {

@@ -120,8 +120,8 @@ namespace Ride.net.RestCsharp
 
 
             // Requests to the current main host are signed with the first key and all others with
-            // the second; HOST_DRAROREN can change at runtime, so this is decided per call.
-            var signKey = url.Contains(DomainUtils.HOST_DRAROREN) ? "PRIMARY_SIGN_KEY_PLACEHOLDER" : "SECONDARY_SIGN_KEY_PLACEHOLDER";
+            // the second; HOST_WWJ can change at runtime, so this is decided per call.
+            var signKey = url.Contains(DomainUtils.HOST_WWJ) ? "PRIMARY_SIGN_KEY_PLACEHOLDER" : "SECONDARY_SIGN_KEY_PLACEHOLDER";
             var sign = PubParamUtils.genSign(map, signKey);
             // The sign is computed over every other key and must be added last, or it would not
             // match what is sent.
@@ -200,7 +200,7 @@ namespace Ride.net.RestCsharp
         /// </summary>
         private static BaseResult SwitchAvailableHost(string url,IRestResponse res)
         {
-            if (!url.StartsWith(DomainUtils.HOST_DRAROREN)) return new BaseResult() { errcode = "0" };
+            if (!url.StartsWith(DomainUtils.HOST_WWJ)) return new BaseResult() { errcode = "0" };
             
             // Status 0 means no HTTP response was received at all.
             if (res.StatusCode.ToString().Equals("0"))
@@ -211,7 +211,7 @@ namespace Ride.net.RestCsharp
                 {
                     // A one-second health check on the main host; if it succeeds the failure is
                     // treated as passing and no switch is made.
-                    var r = PostSync<BaseResult>(DomainUtils.draroren("/FastApi/healthCheck"),null,1);
+                    var r = PostSync<BaseResult>(DomainUtils.wwj("/FastApi/healthCheck"),null,1);
                     if(r.IsSucceed()) return new BaseResult() { errcode = "0" };
                     else
                     {
@@ -229,7 +229,7 @@ namespace Ride.net.RestCsharp
             {
                 if (CheckNetStatus())
                 {
-                    var r = PostSync<BaseResult>(DomainUtils.draroren("/FastApi/healthCheck"), null, 1);
+                    var r = PostSync<BaseResult>(DomainUtils.wwj("/FastApi/healthCheck"), null, 1);
                     if (r.IsSucceed()) return new BaseResult() { errcode = "0" };
                     else
                     {
@@ -315,7 +315,7 @@ namespace Ride.net.RestCsharp
                         create_time = DateUtils.GetCurFormatDate()
                     });
                     // Later requests and signing decisions follow this new main host.
-                    DomainUtils.HOST_DRAROREN = requestInfo.protocol + "://" + requestInfo.domain;
+                    DomainUtils.HOST_WWJ = requestInfo.protocol + "://" + requestInfo.domain;
 
                     
 
@@ -364,7 +364,7 @@ namespace Ride.net.RestCsharp
                                 pool = JsonUtils.ToJson(Global.mDomainNameInfo),
                                 create_time = DateUtils.GetCurFormatDate()
                             });
-                            DomainUtils.HOST_DRAROREN = requestInfo.protocol + "://" + requestInfo.domain;
+                            DomainUtils.HOST_WWJ = requestInfo.protocol + "://" + requestInfo.domain;
                         }
                         else
                         {
@@ -405,7 +405,7 @@ namespace Ride.net.RestCsharp
                         pool = JsonUtils.ToJson(Global.mDomainNameInfo),
                         create_time = DateUtils.GetCurFormatDate()
                     });
-                    DomainUtils.HOST_DRAROREN = requestInfo.protocol + "://" + requestInfo.domain;
+                    DomainUtils.HOST_WWJ = requestInfo.protocol + "://" + requestInfo.domain;
 
                 }
                 else
@@ -470,7 +470,7 @@ namespace Ride.net.RestCsharp
                     }
                 }
             };
-            DomainUtils.HOST_DRAROREN = domainNameInfo.main.protocol + "://" + domainNameInfo.main.domain;
+            DomainUtils.HOST_WWJ = domainNameInfo.main.protocol + "://" + domainNameInfo.main.domain;
             // Delete and insert together replace every stored row, including ones marked inactive.
             dao.DeleteAll();
             dao.Insert(domainNameInfo.main);
@@ -574,7 +574,7 @@ namespace Ride.net.RestCsharp
             }
 
             map.Put("device_flag", "fast_iot_v2", KeyAlreadyExistAction.REPLACE);
-            var signKey = url.Contains(DomainUtils.HOST_DRAROREN) ? "PRIMARY_SIGN_KEY_PLACEHOLDER" : "SECONDARY_SIGN_KEY_PLACEHOLDER";
+            var signKey = url.Contains(DomainUtils.HOST_WWJ) ? "PRIMARY_SIGN_KEY_PLACEHOLDER" : "SECONDARY_SIGN_KEY_PLACEHOLDER";
             // A non-empty requestType overrides the URL test; only "DRAROREN" picks the first key.
             if (requestType.NotEmpty()) signKey = requestType.Equals("DRAROREN") ? "PRIMARY_SIGN_KEY_PLACEHOLDER" : "SECONDARY_SIGN_KEY_PLACEHOLDER";
             var sign = PubParamUtils.genSign(map, signKey);
@@ -701,7 +701,7 @@ namespace Ride.net.RestCsharp
                 Ping ping = new Ping();
                 try
                 {
-                    PingReply pingReply = ping.Send("www.baidu.com");
+                    PingReply pingReply = ping.Send(DomainUtils.HOST_NET_CHECK);
                     return pingReply.Status == IPStatus.Success;
                 }
                 catch (Exception)

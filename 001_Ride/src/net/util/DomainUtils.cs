@@ -37,18 +37,21 @@ namespace Ride.net.util
                 HOST_LORSALIA = "http://192.168.0.200:8080";
             }
         }
+        /// <summary>
+        /// Also the main host of the domain pool (its health check is /FastApi/healthCheck):
+        /// GetDomainNameUtil and HttpRequester move it when the pool changes or the host fails.
+        /// </summary>
         public static string HOST_WWJ = "http://api.shop.example";
         public static string HOST_TP5 = Debug.debug ? "http://pre.kwyapi.shop.example" : "http://kwyapi.shop.example";
         public static string HOST_LORSALIA = "https://kapi.shop.example";
         /// <summary>
-        /// Main host of the domain pool; GetDomainNameUtil and HttpRequester move it when the pool
-        /// changes or the host fails.
-        /// </summary>
-        public static string HOST_DRAROREN = "https://www.pos-main.example";
-        /// <summary>
         /// After-sales service queried at login (RequesterMKPostUtils).
         /// </summary>
         public static string HOST_MK = "https://service.example";
+        /// <summary>
+        /// Host pinged to tell whether the outside network is up before the main host is switched.
+        /// </summary>
+        public static string HOST_NET_CHECK = "www.baidu.com";
         private static readonly Map<string, List<string>> DomainMap = new Map<string, List<string>>();
 
         //如果HOST能用，返回原url。不能用返回跳转后的url
@@ -149,12 +152,6 @@ namespace Ride.net.util
         {
             if (host.IsEmpty()) { host = HOST_LORSALIA; }
             return host + "/v2" + method;
-        }
-
-        public static string draroren(string method, string host = null)
-        {
-            if (host.IsEmpty()) { host = HOST_DRAROREN; }
-            return host + method;
         }
 
         public static string wwj(string method, string host = null)
