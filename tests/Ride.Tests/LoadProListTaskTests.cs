@@ -37,6 +37,9 @@ namespace Ride.Tests
                     // result is not looked at, only the pool it filled.
                     new LoadProListTask().setIsActive(false).setForceOnlineLoad(false).setProcessCallback(true).Exec();
 
+                    // Checked first: a code the pool lacks would be looked up on the server in the
+                    // background, possibly after the test has put the real address back.
+                    Assert.True(ProPool.Get().Contains("6901234567892"));
                     Product found = null;
                     ProPool.Get().FindProByCode("6901234567892", res => found = res.Data.ProList[0]);
                     Assert.Equal("矿泉水", found.name);
