@@ -36,7 +36,7 @@ namespace Ride.Tests
             ProPool.SetEmpty();
         }
 
-        [Fact(Skip = "Fault in module/product/ProPool.cs GetProduct: the z-code discount is set on the pooled product before it is copied (reported, not mine to mend)")]
+        [Fact]
         public void DiscountFromAZCodeStaysOnThatScan()
         {
             ProPool.SetEmpty();
