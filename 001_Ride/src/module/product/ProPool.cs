@@ -333,13 +333,13 @@ namespace Ride.module.product {
                 }
             }
 
+            product = product?.Copy();
             //处理折扣
             if (StringExtensions.NotEmpty(NowProDiscount)) {
                 product.discount = DecimalUtils.Trim(NowProDiscount, 4) / 10000f;
                 product.discount_from = "散称编码折扣";
                 NowProDiscount = "";
             }
-            product = product?.Copy();
             return product;
         }
 

@@ -1,0 +1,137 @@
+using System.Collections.Generic;
+using Ride.@global;
+using Ride.module.order.model;
+using Ride.module.product;
+using Ride.module.product.model;
+using Ride.module.runnable.task.result;
+using Ride.net.util;
+using Xunit;
+
+namespace Ride.Tests
+{
+    /// <summary>
+    /// Selling by barcode as the cashier window does it: FindProByCode(code, scanGun) asks
+    /// ProPool.FindProByCode, AccurateQueryPro takes a single hit, and Add2ShoppingCart builds the
+    /// cart line with new OrderPro(product).
+    /// </summary>
+    public class BarcodeSaleTests
+    {
+        [Fact]
+        public void ScannedBarcodeFoundInPoolBecomesACartLine()
+        {
+            SaleShop.Open();
+            TaskResult<FindProTaskResult> found = null;
+            ProPool.Get().FindProByCode("6901234567892", r => found = r);
+
+            Assert.True(found.IsSucceed);
+            var pro = Assert.Single(found.Data.ProList);
+            var line = new OrderPro(pro);
+            Assert.Equal("可乐", line.Name);
+            Assert.Equal("6901234567892", line.Barcode);
+            Assert.Equal("101", line.ProId);
+            Assert.Equal(1f, line.Num);
+            Assert.Equal(3.5f, line.GetSingleRealPrice());
+        }
+
+        [Fact]
+        public void UnknownCodeOfflineFailsWithTheNotFoundHintAndAsksNoServer()
+        {
+            SaleShop.Open();
+            using var server = new LocalServer((path, form) => "");
+            DomainUtils.HOST_TP5 = server.Url;
+
+            var result = new FindProByCodeTask("6905550001115").Exec();
+
+            Assert.False(result.IsSucceed);
+            Assert.Equal("未找到商品，请检查条码是否正确：6905550001115", result.ErrMsg);
+            Assert.Empty(server.Requests);
+        }
+
+        [Fact]
+        public void UnknownCodeOnlineIsFetchedFromTheServerAndKeptInThePool()
+        {
+            SaleShop.Open();
+            Global.sOfflineMode = false;
+            using var server = new LocalServer((path, form) => path == "/api/Product/getProductInfoByBarCode"
+                ? "{\"errcode\":\"0\",\"result\":{\"pro\":{\"proid\":\"103\",\"no\":\"A103\",\"name\":\"矿泉水\"," +
+                  "\"bar_code\":\"6905550001115\",\"type\":\"普通\",\"cate_id\":\"1\",\"price\":\"2.00\"}}}"
+                : "");
+            DomainUtils.HOST_TP5 = server.Url;
+            try
+            {
+                var result = new FindProByCodeTask("6905550001115").Exec();
+
+                Assert.True(result.IsSucceed, result.ErrMsg);
+                Assert.Equal("矿泉水", Assert.Single(result.Data.ProList).name);
+                Assert.Equal("6905550001115", Assert.Single(server.Requests).Value["bar_code"]);
+                Assert.Equal("矿泉水", ProPool.Get().GetProduct("6905550001115").name);
+            }
+            finally
+            {
+                Global.sOfflineMode = true;
+            }
+        }
+
+        [Fact]
+        public void ServerWithoutTheProductGivesTheNotFoundHint()
+        {
+            SaleShop.Open();
+            Global.sOfflineMode = false;
+            using var server = new LocalServer((path, form) => "{\"errcode\":\"0\",\"result\":{}}");
+            DomainUtils.HOST_TP5 = server.Url;
+            try
+            {
+                var result = new FindProByCodeTask("6905550001115").Exec();
+
+                Assert.False(result.IsSucceed);
+                Assert.Equal("未找到商品，请检查条码是否正确：6905550001115", result.ErrMsg);
+            }
+            finally
+            {
+                Global.sOfflineMode = true;
+            }
+        }
+
+        [Fact]
+        public void DeprecatedProductIsNotSoldFromThePool()
+        {
+            var cola = SaleShop.Cola();
+            cola.deprecated = true;
+            SaleShop.Open(cola, SaleShop.Chips());
+
+            var result = new FindProByCodeTask("6901234567892").Exec();
+
+            Assert.False(result.IsSucceed);
+            Assert.Equal("未找到商品，请检查条码是否正确：6901234567892", result.ErrMsg);
+        }
+
+        [Fact]
+        public void SharedCodeListsEveryProductItStandsFor()
+        {
+            SaleShop.Open();
+            ProPool.Get().ReplaceMultiCode(new Dictionary<string, List<string>>
+            {
+                ["6900000000017"] = new List<string> { "6901234567892", "6909876543212" }
+            });
+
+            var result = new FindProByCodeTask("6900000000017").Exec();
+
+            Assert.True(result.IsSucceed, result.ErrMsg);
+            Assert.Equal(new[] { "可乐", "薯片" }, result.Data.ProList.ConvertAll(p => p.name));
+        }
+
+        [Fact]
+        public void DiscountCodePrefixDiscountsOnlyTheProductScannedWithIt()
+        {
+            SaleShop.Open();
+            var scanned = new List<Product>();
+            ProPool.Get().FindProByCode("z8500" + "6901234567892", r => scanned.Add(r.Data.ProList[0]));
+            ProPool.Get().FindProByCode("6901234567892", r => scanned.Add(r.Data.ProList[0]));
+
+            Assert.Equal(0.85f, scanned[0].discount);
+            Assert.Equal("散称编码折扣", scanned[0].discount_from);
+            Assert.Equal(1f, scanned[1].discount);
+            Assert.Equal(1f, ProPool.Get().GetProByProId("101").discount);
+        }
+    }
+}

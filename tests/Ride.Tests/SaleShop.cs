@@ -1,0 +1,98 @@
+using System;
+using System.Collections.Generic;
+using Ride.module.promotion.promotionplan;
+using Ride.module.product;
+using Ride.module.product.model;
+using Ride.module.setting;
+using Ride.module.shop;
+using Ride.module.shop.model;
+using Ride.util;
+
+namespace Ride.Tests
+{
+    /// <summary>
+    /// A shop ready to sell, set up through the code's own save/replace calls: shop, config and
+    /// cashier in ShopConfigUtils, default settings, an empty cart, and a product pool filled the
+    /// way LoadProListTask fills it.
+    /// </summary>
+    internal static class SaleShop
+    {
+        public static Product Cola() => new Product
+        {
+            proid = "101", no = "A101", name = "可乐", cn_py = "KL", bar_code = "6901234567892", type = "普通",
+            cate_id = "1", unit_name = "瓶", price = "3.50", cost_price = "2.00", stock_sum = "50"
+        };
+
+        public static Product Chips() => new Product
+        {
+            proid = "102", no = "A102", name = "薯片", cn_py = "SP", bar_code = "6909876543212", type = "普通",
+            cate_id = "1", unit_name = "袋", price = "6.00", cost_price = "4.00", stock_sum = "20"
+        };
+
+        /// <summary>Weighed goods; the scale prints its 7-character PLU code into 13/18-digit codes.</summary>
+        public static Product Apple() => new Product
+        {
+            proid = "201", no = "A201", name = "苹果", cn_py = "PG", bar_code = "2000001", type = "散称",
+            cate_id = "2", unit_name = "kg", price = "15.00", cost_price = "8.00", stock_sum = "100"
+        };
+
+        public static void Open(params Product[] products)
+        {
+            Open(new ShopConfigList { display_units = "否" }, products);
+        }
+
+        public static void Open(ShopConfigList config, params Product[] products)
+        {
+            ShopConfigUtils.SetEmpty();
+            var shop = ShopConfigUtils.Get();
+            Saved(() => shop.saveShop(new Shop { id = "1", name = "测试小店" }));
+            Saved(() => shop.saveShopConfig(new ShopConf()));
+            Saved(() => shop.SaveShopConfigList(config));
+            Saved(() => shop.saveStaffInfo(new Staff { id = "9", no = "1001", name = "收银员甲" }));
+            GlobalSetting.SetEmpty();
+            Saved(() => PromotionUtils.get().replace(new List<PromotionPlan>()));
+            Ride.@global.Global.sOfflineMode = true;
+
+            ProPool.SetEmpty();
+            Load(products.Length > 0 ? products : new[] { Cola(), Chips(), Apple() });
+        }
+
+        /// <summary>
+        /// Runs one of the code's save calls: each keeps the value in memory first, then writes it to
+        /// the shop database, whose path comes from the ini file that Config reads through kernel32
+        /// (Windows only), so under Mono the write fails after the value is in place.
+        /// </summary>
+        public static void Saved(Action save)
+        {
+            try { save(); }
+            catch (DllNotFoundException) { }
+        }
+
+        /// <summary>The maps LoadProListTask.Go builds from the fetched list, handed to ProPool.Replace.</summary>
+        public static void Load(IEnumerable<Product> proList)
+        {
+            var map_bar = new Map<string, Product>();
+            var map_proid = new Map<string, Product>();
+            var map_cate = new Map<string, List<Product>>();
+            var map_cate_for_scale = new Map<string, List<Product>>();
+            var map_no = new Map<string, Product>();
+            var map_scale_barcode = new Map<string, Product>();
+            foreach (var product in proList)
+            {
+                map_bar.Put(product.bar_code, product);
+                map_no.Put(product.no, product);
+                map_proid.Put(product.proid, product);
+                if (!map_cate.ContainsKey(product.cate_id)) map_cate.Put(product.cate_id, new List<Product>());
+                map_cate[product.cate_id].Add(product);
+                if (product.type.Equals("散称"))
+                {
+                    if (!map_cate_for_scale.ContainsKey(product.cate_id)) map_cate_for_scale.Put(product.cate_id, new List<Product>());
+                    map_cate_for_scale[product.cate_id].Add(product);
+                    map_scale_barcode.Put(product.bar_code, product);
+                }
+            }
+            ProPool.Get().Replace(map_bar, map_cate, map_no, new Map<string, List<string>>(), map_scale_barcode,
+                map_cate_for_scale, map_proid);
+        }
+    }
+}
