@@ -240,7 +240,7 @@ namespace Ride.module.product {
                                     // Characters 13–17 of an 18-digit code carry the weight or
                                     // price, depending on the setting.
                                     float weigth = DecimalUtils.Parse(inputCode.Substring(12, 5));
-                                    if(GlobalSetting.Get().CommonSetting.IsLooseCode18.Equals("18位重量码(金额 + 重量"))
+                                    if(GlobalSetting.Get().CommonSetting.IsLooseCode18.Equals("18位重量码(金额 + 重量)"))
                                     {
                                         // Weight is read in grams. Example: 01250 gives 1.250.
                                         num = DecimalUtils.Trim(weigth / 1000, 3);
