@@ -79,17 +79,20 @@ namespace Ride.Tests
             var map_scale_barcode = new Map<string, Product>();
             foreach (var product in proList)
             {
-                map_bar.Put(product.bar_code, product);
-                map_no.Put(product.no, product);
-                map_proid.Put(product.proid, product);
-                if (!map_cate.ContainsKey(product.cate_id)) map_cate.Put(product.cate_id, new List<Product>());
-                map_cate[product.cate_id].Add(product);
-                if (product.type.Equals("散称"))
+                if (!string.IsNullOrEmpty(product.bar_code)) map_bar.Put(product.bar_code, product);
+                if (!string.IsNullOrEmpty(product.no)) map_no.Put(product.no, product);
+                if (!string.IsNullOrEmpty(product.proid)) map_proid.Put(product.proid, product);
+                if (!string.IsNullOrEmpty(product.cate_id))
                 {
-                    if (!map_cate_for_scale.ContainsKey(product.cate_id)) map_cate_for_scale.Put(product.cate_id, new List<Product>());
-                    map_cate_for_scale[product.cate_id].Add(product);
-                    map_scale_barcode.Put(product.bar_code, product);
+                    if (!map_cate.ContainsKey(product.cate_id)) map_cate.Put(product.cate_id, new List<Product>());
+                    map_cate[product.cate_id].Add(product);
+                    if (product.type.Equals("散称"))
+                    {
+                        if (!map_cate_for_scale.ContainsKey(product.cate_id)) map_cate_for_scale.Put(product.cate_id, new List<Product>());
+                        map_cate_for_scale[product.cate_id].Add(product);
+                    }
                 }
+                if (product.type.Equals("散称")) map_scale_barcode.Put(product.bar_code, product);
             }
             ProPool.Get().Replace(map_bar, map_cate, map_no, new Map<string, List<string>>(), map_scale_barcode,
                 map_cate_for_scale, map_proid);

@@ -26,7 +26,7 @@ namespace Ride.module.product {
             }
 
             var key = keyword.ToUpper();
-            var found = pool.MapPro.Values
+            var found = pool.MapPro.Values.Concat(pool.MapNoPro.Values).Distinct()
                 .Where(p => !p.deprecated && (Has(p.bar_code, key) || Has(p.no, key) || Has(p.name, key) || Has(p.cn_py, key)))
                 .Select(p => p.Copy()).ToList();
             if (found.Count == 0)

@@ -1,0 +1,89 @@
+using System.Linq;
+using Ride.module.product;
+using Ride.module.product.model;
+using Xunit;
+
+namespace Ride.Tests
+{
+    /// <summary>
+    /// Selling by typed code or keyword: the cashier window's FindProByCode(code, false) runs
+    /// ProPool.SearchProByKeyword, i.e. SearchProByKeywordTask, and DimQueryPro adds a single hit
+    /// typed as the full barcode, its last six digits, a 7-character code or a scale code, lists
+    /// several hits to pick from, and shows "not found" for a failed result.
+    /// </summary>
+    public class KeywordSearchTests
+    {
+        private static Product Pepsi() => new Product
+        {
+            proid = "104", no = "A104", name = "百事可乐", cn_py = "BSKL", bar_code = "6901234000009", type = "普通",
+            cate_id = "1", unit_name = "瓶", price = "3.00"
+        };
+
+        [Fact]
+        public void LastSixDigitsOfABarcodeFindThatOneProduct()
+        {
+            SaleShop.Open();
+
+            var result = new SearchProByKeywordTask("567892").Exec();
+
+            Assert.True(result.IsSucceed, result.ErrMsg);
+            var pro = Assert.Single(result.Data.ProList);
+            Assert.EndsWith("567892", pro.bar_code);
+        }
+
+        [Fact]
+        public void NameOrPinyinInitialsListEveryMatchIgnoringCase()
+        {
+            SaleShop.Open(SaleShop.Cola(), SaleShop.Chips(), Pepsi());
+
+            var byName = new SearchProByKeywordTask("可乐").Exec();
+            var byPinyin = new SearchProByKeywordTask("kl").Exec();
+
+            Assert.Equal(new[] { "可乐", "百事可乐" }, byName.Data.ProList.Select(p => p.name).OrderBy(n => n.Length));
+            Assert.Equal(new[] { "可乐", "百事可乐" }, byPinyin.Data.ProList.Select(p => p.name).OrderBy(n => n.Length));
+        }
+
+        [Fact]
+        public void TypedScaleCodeGivesTheWeighedProduct()
+        {
+            SaleShop.Open();
+
+            var result = new SearchProByKeywordTask("2000001007501").Exec();
+
+            var pro = Assert.Single(result.Data.ProList);
+            Assert.Equal("苹果", pro.name);
+            Assert.Equal("0.5", pro.num);
+            Assert.True(pro.is_loose);
+        }
+
+        [Fact]
+        public void ProductWithoutBarcodeIsFoundByName()
+        {
+            var bread = new Product
+            {
+                proid = "301", no = "M301", name = "手工面包", cn_py = "SGMB", bar_code = "", type = "普通",
+                cate_id = "3", unit_name = "个", price = "5.00"
+            };
+            SaleShop.Open(SaleShop.Cola(), bread);
+
+            var result = new SearchProByKeywordTask("面包").Exec();
+
+            Assert.True(result.IsSucceed, result.ErrMsg);
+            Assert.Equal("手工面包", Assert.Single(result.Data.ProList).name);
+        }
+
+        [Fact]
+        public void NoMatchOrOnlyDeprecatedMatchesFail()
+        {
+            var pepsi = Pepsi();
+            pepsi.deprecated = true;
+            SaleShop.Open(SaleShop.Cola(), pepsi);
+
+            var none = new SearchProByKeywordTask("饼干").Exec();
+            var deprecated = new SearchProByKeywordTask("百事").Exec();
+
+            Assert.False(none.IsSucceed);
+            Assert.False(deprecated.IsSucceed);
+        }
+    }
+}
