@@ -40,56 +40,49 @@ namespace Ride.Tests
             using var server = new LocalServer((path, form) => "");
             DomainUtils.HOST_TP5 = server.Url;
 
-            var result = new FindProByCodeTask("6905550001115").Exec();
-
-            Assert.False(result.IsSucceed);
-            Assert.Equal("未找到商品，请检查条码是否正确：6905550001115", result.ErrMsg);
-            Assert.Empty(server.Requests);
-        }
-
-        [Fact]
-        public void UnknownCodeOnlineIsFetchedFromTheServerAndKeptInThePool()
-        {
-            SaleShop.Open();
-            Global.sOfflineMode = false;
-            using var server = new LocalServer((path, form) => path == "/api/Product/getProductInfoByBarCode"
-                ? "{\"errcode\":\"0\",\"result\":{\"pro\":{\"proid\":\"103\",\"no\":\"A103\",\"name\":\"矿泉水\"," +
-                  "\"bar_code\":\"6905550001115\",\"type\":\"普通\",\"cate_id\":\"1\",\"price\":\"2.00\"}}}"
-                : "");
-            DomainUtils.HOST_TP5 = server.Url;
-            try
-            {
-                var result = new FindProByCodeTask("6905550001115").Exec();
-
-                Assert.True(result.IsSucceed, result.ErrMsg);
-                Assert.Equal("矿泉水", Assert.Single(result.Data.ProList).name);
-                Assert.Equal("6905550001115", Assert.Single(server.Requests).Value["bar_code"]);
-                Assert.Equal("矿泉水", ProPool.Get().GetProduct("6905550001115").name);
-            }
-            finally
-            {
-                Global.sOfflineMode = true;
-            }
-        }
-
-        [Fact]
-        public void ServerWithoutTheProductGivesTheNotFoundHint()
-        {
-            SaleShop.Open();
-            Global.sOfflineMode = false;
-            using var server = new LocalServer((path, form) => "{\"errcode\":\"0\",\"result\":{}}");
-            DomainUtils.HOST_TP5 = server.Url;
+            Global.sOfflineMode = true;
             try
             {
                 var result = new FindProByCodeTask("6905550001115").Exec();
 
                 Assert.False(result.IsSucceed);
                 Assert.Equal("未找到商品，请检查条码是否正确：6905550001115", result.ErrMsg);
+                Assert.Empty(server.Requests);
             }
             finally
             {
-                Global.sOfflineMode = true;
+                Global.sOfflineMode = false;
             }
+        }
+
+        [Fact]
+        public void UnknownCodeOnlineIsFetchedFromTheServerAndKeptInThePool()
+        {
+            SaleShop.Open();
+            using var server = new LocalServer((path, form) => path == "/api/Product/getProductInfoByBarCode"
+                ? "{\"errcode\":\"0\",\"result\":{\"pro\":{\"proid\":\"103\",\"no\":\"A103\",\"name\":\"矿泉水\"," +
+                  "\"bar_code\":\"6905550001115\",\"type\":\"普通\",\"cate_id\":\"1\",\"price\":\"2.00\"}}}"
+                : "");
+            DomainUtils.HOST_TP5 = server.Url;
+            var result = new FindProByCodeTask("6905550001115").Exec();
+
+            Assert.True(result.IsSucceed, result.ErrMsg);
+            Assert.Equal("矿泉水", Assert.Single(result.Data.ProList).name);
+            Assert.Equal("6905550001115", Assert.Single(server.Requests).Value["bar_code"]);
+            Assert.Equal("矿泉水", ProPool.Get().GetProduct("6905550001115").name);
+        }
+
+        [Fact]
+        public void ServerWithoutTheProductGivesTheNotFoundHint()
+        {
+            SaleShop.Open();
+            using var server = new LocalServer((path, form) => "{\"errcode\":\"0\",\"result\":{}}");
+            DomainUtils.HOST_TP5 = server.Url;
+            var result = new FindProByCodeTask("6905550001115").Exec();
+
+            Assert.False(result.IsSucceed);
+            Assert.Equal("未找到商品，请检查条码是否正确：6905550001115", result.ErrMsg);
+            Assert.Single(server.Requests);
         }
 
         [Fact]
@@ -99,10 +92,18 @@ namespace Ride.Tests
             cola.deprecated = true;
             SaleShop.Open(cola, SaleShop.Chips());
 
-            var result = new FindProByCodeTask("6901234567892").Exec();
+            Global.sOfflineMode = true;
+            try
+            {
+                var result = new FindProByCodeTask("6901234567892").Exec();
 
-            Assert.False(result.IsSucceed);
-            Assert.Equal("未找到商品，请检查条码是否正确：6901234567892", result.ErrMsg);
+                Assert.False(result.IsSucceed);
+                Assert.Equal("未找到商品，请检查条码是否正确：6901234567892", result.ErrMsg);
+            }
+            finally
+            {
+                Global.sOfflineMode = false;
+            }
         }
 
         [Fact]

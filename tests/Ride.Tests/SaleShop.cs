@@ -12,8 +12,8 @@ namespace Ride.Tests
 {
     /// <summary>
     /// A shop ready to sell, set up through the code's own save/replace calls: shop, config and
-    /// cashier in ShopConfigUtils, default settings, an empty cart, and a product pool filled the
-    /// way LoadProListTask fills it.
+    /// cashier in ShopConfigUtils, default settings, no promotion plans, online, and a product pool
+    /// filled the way LoadProListTask fills it.
     /// </summary>
     internal static class SaleShop
     {
@@ -38,20 +38,15 @@ namespace Ride.Tests
 
         public static void Open(params Product[] products)
         {
-            Open(new ShopConfigList { display_units = "否" }, products);
-        }
-
-        public static void Open(ShopConfigList config, params Product[] products)
-        {
             ShopConfigUtils.SetEmpty();
             var shop = ShopConfigUtils.Get();
             Saved(() => shop.saveShop(new Shop { id = "1", name = "测试小店" }));
             Saved(() => shop.saveShopConfig(new ShopConf()));
-            Saved(() => shop.SaveShopConfigList(config));
+            Saved(() => shop.SaveShopConfigList(new ShopConfigList()));
             Saved(() => shop.saveStaffInfo(new Staff { id = "9", no = "1001", name = "收银员甲" }));
             GlobalSetting.SetEmpty();
             Saved(() => PromotionUtils.get().replace(new List<PromotionPlan>()));
-            Ride.@global.Global.sOfflineMode = true;
+            Ride.@global.Global.sOfflineMode = false;
 
             ProPool.SetEmpty();
             Load(products.Length > 0 ? products : new[] { Cola(), Chips(), Apple() });
