@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using Ride.module.database.dbhelper;
+using Ride.module.member.model;
+using Ride.module.order.model.hanguporder;
+using Ride.module.shop.model;
+using Ride.util;
+using Xunit;
+
+namespace Ride.Tests
+{
+    /// <summary>
+    /// Hang up an order and take it back: HangupOrderManager keeps the cashier's held orders keyed by
+    /// hang-up time and mirrors them to hangup_order through HangupOrderDao. Under Mono hangUp does
+    /// not run (Order.getHangUpNoStr reads the kernel32 ini file), nor can a held order with goods be
+    /// stored: JsonUtils writes every OrderPro getter, and UIRealPrice prices through
+    /// OrderPro.GetPostSetPrice, which reads the cashier window's rounding flags
+    /// (PresentationFramework). So the tests store goods-less held orders as Save2db does.
+    /// </summary>
+    public class HangupOrderTests
+    {
+        private static HangupOrderDao Open(string staffNo)
+        {
+            DaoManager.SetEmpty();
+            ShopDb.LogIn(new Staff { id = "9", no = staffNo, name = "收银员甲" });
+            var dao = ShopDb.Use("_mDaoHangupOrder", new ShopDb.HangupOrders());
+            HangupOrderManager.SetEmpty();
+            return dao;
+        }
+
+        private static HangupOrder Held(string time, string orderNo) => new HangupOrder
+        {
+            hang_up_id = time, hangup_no = "第3笔挂单", order_no = orderNo, name = "可乐", price = 7f,
+            member = new Member { vip_no = "V100", name = "张三", vip_price_index = "1" }
+        };
+
+        private static Map<string, HangupOrder> Stored(HangupOrderDao dao, string staffNo)
+        {
+            var rows = dao.QueryByStaffNo(staffNo);
+            return rows.Count == 0 ? null : JsonUtils.FromJson<Map<string, HangupOrder>>(rows[0].content_json);
+        }
+
+        [Fact]
+        public void HeldOrderIsTakenBackWithItsMemberAndLeavesTheStore()
+        {
+            var dao = Open("1001");
+            dao.DeleteByStaffNo("1001");
+            dao.UpdateByStaffNo("1001", new Map<string, HangupOrder> { { "1700000000001", Held("1700000000001", "B1001") } });
+
+            var manager = HangupOrderManager.Get();
+            Assert.Equal(1, manager.getSize());
+            var back = manager.fetch("1700000000001");
+
+            Assert.Equal("B1001", back.order_no);
+            Assert.Equal("V100", back.member.vip_no);
+            Assert.Equal("第3笔挂单", back.hangup_no);
+            Assert.Equal(0, manager.getSize());
+            Assert.True(ShopDb.Eventually(() => Stored(dao, "1001")?.Count == 0));
+            DaoManager.SetEmpty();
+        }
+    }
+}
