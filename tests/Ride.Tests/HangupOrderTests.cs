@@ -57,5 +57,46 @@ namespace Ride.Tests
             Assert.True(ShopDb.Eventually(() => Stored(dao, "1001")?.Count == 0));
             DaoManager.SetEmpty();
         }
+
+        [Fact]
+        public void OnlyTheCashiersOwnOrdersLoadAndTwoRowsOfOneCashierBecomeOne()
+        {
+            var dao = Open("1001");
+            dao.DeleteByStaffNo("1001", "1002");
+            dao.Insert(new HangupOrderTableModel("1001", JsonUtils.ToJson(new Map<string, HangupOrder> { { "1", Held("1", "A") } })));
+            dao.Insert(new HangupOrderTableModel("1001", JsonUtils.ToJson(new Map<string, HangupOrder> { { "2", Held("2", "B") } })));
+            dao.Insert(new HangupOrderTableModel("1002", JsonUtils.ToJson(new Map<string, HangupOrder> { { "3", Held("3", "C") } })));
+
+            Assert.Equal(new[] { "1" }, HangupOrderManager.Get().getMap().Keys);
+            Assert.True(ShopDb.Eventually(() => dao.QueryByStaffNo("1001").Count == 1));
+            Assert.Equal(new[] { "1" }, Stored(dao, "1001").Keys);
+
+            ShopDb.LogIn(new Staff { id = "8", no = "1002", name = "收银员乙" });
+            HangupOrderManager.SetEmpty();
+            Assert.Equal("C", HangupOrderManager.Get().getMap()["3"].order_no);
+            DaoManager.SetEmpty();
+        }
+
+        [Fact]
+        public void RemoveAndClearAreSavedAndAnUnknownKeyGivesAnEmptyOrder()
+        {
+            var dao = Open("1001");
+            dao.UpdateByStaffNo("1001", new Map<string, HangupOrder> { { "1", Held("1", "A") }, { "2", Held("2", "B") } });
+            var manager = HangupOrderManager.Get();
+
+            var none = manager.fetch("9");
+            Assert.NotNull(none);
+            Assert.Null(none.order_no);
+            manager.remove("1");
+            Assert.True(ShopDb.Eventually(() => Stored(dao, "1001")?.Count == 1));
+            Assert.Equal(new[] { "2" }, Stored(dao, "1001").Keys);
+
+            manager.clear();
+            Assert.Equal(0, manager.getSize());
+            Assert.True(ShopDb.Eventually(() => Stored(dao, "1001")?.Count == 0));
+            dao.UpdateByStaffNo("1001", null);
+            Assert.Single(dao.QueryByStaffNo("1001"));
+            DaoManager.SetEmpty();
+        }
     }
 }

@@ -33,13 +33,21 @@ namespace Ride.Tests
         }
 
         /// <summary>
-        /// The logged-in cashier, through ShopConfigUtils.saveStaffInfo: it keeps the staff in
-        /// memory first, then its write to the shop database fails on the kernel32 ini path.
+        /// The logged-in cashier and the shop's config list, through ShopConfigUtils' save calls: each
+        /// keeps the value in memory first, then its write to the shop database fails on the
+        /// kernel32 ini path.
         /// </summary>
-        public static void LogIn(Staff staff)
+        public static void LogIn(Staff staff, ShopConfigList config = null)
         {
             ShopConfigUtils.SetEmpty();
-            try { ShopConfigUtils.Get().saveStaffInfo(staff); }
+            Saved(() => ShopConfigUtils.Get().saveStaffInfo(staff));
+            Saved(() => ShopConfigUtils.Get().SaveShopConfigList(config ?? new ShopConfigList()));
+        }
+
+        /// <summary>Runs a ShopConfigUtils save: the value is in memory before the ini path fails.</summary>
+        public static void Saved(Action save)
+        {
+            try { save(); }
             catch (DllNotFoundException) { }
         }
 
