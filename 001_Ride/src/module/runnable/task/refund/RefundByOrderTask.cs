@@ -117,7 +117,7 @@ public class RefundByOrderTask : BaseTask<bool>
                     }
                     else if (!res.IsSucceed())
                     {
-                        Error("积分退款失败：" + res.errmsg);
+                        Error("积分退款失败：" + res.getErrMsg());
                     }
 
                     var member = mOrder.member;
