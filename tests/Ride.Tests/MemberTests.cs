@@ -17,7 +17,7 @@ namespace Ride.Tests
     {
         internal static void PointHostsAt(LocalServer server)
         {
-            DomainUtils.HOST_TP5 = DomainUtils.HOST_WWJ = DomainUtils.HOST_LORSALIA = DomainUtils.HOST_DRAROREN = server.Url;
+            DomainUtils.HOST_TP5 = DomainUtils.HOST_WWJ = DomainUtils.HOST_LORSALIA = server.Url;
         }
 
         private static OrderPro Line(float price, params string[] vipPrices) => new OrderPro
