@@ -468,7 +468,7 @@ namespace Ride.util
                 }
                 else if (!memberResult.IsSucceed())
                 {
-                    throw new TaskException("积分退款失败：" + memberResult.errmsg);
+                    throw new TaskException("积分退款失败：" + memberResult.getErrMsg());
                 }
 
                 // 如果当前member是支付积分者
