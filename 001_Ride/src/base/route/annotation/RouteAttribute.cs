@@ -3,20 +3,13 @@ using System;
 namespace Ride.@base.route.annotation
 {
     /// <summary>
-    /// 页面路由：路由名、描述、布局文件
+    /// 页面路由：路由名、描述、布局文件（只作标注，运行时无人读取）
     /// </summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class RouteAttribute : Attribute
     {
-        public string Name { get; }
-        public string Desc { get; }
-        public string Xaml { get; }
-
         public RouteAttribute(string name, string desc, string xaml)
         {
-            Name = name;
-            Desc = desc;
-            Xaml = xaml;
         }
     }
 }
