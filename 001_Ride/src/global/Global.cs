@@ -57,18 +57,12 @@ namespace Ride.@global
         }
 
         /// <summary>
-        /// Pay buttons for selling a count card: cash, bank card, scanned code and member balance.
+        /// Pay buttons for selling a count card: the first four defaults (cash, bank card, scanned
+        /// code and member balance).
         /// </summary>
         public static List<PayItemModel> getDefaultPayItemListV2()
         {
-            PayShotCut shotCut = PayShotCut.Get();
-            return new List<PayItemModel>
-            {
-                new PayItemModel("现金支付", shotCut.CashPay),
-                new PayItemModel("银行卡", shotCut.BankCardPay),
-                new PayItemModel("刷码支付", shotCut.MicroPay),
-                new PayItemModel("余额支付", shotCut.WalletPay)
-            };
+            return getDefaultPayItemList().GetRange(0, 4);
         }
 
         /// <summary>
