@@ -7,6 +7,7 @@ using Ride.module.shop;
 using Ride.net;
 using Ride.net.result;
 using Ride.net.RestCsharp;
+using Ride.Resources;
 using Ride.util;
 using Ride.view.dialog;
 
@@ -159,7 +160,7 @@ namespace Ride.view.window
 
         protected string GetKeyString(Key key)
         {
-            return key == Key.None ? "" : key.ToString();
+            return key == Key.None ? "" : ViewUtils.GetStringByKey(key);
         }
 
         public void LockScreen()
@@ -177,8 +178,8 @@ namespace Ride.view.window
             {
                 if (!data.IsSucceed() || data.result == null) return;
                 var open = "1".Equals(data.result.is_monitoring);
-                LocalData.PutObj("WARNIG_RATIO", open ? DecimalUtils.Parse(data.result.warning_ratio) : 0f);
-                LocalData.PutObj("ORDER_NUM", open ? DecimalUtils.ParseInt(data.result.order_num) : 0);
+                LocalData.PutObj(LocalDataKey.WARNIG_RATIO, open ? DecimalUtils.Parse(data.result.warning_ratio) : 0f);
+                LocalData.PutObj(LocalDataKey.ORDER_NUM, open ? DecimalUtils.ParseInt(data.result.order_num) : 0);
             });
         }
 
