@@ -1,6 +1,7 @@
 using System;
 using System.Windows.Controls;
 using System.Windows.Input;
+using Ride.Resources;
 
 namespace Ride.view.control.settingwindow.keyset
 {
@@ -27,7 +28,7 @@ namespace Ride.view.control.settingwindow.keyset
         public void ReplaceKey(Key key)
         {
             CurKey = key;
-            tvKey.Text = key.ToString();
+            tvKey.Text = ViewUtils.GetStringByKey(key);
         }
 
         public void BindKey(Key key)
