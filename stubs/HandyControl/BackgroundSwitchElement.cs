@@ -12,12 +12,10 @@ namespace HandyControl.Controls
     {
         public static readonly DependencyProperty MouseHoverBackgroundProperty = DependencyProperty.RegisterAttached(
             "MouseHoverBackground", typeof(Brush), typeof(BackgroundSwitchElement), new PropertyMetadata(null, Hook));
-        public static void SetMouseHoverBackground(DependencyObject element, Brush value) => element.SetValue(MouseHoverBackgroundProperty, value);
         public static Brush GetMouseHoverBackground(DependencyObject element) => (Brush)element.GetValue(MouseHoverBackgroundProperty);
 
         public static readonly DependencyProperty MouseDownBackgroundProperty = DependencyProperty.RegisterAttached(
             "MouseDownBackground", typeof(Brush), typeof(BackgroundSwitchElement), new PropertyMetadata(null, Hook));
-        public static void SetMouseDownBackground(DependencyObject element, Brush value) => element.SetValue(MouseDownBackgroundProperty, value);
         public static Brush GetMouseDownBackground(DependencyObject element) => (Brush)element.GetValue(MouseDownBackgroundProperty);
 
         private static readonly DependencyProperty HookedProperty = DependencyProperty.RegisterAttached("Hooked", typeof(bool), typeof(BackgroundSwitchElement));

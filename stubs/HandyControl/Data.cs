@@ -1,5 +1,4 @@
 // Part of the stand-in for the HandyControl library (not served by the package registry).
-using System;
 using System.Windows;
 
 namespace HandyControl.Data
@@ -18,13 +17,6 @@ namespace HandyControl.Data
     public class FunctionEventArgs<T> : RoutedEventArgs
     {
         public FunctionEventArgs(T info) => Info = info;
-        public FunctionEventArgs(RoutedEvent routedEvent, object source) : base(routedEvent, source) { }
-        public T Info { get; set; }
-
-        protected override void InvokeEventHandler(Delegate genericHandler, object genericTarget)
-        {
-            if (genericHandler is EventHandler<FunctionEventArgs<T>> handler) handler(genericTarget, this);
-            else base.InvokeEventHandler(genericHandler, genericTarget);
-        }
+        public T Info { get; }
     }
 }
