@@ -11,7 +11,8 @@ namespace Ride.sync_scale
 {
     /// <summary>
     /// 顶尖条码秤同步. Writes the PLUs into a tab-separated file and hands it to the vendor SDK as
-    /// one download task, then waits for the task to finish.
+    /// one download task, then waits for the task to finish. The SDK's entry points and the file's
+    /// columns are assumed, unchecked against the vendor's documentation.
     /// </summary>
     public class AclasApi
     {

@@ -12,7 +12,7 @@ namespace Ride.sync_scale
     /// 佰伦斯条码秤同步. The scales' addresses go into BLSConfig.ini [SETTING] IP, the add commands
     /// into BLSPLUFile\PLUData.txt, one "add,plu,bar_code,name,price,unit,qgp" line per item; the
     /// vendor's sync service picks the file up and writes [RESULT] STATE: "OK" when sent, any other
-    /// text is the failure.
+    /// text is the failure. The ini keys and the line format are assumed, unchecked.
     /// </summary>
     public class BlsApi
     {

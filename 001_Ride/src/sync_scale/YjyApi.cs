@@ -8,7 +8,8 @@ namespace Ride.sync_scale
 {
     /// <summary>
     /// 壹佳一条码秤同步: connects to the scale by ip through the vendor library, sends the PLUs one
-    /// by one and disconnects. Every library call returns 0 on success.
+    /// by one and disconnects. Every library call returns 0 on success. The code names none of the
+    /// library's entry points: these are assumed, unchecked.
     /// </summary>
     public class YjyApi
     {

@@ -12,6 +12,7 @@ namespace Ride.hardware.bankpos.hmg
     /// response 返回码2 银行行号4 卡号20 凭证号6 金额12(分) 错误说明40 商户号15 终端号8 批次号6
     ///          交易日期4 交易时间6 交易参考号12 授权号6 清算日期4 LRC3.
     /// 返回码 "00" is success. The 交易参考号 is kept as pay_no and names the sale for a refund.
+    /// The code names no specification of the terminal: this layout is assumed, unchecked.
     /// </summary>
     public static class HmgPos
     {
