@@ -13,14 +13,14 @@ namespace Ride.sync_scale
     static class DhApi
     {
         /// <summary>
-        /// Static list that is never cleared, so failures pile up across calls and are reported
-        /// again in every later result.
+        /// Products of the current call that have no PLU; emptied at the start of each call.
         /// </summary>
         private static List<SyncProduct> mFailProductList = new List<SyncProduct>();
         public static ImportResult importProduct(SyncScale scale, List<SyncProduct> prolist,
             SyncProgressAction progressAction = null)
         {
             var result = new ImportResult();
+            mFailProductList.Clear();
             // Items without a PLU are removed from the caller's list itself, which the caller will
             // see afterwards.
             for (int i = 0; i < prolist.Count;)
