@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Ride.module.member.model;
 using Ride.module.order.model;
 using Ride.module.runnable.task.refund;
@@ -114,6 +115,29 @@ namespace Ride.Tests
                 Assert.Equal("MT9", form["no"]);
                 Assert.Equal("V55", form["verify_id"]);
             }
+        }
+
+        /// <summary>
+        /// A refund or void marks the sale in the local order store (UpdataByNo, as RefundConfirmDialog
+        /// and OrderDetailDialog do); the store then tells it from an unrefunded sale both when looked
+        /// up by number (the repeat-refund check) and in the day's list.
+        /// </summary>
+        [Fact]
+        public void ARefundedSaleIsMarkedInTheLocalOrderStoreAndAnOtherSaleIsNot()
+        {
+            var dao = new ShopDb.LocalOrders();
+            dao.DeleteByNo("L1", "L2");
+            dao.Insert(new OnlineOrder { no = "L1", type = "销售单", price = "10.00" }, new OnlineOrder { no = "L2", type = "销售单", price = "5.00" });
+
+            dao.UpdataByNo(new[] { "L1" }, 1, "R1");
+
+            Assert.True(dao.QueryOrderByNo("L1").IsRefundOrder);
+            Assert.Equal("R1", dao.QueryOrderByNo("L1").relation_no);
+            Assert.False(dao.QueryOrderByNo("L2").IsRefundOrder);
+            var today = dao.QueryAll(Ride.util.DateUtils.FormatDate(System.DateTime.Now, "yyyy-MM-dd"));
+            Assert.True(today.Single(o => o.no == "L1").IsRefundOrder);
+            Assert.False(today.Single(o => o.no == "L2").IsRefundOrder);
+            dao.DeleteByNo("L1", "L2");
         }
     }
 }

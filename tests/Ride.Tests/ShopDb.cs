@@ -23,6 +23,7 @@ namespace Ride.Tests
         public class InventoryAdjusts : InventoryAdjustDao { protected override string DbPath() => Source; }
         public class LotCounts : LotCountDao { protected override string DbPath() => Source; }
         public class BatchInStocks : BatchInStockDao { protected override string DbPath() => Source; }
+        public class LocalOrders : OnlineOrderLocalDao { protected override string DbPath() => Source; }
 
         /// <summary>Puts the DAO into DaoManager's field for it, as its lazy getter would.</summary>
         public static T Use<T>(string field, T dao)

@@ -79,7 +79,7 @@ namespace Ride.module.database.dbhelper
                         q.shop_name = reader.GetString(13);
                         q.PrintData = reader.GetString(14);
                         q.change_price = reader.GetString(15);
-                        q.IsRefundOrder = reader.GetInt16(16) == 1 ? false : true;
+                        q.IsRefundOrder = reader.GetInt16(16) != 0 ? true : false;
                         q.direct_payment = reader.GetInt16(17);
                         result.Add(q);
                     }
