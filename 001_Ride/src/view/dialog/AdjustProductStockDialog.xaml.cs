@@ -228,6 +228,7 @@ namespace Ride.view.dialog
         /// </summary>
         private void InStockPro()
         {
+            CommitType = 1;
             SelectInputBox(tbInNum);
             tbInStockPro.IsChecked = true;
             tbStockAdjust.IsChecked = tbStockCheck.IsChecked = false;
@@ -237,6 +238,7 @@ namespace Ride.view.dialog
 
         private void StockAdjust()
         {
+            CommitType = 2;
             SelectInputBox(tbAdjustNum);
             tbStockAdjust.IsChecked = true;
             tbInStockPro.IsChecked = tbStockCheck.IsChecked = false;
@@ -246,6 +248,7 @@ namespace Ride.view.dialog
 
         private void StockCheck()
         {
+            CommitType = 3;
             SelectInputBox(tbCheckNum);
             tbStockCheck.IsChecked = true;
             tbInStockPro.IsChecked = tbStockAdjust.IsChecked = false;
