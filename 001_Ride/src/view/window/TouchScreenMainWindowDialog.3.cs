@@ -465,7 +465,7 @@ namespace Ride.view.window
             if (wsModel?.msg == null) return;
             PushData pushData = JsonUtils.FromJson<PushData>(wsModel.msg.ToString(), true);
             if (pushData == null) return;
-            switch (pushData.type)
+            switch (wsModel.push)
             {
                 case "saleStockNotify":
                     {
