@@ -212,10 +212,8 @@ namespace Ride.view.window {
             }
 
             if (!TextUtils.isEmpty(GlobalSetting.Get().DeviceSetting.LedPort)) {
-                // LED port "无" returns from the whole method, so op log registration, the hang-up
-                // badge, the daily reset and the expiry check are skipped.
-                if (GlobalSetting.Get().DeviceSetting.LedPort.Equals("无")) return;
-                LedUtils.Get().RegisterEventWatcher();
+                // LED port "无" (none) only leaves the customer display unregistered.
+                if (!GlobalSetting.Get().DeviceSetting.LedPort.Equals("无")) LedUtils.Get().RegisterEventWatcher();
             }
 
             if (ShopConfigUtils.Get().ReportOpLog()) OpDetailUtils.Get().RegisterEventWatcher();
