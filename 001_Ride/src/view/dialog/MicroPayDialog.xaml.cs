@@ -478,6 +478,7 @@ namespace Ride.view.dialog
                 gPaySuccess.Visibility = Visibility.Hidden;
                 tbClose.Visibility = Visibility.Hidden;
                 gPayLoading.Visibility = Visibility.Visible;
+                InitTimer();
             }
             catch (Exception e)
             {
