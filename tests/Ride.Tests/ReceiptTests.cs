@@ -1,7 +1,9 @@
 using System.Linq;
 using Ride.hardware.printer;
 using Ride.hardware.printer.model;
+using System.Collections.Generic;
 using Ride.module.order.model;
+using Ride.module.product.model;
 using Xunit;
 
 namespace Ride.Tests
@@ -31,6 +33,26 @@ namespace Ride.Tests
             Assert.Contains(rows, r => r.SequenceEqual(new[] { "TAG_2STR", "实    收：", "20.00" }));
             Assert.Contains(rows, r => r[0] == "TAG_2STR" && r[1].Replace(" ", "") == "找零：" && r[2] == "13.00");
             Assert.Contains(rows, r => r[0] == "TAG_NORMAL" && r[1] == "现金支付:7.00");
+        }
+
+        [Fact]
+        public void ReprintedOrderShowsMoneyReceivedUnderTheCashierWhenItMatchesTheGoods()
+        {
+            // PrintOnlineOrderTask's text for a stored order: paid exactly, so 实收 goes below the
+            // cashier line, as on the checkout receipt, and not into the totals.
+            SaleShop.Open();
+            var order = new OnlineOrder
+            {
+                no = "B1202601011200001234", create_time = "2026-01-01 12:00:00", original_price = "7.00",
+                change_price = "0", staff_no = "1001",
+                prolist = new List<Product> { new Product { name = "可乐", type = "普通", num = "2", price = "3.50", unit_name = "瓶" } },
+                paymethod_list = new List<PayMethod> { new PayMethod("现金支付", 7f, 7f) }
+            };
+
+            var text = TicketFormat.FormatOnlineOrder(order, false, "58mm");
+
+            Assert.Contains("收银员：1001\n实收：7.00\n", text);
+            Assert.Single(text.Split('\n'), line => line.Replace(" ", "").StartsWith("实收："));
         }
     }
 }

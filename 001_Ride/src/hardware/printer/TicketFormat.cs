@@ -490,8 +490,7 @@ namespace Ride.hardware.printer
                 .addLineElement("小计", w, 2);
             sb.Append(txt.endLine());
 
-            // price is never increased in this method, so it stays 0. The two "实收" checks below
-            // compare against 0.
+            // Goods total of the lines, which the two "实收" checks below compare with.
             float price = 0;
             foreach (Product pro in ls)
             {
@@ -510,6 +509,7 @@ namespace Ride.hardware.printer
                 realPrice = pro.total_receivable_amount.NotEmpty()
                     ? DecimalUtils.Trim(pro.total_receivable_amount, 2)
                     : realPrice;
+                price += realPrice;
                 switch (proSuffix)
                 {
                     case "bar_code":
