@@ -207,8 +207,8 @@ namespace Ride.hardware.osd
         {
             TextFormatUtil TextFormatUtil = new TextFormatUtil(lineByteSize);
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
-            // The labels look swapped: manual true shows "开钱箱" and false shows "手动开钱箱".
-            string action = manual ? "开钱箱" : "手动开钱箱";
+            // A drawer opened by hand from the menu says so, as Reporter logs it ("手动开钱箱").
+            string action = manual ? "手动开钱箱" : "开钱箱";
             // staff() can return null; unlike logout, nothing checks it here.
             string log = action + " " + '收' + '银' + '员' + ":" + staff().no;
             endLine(sb, log, TextFormatUtil);
