@@ -74,5 +74,19 @@ namespace Ride.Tests
             member.SetVipPriceIndex(1, false);
             Assert.Equal(17f, member.getVipPrice());
         }
+
+        [Fact]
+        public void CategoryGridSortsByPriceUpForAscendingAndDownForDescending()
+        {
+            // The cashier window maps its sort setting 售价正序 to mode 1 and 售价倒序 to mode 2.
+            List<string> Sorted(int mode) => HeapSortWayV2.Sort(new List<Product>
+            {
+                new Product { name = "中", price = "5" }, new Product { name = "低", price = "1.5" },
+                new Product { name = "高", price = "12" }, new Product { name = "次", price = "3" }
+            }, mode).ConvertAll(product => product.name);
+
+            Assert.Equal(new List<string> { "低", "次", "中", "高" }, Sorted(1));
+            Assert.Equal(new List<string> { "高", "中", "次", "低" }, Sorted(2));
+        }
     }
 }

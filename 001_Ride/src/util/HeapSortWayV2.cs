@@ -50,9 +50,9 @@
                     // unchanged.
                     switch (isPositive)
                     {
-                        case 1:
-                            // Comparison is on the price trimmed to two decimals; "<" here ends up
-                            // sorting descending.
+                        case 2:
+                            // Comparison is on the price trimmed to two decimals; "<" makes a
+                            // min-heap, so this case sorts descending by price.
                             if (left < n && array[left].price.Trim(2) < array[largest].price.Trim(2))
                             {
                                 largest = left;
@@ -64,7 +64,7 @@
                             }
 
                             break;
-                        case 2:
+                        case 1:
                             // ">" builds a real max-heap, so this case sorts ascending by price.
                             if (left < n && array[left].price.Trim(2) > array[largest].price.Trim(2))
                             {
