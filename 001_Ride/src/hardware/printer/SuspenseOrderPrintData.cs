@@ -152,7 +152,7 @@ namespace Ride.hardware.printer
 
             try
             {
-                data.print("预约时间：" + order.create_time, true);
+                data.print("预约时间：" + order.service_time, true);
             }
             catch (Exception)
             {
