@@ -1437,7 +1437,7 @@ namespace Ride.view.window
                 leftDistance1 = (float)((157 - productName?.Length * 13.9) ?? 0) / 2;
             }
 
-            string printerName = GlobalSetting.Get().DeviceSetting.UsbPrinterName;
+            string printerName = GlobalSetting.Get().DeviceSetting.UsbPriceTagPrinterName;
             if (printerName.IsEmpty())
             {
                 ToastWaring("请选择USB价签打印机");
