@@ -142,6 +142,7 @@ public class LoginTask : BaseTask<int>
 
         SetTqTerminal();
         SetQzSign();
+        GetDefPriceTagTempList();
 
         GetDomainNameUtil.InitTimerV2();
         LogHelper.OpRecord("员工登录：" + _staffNo);
