@@ -75,7 +75,7 @@ namespace Ride.util
             {
                 // Synchronous call that blocks the caller until the response arrives. Any
                 // exception is swallowed below.
-                GetSignInToResult result = RequesterPostUtils.PostSync<GetSignInToResult>(ApiClient.TIANQUE_SIGN_INTO, map);
+                GetSignInToResult result = RequesterPostUtils.PostSync<GetSignInToResult>(ApiClient.TIANQUE_SIGN_INTO, map, true);
                 if (!result.IsSucceed())
                 {
                     LogHelper.Info("天阙通道签到失败");
