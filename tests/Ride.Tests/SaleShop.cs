@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using Ride.module.promotion.promotionplan;
 using Ride.module.product;
 using Ride.module.product.model;
+using Ride.module.runnable.task;
+using Ride.net.util;
 using Ride.module.setting;
 using Ride.module.shop;
 using Ride.module.shop.model;
@@ -13,7 +15,7 @@ namespace Ride.Tests
     /// <summary>
     /// A shop ready to sell, set up through the code's own save/replace calls: shop, config and
     /// cashier in ShopConfigUtils, default settings, no promotion plans, online, and a product pool
-    /// filled the way LoadProListTask fills it.
+    /// filled by LoadProListTask from a local server.
     /// </summary>
     internal static class SaleShop
     {
@@ -63,34 +65,28 @@ namespace Ride.Tests
             catch (DllNotFoundException) { }
         }
 
-        /// <summary>The maps LoadProListTask.Go builds from the fetched list, handed to ProPool.Replace.</summary>
+        /// <summary>Runs the product load against a local server that lists these products.</summary>
         public static void Load(IEnumerable<Product> proList)
         {
-            var map_bar = new Map<string, Product>();
-            var map_proid = new Map<string, Product>();
-            var map_cate = new Map<string, List<Product>>();
-            var map_cate_for_scale = new Map<string, List<Product>>();
-            var map_no = new Map<string, Product>();
-            var map_scale_barcode = new Map<string, Product>();
-            foreach (var product in proList)
+            var tp5 = DomainUtils.HOST_TP5;
+            var list = JsonUtils.ToJson(proList);
+            using (var server = new LocalServer((path, form) =>
             {
-                if (!string.IsNullOrEmpty(product.bar_code)) map_bar.Put(product.bar_code, product);
-                if (!string.IsNullOrEmpty(product.no)) map_no.Put(product.no, product);
-                if (!string.IsNullOrEmpty(product.proid)) map_proid.Put(product.proid, product);
-                if (!string.IsNullOrEmpty(product.cate_id))
+                switch (path)
                 {
-                    if (!map_cate.ContainsKey(product.cate_id)) map_cate.Put(product.cate_id, new List<Product>());
-                    map_cate[product.cate_id].Add(product);
-                    if (product.type.Equals("散称"))
-                    {
-                        if (!map_cate_for_scale.ContainsKey(product.cate_id)) map_cate_for_scale.Put(product.cate_id, new List<Product>());
-                        map_cate_for_scale[product.cate_id].Add(product);
-                    }
+                    case "/api/Product/getCurrVersion":
+                        return "{\"errcode\":\"0\",\"result\":{\"latest_version_id\":\"7\",\"update_time\":\"1700000000\"}}";
+                    case "/api/Product/getProductList":
+                        return "{\"errcode\":\"0\",\"result\":{\"current_page\":1,\"last_page\":1,\"data\":" + list + "}}";
                 }
-                if (product.type.Equals("散称")) map_scale_barcode.Put(product.bar_code, product);
+                return "{\"errcode\":\"0\",\"result\":{\"current_page\":1,\"last_page\":1,\"data\":[]}}";
+            }))
+            {
+                DomainUtils.HOST_TP5 = server.Url;
+                // The task fills the pool, then stores the version through LocalData (kernel32 under Mono).
+                new LoadProListTask().setIsActive(false).setForceOnlineLoad(false).setProcessCallback(true).Exec();
+                DomainUtils.HOST_TP5 = tp5;
             }
-            ProPool.Get().Replace(map_bar, map_cate, map_no, new Map<string, List<string>>(), map_scale_barcode,
-                map_cate_for_scale, map_proid);
         }
     }
 }
