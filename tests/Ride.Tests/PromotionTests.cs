@@ -299,5 +299,52 @@ namespace Ride.Tests
             Assert.Equal(100f, pay.deduct_bonus);
             Assert.False(pay.paid);
         }
+
+        [Fact]
+        public void MeetCountTiersTakeTheLargestFirstAndLeaveUnitsBeyondTheTiersAtFullPrice()
+        {
+            var fold = Activity("23", "满折促销", "all");
+            fold.full_fold = new List<FullFold> { new FullFold { count = 3, rate = 0.8f }, new FullFold { count = 5, rate = 0.7f } };
+            var order = Open(fold);
+
+            // One line a scan (the cart's default): 4 units reach the tier of 3 once.
+            for (int i = 0; i < 4; i++) Scan(SaleShop.Cola());
+            Assert.Equal(new[] { 2.8f, 2.8f, 2.8f, 3.5f }, order.pro_list.Select(line => line.GetSingleRealPrice()).OrderBy(p => p));
+            Assert.Equal(2.1f, Pay(order, "打折"));
+
+            for (int i = 0; i < 4; i++) Scan(SaleShop.Cola());
+            Assert.Equal(5, order.pro_list.Count(line => line.GetSingleRealPrice() == 2.45f));
+            Assert.Equal(3, order.pro_list.Count(line => line.GetSingleRealPrice() == 2.8f));
+            Assert.Equal(7.35f, Pay(order, "打折"), 2);
+        }
+
+        [Fact]
+        public void SecondUnitSpecialPriceKeepsTheCheapUnitOnItsOwnLineWhenScansAddUp()
+        {
+            var cola = SaleShop.Cola();
+            var second = Activity("24", "第二件特价");
+            second.pro_condition = new List<PromotionPro> { Pro(cola, p => p.price = "1.00") };
+            var order = Open(second);
+            Overlay();
+
+            Scan(cola, 2);
+
+            Assert.Equal(new[] { 1f, 3.5f }, order.pro_list.Select(line => line.GetSingleRealPrice()).OrderBy(price => price));
+            Assert.Equal(2.5f, Pay(order, "第二件特价"));
+        }
+
+        [Fact]
+        public void AProductWithoutABrandStillMeetsTheProductActivitiesListedAfterABrandActivity()
+        {
+            var cola = SaleShop.Cola();
+            var brand = Activity("25", "打折促销", "brand");
+            brand.discount_rate = 0.9f;
+            brand.condition_list = new List<PromotionCondition> { new PromotionCondition { id = "B9", discount_rate = "0.9" } };
+            var product = Activity("26", "打折促销");
+            product.pro_result = new List<PromotionPro> { Pro(cola, p => p.discount = "0.8") };
+            Open(brand, product);
+
+            Assert.Equal(2.8f, Scan(cola).GetSingleRealPrice());
+        }
     }
 }

@@ -212,6 +212,7 @@ namespace Ride.module.promotion.promotionactivity.handler
                     if (isMoney || oCount.ToDecimal(4) >= num.ToDecimal(4))
                     {
                         SetDiscount(pro, rate, "满件折扣");
+                        oCount -= num;
                     }
                     else
                     {
