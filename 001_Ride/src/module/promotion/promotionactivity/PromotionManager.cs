@@ -275,8 +275,8 @@ namespace Ride.module.promotion.promotionactivity
             string cateid = pro.CateId;
             string supplierId = pro.SupplierId;
             string brandId = pro?.BrandId;
-            // Walks the condition types in map order. "all" matches at once. If the item has no
-            // value for a key, it returns false even when a later key could have matched.
+            // Walks the condition types in map order. "all" matches at once; a key the item has no
+            // value for is passed over.
             foreach (var kry in mMap)
             {
                 string key = kry.Key;
@@ -305,7 +305,7 @@ namespace Ride.module.promotion.promotionactivity
                 }
 
                 if (string.IsNullOrEmpty(v))
-                    return false;
+                    continue;
                 string value = kry.Value;
                 // Each map value is stored as ",a,b,", so the comma-wrapped lookup matches only a
                 // whole id.
