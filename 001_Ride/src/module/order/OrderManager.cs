@@ -345,8 +345,10 @@ namespace Ride.module.order
 
         /// <summary>
         /// Joins lines that Equals takes for the same item into the first of them, as AddPro joins a
-        /// scan into a line (never loose or barcode-less lines, never in split mode), then sorts the
-        /// cart so the lines of one product stand together, in the order each product first appears.
+        /// scan into a line (never loose or barcode-less lines, never in split mode), as long as both
+        /// sell at the same unit price (so a promotion's split keeps its reduced units apart), then
+        /// sorts the cart so the lines of one product stand together, in the order each product
+        /// first appears.
         /// </summary>
         public void MergeAndResortPros(bool merge = true, bool resort = true)
         {
@@ -359,7 +361,7 @@ namespace Ride.module.order
                     if (!CanMerge(pro)) continue;
                     for (int j = list.Count - 1; j > i; j--)
                     {
-                        if (!CanMerge(list[j]) || !list[j].Equals(pro)) continue;
+                        if (!CanMerge(list[j]) || !list[j].Equals(pro) || list[j].GetSingleRealPrice() != pro.GetSingleRealPrice()) continue;
                         pro.AddNum(list[j].Num);
                         list.RemoveAt(j);
                     }
