@@ -24,7 +24,7 @@ namespace Ride.util
             {
                 // Sorts the caller's list in place so the largest coupon is tried first. A sort
                 // failure is only logged, and the list is then tried in its existing order.
-                coupon_list.Sort((v1, v2) => (DecimalUtils.Trim(v2.price, 2) > DecimalUtils.Trim(v1.price, 2)) ? 1 : 0);
+                coupon_list.Sort((v1, v2) => DecimalUtils.Trim(v2.price, 2).CompareTo(DecimalUtils.Trim(v1.price, 2)));
             }
             catch (System.Exception e)
             {
