@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using Ride.module.database.dbhelper;
 using Ride.module.order;
+using Ride.module.hotkey;
+using Ride.module.member.model;
 using Ride.module.order.model;
 using Ride.module.product.model;
 using Ride.module.promotion.promotionactivity;
@@ -54,10 +56,10 @@ namespace Ride.Tests
         private static PromotionPro Pro(Product product) => new PromotionPro
             { proid = product.proid, bar_code = product.bar_code, name = product.name };
 
-        /// <summary>A scan of the product in the cashier window's way, num units on one line.</summary>
-        private static OrderPro Scan(Product product, float num = 1)
+        /// <summary>A scan of the product in the cashier window's way, with num units on one line if given.</summary>
+        private static OrderPro Scan(Product product, float num = 0)
         {
-            product.num = num.ToString();
+            if (num > 0) product.num = num.ToString();
             var line = new OrderPro(product);
             if (!line.intercept_promotion) PromotionUtils.get().onSale(line);
             OrderManager.Get().addPro(line, !GlobalSetting.Get().ShoppingCartSetting.Overlay);
@@ -289,7 +291,7 @@ namespace Ride.Tests
             trade.only_vip = "Y";
             trade.pro_result = new List<PromotionPro> { Pro(cola, p => { p.price = "1.50"; p.bonus = "100"; }) };
             var order = Open(trade);
-            order.member = new Ride.module.member.model.Member { card_no = "V1", bonus = 500 };
+            order.member = new Member { card_no = "V1", bonus = 500 };
 
             var line = Scan(cola);
 
@@ -345,6 +347,214 @@ namespace Ride.Tests
             Open(brand, product);
 
             Assert.Equal(2.8f, Scan(cola).GetSingleRealPrice());
+        }
+
+        [Fact]
+        public void OnlyActivitiesInsideTheirWindowSlotAndDaysAreCurrent()
+        {
+            var now = DateTime.Now;
+            long seconds = DateUtils.getTimeStampSeconds();
+            PromotionActivity With(string id, Action<TimeLimit> set, string type = "打折促销")
+            {
+                var activity = Activity(id, type);
+                set(activity.timelimit);
+                return activity;
+            }
+            var otherHour = ((now.Hour + 2) % 24).ToString("00");
+            Open(With("41", t => { }),
+                With("42", t => t.end_time = seconds - 60),
+                With("43", t => t.start_time = seconds + 60),
+                With("44", t => t.time_slot = new List<string> { "00:00-23:59" }),
+                With("45", t => t.time_slot = new List<string> { otherHour + ":00-" + otherHour + ":59" }),
+                With("46", t => { t.cycle_type = "week"; t.cycle_detail = "9," + (int)now.DayOfWeek; }),
+                With("47", t => { t.cycle_type = "week"; t.cycle_detail = (((int)now.DayOfWeek + 3) % 7).ToString(); }),
+                With("48", t => { t.cycle_type = "month"; t.cycle_detail = now.Day.ToString(); }),
+                With("49", t => t.expect_date = "2000-01-01," + now.ToString("yyyy-MM-dd")),
+                With("50", t => { }, "满额返券"));
+
+            Assert.Equal(new[] { "41", "44", "46", "48" }, PromotionManager.Get().getCurPromotions().Select(a => a.id));
+            Assert.Equal(new[] { "50" }, PromotionManager.Get().getCurPromotions(true).Select(a => a.id));
+        }
+
+        [Fact]
+        public void MemberOnlyActivitiesFollowTheLoggedInMemberAndItsGrade()
+        {
+            bool Applies(string onlyVip, string grades, string memberGrade)
+            {
+                var cola = SaleShop.Cola();
+                var discount = Activity("51", "打折促销");
+                discount.only_vip = onlyVip;
+                discount.vip_grade_id = grades;
+                discount.pro_result = new List<PromotionPro> { Pro(cola, p => p.discount = "0.8") };
+                var order = Open(discount);
+                if (memberGrade != null) order.member = new Member { card_no = "V1", grade_id = memberGrade };
+                return Scan(cola).PromotionId == "51";
+            }
+
+            // "C" reads the friend-price grade off the pay hotkeys, whose defaults are in place
+            // before their save through LocalData (kernel32 ini path) fails.
+            SaleShop.Saved(() => PayShotCut.Get());
+            Assert.True(Applies(null, null, null));
+            Assert.True(Applies("N", null, "1"));
+            Assert.False(Applies("Y", null, null));
+            Assert.True(Applies("Y", null, "1"));
+            Assert.True(Applies("F", null, null));
+            Assert.False(Applies("F", null, "1"));
+            Assert.True(Applies("C", "3,12", "12"));
+            Assert.False(Applies("C", "3,12", "2"));
+            Assert.False(Applies("C", "3,12", null));
+            Assert.False(Applies("C", "", "12"));
+        }
+
+        [Fact]
+        public void CategoryActivityTakesTheCategorysRateAndLeavesExceptedProductsAlone()
+        {
+            var category = Activity("52", "打折促销", "category");
+            category.discount_rate = 0.5f;
+            category.condition_list = new List<PromotionCondition> { new PromotionCondition { id = "1", discount_rate = "0.9" } };
+            category.exceptType = "product";
+            category.exceptList = new List<string> { "102" };
+            Open(category);
+
+            Assert.Equal(3.15f, Scan(SaleShop.Cola()).GetSingleRealPrice());
+            Assert.Equal(6f, Scan(SaleShop.Chips()).GetSingleRealPrice());
+            Assert.Equal(15f, Scan(SaleShop.Apple()).GetSingleRealPrice());
+        }
+
+        [Fact]
+        public void PerOrderLimitSplitsOffTheUnitsBeyondIt()
+        {
+            var cola = SaleShop.Cola();
+            var discount = Activity("53", "打折促销");
+            discount.pro_result = new List<PromotionPro> { Pro(cola, p => { p.discount = "0.8"; p.per_order_limit = 2; }) };
+            var order = Open(discount);
+
+            var line = Scan(cola, 3);
+
+            Assert.Equal(2f, line.Num);
+            Assert.Equal(2.8f, line.GetSingleRealPrice());
+            Assert.Equal(3.5f, order.pro_list.Single(pro => pro != line).GetSingleRealPrice());
+            Assert.Equal(1.4f, Pay(order, "打折"));
+        }
+
+        [Fact]
+        public void APromotedProductKeepsItsFirstDiscountUnlessASpecialPriceIsCheaper()
+        {
+            PromotionActivity Discount(string id, string rate)
+            {
+                var discount = Activity(id, "打折促销");
+                discount.pro_result = new List<PromotionPro> { Pro(SaleShop.Cola(), p => p.discount = rate) };
+                return discount;
+            }
+            PromotionActivity Special(string id, string price)
+            {
+                var special = Activity(id, "特价活动");
+                special.template_id = "21";
+                special.pro_result = new List<PromotionPro> { Pro(SaleShop.Cola(), p => p.price = price) };
+                return special;
+            }
+
+            Open(Discount("54", "0.9"), Discount("55", "0.8"));
+            Assert.Equal("54", Scan(SaleShop.Cola()).PromotionId);
+            Open(Discount("54", "0.8"), Special("56", "3.00"));
+            Assert.Equal(2.8f, Scan(SaleShop.Cola()).GetSingleRealPrice());
+            Open(Discount("54", "0.8"), Special("56", "2.50"));
+            var line = Scan(SaleShop.Cola());
+            Assert.Equal(2.5f, line.GetSingleRealPrice());
+            Assert.Equal("56", line.PromotionId);
+        }
+
+        [Fact]
+        public void ExtraSpecialPriceNeedsMoreThanTheCountAndOtherwiseCoversEveryUnit()
+        {
+            var cola = SaleShop.Cola();
+            var extra = Activity("57", "超量特价");
+            extra.pro_result = new List<PromotionPro> { Pro(cola, p => { p.need_num = 2; p.special_price = 2f; }) };
+            var order = Open(extra);
+            Assert.Equal(3.5f, Scan(cola, 2).GetSingleRealPrice());
+
+            extra.special_price_method = "all";
+            order = Open(extra);
+            var line = Scan(SaleShop.Cola(), 3);
+            Assert.Equal(2f, line.GetSingleRealPrice());
+            Assert.Equal(4.5f, Pay(order, "超量特价"));
+        }
+
+        [Fact]
+        public void ComboLimitCapsTheBundlesOfAnOrder()
+        {
+            float Bundled(string limit)
+            {
+                var combo = Activity("58", "组合活动");
+                combo.combinate_limit_count = limit;
+                combo.combinate_list = new List<PromotionCombo>
+                {
+                    new PromotionCombo
+                    {
+                        combination_id = "c1", combination_count = "2", combination_price = "5.00",
+                        product_list = new List<PromotionPro> { Pro(SaleShop.Cola()) }
+                    }
+                };
+                var order = Open(combo);
+                Scan(SaleShop.Cola(), 4);
+                return Pay(order, "组合活动");
+            }
+
+            Assert.Equal(4f, Bundled("0"));
+            Assert.Equal(2f, Bundled("1"));
+        }
+
+        [Fact]
+        public void AGiftNotYetInTheCartWaitsForTheNextScansOfIt()
+        {
+            var cola = SaleShop.Cola();
+            var gift = Activity("59", "搭赠促销");
+            gift.pro_condition = new List<PromotionPro> { Pro(cola, p => { p.num = 2; p.group_id = "g"; }) };
+            gift.pro_result = new List<PromotionPro> { Pro(cola, p => { p.num = 2; p.group_id = "g"; }) };
+            var order = Open(gift);
+
+            Scan(SaleShop.Cola(), 2);
+            Assert.Equal(2f, Assert.Single(OrderManager.Get().GetGiftPros()).Num);
+            Assert.DoesNotContain(order.pro_list, line => line.IsGift);
+
+            var next = Scan(SaleShop.Cola());
+            Assert.True(next.IsGift);
+            Assert.Equal(1f, order.pro_list.Where(line => line.IsGift).Sum(line => line.Num));
+            Assert.Equal(1f, Assert.Single(OrderManager.Get().GetGiftPros()).Num);
+        }
+
+        [Fact]
+        public void BonusTradeNeedsTheMemberToHoldThePoints()
+        {
+            var cola = SaleShop.Cola();
+            var trade = Activity("60", "积分换购");
+            trade.pro_result = new List<PromotionPro> { Pro(cola, p => { p.price = "1.50"; p.bonus = "100"; }) };
+            var order = Open(trade);
+            order.member = new Member { card_no = "V1", bonus = 150 };
+
+            Scan(cola);
+            var second = Scan(SaleShop.Cola());
+
+            // The first unit takes 100 of the 150 points; the second would need 200.
+            Assert.Equal(3.5f, second.GetSingleRealPrice());
+            Assert.Equal(100f, order.getBonusTrade());
+        }
+
+        [Fact]
+        public void CancellingAPriceReductionDropsOnlyItsOwnReductionLine()
+        {
+            var reduce = Activity("61", "满减活动", "all");
+            reduce.full_fold = new List<FullFold> { new FullFold { count = 10, rate = 2 } };
+            var order = Open(reduce);
+            var line = new OrderPro(SaleShop.Cola()) { PromotionId = "61" };
+            order.pro_list.Add(line);
+            OrderManager.Get().AddPay(PayMethod.newMeetPriceReducePayMethod(2f, "61"));
+            OrderManager.Get().AddPay(PayMethod.newMeetPriceReducePayMethod(5f, "62"));
+
+            reduce.CancelPromotion();
+
+            Assert.Equal("62", Assert.Single(order.pay_list).promotion_id);
+            Assert.Equal("", line.PromotionId);
         }
     }
 }
