@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ride.module.database.dbhelper;
+using Ride.module.database.tablemodel;
 using Ride.module.order;
 using Ride.module.hotkey;
 using Ride.module.member.model;
@@ -10,6 +11,8 @@ using Ride.module.product.model;
 using Ride.module.promotion.promotionactivity;
 using Ride.module.promotion.promotionplan;
 using Ride.module.setting;
+using Ride.module.shop;
+using Ride.module.shop.model;
 using Ride.util;
 using Xunit;
 
@@ -26,6 +29,7 @@ namespace Ride.Tests
     public class PromotionTests
     {
         private class Carts : ShoppingCartProDao { protected override string DbPath() => ShopDb.Source; }
+        private class Activities : PromotionActivityDao { protected override string DbPath() => ShopDb.Source; }
 
         /// <summary>
         /// The shop of SaleShop with an empty cart for its cashier and these activities. Order.clear
@@ -555,6 +559,44 @@ namespace Ride.Tests
 
             Assert.Equal("62", Assert.Single(order.pay_list).promotion_id);
             Assert.Equal("", line.PromotionId);
+        }
+
+        [Fact]
+        public void StoredActivitiesApplyAgainAfterAnOfflineLogin()
+        {
+            var cola = SaleShop.Cola();
+            var meet = Activity("62", "满件活动");
+            meet.pro_result = new List<PromotionPro> { Pro(cola, p => { p.per_order_limit = 2; p.price = "3.00"; }) };
+            var order = Open();
+            // Set stores the activity list so; OfflineLoginTask reads the first row back into Replace.
+            var dao = ShopDb.Use("_mDaoPromotionActivity", new Activities());
+            dao.Update(new PromotionActivityTableModel(new List<PromotionActivity> { meet }.ToJson()));
+            PromotionManager.Get().Replace(JsonUtils.FromJson<List<PromotionActivity>>(dao.Query()[0].content));
+
+            Scan(cola, 2);
+
+            Assert.Equal(1f, Pay(order, "满件活动"));
+        }
+
+        [Fact]
+        public void AMembersRateStacksOnASpecialPriceOnlyWhenTheShopSaysSo()
+        {
+            float Rate(string onVipLevel)
+            {
+                var cola = SaleShop.Cola();
+                var special = Activity("63", "特价活动");
+                special.template_id = "21";
+                special.pro_result = new List<PromotionPro> { Pro(cola, p => p.price = "2.80") };
+                var order = Open(special);
+                var shop = ShopConfigUtils.Get();
+                SaleShop.Saved(() => shop.saveShopConfig(new ShopConf { vip_discount = new List<string> { "discount" } }));
+                SaleShop.Saved(() => shop.SaveShopConfigList(new ShopConfigList { special_price_on_vip_level = onVipLevel }));
+                order.member = new Member { card_no = "V1", discount_rate = 0.9f };
+                return Scan(cola).DiscountRate;
+            }
+
+            Assert.Equal(0.72f, Rate("是"));
+            Assert.Equal(0.8f, Rate("否"));
         }
     }
 }
