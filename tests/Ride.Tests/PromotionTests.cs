@@ -598,5 +598,22 @@ namespace Ride.Tests
             Assert.Equal(0.72f, Rate("是"));
             Assert.Equal(0.8f, Rate("否"));
         }
+
+        [Fact]
+        public void TheSpecialPriceListMatchesWholeProductIdsFromItsFirstEntryOn()
+        {
+            var special = Activity("64", "特价活动");
+            special.template_id = "21";
+            special.pro_result = new List<PromotionPro>
+                { Pro(SaleShop.Apple(), p => p.price = "12.00"), new PromotionPro { proid = "2101", price = "2.00" } };
+            Open(special);
+            var manager = PromotionManager.Get();
+
+            Assert.True(manager.IsParticipationSpecialPrice("2010"));
+            Assert.False(manager.IsParticipationSpecialPrice("1010"));
+            // A plan's product id "201|" stands for product 201 without a SKU.
+            Assert.True(manager.IsParticipationmSpecialPriceAndPromotionSpecialPrice("201|", "促销特价"));
+            Assert.False(manager.IsParticipationmSpecialPriceAndPromotionSpecialPrice("101|", "促销特价"));
+        }
     }
 }

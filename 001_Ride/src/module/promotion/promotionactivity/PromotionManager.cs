@@ -384,15 +384,15 @@ namespace Ride.module.promotion.promotionactivity
             else {
 
                 // Any type other than "特价活动" only checks the comma-wrapped special-price list.
-                return mIsParticipationSpecialPrice.Contains("," + curPro + ",");
+                return ("," + mIsParticipationSpecialPrice).Contains("," + curPro + ",");
 
             }
         }
 
         public bool IsParticipationSpecialPrice(string id) {
-            // Matches id followed by a comma anywhere in the list, so any entry that ends with
-            // this id also matches.
-            return !StringExtensions.IsEmpty(id) && mIsParticipationSpecialPrice.Contains(id + ",");
+            // The list is "a,b,", so a leading comma makes every entry comma-wrapped and only a
+            // whole id matches.
+            return !StringExtensions.IsEmpty(id) && ("," + mIsParticipationSpecialPrice).Contains("," + id + ",");
         }
 
         public void Set(PromotionListResult promotion_result) {
