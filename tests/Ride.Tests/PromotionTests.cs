@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using Ride.module.database.dbhelper;
 using Ride.module.database.tablemodel;
-using Ride.module.order;
 using Ride.module.hotkey;
 using Ride.module.member.model;
+using Ride.module.order;
 using Ride.module.order.model;
 using Ride.module.product.model;
 using Ride.module.promotion.promotionactivity;
@@ -24,7 +24,10 @@ namespace Ride.Tests
     /// current activities (their handlers) and recounts the order's discount lines. The activities
     /// come in through PromotionManager.Replace, the step of Set (RefreshPromotionTask) and of the
     /// offline login that builds the lookups; Set's PromotionListResult carries a WPF-typed field
-    /// (System.Windows.Documents.List template_list) that cannot load here.
+    /// (System.Windows.Documents.List template_list) that cannot load here. Lines are priced per
+    /// unit (GetSingleRealPrice): line totals go through OrderPro.GetPostSetPrice, which reads the
+    /// cashier window's static rounding flags (WPF), so the setup of 满减活动 and of the pooled
+    /// 满折 (both sum line totals) and the coupons of 满额返券 (getCoupon) cannot run here.
     /// </summary>
     public class PromotionTests
     {
@@ -60,7 +63,14 @@ namespace Ride.Tests
         private static PromotionPro Pro(Product product) => new PromotionPro
             { proid = product.proid, bar_code = product.bar_code, name = product.name };
 
-        /// <summary>A scan of the product in the cashier window's way, with num units on one line if given.</summary>
+        private static PromotionPro Pro(Product product, Action<PromotionPro> set)
+        {
+            var pro = Pro(product);
+            set(pro);
+            return pro;
+        }
+
+        /// <summary>A scan in the cashier window's way; num, if given, is the quantity on the line.</summary>
         private static OrderPro Scan(Product product, float num = 0)
         {
             if (num > 0) product.num = num.ToString();
@@ -72,12 +82,8 @@ namespace Ride.Tests
 
         private static float Pay(Order order, string name) => order.GetPayByName(name)?.price ?? 0;
 
-        private static PromotionPro Pro(Product product, Action<PromotionPro> set)
-        {
-            var pro = Pro(product);
-            set(pro);
-            return pro;
-        }
+        private static float[] UnitPrices(Order order) =>
+            order.pro_list.Select(line => line.GetSingleRealPrice()).OrderBy(price => price).ToArray();
 
         /// <summary>Sets the shop's cart to add a repeated scan onto its line (累积结算).</summary>
         private static void Overlay() => SaleShop.Saved(() => GlobalSetting.Get().ShoppingCartSetting.Overlay = true);
@@ -87,9 +93,7 @@ namespace Ride.Tests
         {
             var cola = SaleShop.Cola();
             var discount = Activity("11", "打折促销");
-            var entry = Pro(cola);
-            entry.discount = "0.8";
-            discount.pro_result = new List<PromotionPro> { entry };
+            discount.pro_result = new List<PromotionPro> { Pro(cola, p => p.discount = "0.8") };
             var order = Open(discount);
 
             var line = Scan(cola);
@@ -130,8 +134,7 @@ namespace Ride.Tests
             Scan(SaleShop.Cola());
             Scan(SaleShop.Cola());
 
-            var rates = order.pro_list.Select(line => line.GetSingleRealPrice()).OrderBy(price => price).ToList();
-            Assert.Equal(new[] { 1.75f, 3.5f, 3.5f }, rates);
+            Assert.Equal(new[] { 1.75f, 3.5f, 3.5f }, UnitPrices(order));
             Assert.Equal(1.75f, Pay(order, "打折"));
         }
 
@@ -146,7 +149,7 @@ namespace Ride.Tests
             Scan(SaleShop.Cola());
             Scan(SaleShop.Cola());
 
-            Assert.Equal(new[] { 1f, 3.5f }, order.pro_list.Select(line => line.GetSingleRealPrice()).OrderBy(price => price));
+            Assert.Equal(new[] { 1f, 3.5f }, UnitPrices(order));
             Assert.Equal(2.5f, Pay(order, "第二件特价"));
         }
 
@@ -315,7 +318,7 @@ namespace Ride.Tests
 
             // One line a scan (the cart's default): 4 units reach the tier of 3 once.
             for (int i = 0; i < 4; i++) Scan(SaleShop.Cola());
-            Assert.Equal(new[] { 2.8f, 2.8f, 2.8f, 3.5f }, order.pro_list.Select(line => line.GetSingleRealPrice()).OrderBy(p => p));
+            Assert.Equal(new[] { 2.8f, 2.8f, 2.8f, 3.5f }, UnitPrices(order));
             Assert.Equal(2.1f, Pay(order, "打折"));
 
             for (int i = 0; i < 4; i++) Scan(SaleShop.Cola());
@@ -335,7 +338,7 @@ namespace Ride.Tests
 
             Scan(cola, 2);
 
-            Assert.Equal(new[] { 1f, 3.5f }, order.pro_list.Select(line => line.GetSingleRealPrice()).OrderBy(price => price));
+            Assert.Equal(new[] { 1f, 3.5f }, UnitPrices(order));
             Assert.Equal(2.5f, Pay(order, "第二件特价"));
         }
 
