@@ -275,8 +275,8 @@ namespace Ride.module.promotion.promotionactivity
             string cateid = pro.CateId;
             string supplierId = pro.SupplierId;
             string brandId = pro?.BrandId;
-            // Walks the condition types in map order. "all" matches at once. If the item has no
-            // value for a key, it returns false even when a later key could have matched.
+            // Walks the condition types in map order. "all" matches at once; a key the item has no
+            // value for is passed over.
             foreach (var kry in mMap)
             {
                 string key = kry.Key;
@@ -305,7 +305,7 @@ namespace Ride.module.promotion.promotionactivity
                 }
 
                 if (string.IsNullOrEmpty(v))
-                    return false;
+                    continue;
                 string value = kry.Value;
                 // Each map value is stored as ",a,b,", so the comma-wrapped lookup matches only a
                 // whole id.
@@ -384,15 +384,15 @@ namespace Ride.module.promotion.promotionactivity
             else {
 
                 // Any type other than "特价活动" only checks the comma-wrapped special-price list.
-                return mIsParticipationSpecialPrice.Contains("," + curPro + ",");
+                return ("," + mIsParticipationSpecialPrice).Contains("," + curPro + ",");
 
             }
         }
 
         public bool IsParticipationSpecialPrice(string id) {
-            // Matches id followed by a comma anywhere in the list, so any entry that ends with
-            // this id also matches.
-            return !StringExtensions.IsEmpty(id) && mIsParticipationSpecialPrice.Contains(id + ",");
+            // The list is "a,b,", so a leading comma makes every entry comma-wrapped and only a
+            // whole id matches.
+            return !StringExtensions.IsEmpty(id) && ("," + mIsParticipationSpecialPrice).Contains("," + id + ",");
         }
 
         public void Set(PromotionListResult promotion_result) {

@@ -1,0 +1,622 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Ride.module.database.dbhelper;
+using Ride.module.database.tablemodel;
+using Ride.module.hotkey;
+using Ride.module.member.model;
+using Ride.module.order;
+using Ride.module.order.model;
+using Ride.module.product.model;
+using Ride.module.promotion.promotionactivity;
+using Ride.module.promotion.promotionplan;
+using Ride.module.setting;
+using Ride.module.shop;
+using Ride.module.shop.model;
+using Ride.util;
+using Xunit;
+
+namespace Ride.Tests
+{
+    /// <summary>
+    /// Promotion activities on the cart, as the cashier window adds a scanned product: the plan price
+    /// (PromotionUtils.onSale), then OrderManager.addPro, which runs PromotionManager.setup over the
+    /// current activities (their handlers) and recounts the order's discount lines. The activities
+    /// come in through PromotionManager.Replace, the step of Set (RefreshPromotionTask) and of the
+    /// offline login that builds the lookups; Set's PromotionListResult carries a WPF-typed field
+    /// (System.Windows.Documents.List template_list) that cannot load here. Lines are priced per
+    /// unit (GetSingleRealPrice): line totals go through OrderPro.GetPostSetPrice, which reads the
+    /// cashier window's static rounding flags (WPF), so the setup of 满减活动 and of the pooled
+    /// 满折 (both sum line totals) and the coupons of 满额返券 (getCoupon) cannot run here.
+    /// </summary>
+    public class PromotionTests
+    {
+        private class Carts : ShoppingCartProDao { protected override string DbPath() => ShopDb.Source; }
+        private class Activities : PromotionActivityDao { protected override string DbPath() => ShopDb.Source; }
+
+        /// <summary>
+        /// The shop of SaleShop with an empty cart for its cashier and these activities. Order.clear
+        /// ends by writing through LocalData (kernel32 ini path), after everything is cleared.
+        /// </summary>
+        private static Order Open(params PromotionActivity[] activities)
+        {
+            SaleShop.Open();
+            ShopDb.Use("_mDaoShoppingCartPro", new Carts()).DeleteByStaffNo("1001");
+            SaleShop.Saved(OrderManager.SetEmpty);
+            var order = OrderManager.Get().GetOrder();
+            order.setNo("B1TEST0001");
+            PromotionManager.Get().Replace(activities.ToList());
+            return order;
+        }
+
+        private static PromotionActivity Activity(string id, string templateType, string conditionType = "product")
+        {
+            long now = DateUtils.getTimeStampSeconds();
+            return new PromotionActivity
+            {
+                id = id, template_id = "1", activity_name = templateType + id, template_type = templateType,
+                condition_type = conditionType, condition_pro = "Y", result_pro = "Y",
+                timelimit = new TimeLimit { start_time = now - 3600, end_time = now + 3600 }
+            };
+        }
+
+        private static PromotionPro Pro(Product product) => new PromotionPro
+            { proid = product.proid, bar_code = product.bar_code, name = product.name };
+
+        private static PromotionPro Pro(Product product, Action<PromotionPro> set)
+        {
+            var pro = Pro(product);
+            set(pro);
+            return pro;
+        }
+
+        /// <summary>A scan in the cashier window's way; num, if given, is the quantity on the line.</summary>
+        private static OrderPro Scan(Product product, float num = 0)
+        {
+            if (num > 0) product.num = num.ToString();
+            var line = new OrderPro(product);
+            if (!line.intercept_promotion) PromotionUtils.get().onSale(line);
+            OrderManager.Get().addPro(line, !GlobalSetting.Get().ShoppingCartSetting.Overlay);
+            return line;
+        }
+
+        private static float Pay(Order order, string name) => order.GetPayByName(name)?.price ?? 0;
+
+        private static float[] UnitPrices(Order order) =>
+            order.pro_list.Select(line => line.GetSingleRealPrice()).OrderBy(price => price).ToArray();
+
+        /// <summary>Sets the shop's cart to add a repeated scan onto its line (累积结算).</summary>
+        private static void Overlay() => SaleShop.Saved(() => GlobalSetting.Get().ShoppingCartSetting.Overlay = true);
+
+        [Fact]
+        public void DiscountActivityTakesItsRateOffTheProductAndBooksItAsTheDiscountLine()
+        {
+            var cola = SaleShop.Cola();
+            var discount = Activity("11", "打折促销");
+            discount.pro_result = new List<PromotionPro> { Pro(cola, p => p.discount = "0.8") };
+            var order = Open(discount);
+
+            var line = Scan(cola);
+            var chips = Scan(SaleShop.Chips());
+
+            Assert.Equal(2.8f, line.GetSingleRealPrice());
+            Assert.Equal("打折促销", line.DiscountFrom);
+            Assert.Equal("11", line.PromotionId);
+            Assert.Equal(6f, chips.GetSingleRealPrice());
+            Assert.Equal(0.7f, Pay(order, "打折"));
+        }
+
+        [Fact]
+        public void SpecialPriceActivitySellsAtItsPriceAsARate()
+        {
+            var cola = SaleShop.Cola();
+            var special = Activity("21", "特价活动");
+            special.template_id = "21";
+            special.pro_result = new List<PromotionPro> { Pro(cola, p => p.price = "2.80") };
+            var order = Open(special);
+
+            var line = Scan(cola, 2);
+
+            Assert.Equal(2.8f, line.GetSingleRealPrice());
+            Assert.Equal("特价促销", line.DiscountFrom);
+            Assert.Equal(1.4f, Pay(order, "打折"));
+        }
+
+        [Fact]
+        public void SecondUnitDiscountTakesItsRateOffEverySecondUnit()
+        {
+            var cola = SaleShop.Cola();
+            var second = Activity("12", "第二件打折");
+            second.pro_condition = new List<PromotionPro> { Pro(cola, p => p.discount = "0.5") };
+            var order = Open(second);
+
+            Scan(SaleShop.Cola());
+            Scan(SaleShop.Cola());
+            Scan(SaleShop.Cola());
+
+            Assert.Equal(new[] { 1.75f, 3.5f, 3.5f }, UnitPrices(order));
+            Assert.Equal(1.75f, Pay(order, "打折"));
+        }
+
+        [Fact]
+        public void SecondUnitSpecialPriceBooksTheGapOfEverySecondUnit()
+        {
+            var cola = SaleShop.Cola();
+            var second = Activity("13", "第二件特价");
+            second.pro_condition = new List<PromotionPro> { Pro(cola, p => p.price = "1.00") };
+            var order = Open(second);
+
+            Scan(SaleShop.Cola());
+            Scan(SaleShop.Cola());
+
+            Assert.Equal(new[] { 1f, 3.5f }, UnitPrices(order));
+            Assert.Equal(2.5f, Pay(order, "第二件特价"));
+        }
+
+        [Fact]
+        public void MeetCountDiscountGivesItsRateOnceTheCountIsReached()
+        {
+            var fold = Activity("14", "满折促销", "all");
+            fold.full_fold = new List<FullFold> { new FullFold { count = 3, rate = 0.8f } };
+            var order = Open(fold);
+
+            Scan(SaleShop.Cola());
+            Scan(SaleShop.Cola());
+            Assert.Equal(0f, Pay(order, "打折"));
+            Scan(SaleShop.Cola());
+
+            Assert.All(order.pro_list, line => Assert.Equal(2.8f, line.GetSingleRealPrice()));
+            Assert.Equal(2.1f, Pay(order, "打折"));
+        }
+
+        [Fact]
+        public void MeetCountReduceSellsWholeGroupsAtTheGroupPrice()
+        {
+            var cola = SaleShop.Cola();
+            var meet = Activity("15", "满件活动");
+            meet.pro_result = new List<PromotionPro> { Pro(cola, p => { p.per_order_limit = 2; p.price = "3.00"; }) };
+            var order = Open(meet);
+
+            var line = Scan(cola, 3);
+
+            // Only the whole group of 2 takes the group price; the third unit goes on its own line.
+            Assert.Equal(2f, line.Num);
+            Assert.Equal(3f, line.GetSingleRealPrice());
+            Assert.Equal(3.5f, order.pro_list.Single(pro => pro != line).GetSingleRealPrice());
+            Assert.Equal(1f, Pay(order, "满件活动"));
+        }
+
+        [Fact]
+        public void MassRetailTakesThePriceOfTheLargestTierReached()
+        {
+            var cola = SaleShop.Cola();
+            var mass = Activity("16", "量贩特价");
+            mass.pro_condition = new List<PromotionPro>
+            {
+                Pro(cola, p => { p.num = 3; p.price = "3.00"; }),
+                Pro(cola, p => { p.num = 6; p.price = "2.50"; })
+            };
+            var order = Open(mass);
+
+            var line = Scan(cola, 2);
+            Assert.Equal(3.5f, line.GetSingleRealPrice());
+            Scan(SaleShop.Cola(), 2);
+            Assert.Equal(3f, line.GetSingleRealPrice());
+            Assert.Equal(2f, Pay(order, "量贩特价"));
+            Scan(SaleShop.Cola(), 3);
+            Assert.Equal(2.5f, line.GetSingleRealPrice());
+            Assert.Equal(7f, Pay(order, "量贩特价"));
+        }
+
+        [Fact]
+        public void ExtraSpecialPriceSellsOnlyTheUnitsBeyondTheNeededCount()
+        {
+            var cola = SaleShop.Cola();
+            var extra = Activity("17", "超量特价");
+            extra.pro_result = new List<PromotionPro> { Pro(cola, p => { p.need_num = 2; p.special_price = 2f; }) };
+            var order = Open(extra);
+
+            var line = Scan(cola, 3);
+
+            Assert.Equal(2f, line.Num);
+            Assert.Equal(3.5f, line.GetSingleRealPrice());
+            var beyond = order.pro_list.Single(pro => pro != line);
+            Assert.Equal(1f, beyond.Num);
+            Assert.Equal(2f, beyond.GetSingleRealPrice());
+            Assert.Equal(1.5f, Pay(order, "超量特价"));
+        }
+
+        [Fact]
+        public void ComboSharesItsPriceOverTheBundleByListPrice()
+        {
+            var cola = SaleShop.Cola();
+            var chips = SaleShop.Chips();
+            var combo = Activity("18", "组合活动");
+            combo.combinate_list = new List<PromotionCombo>
+            {
+                new PromotionCombo
+                {
+                    combination_id = "c1", combination_name = "套餐", combination_count = "2", combination_price = "8.00",
+                    product_list = new List<PromotionPro> { Pro(cola), Pro(chips) }
+                }
+            };
+            var order = Open(combo);
+
+            var colaLine = Scan(cola);
+            Assert.Equal(0f, Pay(order, "组合活动"));
+            var chipsLine = Scan(chips);
+
+            // 8.00 over 3.50 + 6.00: the first takes its share, the last the rest.
+            Assert.Equal(2.95f, colaLine.GetSingleRealPrice());
+            Assert.Equal(5.05f, chipsLine.GetSingleRealPrice());
+            Assert.Equal(1.5f, Pay(order, "组合活动"));
+        }
+
+        [Fact]
+        public void SpecialComboPricesItsProductsOnlyWhenEveryTeamIsInTheCart()
+        {
+            var cola = SaleShop.Cola();
+            var chips = SaleShop.Chips();
+            var special = Activity("19", "组合特价活动");
+            special.product_list = new List<PromotionPro>
+            {
+                Pro(cola, p => { p.team = "A"; p.need_num = 1; p.special_price = 3f; }),
+                Pro(chips, p => { p.team = "B"; p.need_num = 1; p.special_price = 5f; })
+            };
+            var order = Open(special);
+
+            var colaLine = Scan(cola);
+            Assert.Equal(3.5f, colaLine.GetSingleRealPrice());
+            var chipsLine = Scan(chips);
+
+            Assert.Equal(3f, colaLine.GetSingleRealPrice());
+            Assert.Equal(5f, chipsLine.GetSingleRealPrice());
+            Assert.Equal(1.5f, Pay(order, "组合特价活动"));
+        }
+
+        [Fact]
+        public void BuyTwoGetOneMakesTheThirdUnitAGift()
+        {
+            var cola = SaleShop.Cola();
+            var gift = Activity("20", "搭赠促销");
+            gift.pro_condition = new List<PromotionPro> { Pro(cola, p => { p.num = 2; p.group_id = "g"; }) };
+            gift.pro_result = new List<PromotionPro> { Pro(cola, p => { p.num = 1; p.group_id = "g"; }) };
+            var order = Open(gift);
+
+            Scan(SaleShop.Cola(), 3);
+
+            Assert.Equal(1f, order.pro_list.Where(line => line.IsGift).Sum(line => line.Num));
+            Assert.Equal(3f, order.pro_list.Sum(line => line.Num));
+            Assert.Equal(3.5f, Pay(order, "赠送"));
+        }
+
+        [Fact]
+        public void BonusTradeTakesPartOfThePriceInTheMembersPoints()
+        {
+            var cola = SaleShop.Cola();
+            var trade = Activity("22", "积分换购");
+            trade.only_vip = "Y";
+            trade.pro_result = new List<PromotionPro> { Pro(cola, p => { p.price = "1.50"; p.bonus = "100"; }) };
+            var order = Open(trade);
+            order.member = new Member { card_no = "V1", bonus = 500 };
+
+            var line = Scan(cola);
+
+            Assert.Equal(1.5f, line.GetSingleRealPrice());
+            var pay = order.getBonusTradePay();
+            Assert.Equal(2f, pay.price);
+            Assert.Equal(100f, pay.deduct_bonus);
+            Assert.False(pay.paid);
+        }
+
+        [Fact]
+        public void MeetCountTiersTakeTheLargestFirstAndLeaveUnitsBeyondTheTiersAtFullPrice()
+        {
+            var fold = Activity("23", "满折促销", "all");
+            fold.full_fold = new List<FullFold> { new FullFold { count = 3, rate = 0.8f }, new FullFold { count = 5, rate = 0.7f } };
+            var order = Open(fold);
+
+            // One line a scan (the cart's default): 4 units reach the tier of 3 once.
+            for (int i = 0; i < 4; i++) Scan(SaleShop.Cola());
+            Assert.Equal(new[] { 2.8f, 2.8f, 2.8f, 3.5f }, UnitPrices(order));
+            Assert.Equal(2.1f, Pay(order, "打折"));
+
+            for (int i = 0; i < 4; i++) Scan(SaleShop.Cola());
+            Assert.Equal(5, order.pro_list.Count(line => line.GetSingleRealPrice() == 2.45f));
+            Assert.Equal(3, order.pro_list.Count(line => line.GetSingleRealPrice() == 2.8f));
+            Assert.Equal(7.35f, Pay(order, "打折"), 2);
+        }
+
+        [Fact]
+        public void SecondUnitSpecialPriceKeepsTheCheapUnitOnItsOwnLineWhenScansAddUp()
+        {
+            var cola = SaleShop.Cola();
+            var second = Activity("24", "第二件特价");
+            second.pro_condition = new List<PromotionPro> { Pro(cola, p => p.price = "1.00") };
+            var order = Open(second);
+            Overlay();
+
+            Scan(cola, 2);
+
+            Assert.Equal(new[] { 1f, 3.5f }, UnitPrices(order));
+            Assert.Equal(2.5f, Pay(order, "第二件特价"));
+        }
+
+        [Fact]
+        public void AProductWithoutABrandStillMeetsTheProductActivitiesListedAfterABrandActivity()
+        {
+            var cola = SaleShop.Cola();
+            var brand = Activity("25", "打折促销", "brand");
+            brand.discount_rate = 0.9f;
+            brand.condition_list = new List<PromotionCondition> { new PromotionCondition { id = "B9", discount_rate = "0.9" } };
+            var product = Activity("26", "打折促销");
+            product.pro_result = new List<PromotionPro> { Pro(cola, p => p.discount = "0.8") };
+            Open(brand, product);
+
+            Assert.Equal(2.8f, Scan(cola).GetSingleRealPrice());
+        }
+
+        [Fact]
+        public void OnlyActivitiesInsideTheirWindowSlotAndDaysAreCurrent()
+        {
+            var now = DateTime.Now;
+            long seconds = DateUtils.getTimeStampSeconds();
+            PromotionActivity With(string id, Action<TimeLimit> set, string type = "打折促销")
+            {
+                var activity = Activity(id, type);
+                set(activity.timelimit);
+                return activity;
+            }
+            var otherHour = ((now.Hour + 2) % 24).ToString("00");
+            Open(With("41", t => { }),
+                With("42", t => t.end_time = seconds - 60),
+                With("43", t => t.start_time = seconds + 60),
+                With("44", t => t.time_slot = new List<string> { "00:00-23:59" }),
+                With("45", t => t.time_slot = new List<string> { otherHour + ":00-" + otherHour + ":59" }),
+                With("46", t => { t.cycle_type = "week"; t.cycle_detail = "9," + (int)now.DayOfWeek; }),
+                With("47", t => { t.cycle_type = "week"; t.cycle_detail = (((int)now.DayOfWeek + 3) % 7).ToString(); }),
+                With("48", t => { t.cycle_type = "month"; t.cycle_detail = now.Day.ToString(); }),
+                With("49", t => t.expect_date = "2000-01-01," + now.ToString("yyyy-MM-dd")),
+                With("50", t => { }, "满额返券"));
+
+            Assert.Equal(new[] { "41", "44", "46", "48" }, PromotionManager.Get().getCurPromotions().Select(a => a.id));
+            Assert.Equal(new[] { "50" }, PromotionManager.Get().getCurPromotions(true).Select(a => a.id));
+        }
+
+        [Fact]
+        public void MemberOnlyActivitiesFollowTheLoggedInMemberAndItsGrade()
+        {
+            bool Applies(string onlyVip, string grades, string memberGrade)
+            {
+                var cola = SaleShop.Cola();
+                var discount = Activity("51", "打折促销");
+                discount.only_vip = onlyVip;
+                discount.vip_grade_id = grades;
+                discount.pro_result = new List<PromotionPro> { Pro(cola, p => p.discount = "0.8") };
+                var order = Open(discount);
+                if (memberGrade != null) order.member = new Member { card_no = "V1", grade_id = memberGrade };
+                return Scan(cola).PromotionId == "51";
+            }
+
+            // "C" reads the friend-price grade off the pay hotkeys, whose defaults are in place
+            // before their save through LocalData (kernel32 ini path) fails.
+            SaleShop.Saved(() => PayShotCut.Get());
+            Assert.True(Applies(null, null, null));
+            Assert.True(Applies("N", null, "1"));
+            Assert.False(Applies("Y", null, null));
+            Assert.True(Applies("Y", null, "1"));
+            Assert.True(Applies("F", null, null));
+            Assert.False(Applies("F", null, "1"));
+            Assert.True(Applies("C", "3,12", "12"));
+            Assert.False(Applies("C", "3,12", "2"));
+            Assert.False(Applies("C", "3,12", null));
+            Assert.False(Applies("C", "", "12"));
+        }
+
+        [Fact]
+        public void CategoryActivityTakesTheCategorysRateAndLeavesExceptedProductsAlone()
+        {
+            var category = Activity("52", "打折促销", "category");
+            category.discount_rate = 0.5f;
+            category.condition_list = new List<PromotionCondition> { new PromotionCondition { id = "1", discount_rate = "0.9" } };
+            category.exceptType = "product";
+            category.exceptList = new List<string> { "102" };
+            Open(category);
+
+            Assert.Equal(3.15f, Scan(SaleShop.Cola()).GetSingleRealPrice());
+            Assert.Equal(6f, Scan(SaleShop.Chips()).GetSingleRealPrice());
+            Assert.Equal(15f, Scan(SaleShop.Apple()).GetSingleRealPrice());
+        }
+
+        [Fact]
+        public void PerOrderLimitSplitsOffTheUnitsBeyondIt()
+        {
+            var cola = SaleShop.Cola();
+            var discount = Activity("53", "打折促销");
+            discount.pro_result = new List<PromotionPro> { Pro(cola, p => { p.discount = "0.8"; p.per_order_limit = 2; }) };
+            var order = Open(discount);
+
+            var line = Scan(cola, 3);
+
+            Assert.Equal(2f, line.Num);
+            Assert.Equal(2.8f, line.GetSingleRealPrice());
+            Assert.Equal(3.5f, order.pro_list.Single(pro => pro != line).GetSingleRealPrice());
+            Assert.Equal(1.4f, Pay(order, "打折"));
+        }
+
+        [Fact]
+        public void APromotedProductKeepsItsFirstDiscountUnlessASpecialPriceIsCheaper()
+        {
+            PromotionActivity Discount(string id, string rate)
+            {
+                var discount = Activity(id, "打折促销");
+                discount.pro_result = new List<PromotionPro> { Pro(SaleShop.Cola(), p => p.discount = rate) };
+                return discount;
+            }
+            PromotionActivity Special(string id, string price)
+            {
+                var special = Activity(id, "特价活动");
+                special.template_id = "21";
+                special.pro_result = new List<PromotionPro> { Pro(SaleShop.Cola(), p => p.price = price) };
+                return special;
+            }
+
+            Open(Discount("54", "0.9"), Discount("55", "0.8"));
+            Assert.Equal("54", Scan(SaleShop.Cola()).PromotionId);
+            Open(Discount("54", "0.8"), Special("56", "3.00"));
+            Assert.Equal(2.8f, Scan(SaleShop.Cola()).GetSingleRealPrice());
+            Open(Discount("54", "0.8"), Special("56", "2.50"));
+            var line = Scan(SaleShop.Cola());
+            Assert.Equal(2.5f, line.GetSingleRealPrice());
+            Assert.Equal("56", line.PromotionId);
+        }
+
+        [Fact]
+        public void ExtraSpecialPriceNeedsMoreThanTheCountAndOtherwiseCoversEveryUnit()
+        {
+            var cola = SaleShop.Cola();
+            var extra = Activity("57", "超量特价");
+            extra.pro_result = new List<PromotionPro> { Pro(cola, p => { p.need_num = 2; p.special_price = 2f; }) };
+            var order = Open(extra);
+            Assert.Equal(3.5f, Scan(cola, 2).GetSingleRealPrice());
+
+            extra.special_price_method = "all";
+            order = Open(extra);
+            var line = Scan(SaleShop.Cola(), 3);
+            Assert.Equal(2f, line.GetSingleRealPrice());
+            Assert.Equal(4.5f, Pay(order, "超量特价"));
+        }
+
+        [Fact]
+        public void ComboLimitCapsTheBundlesOfAnOrder()
+        {
+            float Bundled(string limit)
+            {
+                var combo = Activity("58", "组合活动");
+                combo.combinate_limit_count = limit;
+                combo.combinate_list = new List<PromotionCombo>
+                {
+                    new PromotionCombo
+                    {
+                        combination_id = "c1", combination_count = "2", combination_price = "5.00",
+                        product_list = new List<PromotionPro> { Pro(SaleShop.Cola()) }
+                    }
+                };
+                var order = Open(combo);
+                Scan(SaleShop.Cola(), 4);
+                return Pay(order, "组合活动");
+            }
+
+            Assert.Equal(4f, Bundled("0"));
+            Assert.Equal(2f, Bundled("1"));
+        }
+
+        [Fact]
+        public void AGiftNotYetInTheCartWaitsForTheNextScansOfIt()
+        {
+            var cola = SaleShop.Cola();
+            var gift = Activity("59", "搭赠促销");
+            gift.pro_condition = new List<PromotionPro> { Pro(cola, p => { p.num = 2; p.group_id = "g"; }) };
+            gift.pro_result = new List<PromotionPro> { Pro(cola, p => { p.num = 2; p.group_id = "g"; }) };
+            var order = Open(gift);
+
+            Scan(SaleShop.Cola(), 2);
+            Assert.Equal(2f, Assert.Single(OrderManager.Get().GetGiftPros()).Num);
+            Assert.DoesNotContain(order.pro_list, line => line.IsGift);
+
+            var next = Scan(SaleShop.Cola());
+            Assert.True(next.IsGift);
+            Assert.Equal(1f, order.pro_list.Where(line => line.IsGift).Sum(line => line.Num));
+            Assert.Equal(1f, Assert.Single(OrderManager.Get().GetGiftPros()).Num);
+        }
+
+        [Fact]
+        public void BonusTradeNeedsTheMemberToHoldThePoints()
+        {
+            var cola = SaleShop.Cola();
+            var trade = Activity("60", "积分换购");
+            trade.pro_result = new List<PromotionPro> { Pro(cola, p => { p.price = "1.50"; p.bonus = "100"; }) };
+            var order = Open(trade);
+            order.member = new Member { card_no = "V1", bonus = 150 };
+
+            Scan(cola);
+            var second = Scan(SaleShop.Cola());
+
+            // The first unit takes 100 of the 150 points; the second would need 200.
+            Assert.Equal(3.5f, second.GetSingleRealPrice());
+            Assert.Equal(100f, order.getBonusTrade());
+        }
+
+        [Fact]
+        public void CancellingAPriceReductionDropsOnlyItsOwnReductionLine()
+        {
+            var reduce = Activity("61", "满减活动", "all");
+            reduce.full_fold = new List<FullFold> { new FullFold { count = 10, rate = 2 } };
+            var order = Open(reduce);
+            var line = new OrderPro(SaleShop.Cola()) { PromotionId = "61" };
+            order.pro_list.Add(line);
+            OrderManager.Get().AddPay(PayMethod.newMeetPriceReducePayMethod(2f, "61"));
+            OrderManager.Get().AddPay(PayMethod.newMeetPriceReducePayMethod(5f, "62"));
+
+            reduce.CancelPromotion();
+
+            Assert.Equal("62", Assert.Single(order.pay_list).promotion_id);
+            Assert.Equal("", line.PromotionId);
+        }
+
+        [Fact]
+        public void StoredActivitiesApplyAgainAfterAnOfflineLogin()
+        {
+            var cola = SaleShop.Cola();
+            var meet = Activity("62", "满件活动");
+            meet.pro_result = new List<PromotionPro> { Pro(cola, p => { p.per_order_limit = 2; p.price = "3.00"; }) };
+            var order = Open();
+            // Set stores the activity list so; OfflineLoginTask reads the first row back into Replace.
+            var dao = ShopDb.Use("_mDaoPromotionActivity", new Activities());
+            dao.Update(new PromotionActivityTableModel(new List<PromotionActivity> { meet }.ToJson()));
+            PromotionManager.Get().Replace(JsonUtils.FromJson<List<PromotionActivity>>(dao.Query()[0].content));
+
+            Scan(cola, 2);
+
+            Assert.Equal(1f, Pay(order, "满件活动"));
+        }
+
+        [Fact]
+        public void AMembersRateStacksOnASpecialPriceOnlyWhenTheShopSaysSo()
+        {
+            float Rate(string onVipLevel)
+            {
+                var cola = SaleShop.Cola();
+                var special = Activity("63", "特价活动");
+                special.template_id = "21";
+                special.pro_result = new List<PromotionPro> { Pro(cola, p => p.price = "2.80") };
+                var order = Open(special);
+                var shop = ShopConfigUtils.Get();
+                SaleShop.Saved(() => shop.saveShopConfig(new ShopConf { vip_discount = new List<string> { "discount" } }));
+                SaleShop.Saved(() => shop.SaveShopConfigList(new ShopConfigList { special_price_on_vip_level = onVipLevel }));
+                order.member = new Member { card_no = "V1", discount_rate = 0.9f };
+                return Scan(cola).DiscountRate;
+            }
+
+            Assert.Equal(0.72f, Rate("是"));
+            Assert.Equal(0.8f, Rate("否"));
+        }
+
+        [Fact]
+        public void TheSpecialPriceListMatchesWholeProductIdsFromItsFirstEntryOn()
+        {
+            var special = Activity("64", "特价活动");
+            special.template_id = "21";
+            special.pro_result = new List<PromotionPro>
+                { Pro(SaleShop.Apple(), p => p.price = "12.00"), new PromotionPro { proid = "2101", price = "2.00" } };
+            Open(special);
+            var manager = PromotionManager.Get();
+
+            Assert.True(manager.IsParticipationSpecialPrice("2010"));
+            Assert.False(manager.IsParticipationSpecialPrice("1010"));
+            // A plan's product id "201|" stands for product 201 without a SKU.
+            Assert.True(manager.IsParticipationmSpecialPriceAndPromotionSpecialPrice("201|", "促销特价"));
+            Assert.False(manager.IsParticipationmSpecialPriceAndPromotionSpecialPrice("101|", "促销特价"));
+        }
+    }
+}
