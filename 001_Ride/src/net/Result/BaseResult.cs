@@ -141,7 +141,7 @@ namespace Ride.net.Result
 
         public class Result
         {
-            public System.Windows.Documents.List template_list;
+            public List<object> template_list;
             public List<module.promotion.promotionactivity.PromotionActivity> activity { get; set; }
         }
     }
