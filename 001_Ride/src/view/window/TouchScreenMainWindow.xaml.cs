@@ -37,6 +37,7 @@ using Rectangle = System.Windows.Shapes.Rectangle;
 
 using Path = System.Windows.Shapes.Path;
 
+using Ride.@base.route.annotation;
 using Ride.view.control.touchScreenMaindow;
 using Button_t = System.Windows.Controls.Button;
 using FontFamily_t = System.Windows.Media.FontFamily;
@@ -52,7 +53,6 @@ using System.Windows.Shell;
 using Ride.util;
 using Ride.@global;
 using Ride.net.websocket;
-using Ride.@base.route.annotation;
 
 namespace Ride.view.window
 {
