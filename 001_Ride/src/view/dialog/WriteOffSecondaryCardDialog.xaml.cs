@@ -624,7 +624,7 @@ namespace Ride.view.dialog
 
         public void OnReadSuc(string data)
         {
-            if (isClosed || string.IsNullOrEmpty(data)) return;
+            if (isClosed && string.IsNullOrEmpty(data)) return;
             // Reader callbacks arrive off the UI thread. A successful read fills the number and
             // queries right away.
             RunOnUiThread(() =>
