@@ -45,6 +45,10 @@ namespace Ride.net.util
         public static string HOST_TP5 = Debug.debug ? "http://pre.kwyapi.shop.example" : "http://kwyapi.shop.example";
         public static string HOST_LORSALIA = "https://kapi.shop.example";
         /// <summary>
+        /// After-sales service queried at login (RequesterMKPostUtils).
+        /// </summary>
+        public static string HOST_MK = "https://service.example";
+        /// <summary>
         /// Host pinged to tell whether the outside network is up before the main host is switched.
         /// </summary>
         public static string HOST_NET_CHECK = "www.baidu.com";

@@ -14,6 +14,7 @@ using Ride.net;
 using Ride.net.RestCsharp;
 using Ride.net.Result;
 using Ride.net.result;
+using Ride.net.util;
 using Ride.net.websocket;
 using Ride.util;
 
@@ -108,7 +109,7 @@ public class LoginTask : BaseTask<int>
 
         try
         {
-            GetMKResult mk = RequesterMKPostUtils.PostSync<GetMKResult>("https://service.example/api/query",
+            GetMKResult mk = RequesterMKPostUtils.PostSync<GetMKResult>(DomainUtils.HOST_MK + "/api/query",
                 Map("cmd", "获取售后信息"));
             if (mk.result.NotEmpty())
             {
