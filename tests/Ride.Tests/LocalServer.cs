@@ -55,6 +55,7 @@ namespace Ride.Tests
                 lock (Requests) Requests.Add(new KeyValuePair<string, Dictionary<string, string>>(path, form));
                 var answer = Encoding.UTF8.GetBytes(handler(path, form) ?? "");
                 ctx.Response.ContentType = "application/json; charset=utf-8";
+                ctx.Response.ContentLength64 = answer.Length; // a chunked answer costs the client ~40 ms a call
                 ctx.Response.OutputStream.Write(answer, 0, answer.Length);
                 ctx.Response.Close();
             }
