@@ -4,7 +4,6 @@ using Ride.module.order.model;
 using Ride.module.product;
 using Ride.module.product.model;
 using Ride.module.runnable.task.result;
-using Ride.net.util;
 using Xunit;
 
 namespace Ride.Tests
@@ -38,7 +37,6 @@ namespace Ride.Tests
         {
             SaleShop.Open();
             using var server = new LocalServer((path, form) => "");
-            DomainUtils.HOST_TP5 = server.Url;
 
             Global.sOfflineMode = true;
             try
@@ -63,7 +61,6 @@ namespace Ride.Tests
                 ? "{\"errcode\":\"0\",\"result\":{\"pro\":{\"proid\":\"103\",\"no\":\"A103\",\"name\":\"矿泉水\"," +
                   "\"bar_code\":\"6905550001115\",\"type\":\"普通\",\"cate_id\":\"1\",\"price\":\"2.00\"}}}"
                 : "");
-            DomainUtils.HOST_TP5 = server.Url;
             var result = new FindProByCodeTask("6905550001115").Exec();
 
             Assert.True(result.IsSucceed, result.ErrMsg);
@@ -77,7 +74,6 @@ namespace Ride.Tests
         {
             SaleShop.Open();
             using var server = new LocalServer((path, form) => "{\"errcode\":\"0\",\"result\":{}}");
-            DomainUtils.HOST_TP5 = server.Url;
             var result = new FindProByCodeTask("6905550001115").Exec();
 
             Assert.False(result.IsSucceed);

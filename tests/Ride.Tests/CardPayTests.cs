@@ -42,7 +42,6 @@ namespace Ride.Tests
                            ? "{\"errcode\":\"0\",\"result\":{\"no\":\"P1\",\"info\":[{\"no\":\"SC001\",\"price\":\"27.00\",\"handsel_price\":\"5.00\"}]}}"
                            : "{\"errcode\":\"1\",\"errmsg\":\"unexpected\"}"))
             {
-                MemberTests.PointHostsAt(server);
                 var card = new QueryShoppingCardTask("SC001").Exec();
                 Assert.True(card.IsSucceed, card.ErrMsg);
                 Assert.Equal(50f, card.Data.getPrice());
@@ -69,7 +68,6 @@ namespace Ride.Tests
             using (var server = new LocalServer((path, form) => path.EndsWith("/FastApi/offlinePay")
                        ? "{\"errcode\":\"0\",\"pay_no\":\"VP7\"}" : "{\"errcode\":\"1\",\"errmsg\":\"unexpected\"}"))
             {
-                MemberTests.PointHostsAt(server);
                 var result = new MemberPayTask("V100", "B1001", 30f, 10f).Exec();
 
                 Assert.True(result.IsSucceed, result.ErrMsg);
@@ -88,7 +86,6 @@ namespace Ride.Tests
             var answer = "";
             using (var server = new LocalServer((path, form) => answer))
             {
-                MemberTests.PointHostsAt(server);
                 Assert.Equal("购物卡ID不能为空", new QueryShoppingCardTask("").Exec().ErrMsg);
                 Assert.Empty(server.Requests);
 
@@ -108,7 +105,6 @@ namespace Ride.Tests
             ShopDb.LogIn(new Staff { id = "9", no = "1001", name = "收银员甲" });
             using (var server = new LocalServer((path, form) => "{\"errcode\":\"1\",\"errmsg\":\"余额不足\"}"))
             {
-                MemberTests.PointHostsAt(server);
                 var order = OrderWithCardLines();
                 var cash = new PayMethod("现金支付", 10f, 10f) { paid = true };
                 var paidCard = new PayMethod("购物卡", 4f, 0) { card_no = "SC009", paid = true };

@@ -4,7 +4,6 @@ using Ride.module.order.@event;
 using Ride.module.order.model;
 using Ride.module.other;
 using Ride.module.runnable.task;
-using Ride.net.util;
 using Xunit;
 
 namespace Ride.Tests
@@ -153,7 +152,6 @@ namespace Ride.Tests
             bus.Register(watcher);
             using (var server = new LocalServer((path, form) => "{\"errcode\":\"0\",\"result\":{\"vip_no\":\"V1\"}}"))
             {
-                DomainUtils.HOST_TP5 = server.Url;
                 var found = new QueryMemberTask(" 138 ").Exec();
                 Assert.True(found.IsSucceed, found.ErrMsg);
                 Assert.Equal(new[] { " 138 " }, watcher.Searches);

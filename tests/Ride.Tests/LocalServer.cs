@@ -6,6 +6,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Web;
+using Ride.net.util;
 using Xunit;
 
 // The code under test keeps its state in singletons, so test classes run one after another.
@@ -15,7 +16,8 @@ namespace Ride.Tests
 {
     /// <summary>
     /// Plays the shop's servers on 127.0.0.1: answers each POST with what the handler returns for its
-    /// path and form fields, and keeps every request it got.
+    /// path and form fields, and keeps every request it got. While it runs, the code's three server
+    /// base addresses (DomainUtils.HOST_TP5/WWJ/LORSALIA) point at it; Dispose puts them back.
     /// </summary>
     public sealed class LocalServer : IDisposable
     {
@@ -24,6 +26,7 @@ namespace Ride.Tests
         public readonly List<KeyValuePair<string, Dictionary<string, string>>> Requests =
             new List<KeyValuePair<string, Dictionary<string, string>>>();
         public string Url { get; }
+        private readonly string tp5 = DomainUtils.HOST_TP5, wwj = DomainUtils.HOST_WWJ, lorsalia = DomainUtils.HOST_LORSALIA;
 
         public LocalServer(Func<string, Dictionary<string, string>, string> handler)
         {
@@ -35,6 +38,7 @@ namespace Ride.Tests
             Url = "http://127.0.0.1:" + port;
             listener.Prefixes.Add(Url + "/");
             listener.Start();
+            DomainUtils.HOST_TP5 = DomainUtils.HOST_WWJ = DomainUtils.HOST_LORSALIA = Url;
             new Thread(Serve) { IsBackground = true }.Start();
         }
 
@@ -65,6 +69,9 @@ namespace Ride.Tests
         {
             listener.Stop();
             listener.Close();
+            DomainUtils.HOST_TP5 = tp5;
+            DomainUtils.HOST_WWJ = wwj;
+            DomainUtils.HOST_LORSALIA = lorsalia;
         }
     }
 }

@@ -24,7 +24,6 @@ namespace Ride.Tests
                 DomainUtils.HOST_NET_CHECK = "127.0.0.1";
                 using (var server = new LocalServer((path, form) => answer))
                 {
-                    DomainUtils.HOST_WWJ = server.Url;
 
                     answer = "{\"errcode\":\"1\",\"errmsg\":\"密码错误\"}";
                     var refused = new LoginTask("1001", "8", "123456").Exec();

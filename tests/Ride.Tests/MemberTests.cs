@@ -2,7 +2,6 @@ using System.Linq;
 using Ride.module.order.model;
 using Ride.module.product.model;
 using Ride.module.runnable.task;
-using Ride.net.util;
 using Xunit;
 
 namespace Ride.Tests
@@ -15,11 +14,6 @@ namespace Ride.Tests
     /// </summary>
     public class MemberTests
     {
-        internal static void PointHostsAt(LocalServer server)
-        {
-            DomainUtils.HOST_TP5 = DomainUtils.HOST_WWJ = DomainUtils.HOST_LORSALIA = server.Url;
-        }
-
         private static OrderPro Line(float price, params string[] vipPrices) => new OrderPro
         {
             ProId = "101", Name = "可乐", Num = 1, OriginalNum = 1, Price = price, OriginalPrice = price,
@@ -33,7 +27,6 @@ namespace Ride.Tests
                        ? "{\"errcode\":\"0\",\"result\":{\"vip_no\":\"V100\",\"card_no\":\"C9\",\"name\":\"张三\",\"vip_price_index\":\"2\",\"discount_rate\":0.9,\"wallet\":\"100.00\"}}"
                        : "{\"errcode\":\"1\",\"errmsg\":\"unexpected\"}"))
             {
-                PointHostsAt(server);
                 var result = new QueryMemberTask("13800000000").Exec();
 
                 Assert.True(result.IsSucceed, result.ErrMsg);
@@ -56,7 +49,6 @@ namespace Ride.Tests
             var answer = "";
             using (var server = new LocalServer((path, form) => answer))
             {
-                PointHostsAt(server);
                 Assert.Equal("会员号不能为空", new QueryMemberTask("").Exec().ErrMsg);
                 Assert.Empty(server.Requests);
 

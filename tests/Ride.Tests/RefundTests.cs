@@ -28,7 +28,6 @@ namespace Ride.Tests
         {
             using (var server = new LocalServer((path, form) => "{\"errcode\":\"0\"}"))
             {
-                MemberTests.PointHostsAt(server);
                 var order = Order(new Member { vip_no = "V100", wallet = "70.00" });
                 var card = new PayMethod("购物卡", 23f, 0) { card_no = "SC001", pay_no = "P1", paid = true };
                 var wallet = new PayMethod("余额支付", 30f, 0) { card_no = "V100", pay_no = "VP7", paid = true };
@@ -53,7 +52,6 @@ namespace Ride.Tests
         {
             using (var server = new LocalServer((path, form) => "{\"errcode\":\"1\",\"errmsg\":\"卡已注销\"}"))
             {
-                MemberTests.PointHostsAt(server);
                 var order = Order(new Member { vip_no = "V100", wallet = "70.00" });
                 var card = new PayMethod("购物卡", 23f, 0) { card_no = "SC001", pay_no = "P1", paid = true };
                 var wallet = new PayMethod("余额支付", 30f, 0) { card_no = "V100", pay_no = "VP7", paid = true };
@@ -74,7 +72,6 @@ namespace Ride.Tests
             var answer = "{\"errcode\":\"0\"}";
             using (var server = new LocalServer((path, form) => answer))
             {
-                MemberTests.PointHostsAt(server);
                 var order = Order(new Member { vip_no = "V100", wallet = "70.00", bonus = 20 });
                 var otherCard = new PayMethod("余额支付", 30f, 0) { card_no = "V200", pay_no = "VP8", paid = true };
                 order.pay_list.Add(otherCard);
@@ -101,7 +98,6 @@ namespace Ride.Tests
             ShopDb.Saved(() => Ride.module.shop.ShopConfigUtils.Get().saveShop(new Shop { id = "77" }));
             using (var server = new LocalServer((path, form) => "{\"errcode\":\"0\"}"))
             {
-                MemberTests.PointHostsAt(server);
                 var order = Order(null);
                 var coupon = new PayMethod("美团优惠券", 20f, 0)
                     { is_coupon = true, coupon_id = "C1", order_no = "MT9", id = "V55", paid = true };

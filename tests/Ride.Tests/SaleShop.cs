@@ -4,7 +4,6 @@ using Ride.module.promotion.promotionplan;
 using Ride.module.product;
 using Ride.module.product.model;
 using Ride.module.runnable.task;
-using Ride.net.util;
 using Ride.module.setting;
 using Ride.module.shop;
 using Ride.module.shop.model;
@@ -68,7 +67,6 @@ namespace Ride.Tests
         /// <summary>Runs the product load against a local server that lists these products.</summary>
         public static void Load(IEnumerable<Product> proList)
         {
-            var tp5 = DomainUtils.HOST_TP5;
             var list = JsonUtils.ToJson(proList);
             using (var server = new LocalServer((path, form) =>
             {
@@ -82,10 +80,8 @@ namespace Ride.Tests
                 return "{\"errcode\":\"0\",\"result\":{\"current_page\":1,\"last_page\":1,\"data\":[]}}";
             }))
             {
-                DomainUtils.HOST_TP5 = server.Url;
                 // The task fills the pool, then stores the version through LocalData (kernel32 under Mono).
                 new LoadProListTask().setIsActive(false).setForceOnlineLoad(false).setProcessCallback(true).Exec();
-                DomainUtils.HOST_TP5 = tp5;
             }
         }
     }
