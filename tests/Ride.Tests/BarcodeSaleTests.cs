@@ -11,12 +11,13 @@ namespace Ride.Tests
     /// <summary>
     /// Selling by barcode as the cashier window does it: FindProByCode(code, scanGun) asks
     /// ProPool.FindProByCode, AccurateQueryPro takes a single hit, and Add2ShoppingCart builds the
-    /// cart line with new OrderPro(product).
+    /// cart line with new OrderPro(product). The pool is the one LoadProListTask fills at login
+    /// (SaleShop.Open).
     /// </summary>
     public class BarcodeSaleTests
     {
         [Fact]
-        public void ScannedBarcodeFoundInPoolBecomesACartLine()
+        public void ProductListLoadedAtLoginIsScannedIntoACartLine()
         {
             SaleShop.Open();
             TaskResult<FindProTaskResult> found = null;

@@ -4,7 +4,6 @@ using Ride.module.member.model;
 using Ride.module.order.model;
 using Ride.module.runnable.task;
 using Ride.module.runnable.task.pay;
-using Ride.module.shop.model;
 using Xunit;
 
 namespace Ride.Tests
@@ -35,7 +34,7 @@ namespace Ride.Tests
         [Fact]
         public void CardIsQueriedAndItsLinesAreChargedTogetherWhenTheOrderIsSettled()
         {
-            ShopDb.LogIn(new Staff { id = "9", no = "1001", name = "收银员甲" });
+            SaleShop.LogIn();
             using (var server = new LocalServer((path, form) =>
                        path.EndsWith("/shoppingCard/getCardById") ? "{\"errcode\":\"0\",\"result\":" + Card + "}"
                        : path.EndsWith("/shoppingCard/shoppingCardPay")
@@ -102,7 +101,7 @@ namespace Ride.Tests
         [Fact]
         public void FailedCardChargeTakesTheUnpaidCardLinesOffAndACardLineNeedsANumber()
         {
-            ShopDb.LogIn(new Staff { id = "9", no = "1001", name = "收银员甲" });
+            SaleShop.LogIn();
             using (var server = new LocalServer((path, form) => "{\"errcode\":\"1\",\"errmsg\":\"余额不足\"}"))
             {
                 var order = OrderWithCardLines();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Ride.module.database.dbhelper;
 using Ride.module.member.model;
 using Ride.module.order.model.hanguporder;
-using Ride.module.shop.model;
 using Ride.util;
 using Xunit;
 
@@ -21,7 +20,7 @@ namespace Ride.Tests
         private static HangupOrderDao Open(string staffNo)
         {
             DaoManager.SetEmpty();
-            ShopDb.LogIn(new Staff { id = "9", no = staffNo, name = "收银员甲" });
+            SaleShop.LogIn(staffNo);
             var dao = ShopDb.Use("_mDaoHangupOrder", new ShopDb.HangupOrders());
             HangupOrderManager.SetEmpty();
             return dao;
@@ -71,7 +70,7 @@ namespace Ride.Tests
             Assert.True(ShopDb.Eventually(() => dao.QueryByStaffNo("1001").Count == 1));
             Assert.Equal(new[] { "1" }, Stored(dao, "1001").Keys);
 
-            ShopDb.LogIn(new Staff { id = "8", no = "1002", name = "收银员乙" });
+            SaleShop.LogIn("1002");
             HangupOrderManager.SetEmpty();
             Assert.Equal("C", HangupOrderManager.Get().getMap()["3"].order_no);
             DaoManager.SetEmpty();

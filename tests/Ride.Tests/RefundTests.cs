@@ -95,7 +95,7 @@ namespace Ride.Tests
         [Fact]
         public void ACouponIsCancelledWithTheShopOrderAndVerifyId()
         {
-            ShopDb.Saved(() => Ride.module.shop.ShopConfigUtils.Get().saveShop(new Shop { id = "77" }));
+            SaleShop.Saved(() => Ride.module.shop.ShopConfigUtils.Get().saveShop(new Shop { id = "77" }));
             using (var server = new LocalServer((path, form) => "{\"errcode\":\"0\"}"))
             {
                 var order = Order(null);

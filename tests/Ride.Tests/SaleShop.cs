@@ -39,18 +39,23 @@ namespace Ride.Tests
 
         public static void Open(params Product[] products)
         {
-            ShopConfigUtils.SetEmpty();
-            var shop = ShopConfigUtils.Get();
-            Saved(() => shop.saveShop(new Shop { id = "1", name = "测试小店" }));
-            Saved(() => shop.saveShopConfig(new ShopConf()));
-            Saved(() => shop.SaveShopConfigList(new ShopConfigList()));
-            Saved(() => shop.saveStaffInfo(new Staff { id = "9", no = "1001", name = "收银员甲" }));
+            LogIn();
+            Saved(() => ShopConfigUtils.Get().saveShop(new Shop { id = "1", name = "测试小店" }));
+            Saved(() => ShopConfigUtils.Get().saveShopConfig(new ShopConf()));
             GlobalSetting.SetEmpty();
             Saved(() => PromotionUtils.get().replace(new List<PromotionPlan>()));
             Ride.@global.Global.sOfflineMode = false;
 
             ProPool.SetEmpty();
             Load(products.Length > 0 ? products : new[] { Cola(), Chips(), Apple() });
+        }
+
+        /// <summary>The logged-in cashier and an empty config list, and nothing else of a shop.</summary>
+        public static void LogIn(string staffNo = "1001")
+        {
+            ShopConfigUtils.SetEmpty();
+            Saved(() => ShopConfigUtils.Get().saveStaffInfo(new Staff { id = "9", no = staffNo, name = "收银员甲" }));
+            Saved(() => ShopConfigUtils.Get().SaveShopConfigList(new ShopConfigList()));
         }
 
         /// <summary>

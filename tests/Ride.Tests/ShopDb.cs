@@ -3,8 +3,6 @@ using System.IO;
 using System.Reflection;
 using System.Threading;
 using Ride.module.database.dbhelper;
-using Ride.module.shop;
-using Ride.module.shop.model;
 
 namespace Ride.Tests
 {
@@ -31,25 +29,6 @@ namespace Ride.Tests
             typeof(DaoManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance)
                 .SetValue(DaoManager.Get(), dao);
             return dao;
-        }
-
-        /// <summary>
-        /// The logged-in cashier and the shop's config list, through ShopConfigUtils' save calls: each
-        /// keeps the value in memory first, then its write to the shop database fails on the
-        /// kernel32 ini path.
-        /// </summary>
-        public static void LogIn(Staff staff, ShopConfigList config = null)
-        {
-            ShopConfigUtils.SetEmpty();
-            Saved(() => ShopConfigUtils.Get().saveStaffInfo(staff));
-            Saved(() => ShopConfigUtils.Get().SaveShopConfigList(config ?? new ShopConfigList()));
-        }
-
-        /// <summary>Runs a ShopConfigUtils save: the value is in memory before the ini path fails.</summary>
-        public static void Saved(Action save)
-        {
-            try { save(); }
-            catch (DllNotFoundException) { }
         }
 
         /// <summary>Waits (bounded) for what the code writes on its background tasks.</summary>
