@@ -14,11 +14,12 @@ namespace Ride.Tests
     /// </summary>
     public class MemberTests
     {
-        private static OrderPro Line(float price, params string[] vipPrices) => new OrderPro
+        /// <summary>A cart line of a product whose member prices come as the product list carries them.</summary>
+        private static OrderPro Line(float price, params string[] vipPrices) => new OrderPro(new Product
         {
-            ProId = "101", Name = "可乐", Num = 1, OriginalNum = 1, Price = price, OriginalPrice = price,
-            VipPrices = vipPrices.Select((p, i) => new VipPrice { index = i + 1, price = p }).ToList()
-        };
+            proid = "101", name = "可乐", type = "普通", price = price.ToString(),
+            vip_price = vipPrices.Select((p, i) => new VipPrice { index = i + 1, price = p }).ToList()
+        });
 
         [Fact]
         public void QueriedMemberGetsTheCardNumberAndItsPriceLevelOnTheLine()
