@@ -6,8 +6,8 @@ namespace Ride.Tests
 {
     /// <summary>
     /// Payment as the pay dialog books it on the Order: whole-order discount (PayBsProxy's discount
-    /// dialog confirms with order.discount), manual erase (order.fraction), and the cash line with
-    /// its change.
+    /// dialog confirms with order.discount), erase and bargain (order.fraction, NegotiatedPrice), the
+    /// cash line with its change, the gift line, and the copy of the finished order.
     /// </summary>
     public class PaymentTests
     {
@@ -42,20 +42,22 @@ namespace Ride.Tests
         }
 
         [Fact]
-        public void ErasedChangeIsKeptAsOneLineThatAddsUpResetsAndGoes()
+        public void ErasingAndBargainingEachKeepOneDiscountLine()
         {
             var order = OrderOf(new OrderPro(SaleShop.Cola()));
 
             order.fraction(0.3f);
             order.fraction(0.2f);
             Assert.Equal(0.5f, Assert.Single(order.pay_list).price);
-            Assert.Equal(0.5f, order.getFractionPrice());
-
             order.fraction(0.1f, false, true);
             Assert.Equal(0.1f, Assert.Single(order.pay_list).price);
-
             order.fraction(0);
             Assert.Empty(order.pay_list);
+
+            // A new bargain replaces the last one.
+            order.NegotiatedPrice(2f);
+            order.NegotiatedPrice(1.5f);
+            Assert.Equal(1.5f, Assert.Single(order.pay_list).price);
         }
 
         [Fact]
@@ -72,6 +74,37 @@ namespace Ride.Tests
             Assert.Equal(0.5f, order.getDiscountsPrice());
             Assert.Equal(10f, order.GetRealPaidPrice());
             Assert.Equal(new[] { "抹零", "现金支付" }, order.pay_list.Select(p => p.name));
+        }
+    
+        [Fact]
+        public void CancellingTheGiftLineSellsTheGiftedGoodsAgain()
+        {
+            // As the pay window and RefundByOrderTask do when the cashier takes the 赠送 line off.
+            var gift = new OrderPro(SaleShop.Chips());
+            gift.SetGift(true);
+            var order = OrderOf(new OrderPro(SaleShop.Cola()), gift);
+            order.recountDiscountPrice();
+            Assert.Equal(6f, Assert.Single(order.pay_list).price);
+
+            order.cancelGift();
+
+            Assert.Empty(order.pay_list);
+            Assert.Equal(6f, gift.GetSingleRealPrice());
+        }
+
+        [Fact]
+        public void FinishedOrdersCopyKeepsItsOwnPayLinesAndProducts()
+        {
+            // FinishOrderTask's copy feeds the ticket and the sync while the live order goes on.
+            var order = OrderOf(new OrderPro(SaleShop.Cola()));
+            order.fraction(0.3f);
+
+            var copy = order.copy();
+            order.fraction(0.2f);
+            order.pro_list[0].Num = 3;
+
+            Assert.Equal(0.3f, copy.getFractionPrice());
+            Assert.Equal(1f, copy.pro_list[0].Num);
         }
     }
 }
