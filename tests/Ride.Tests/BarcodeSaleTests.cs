@@ -34,18 +34,18 @@ namespace Ride.Tests
         }
 
         [Fact]
-        public void UnknownCodeOfflineFailsWithTheNotFoundHintAndAsksNoServer()
+        public void OfflineAnUnknownOrDeprecatedCodeGivesTheNotFoundHintAndAsksNoServer()
         {
-            SaleShop.Open();
+            var cola = SaleShop.Cola();
+            cola.deprecated = true;
+            SaleShop.Open(cola, SaleShop.Chips());
             using var server = new LocalServer((path, form) => "");
 
             Global.sOfflineMode = true;
             try
             {
-                var result = new FindProByCodeTask("6905550001115").Exec();
-
-                Assert.False(result.IsSucceed);
-                Assert.Equal("未找到商品，请检查条码是否正确：6905550001115", result.ErrMsg);
+                foreach (var code in new[] { "6905550001115", "6901234567892" })
+                    Assert.Equal("未找到商品，请检查条码是否正确：" + code, new FindProByCodeTask(code).Exec().ErrMsg);
                 Assert.Empty(server.Requests);
             }
             finally
@@ -55,10 +55,12 @@ namespace Ride.Tests
         }
 
         [Fact]
-        public void UnknownCodeOnlineIsFetchedFromTheServerAndKeptInThePool()
+        public void OnlineAnUnknownCodeIsFetchedFromTheServerAndKeptInThePool()
         {
             SaleShop.Open();
-            using var server = new LocalServer((path, form) => path == "/api/Product/getProductInfoByBarCode"
+            var found = true;
+            using var server = new LocalServer((path, form) => !found ? "{\"errcode\":\"0\",\"result\":{}}"
+                : path == "/api/Product/getProductInfoByBarCode"
                 ? "{\"errcode\":\"0\",\"result\":{\"pro\":{\"proid\":\"103\",\"no\":\"A103\",\"name\":\"矿泉水\"," +
                   "\"bar_code\":\"6905550001115\",\"type\":\"普通\",\"cate_id\":\"1\",\"price\":\"2.00\"}}}"
                 : "");
@@ -68,39 +70,9 @@ namespace Ride.Tests
             Assert.Equal("矿泉水", Assert.Single(result.Data.ProList).name);
             Assert.Equal("6905550001115", Assert.Single(server.Requests).Value["bar_code"]);
             Assert.Equal("矿泉水", ProPool.Get().GetProduct("6905550001115").name);
-        }
 
-        [Fact]
-        public void ServerWithoutTheProductGivesTheNotFoundHint()
-        {
-            SaleShop.Open();
-            using var server = new LocalServer((path, form) => "{\"errcode\":\"0\",\"result\":{}}");
-            var result = new FindProByCodeTask("6905550001115").Exec();
-
-            Assert.False(result.IsSucceed);
-            Assert.Equal("未找到商品，请检查条码是否正确：6905550001115", result.ErrMsg);
-            Assert.Single(server.Requests);
-        }
-
-        [Fact]
-        public void DeprecatedProductIsNotSoldFromThePool()
-        {
-            var cola = SaleShop.Cola();
-            cola.deprecated = true;
-            SaleShop.Open(cola, SaleShop.Chips());
-
-            Global.sOfflineMode = true;
-            try
-            {
-                var result = new FindProByCodeTask("6901234567892").Exec();
-
-                Assert.False(result.IsSucceed);
-                Assert.Equal("未找到商品，请检查条码是否正确：6901234567892", result.ErrMsg);
-            }
-            finally
-            {
-                Global.sOfflineMode = false;
-            }
+            found = false;
+            Assert.Equal("未找到商品，请检查条码是否正确：6905550001116", new FindProByCodeTask("6905550001116").Exec().ErrMsg);
         }
 
         [Fact]

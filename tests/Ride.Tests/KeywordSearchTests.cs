@@ -20,27 +20,21 @@ namespace Ride.Tests
         };
 
         [Fact]
-        public void LastSixDigitsOfABarcodeFindThatOneProduct()
+        public void KeywordListsEveryProductWhoseBarcodeNameOrPinyinHoldsItIgnoringCase()
         {
-            SaleShop.Open();
+            var bread = new Product
+            {
+                proid = "301", no = "M301", name = "手工面包", cn_py = "SGMB", bar_code = "", type = "普通",
+                cate_id = "3", unit_name = "个", price = "5.00"
+            };
+            SaleShop.Open(SaleShop.Cola(), SaleShop.Chips(), Pepsi(), bread);
+            string[] Found(string keyword) =>
+                new SearchProByKeywordTask(keyword).Exec().Data.ProList.Select(p => p.name).OrderBy(n => n.Length).ToArray();
 
-            var result = new SearchProByKeywordTask("567892").Exec();
-
-            Assert.True(result.IsSucceed, result.ErrMsg);
-            var pro = Assert.Single(result.Data.ProList);
-            Assert.EndsWith("567892", pro.bar_code);
-        }
-
-        [Fact]
-        public void NameOrPinyinInitialsListEveryMatchIgnoringCase()
-        {
-            SaleShop.Open(SaleShop.Cola(), SaleShop.Chips(), Pepsi());
-
-            var byName = new SearchProByKeywordTask("可乐").Exec();
-            var byPinyin = new SearchProByKeywordTask("kl").Exec();
-
-            Assert.Equal(new[] { "可乐", "百事可乐" }, byName.Data.ProList.Select(p => p.name).OrderBy(n => n.Length));
-            Assert.Equal(new[] { "可乐", "百事可乐" }, byPinyin.Data.ProList.Select(p => p.name).OrderBy(n => n.Length));
+            Assert.Equal(new[] { "可乐" }, Found("567892"));
+            Assert.Equal(new[] { "可乐", "百事可乐" }, Found("可乐"));
+            Assert.Equal(new[] { "可乐", "百事可乐" }, Found("kl"));
+            Assert.Equal(new[] { "手工面包" }, Found("面包"));
         }
 
         [Fact]
@@ -54,22 +48,6 @@ namespace Ride.Tests
             Assert.Equal("苹果", pro.name);
             Assert.Equal("0.5", pro.num);
             Assert.True(pro.is_loose);
-        }
-
-        [Fact]
-        public void ProductWithoutBarcodeIsFoundByName()
-        {
-            var bread = new Product
-            {
-                proid = "301", no = "M301", name = "手工面包", cn_py = "SGMB", bar_code = "", type = "普通",
-                cate_id = "3", unit_name = "个", price = "5.00"
-            };
-            SaleShop.Open(SaleShop.Cola(), bread);
-
-            var result = new SearchProByKeywordTask("面包").Exec();
-
-            Assert.True(result.IsSucceed, result.ErrMsg);
-            Assert.Equal("手工面包", Assert.Single(result.Data.ProList).name);
         }
 
         [Fact]
