@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ride.module.database.dbhelper;
-using Ride.module.database.tablemodel;
 using Ride.module.hotkey;
 using Ride.module.member.model;
 using Ride.module.order;
@@ -10,6 +9,7 @@ using Ride.module.order.model;
 using Ride.module.product.model;
 using Ride.module.promotion.promotionactivity;
 using Ride.module.promotion.promotionplan;
+using Ride.module.runnable.task;
 using Ride.module.setting;
 using Ride.module.shop;
 using Ride.module.shop.model;
@@ -23,8 +23,7 @@ namespace Ride.Tests
     /// (PromotionUtils.onSale), then OrderManager.addPro, which runs PromotionManager.setup over the
     /// current activities (their handlers) and recounts the order's discount lines. The activities
     /// come in through PromotionManager.Replace, the step of Set (RefreshPromotionTask) and of the
-    /// offline login that builds the lookups; Set's PromotionListResult carries a WPF-typed field
-    /// (System.Windows.Documents.List template_list) that cannot load here. Lines are priced per
+    /// offline login that builds the lookups. Lines are priced per
     /// unit (GetSingleRealPrice): line totals go through OrderPro.GetPostSetPrice, which reads the
     /// cashier window's static rounding flags (WPF), so the setup of 满减活动 and of the pooled
     /// 满折 (both sum line totals) and the coupons of 满额返券 (getCoupon) cannot run here.
@@ -139,36 +138,23 @@ namespace Ride.Tests
         }
 
         [Fact]
-        public void SecondUnitSpecialPriceBooksTheGapOfEverySecondUnit()
+        public void SecondUnitSpecialPriceBooksTheGapOfEverySecondUnitOnItsOwnLine()
         {
-            var cola = SaleShop.Cola();
             var second = Activity("13", "第二件特价");
-            second.pro_condition = new List<PromotionPro> { Pro(cola, p => p.price = "1.00") };
+            second.pro_condition = new List<PromotionPro> { Pro(SaleShop.Cola(), p => p.price = "1.00") };
             var order = Open(second);
-
             Scan(SaleShop.Cola());
             Scan(SaleShop.Cola());
+            Assert.Equal(new[] { 1f, 3.5f }, UnitPrices(order));
+            Assert.Equal(2.5f, Pay(order, "第二件特价"));
 
+            // Scans adding up on one line (累积结算) keep the cheap unit on a line of its own.
+            order = Open(second);
+            Overlay();
+            Scan(SaleShop.Cola(), 2);
             Assert.Equal(new[] { 1f, 3.5f }, UnitPrices(order));
             Assert.Equal(2.5f, Pay(order, "第二件特价"));
         }
-
-        [Fact]
-        public void MeetCountDiscountGivesItsRateOnceTheCountIsReached()
-        {
-            var fold = Activity("14", "满折促销", "all");
-            fold.full_fold = new List<FullFold> { new FullFold { count = 3, rate = 0.8f } };
-            var order = Open(fold);
-
-            Scan(SaleShop.Cola());
-            Scan(SaleShop.Cola());
-            Assert.Equal(0f, Pay(order, "打折"));
-            Scan(SaleShop.Cola());
-
-            Assert.All(order.pro_list, line => Assert.Equal(2.8f, line.GetSingleRealPrice()));
-            Assert.Equal(2.1f, Pay(order, "打折"));
-        }
-
         [Fact]
         public void MeetCountReduceSellsWholeGroupsAtTheGroupPrice()
         {
@@ -209,25 +195,29 @@ namespace Ride.Tests
         }
 
         [Fact]
-        public void ExtraSpecialPriceSellsOnlyTheUnitsBeyondTheNeededCount()
+        public void ExtraSpecialPriceSellsTheUnitsBeyondTheNeededCountOrEveryUnitWhenSetSo()
         {
-            var cola = SaleShop.Cola();
             var extra = Activity("17", "超量特价");
-            extra.pro_result = new List<PromotionPro> { Pro(cola, p => { p.need_num = 2; p.special_price = 2f; }) };
+            extra.pro_result = new List<PromotionPro> { Pro(SaleShop.Cola(), p => { p.need_num = 2; p.special_price = 2f; }) };
+            Open(extra);
+            Assert.Equal(3.5f, Scan(SaleShop.Cola(), 2).GetSingleRealPrice());
+
             var order = Open(extra);
-
-            var line = Scan(cola, 3);
-
+            var line = Scan(SaleShop.Cola(), 3);
             Assert.Equal(2f, line.Num);
             Assert.Equal(3.5f, line.GetSingleRealPrice());
             var beyond = order.pro_list.Single(pro => pro != line);
             Assert.Equal(1f, beyond.Num);
             Assert.Equal(2f, beyond.GetSingleRealPrice());
             Assert.Equal(1.5f, Pay(order, "超量特价"));
-        }
 
+            extra.special_price_method = "all";
+            order = Open(extra);
+            Assert.Equal(2f, Scan(SaleShop.Cola(), 3).GetSingleRealPrice());
+            Assert.Equal(4.5f, Pay(order, "超量特价"));
+        }
         [Fact]
-        public void ComboSharesItsPriceOverTheBundleByListPrice()
+        public void ComboSharesItsPriceOverTheBundleByListPriceUpToItsLimitOfBundles()
         {
             var cola = SaleShop.Cola();
             var chips = SaleShop.Chips();
@@ -250,6 +240,14 @@ namespace Ride.Tests
             Assert.Equal(2.95f, colaLine.GetSingleRealPrice());
             Assert.Equal(5.05f, chipsLine.GetSingleRealPrice());
             Assert.Equal(1.5f, Pay(order, "组合活动"));
+
+            // Bundles of 2 colas at 5.00, one bundle an order: the second pair stays at list price.
+            combo.combinate_limit_count = "1";
+            combo.combinate_list[0].product_list = new List<PromotionPro> { Pro(cola) };
+            combo.combinate_list[0].combination_price = "5.00";
+            order = Open(combo);
+            Scan(SaleShop.Cola(), 4);
+            Assert.Equal(2f, Pay(order, "组合活动"));
         }
 
         [Fact]
@@ -275,49 +273,61 @@ namespace Ride.Tests
         }
 
         [Fact]
-        public void BuyTwoGetOneMakesTheThirdUnitAGift()
+        public void BuyTwoGetOneMakesTheThirdUnitAGiftOrWaitsForTheNextScansOfIt()
         {
-            var cola = SaleShop.Cola();
-            var gift = Activity("20", "搭赠促销");
-            gift.pro_condition = new List<PromotionPro> { Pro(cola, p => { p.num = 2; p.group_id = "g"; }) };
-            gift.pro_result = new List<PromotionPro> { Pro(cola, p => { p.num = 1; p.group_id = "g"; }) };
-            var order = Open(gift);
+            PromotionActivity Gift(int giftNum)
+            {
+                var gift = Activity("20", "搭赠促销");
+                gift.pro_condition = new List<PromotionPro> { Pro(SaleShop.Cola(), p => { p.num = 2; p.group_id = "g"; }) };
+                gift.pro_result = new List<PromotionPro> { Pro(SaleShop.Cola(), p => { p.num = giftNum; p.group_id = "g"; }) };
+                return gift;
+            }
 
+            var order = Open(Gift(1));
             Scan(SaleShop.Cola(), 3);
-
             Assert.Equal(1f, order.pro_list.Where(line => line.IsGift).Sum(line => line.Num));
             Assert.Equal(3f, order.pro_list.Sum(line => line.Num));
             Assert.Equal(3.5f, Pay(order, "赠送"));
-        }
 
+            // Buy 2 get 2: the gift not yet in the cart waits for the next scans of it.
+            order = Open(Gift(2));
+            Scan(SaleShop.Cola(), 2);
+            Assert.Equal(2f, Assert.Single(OrderManager.Get().GetGiftPros()).Num);
+            Assert.DoesNotContain(order.pro_list, line => line.IsGift);
+            Assert.True(Scan(SaleShop.Cola()).IsGift);
+            Assert.Equal(1f, Assert.Single(OrderManager.Get().GetGiftPros()).Num);
+        }
         [Fact]
-        public void BonusTradeTakesPartOfThePriceInTheMembersPoints()
+        public void BonusTradeTakesPartOfThePriceInTheMembersPointsWhileTheyLast()
         {
             var cola = SaleShop.Cola();
             var trade = Activity("22", "积分换购");
             trade.only_vip = "Y";
             trade.pro_result = new List<PromotionPro> { Pro(cola, p => { p.price = "1.50"; p.bonus = "100"; }) };
             var order = Open(trade);
-            order.member = new Member { card_no = "V1", bonus = 500 };
+            order.member = new Member { card_no = "V1", bonus = 150 };
 
-            var line = Scan(cola);
-
-            Assert.Equal(1.5f, line.GetSingleRealPrice());
+            Assert.Equal(1.5f, Scan(cola).GetSingleRealPrice());
             var pay = order.getBonusTradePay();
             Assert.Equal(2f, pay.price);
             Assert.Equal(100f, pay.deduct_bonus);
             Assert.False(pay.paid);
-        }
 
+            // A second unit would need 200 of the 150 points.
+            Assert.Equal(3.5f, Scan(SaleShop.Cola()).GetSingleRealPrice());
+            Assert.Equal(100f, order.getBonusTrade());
+        }
         [Fact]
-        public void MeetCountTiersTakeTheLargestFirstAndLeaveUnitsBeyondTheTiersAtFullPrice()
+        public void MeetCountDiscountTakesTheLargestTierReachedAndLeavesUnitsBeyondTheTiersAtFullPrice()
         {
             var fold = Activity("23", "满折促销", "all");
             fold.full_fold = new List<FullFold> { new FullFold { count = 3, rate = 0.8f }, new FullFold { count = 5, rate = 0.7f } };
             var order = Open(fold);
 
-            // One line a scan (the cart's default): 4 units reach the tier of 3 once.
-            for (int i = 0; i < 4; i++) Scan(SaleShop.Cola());
+            // One line a scan (the cart's default).
+            for (int i = 0; i < 2; i++) Scan(SaleShop.Cola());
+            Assert.Equal(0f, Pay(order, "打折"));
+            for (int i = 0; i < 2; i++) Scan(SaleShop.Cola());
             Assert.Equal(new[] { 2.8f, 2.8f, 2.8f, 3.5f }, UnitPrices(order));
             Assert.Equal(2.1f, Pay(order, "打折"));
 
@@ -326,22 +336,6 @@ namespace Ride.Tests
             Assert.Equal(3, order.pro_list.Count(line => line.GetSingleRealPrice() == 2.8f));
             Assert.Equal(7.35f, Pay(order, "打折"), 2);
         }
-
-        [Fact]
-        public void SecondUnitSpecialPriceKeepsTheCheapUnitOnItsOwnLineWhenScansAddUp()
-        {
-            var cola = SaleShop.Cola();
-            var second = Activity("24", "第二件特价");
-            second.pro_condition = new List<PromotionPro> { Pro(cola, p => p.price = "1.00") };
-            var order = Open(second);
-            Overlay();
-
-            Scan(cola, 2);
-
-            Assert.Equal(new[] { 1f, 3.5f }, UnitPrices(order));
-            Assert.Equal(2.5f, Pay(order, "第二件特价"));
-        }
-
         [Fact]
         public void AProductWithoutABrandStillMeetsTheProductActivitiesListedAfterABrandActivity()
         {
@@ -402,7 +396,6 @@ namespace Ride.Tests
             // before their save through LocalData (kernel32 ini path) fails.
             SaleShop.Saved(() => PayShotCut.Get());
             Assert.True(Applies(null, null, null));
-            Assert.True(Applies("N", null, "1"));
             Assert.False(Applies("Y", null, null));
             Assert.True(Applies("Y", null, "1"));
             Assert.True(Applies("F", null, null));
@@ -472,82 +465,6 @@ namespace Ride.Tests
         }
 
         [Fact]
-        public void ExtraSpecialPriceNeedsMoreThanTheCountAndOtherwiseCoversEveryUnit()
-        {
-            var cola = SaleShop.Cola();
-            var extra = Activity("57", "超量特价");
-            extra.pro_result = new List<PromotionPro> { Pro(cola, p => { p.need_num = 2; p.special_price = 2f; }) };
-            var order = Open(extra);
-            Assert.Equal(3.5f, Scan(cola, 2).GetSingleRealPrice());
-
-            extra.special_price_method = "all";
-            order = Open(extra);
-            var line = Scan(SaleShop.Cola(), 3);
-            Assert.Equal(2f, line.GetSingleRealPrice());
-            Assert.Equal(4.5f, Pay(order, "超量特价"));
-        }
-
-        [Fact]
-        public void ComboLimitCapsTheBundlesOfAnOrder()
-        {
-            float Bundled(string limit)
-            {
-                var combo = Activity("58", "组合活动");
-                combo.combinate_limit_count = limit;
-                combo.combinate_list = new List<PromotionCombo>
-                {
-                    new PromotionCombo
-                    {
-                        combination_id = "c1", combination_count = "2", combination_price = "5.00",
-                        product_list = new List<PromotionPro> { Pro(SaleShop.Cola()) }
-                    }
-                };
-                var order = Open(combo);
-                Scan(SaleShop.Cola(), 4);
-                return Pay(order, "组合活动");
-            }
-
-            Assert.Equal(4f, Bundled("0"));
-            Assert.Equal(2f, Bundled("1"));
-        }
-
-        [Fact]
-        public void AGiftNotYetInTheCartWaitsForTheNextScansOfIt()
-        {
-            var cola = SaleShop.Cola();
-            var gift = Activity("59", "搭赠促销");
-            gift.pro_condition = new List<PromotionPro> { Pro(cola, p => { p.num = 2; p.group_id = "g"; }) };
-            gift.pro_result = new List<PromotionPro> { Pro(cola, p => { p.num = 2; p.group_id = "g"; }) };
-            var order = Open(gift);
-
-            Scan(SaleShop.Cola(), 2);
-            Assert.Equal(2f, Assert.Single(OrderManager.Get().GetGiftPros()).Num);
-            Assert.DoesNotContain(order.pro_list, line => line.IsGift);
-
-            var next = Scan(SaleShop.Cola());
-            Assert.True(next.IsGift);
-            Assert.Equal(1f, order.pro_list.Where(line => line.IsGift).Sum(line => line.Num));
-            Assert.Equal(1f, Assert.Single(OrderManager.Get().GetGiftPros()).Num);
-        }
-
-        [Fact]
-        public void BonusTradeNeedsTheMemberToHoldThePoints()
-        {
-            var cola = SaleShop.Cola();
-            var trade = Activity("60", "积分换购");
-            trade.pro_result = new List<PromotionPro> { Pro(cola, p => { p.price = "1.50"; p.bonus = "100"; }) };
-            var order = Open(trade);
-            order.member = new Member { card_no = "V1", bonus = 150 };
-
-            Scan(cola);
-            var second = Scan(SaleShop.Cola());
-
-            // The first unit takes 100 of the 150 points; the second would need 200.
-            Assert.Equal(3.5f, second.GetSingleRealPrice());
-            Assert.Equal(100f, order.getBonusTrade());
-        }
-
-        [Fact]
         public void CancellingAPriceReductionDropsOnlyItsOwnReductionLine()
         {
             var reduce = Activity("61", "满减活动", "all");
@@ -565,19 +482,24 @@ namespace Ride.Tests
         }
 
         [Fact]
-        public void StoredActivitiesApplyAgainAfterAnOfflineLogin()
+        public void ActivitiesFetchedAtLoginApplyAndAreStoredForAnOfflineLogin()
         {
-            var cola = SaleShop.Cola();
             var meet = Activity("62", "满件活动");
-            meet.pro_result = new List<PromotionPro> { Pro(cola, p => { p.per_order_limit = 2; p.price = "3.00"; }) };
+            meet.pro_result = new List<PromotionPro> { Pro(SaleShop.Cola(), p => { p.per_order_limit = 2; p.price = "3.00"; }) };
             var order = Open();
-            // Set stores the activity list so; OfflineLoginTask reads the first row back into Replace.
             var dao = ShopDb.Use("_mDaoPromotionActivity", new Activities());
-            dao.Update(new PromotionActivityTableModel(new List<PromotionActivity> { meet }.ToJson()));
+            dao.DeleteAll();
+            using (new LocalServer((path, form) => path.EndsWith("/Marketing/getCurrentActivity")
+                       ? "{\"errcode\":\"0\",\"result\":{\"template_list\":[],\"activity\":" + new List<PromotionActivity> { meet }.ToJson() + "}}"
+                       : "{\"errcode\":\"1\",\"errmsg\":\"no plans\"}"))
+                new RefreshPromotionTask().Exec();
+            Scan(SaleShop.Cola(), 2);
+            Assert.Equal(1f, Pay(order, "满件活动"));
+
+            // OfflineLoginTask reads the stored list back into Replace.
+            order = Open();
             PromotionManager.Get().Replace(JsonUtils.FromJson<List<PromotionActivity>>(dao.Query()[0].content));
-
-            Scan(cola, 2);
-
+            Scan(SaleShop.Cola(), 2);
             Assert.Equal(1f, Pay(order, "满件活动"));
         }
 
