@@ -17,22 +17,26 @@ namespace Ride.Tests
         [Fact]
         public void WithoutTheTerminalNothingIsChargedRefundedOrFoundAsPaid()
         {
-            SaleShop.Open();
+            SaleShop.LogIn();
+            SaleShop.Saved(() => ShopConfigUtils.Get().saveShop(new Shop { id = "156143", name = "测试小店" }));
+            GlobalSetting.SetEmpty();
             try
             {
-                SaleShop.Saved(() => ShopConfigUtils.Get().saveShop(new Shop { id = "156143", name = "测试小店" }));
                 SaleShop.Saved(() => GlobalSetting.Get().CashierSetting.IsAllowBankPay = true);
+                using var server = new LocalServer((path, form) => "");
 
                 var pay = new MicroPayTask(12.5f, "134567890123456789", "B1001", false).Exec();
 
                 Assert.False(pay.IsSucceed);
                 Assert.Equal("好买购支付异常", pay.ErrMsg);
+                Assert.Empty(server.Requests);
                 Assert.False(HmgPos.HMGRefund("12.50", "000000123456"));
                 Assert.Null(HmgPos.QueryPay());
             }
             finally
             {
-                SaleShop.Open();
+                GlobalSetting.SetEmpty();
+                ShopConfigUtils.SetEmpty();
             }
         }
     }

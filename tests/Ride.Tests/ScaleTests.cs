@@ -24,33 +24,21 @@ namespace Ride.Tests
         }
 
         [Fact]
-        public void DjReadingBecomesSignedGramsAndAStableFlag()
+        public void DjReadingBecomesSignedGramsOncePerTimerTickAndOnlyUFloats()
         {
             var scale = new DjScale();
             var heard = new Heard();
             scale.setListener(heard);
 
-            scale.DisplayIS1Info("S", "-", "0.300", "kg", 0);
-
-            Assert.Equal(new[] { "get -300", "keep -300" }, heard.Events);
+            scale.DisplayIS1Info("S", "-", "1.250", "kg", 0);
             Assert.True(scale.isWeighKeep());
-        }
-
-        [Fact]
-        public void DjTakesOneReadingPerTimerTickAndOnlyUFloats()
-        {
-            var scale = new DjScale();
-            var heard = new Heard();
-            scale.setListener(heard);
-
-            scale.DisplayIS1Info("S", "", "1.250", "kg", 0);
             scale.DisplayIS1Info("S", "", "2.000", "kg", 0);
             scale.canInvoke = false; // the 200 ms tick
             scale.DisplayIS1Info("U", "", "0.500", "kg", 0);
             scale.canInvoke = false;
             scale.DisplayIS1Info("F", "", "0.750", "kg", 0);
 
-            Assert.Equal(new[] { "get 1250", "keep 1250", "get 500", "floating", "get 750" }, heard.Events);
+            Assert.Equal(new[] { "get -1250", "keep -1250", "get 500", "floating", "get 750" }, heard.Events);
             Assert.False(scale.isWeighKeep());
         }
 
@@ -75,7 +63,7 @@ namespace Ride.Tests
         {
             foreach (var brand in new[] { "顶尖", "七华" })
             {
-                SaleShop.Open();
+                GlobalSetting.SetEmpty();
                 SaleShop.Saved(() => GlobalSetting.Get().DeviceSetting.ScaleBrand = brand);
                 SaleShop.Saved(() => GlobalSetting.Get().DeviceSetting.ScalePort = "COM7");
                 ScaleManager.Get().UnregisterWatcher(null); // drops any manager built before
