@@ -237,7 +237,8 @@ namespace Ride.Tests
 
         /// <summary>
         /// Listens on 127.0.0.1:4001, the port DhApi dials, keeps every record (one per line) and
-        /// writes back what the handler returns for it, if anything.
+        /// writes back what the handler returns for it; for null it hangs up, so DhApi's reads end at
+        /// once instead of after their two 1 s timeouts.
         /// </summary>
         private sealed class TcpScale : IDisposable
         {
@@ -272,7 +273,7 @@ namespace Ride.Tests
                             {
                                 lock (records) records.Add(line);
                                 var reply = answer(line);
-                                if (reply == null) continue;
+                                if (reply == null) break;
                                 var bytes = Encoding.ASCII.GetBytes(reply);
                                 stream.Write(bytes, 0, bytes.Length);
                             }
