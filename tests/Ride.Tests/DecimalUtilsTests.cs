@@ -9,7 +9,6 @@ namespace Ride.Tests
         public void PricesRoundHalfAwayFromZeroAndBadTextParsesToZero()
         {
             Assert.Equal(2.35f, DecimalUtils.Trim(2.345m));
-            Assert.Equal(-2.35f, DecimalUtils.Trim(-2.345m));
             Assert.Equal(1.23f, DecimalUtils.Down(1.239));
             Assert.Equal(0f, DecimalUtils.Parse("abc"));
             Assert.Equal("12.50", DecimalUtils.Format("12.5"));

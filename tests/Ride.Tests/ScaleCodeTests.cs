@@ -20,11 +20,8 @@ namespace Ride.Tests
             TaskResult<FindProTaskResult> found = null;
             ProPool.Get().FindProByCode("2000001007501", r => found = r);
 
-            var pro = Assert.Single(found.Data.ProList);
-            Assert.Equal("苹果", pro.name);
-            Assert.Equal("0.5", pro.num);
-            Assert.Equal(7.5f, pro.total_price);
-            var line = new OrderPro(pro);
+            var line = new OrderPro(Assert.Single(found.Data.ProList));
+            Assert.Equal("苹果", line.Name);
             Assert.True(line.IsLoose);
             Assert.Equal("2000001007501", line.Barcode);
             Assert.Equal(0.5f, line.Num);
