@@ -4,7 +4,6 @@ using Ride.module.promotion.promotionplan;
 using Ride.module.product;
 using Ride.module.product.model;
 using Ride.module.runnable.task;
-using Ride.net.util;
 using Ride.module.setting;
 using Ride.module.shop;
 using Ride.module.shop.model;
@@ -40,18 +39,23 @@ namespace Ride.Tests
 
         public static void Open(params Product[] products)
         {
-            ShopConfigUtils.SetEmpty();
-            var shop = ShopConfigUtils.Get();
-            Saved(() => shop.saveShop(new Shop { id = "1", name = "测试小店" }));
-            Saved(() => shop.saveShopConfig(new ShopConf()));
-            Saved(() => shop.SaveShopConfigList(new ShopConfigList()));
-            Saved(() => shop.saveStaffInfo(new Staff { id = "9", no = "1001", name = "收银员甲" }));
+            LogIn();
+            Saved(() => ShopConfigUtils.Get().saveShop(new Shop { id = "1", name = "测试小店" }));
+            Saved(() => ShopConfigUtils.Get().saveShopConfig(new ShopConf()));
             GlobalSetting.SetEmpty();
             Saved(() => PromotionUtils.get().replace(new List<PromotionPlan>()));
             Ride.@global.Global.sOfflineMode = false;
 
             ProPool.SetEmpty();
             Load(products.Length > 0 ? products : new[] { Cola(), Chips(), Apple() });
+        }
+
+        /// <summary>The logged-in cashier and an empty config list, and nothing else of a shop.</summary>
+        public static void LogIn(string staffNo = "1001")
+        {
+            ShopConfigUtils.SetEmpty();
+            Saved(() => ShopConfigUtils.Get().saveStaffInfo(new Staff { id = "9", no = staffNo, name = "收银员甲" }));
+            Saved(() => ShopConfigUtils.Get().SaveShopConfigList(new ShopConfigList()));
         }
 
         /// <summary>
@@ -68,7 +72,6 @@ namespace Ride.Tests
         /// <summary>Runs the product load against a local server that lists these products.</summary>
         public static void Load(IEnumerable<Product> proList)
         {
-            var tp5 = DomainUtils.HOST_TP5;
             var list = JsonUtils.ToJson(proList);
             using (var server = new LocalServer((path, form) =>
             {
@@ -82,10 +85,8 @@ namespace Ride.Tests
                 return "{\"errcode\":\"0\",\"result\":{\"current_page\":1,\"last_page\":1,\"data\":[]}}";
             }))
             {
-                DomainUtils.HOST_TP5 = server.Url;
                 // The task fills the pool, then stores the version through LocalData (kernel32 under Mono).
                 new LoadProListTask().setIsActive(false).setForceOnlineLoad(false).setProcessCallback(true).Exec();
-                DomainUtils.HOST_TP5 = tp5;
             }
         }
     }
