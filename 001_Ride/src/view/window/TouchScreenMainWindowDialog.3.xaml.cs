@@ -638,9 +638,9 @@ namespace Ride.view.window
                 return;
             }
 
-            // The lock is taken here. In the cash path, success does not release it; only the
-            // error callback does.
+            // The lock is taken here; the refund callbacks release it.
             mLock = true;
+            var scope = new RefundScope { owner = this, hasCash = hasCash };
 
             // 款项
             if (cashRefund)
@@ -678,18 +678,8 @@ namespace Ride.view.window
                 }
 
                 HttpRequester.Post<RefundResult>(ApiClient.REFUND_GOODS, map,
-                    (refund) =>
-                    {
-                        mOrderMng.Clear();
-                        RefreshUi();
-                        ToastSuccess("订单提交退款成功");
-                        MemberLoginRefreshUI();
-                    },
-                    error =>
-                    {
-                        mLock = false;
-                        ToastError(error);
-                    });
+                    new ProductReturnCallback { map = map, scope = scope }.OnRefundResult,
+                    scope.UnlockAndShowWarning);
             }
             else // 移动支付
             {
@@ -798,13 +788,7 @@ namespace Ride.view.window
                         // No error callback is passed, so an upload failure is not shown here.
                         HttpRequester.Post<RefundResult>(ApiClient.TQ_REFUND,
                             new ParamsMap().Put("refund_list", strOrders),
-                            refund =>
-                            {
-                                mOrderMng.Clear();
-                                RefreshUi();
-                                ToastSuccess("订单提交退款成功");
-                                MemberLoginRefreshUI();
-                            }, null);
+                            new TqRefundCallback { refundNo = refundNo, parent = new OrderRefundCallback { map = map, scope = scope } }.OnRefundResult, null);
                     }
                     else
                     {
@@ -814,26 +798,10 @@ namespace Ride.view.window
                 }
                 else
                 {
-                    // Non-direct original-payment refund. This is the only path that releases the
-                    // lock on success.
+                    // Non-direct original-payment refund.
                     HttpRequester.Post<RefundResult>(url, map,
-                        refund =>
-                        {
-                            //  释放锁
-                            mLock = false;
-
-                            mOrderMng.Clear();
-                            RefreshUi();
-                            ToastSuccess("订单提交退款成功");
-                            MemberLoginRefreshUI();
-                        },
-                        error =>
-                        {
-                            //  释放锁
-                            mLock = false;
-
-                            ToastError(error);
-                        });
+                        new OrderRefundCallback { map = map, scope = scope }.OnRefundResult,
+                        scope.UnlockAndShowWarning);
                 }
             }
         }
