@@ -29,9 +29,9 @@ namespace Ride.view.dialog
         {
             mListMorePayItem = new List<PayItemModel>();
             morePayList = ShopConfigUtils.Get().GetShopConfig().diy_pay_channel;
-            // Hotkeys and items are built only when more than one channel is configured; with zero
-            // or one the list stays empty.
-            if (morePayList != null && morePayList.Count > 1)
+            // Hotkeys and items are built only when a channel is configured; with none the list
+            // stays empty.
+            if (morePayList != null && morePayList.Count > 0)
             {
                 var actions = new Map<Key, Action>();
                 for (int i = 0; i < morePayList.Count; i++)

@@ -2405,7 +2405,7 @@ namespace Ride.view.dialog
             var price = DecimalUtils.Trim(tvInputPrice.Text, 2);
             if (price <= 0) price = mOrder.getUnpaidPrice();
             mMemberAndShoppingCardPay?.Close();
-            mMemberAndShoppingCardPay = new MemberAndShoppingCardPay(this, mOrder, "", price, null, "会员余额");
+            mMemberAndShoppingCardPay = new MemberAndShoppingCardPay(this, mOrder, "", price, null, "会员余额", isAddMemberPay: true);
             mMemberAndShoppingCardPay.SetListener(method =>
             {
                 mOrderMng.AddPay(method);
