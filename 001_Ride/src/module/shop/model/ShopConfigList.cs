@@ -128,7 +128,7 @@ namespace Ride.module.shop.model
 
         public bool AllowInputVipNoQueryVip()
         {
-            return Is(vip_balance_payment_advanced, "");
+            return Is(vip_balance_payment_advanced);
         }
 
         public string editShoppingCartPsw()
@@ -198,7 +198,7 @@ namespace Ride.module.shop.model
         }
         public bool AllowChangePrice()
         {
-            return Is(open_single_product_discount, "");
+            return Is(open_single_product_discount);
         }
 
         private bool Is(string value, string comp = "是")
@@ -208,12 +208,12 @@ namespace Ride.module.shop.model
 
         public bool getIsHandInputPsw()
         {
-            return !Is(pos_edit_shopping_cart_password_is_swiping_card, "");
+            return !Is(pos_edit_shopping_cart_password_is_swiping_card);
         }
 
         public bool getIsBargainingPswCard()
         {
-            return Is(bargaining_password_card, "");
+            return Is(bargaining_password_card);
         }
 
         public string RefundOrderPsw()
@@ -223,7 +223,7 @@ namespace Ride.module.shop.model
 
         public bool hideViceProList()
         {
-            return Is(hide_pos_goods_detail, "");
+            return Is(hide_pos_goods_detail);
         }
 
         public bool allowBarcodeLessPro()
@@ -253,17 +253,17 @@ namespace Ride.module.shop.model
 
         public bool printAUDTicket()
         {
-            return Is(del_hanging_order_printing_receipt, "");
+            return Is(del_hanging_order_printing_receipt);
         }
 
         public bool printDelHangingIsPrint()
         {
-            return Is(del_hanging_order_printing_receipt, "");
+            return Is(del_hanging_order_printing_receipt);
         }
 
         public bool printHangingIsPrint()
         {
-            return Is(hanging_order_printing_receipt, "");
+            return Is(hanging_order_printing_receipt);
         }
 
         public string getMaxHangupCount()
@@ -287,7 +287,7 @@ namespace Ride.module.shop.model
 
         public bool registerWhenFacePay()
         {
-            return Is(register_when_face_pay, "");
+            return Is(register_when_face_pay);
         }
 
         public bool loginWhenFacePay()
@@ -297,19 +297,19 @@ namespace Ride.module.shop.model
 
         public bool enableSunmiOsd()
         {
-            return Is(shop_video_ticket, "");
+            return Is(shop_video_ticket);
         }
 
         public bool allowDeliveryOrder()
         {
-            return Is(allow_delivery_company, "");
+            return Is(allow_delivery_company);
         }
 
         public string blind_handover { get; set; } = "否";
 
         public bool getEnableQuickCreatePro()
         {
-            return Is(cashier_sale_no_barcode, "");
+            return Is(cashier_sale_no_barcode);
         }
 
         public string cameraBrand()
@@ -329,7 +329,7 @@ namespace Ride.module.shop.model
 
         public bool enableCustomLoosePrefix()
         {
-            return Is(scatter_barcode_rule, "")
+            return Is(scatter_barcode_rule)
                    && !Ride.util.TextUtils.isEmpty(scatter_barcode_rule_customize_prefix);
         }
 
@@ -350,7 +350,7 @@ namespace Ride.module.shop.model
 
         public bool dynamicOpPassword()
         {
-            return em(pos_dynamic_op_password) || Is(pos_dynamic_op_password, "");
+            return em(pos_dynamic_op_password) || Is(pos_dynamic_op_password);
         }
 
         public string whether_display_total_price { get; set; } = "是";
@@ -363,13 +363,13 @@ namespace Ride.module.shop.model
 
         public string getShoppeCode()
         {
-            return Is(shoppe_code_switch, "") ? shoppe_code_value : null;
+            return Is(shoppe_code_switch) ? shoppe_code_value : null;
         }
 
         public bool getIsPrintHandTrick()
         {
             if (shift_printing_receipt.IsEmpty()) shift_printing_receipt = "是";
-            return Is(shift_printing_receipt, "");
+            return Is(shift_printing_receipt);
         }
 
         public string shift_printing_receipt { get; set; }
@@ -378,25 +378,25 @@ namespace Ride.module.shop.model
 
         public bool getBlindHandOver()
         {
-            return Is(blind_handover, "");
+            return Is(blind_handover);
         }
 
         public bool swipingCardSalesExpiredPro()
         {
             if (sales_expired_goods_card.IsEmpty()) sales_expired_goods_card = "是";
-            return Is(sales_expired_goods_card, "");
+            return Is(sales_expired_goods_card);
         }
 
         public bool getDiscountRequiresPasswordCard()
         {
             if (discount_requires_password_card.IsEmpty()) discount_requires_password_card = "否";
-            return Is(discount_requires_password_card, "");
+            return Is(discount_requires_password_card);
         }
 
         public bool getIsOnlyMemberPayApplyVipPirce()
         {
             if (is_only_balance_payment_vip_price.IsEmpty()) is_only_balance_payment_vip_price = "否";
-            return Is(is_only_balance_payment_vip_price, "");
+            return Is(is_only_balance_payment_vip_price);
         }
 
         public string shoppe_code_switch { get; set; }
