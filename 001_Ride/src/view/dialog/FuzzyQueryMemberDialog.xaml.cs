@@ -198,8 +198,8 @@ namespace Ride.view.dialog
             // selected.
             if (item is Member member)
             {
-                mOKAction?.Invoke(member);
                 Close();
+                mOKAction?.Invoke(member);
             }
             else
             {
@@ -243,8 +243,8 @@ namespace Ride.view.dialog
                             if (a.IsSucceed)
                             {
                                 a.Data.is_InputVipNoQueryVip = true;
-                                // The dialog closes before the callback runs, while the other pick
-                                // paths call the callback first and then close.
+                                // The dialog closes before the callback runs, as on the other pick
+                                // paths.
                                 Close();
                                 mOKAction?.Invoke(a.Data);
                             }
@@ -270,8 +270,8 @@ namespace Ride.view.dialog
                     lvMember, e.OriginalSource as DependencyObject) is ListBoxItem listBoxItem &&
                 (member = listBoxItem.DataContext as Member) != null)
             {
-                mOKAction?.Invoke(member);
                 Close();
+                mOKAction?.Invoke(member);
             }
         }
 

@@ -113,8 +113,6 @@ namespace Ride.view.dialog
         {
             if (mCurTextBox == etChargeValue)
             {
-                if (etChargeValue.Text.NotEmpty() && etPayValue.Text.IsEmpty())
-                    etPayValue.Text = etChargeValue.Text;
                 Down();
             }
             else if (mCurTextBox == etPayValue && mCard != null)

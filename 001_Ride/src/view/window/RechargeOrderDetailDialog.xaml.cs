@@ -191,10 +191,10 @@ namespace Ride.view.window
             };
             // The card number may be null when the order has no top-up detail or member.
             var cardNo = _mOrder?.recharge_detail?.vip?.getCardNo();
-            // This dialog closes before the prompt opens, and the closed dialog is still passed as
-            // the prompt's owner.
+            // This dialog closes before the prompt opens, so the prompt takes this dialog's owner.
+            var owner = Owner;
             Close();
-            new RefundReminderDialog(rechargeResult, cardNo, this).ShowDialog();
+            new RefundReminderDialog(rechargeResult, cardNo, owner).ShowDialog();
         }
     }
 }
