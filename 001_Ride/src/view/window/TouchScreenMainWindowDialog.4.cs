@@ -263,6 +263,8 @@ namespace Ride.view.window
                     if (parent.scope.hasCash)
                         CashBoxUtils.OpenCashBox();
                     parent.scope.owner.ToastSuccess("退货退款成功");
+                    parent.scope.owner.mOrderMng.GetOrder().type = "销售";
+                    parent.scope.owner.RunOnUiThread(parent.scope.ResetRefundMode);
                 }
                 else
                 {
