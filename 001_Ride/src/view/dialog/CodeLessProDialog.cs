@@ -520,7 +520,7 @@ namespace Ride.view.dialog
         {
             try
             {
-                ScaleManager.Get().UnregisterWatcher(this);
+                ScaleManager.Get().UnregisterWatcher(this, false);
             }
             catch (Exception)
             {

@@ -368,7 +368,7 @@ namespace Ride.view.window
         {
             try
             {
-                ScaleManager.Get().UnregisterWatcher(this);
+                ScaleManager.Get().UnregisterWatcher(this, false);
             }
             catch (Exception ex)
             {

@@ -626,12 +626,11 @@ namespace Ride.view.window
                     // 首次显示称插件
                     try
                     {
-                        // The scale watcher registers only when a brand is set, is not "无", and
-                        // differs from mScaleBrand. This keeps repeated activations from
-                        // registering it twice. A scale failure is logged and does not stop the
-                        // rest of activation.
+                        // The scale watcher registers whenever a brand is set and is not "无";
+                        // RegisterWatcher adds it only once. A scale failure is logged and does not
+                        // stop the rest of activation.
                         string brand = GlobalSetting.Get().DeviceSetting.ScaleBrand;
-                        if (brand.NotEmpty() && !brand.Equals("无") && brand != mScaleBrand)
+                        if (brand.NotEmpty() && !brand.Equals("无"))
                         {
                             ScaleManager.Get().RegisterWatcher(this);
                         }
