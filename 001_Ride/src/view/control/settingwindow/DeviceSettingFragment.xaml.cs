@@ -398,6 +398,8 @@ namespace Ride.view.control.settingwindow
                 {
                     this.FinishOrderPrintCount = this.cbbFinishOrderPrintCount.Text;
                 }
+
+                ScaleManager.Get().UnregisterWatcher(this, false);
             };
 
             this.bgnReset.Click += (o, e) =>
@@ -744,7 +746,7 @@ namespace Ride.view.control.settingwindow
         {
             // The scale reports grams, which are shown in kilograms. For example, 1250 g is
             // displayed as 1.25 formatted by Format3, followed by "kg".
-            this.tbScaleWeight.Text = (gWeight / 1000).Format3() + "kg";
+            RunOnUiThread(() => this.tbScaleWeight.Text = (gWeight / 1000).Format3() + "kg");
         }
 
         public void OnKeep(float weight)
