@@ -116,8 +116,8 @@ namespace Ride.sync_scale
                     Toast.Info("寺冈传称开始");
                     LogHelper.Info("寺冈传称开始");
                     // The fail map is read before import so that, if import throws, every scale
-                    // still without a message gets the exception text. In that case result stays
-                    // null.
+                    // still without a message gets the exception text. In that case the result
+                    // carries that map.
                     SgApi sgApi = new SgApi(new List<SyncScale>() { scale }, prolist);
                     Map<string, string> failScaleMap = sgApi.fail_scale_map;
                     try
@@ -131,6 +131,7 @@ namespace Ride.sync_scale
                         {
                             failScaleMap.Put(key, message, KeyAlreadyExistAction.REPLACE);
                         }
+                        result = new ImportResult { fail_scale_map = failScaleMap };
                     }
                     break;
             }

@@ -187,12 +187,12 @@ namespace Ride.view.control.settingwindow
                     }
                     if (importResult != null)
                     {
-                        // Any failure takes precedence over successes and is shown with the
-                        // failure details.
-                        if (importResult.failCount > 0)
+                        // Any failure (a count, a -1 marker or a failed scale) takes precedence
+                        // over successes and is shown with the failure details.
+                        if (importResult.failCount != 0 || importResult.fail_scale_map.Count > 0)
                         {
                             RunOnUiThread(() => {
-                                AlertDialog("传称失败：" + importResult.failInfo, null, null, "确定", "取消", "");
+                                AlertDialog("传称失败：" + importResult.failInfo + string.Join(" ", importResult.fail_scale_map.Values), null, null, "确定", "取消", "");
                             });
                         }else if (importResult.succCount > 0)
                         {
