@@ -533,18 +533,23 @@ namespace Ride.view.window
                     break;
                 case "delivery":
                     WaitDealOrderUtils.AutoAcceptOrder("外送订单", "ws");
+                    RunOnUiThread(() => gThirdPartyLogistics.Visibility = Visibility.Visible);
                     break;
                 case "delivery_mt":
                     WaitDealOrderUtils.AutoAcceptOrder("外送订单", "mt");
+                    RunOnUiThread(() => gThirdPartyLogistics.Visibility = Visibility.Visible);
                     break;
                 case "delivery_elm":
                     WaitDealOrderUtils.AutoAcceptOrder("外送订单", "elm");
+                    RunOnUiThread(() => gThirdPartyLogistics.Visibility = Visibility.Visible);
                     break;
                 case "delivery_mall":
                     WaitDealOrderUtils.AutoAcceptOrder("线上商城订单");
+                    RunOnUiThread(() => gThirdPartyLogistics.Visibility = Visibility.Visible);
                     break;
                 case "dinner":
                     WaitDealOrderUtils.AutoAcceptOrder("店内订单");
+                    RunOnUiThread(() => gThirdPartyLogistics.Visibility = Visibility.Visible);
                     break;
             }
         }
