@@ -423,8 +423,9 @@ namespace Ride.view.dialog
                             {
                                 Toast.SuccessGlobal("入库成功");
                                 // The in-memory and local product changes happen only after the
-                                // audit succeeds. ChangeNum is reset to "1" afterwards.
-                                mProduct.curr_stock = (mProduct.curr_stock.Trim(2) + mProduct.ChangeNum.Trim(2)).Format3();
+                                // audit succeeds, raising the stock by the quantity sent. ChangeNum is
+                                // reset to "1" afterwards.
+                                mProduct.curr_stock = (mProduct.curr_stock.Trim(2) + num).Format3();
                                 mProduct.ChangeNum = "1";
                                 var saveProList = new List<Product> { mProduct };
                                 // The pool copy is replaced right away. The local store write is

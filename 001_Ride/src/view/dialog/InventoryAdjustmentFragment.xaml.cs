@@ -494,6 +494,7 @@ public partial class InventoryAdjustmentFragment : BaseUserControl, KeyboardEven
         }
 
         var isOutbound = rbOutbound.IsChecked.GetValueOrDefault();
+        localProList.ForEach(pro => pro.IsOutbound = isOutbound);
 
         var proList = localProList.Select((pro) => new JsonObject()
         {
