@@ -1077,7 +1077,7 @@ namespace Ride.view.window {
       btLogin.Content = "验证中...";
       tbLoadingHint.Text = "正在验证账号信息...";
       pbLoading.Visibility = Visibility.Visible;
-      var aTask = new LoginTask(shopId, staffId, psw, false, false);
+      var aTask = new LoginTask(shopId, staffId, psw, false, true);
       aTask.SetDoneAction(delegate (TaskResult<int> res) {
         RunOnUiThread(delegate {
           btLogin.Content = "登录";
