@@ -576,6 +576,20 @@ namespace Ride.view.window
             mProCode = "";
             crlSearch.Clear();
         }
+
+        protected override void OnPreviewTextInput(TextCompositionEventArgs e)
+        {
+            base.OnPreviewTextInput(e);
+            if (isFirstInputTime)
+            {
+                firstInputTime = DateUtils.getTimeStamp();
+                isFirstInputTime = false;
+            }
+            // Without the search box focused, typed or scanned characters are collected for OnEnter.
+            if (crlSearch.IsFocused) return;
+            mProCode += e.Text;
+            e.Handled = true;
+        }
         //挂单
         public void Hangup()
         {
