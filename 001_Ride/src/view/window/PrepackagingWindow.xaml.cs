@@ -824,17 +824,7 @@ namespace Ride.view.window
             }
             else
             {
-                // Remainder test deciding whether a partly filled last page adds one more page
-                // beyond the full middle pages.
-                var plus = (productNumber - pageProductNumber - 1) % pageProductNumber - 2;
-                if (plus != 0)
-                {
-                    page_number = (productNumber - pageProductNumber - 1) / (pageProductNumber - 2) + 2;
-                }
-                else
-                {
-                    page_number = (productNumber - pageProductNumber - 1) / (pageProductNumber - 2) + 1;
-                }
+                page_number = (productNumber - pageProductNumber - 1) / (pageProductNumber - 2) + 2;
             }
 
             return page_number;

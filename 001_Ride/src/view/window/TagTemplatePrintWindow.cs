@@ -700,19 +700,9 @@ namespace Ride.view.window
             }
             else
             {
-                // Example with a 5x5 grid (onePageCount 25) and 60 products: 60-25-1 = 34, and 34
-                // % 25 - 2 = 7. Because 7 is non-zero, the count is 34/23 + 2 = 3 pages. This test
-                // subtracts 2 after the modulo, while the division below uses onePageCount-2, so
-                // the two steps use different page sizes.
-                int mod = (count - onePageCount - 1) % onePageCount - 2;
-                if (mod != 0)
-                {
-                    pageinfo = ((count - onePageCount - 1) / (onePageCount - 2)) + 2;
-                }
-                else
-                {
-                    pageinfo = (count - onePageCount - 1) / (onePageCount - 2) + 1;
-                }
+                // Example with a 5x5 grid (onePageCount 25) and 60 products: 60-25-1 = 34, and the
+                // count is 34/23 + 2 = 3 pages.
+                pageinfo = ((count - onePageCount - 1) / (onePageCount - 2)) + 2;
             }
             return pageinfo;
         }

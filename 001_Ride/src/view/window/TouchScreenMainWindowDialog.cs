@@ -639,16 +639,8 @@ namespace Ride.view.window {
                 temp = 2;
             }
             else {
-                // Only whether this value is zero matters; it picks between rounding the remaining
-                // page count up by one page or not.
-                int v = (allInProSize - oldNumber - 1) % oldNumber - 2; //左翻按钮占用掉2个位置
-                if (v != 0) {
-                    // Example: n=20 and 60 products gives (60-21)/18 + 2 = 4 pages.
-                    temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 2;
-                }
-                else {
-                    temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 1;
-                }
+                // Example: n=20 and 60 products gives (60-21)/18 + 2 = 4 pages.
+                temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 2; //左翻按钮占用掉2个位置
             }
 
             return temp;
@@ -666,13 +658,7 @@ namespace Ride.view.window {
                 temp = 2;
             }
             else {
-                int v = (allInProSize - oldNumber - 1) % oldNumber - 2; //左翻按钮占用掉2个位置
-                if (v != 0) {
-                    temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 2;
-                }
-                else {
-                    temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 1;
-                }
+                temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 2; //左翻按钮占用掉2个位置
             }
 
             return temp;
