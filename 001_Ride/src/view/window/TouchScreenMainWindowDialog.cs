@@ -534,15 +534,13 @@ namespace Ride.view.window {
         //点击下页按钮
         private void LastSecondClassPage() {
             if (_MProTypeNameList.Count <= widthCount) return;
-            // The page count comes from mCateCount, the child count before categories without
-            // products were removed.
-            int Count = (int)Math.Ceiling(mCateCount / (double)widthCount);
+            int Count = (int)Math.Ceiling(_MProTypeNameList.Count / (double)widthCount);
             if (Count == nowSecondClassPage) return;
             nowSecondClassPage++;
             //显示当前页的商品类型
             int startNumber = (nowSecondClassPage - 1) * widthCount;
             lbProductListName.ItemsSource = Count == nowSecondClassPage
-                ? _MProTypeNameList.GetRange(startNumber, mCateCount - startNumber)
+                ? _MProTypeNameList.GetRange(startNumber, _MProTypeNameList.Count - startNumber)
                 : _MProTypeNameList.GetRange(startNumber, widthCount);
         }
 
