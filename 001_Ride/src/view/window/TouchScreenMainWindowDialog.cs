@@ -550,8 +550,7 @@ namespace Ride.view.window {
             // modes page through one list.
             List<Product> products = GetProListByCateId(mCateId);
             if (NewModel.Equals("预设模式")) {
-                products.Clear();
-                products.AddRange(mPresetProducts);
+                products = new List<Product>(mPresetProducts);
             }
 
             nowPage++;
@@ -667,8 +666,7 @@ namespace Ride.view.window {
             if (nowPage <= 0) return;
             List<Product> products = GetProListByCateId(mCateId);
             if (NewModel.Equals("预设模式")) {
-                products.Clear();
-                products.AddRange(mPresetProducts);
+                products = new List<Product>(mPresetProducts);
             }
 
             nowPage--;
