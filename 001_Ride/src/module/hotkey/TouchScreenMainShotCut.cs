@@ -385,7 +385,9 @@ namespace Ride.module.hotkey
             keyMapping.Put(SettingCenter, () => { w.OnClickNewMenu("设置中心"); }, KeyAlreadyExistAction.REPLACE);
             keyMapping.Put(OpenCashBox, () => { w.OnClickNewMenu("开钱箱"); }, KeyAlreadyExistAction.REPLACE);
 
-            // Registration is keyed by this instance, and Detach unregisters by the same key.
+            // Registration is keyed by this instance, and Detach unregisters by the same key. The
+            // old set is dropped first, since HotKeyManager merges a repeat registration.
+            HotKeyManager.Get().UnRegister(this);
             HotKeyManager.Get().Register(this, keyMapping);
         }
     }
