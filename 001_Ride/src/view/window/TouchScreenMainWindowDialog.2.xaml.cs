@@ -701,7 +701,7 @@ namespace Ride.view.window
             // Keeps the hung order's number and creation time when they are present; otherwise the
             // cart's current values stay.
             if (!string.IsNullOrEmpty(order.order_no)) mOrder.setNo(order.order_no);
-            if (!string.IsNullOrEmpty(order.hang_up_id)) mOrder.setCraetTime(order.hang_up_id);
+            if (!string.IsNullOrEmpty(order.hang_up_id)) mOrder.setCraetTime(DecimalUtils.ParseLong(order.hang_up_id) / 1000 + "");
             mOrder.loginMember(order.member, false);
             RefreshUi();
         }
