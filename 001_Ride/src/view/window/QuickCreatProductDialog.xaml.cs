@@ -172,9 +172,7 @@ namespace Ride.view.window
                 }
             }
 
-            // The barcode sent is mCode, not the board box text. Edits to the board box only
-            // affect validation.
-            var barCode = mCode;
+            var barCode = tbProBoard.Text;
             var name = tbProName.Text;
             var categoryId = ProCate != null ? ProCate.id : "";
             var supplierId = "";
@@ -208,7 +206,7 @@ namespace Ride.view.window
                 {
                     ToastSuccess("快速建档成功");
                     //在本地数据库增加这个商品。
-                    SaveProInLocation(mCode);
+                    SaveProInLocation(barCode);
 
                     //关闭页面
                     PostDelay(Close, 3000);
