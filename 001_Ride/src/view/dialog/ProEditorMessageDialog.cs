@@ -558,7 +558,7 @@ namespace Ride.view.dialog
                 // stored negative.
                 if (pro.IsRefundPro && OrderManager.Get().GetOrder().IsRefundOrder())
                 {
-                    if (DecimalUtils.Trim(this.tbQuantity.Text, 2) > Math.Abs(mOrderProNum))
+                    if (DecimalUtils.Trim(this.tbQuantity.Text, 3) > Math.Abs(mOrderProNum))
                     {
                         this.ToastWaring("退货数量不能大于售卖数量", 2);
                         return;
@@ -568,7 +568,7 @@ namespace Ride.view.dialog
                 {
                     // Quantity counts as changed only when it differs by at least 0.0001, so float
                     // noise alone does not trigger permission checks.
-                    if (Math.Abs(DecimalUtils.Trim(this.tbQuantity.Text, 2) - mOrderProNum) >= 0.0001)
+                    if (Math.Abs(DecimalUtils.Trim(this.tbQuantity.Text, 3) - mOrderProNum) >= 0.0001)
                     {
                         switch (pro.Type)
                         {
