@@ -576,6 +576,20 @@ namespace Ride.view.window
             mProCode = "";
             crlSearch.Clear();
         }
+
+        protected override void OnPreviewTextInput(TextCompositionEventArgs e)
+        {
+            base.OnPreviewTextInput(e);
+            if (isFirstInputTime)
+            {
+                firstInputTime = DateUtils.getTimeStamp();
+                isFirstInputTime = false;
+            }
+            // Without the search box focused, typed or scanned characters are collected for OnEnter.
+            if (crlSearch.IsFocused) return;
+            mProCode += e.Text;
+            e.Handled = true;
+        }
         //挂单
         public void Hangup()
         {
@@ -687,7 +701,7 @@ namespace Ride.view.window
             // Keeps the hung order's number and creation time when they are present; otherwise the
             // cart's current values stay.
             if (!string.IsNullOrEmpty(order.order_no)) mOrder.setNo(order.order_no);
-            if (!string.IsNullOrEmpty(order.hang_up_id)) mOrder.setCraetTime(order.hang_up_id);
+            if (!string.IsNullOrEmpty(order.hang_up_id)) mOrder.setCraetTime(DecimalUtils.ParseLong(order.hang_up_id) / 1000 + "");
             mOrder.loginMember(order.member, false);
             RefreshUi();
         }

@@ -534,15 +534,13 @@ namespace Ride.view.window {
         //点击下页按钮
         private void LastSecondClassPage() {
             if (_MProTypeNameList.Count <= widthCount) return;
-            // The page count comes from mCateCount, the child count before categories without
-            // products were removed.
-            int Count = (int)Math.Ceiling(mCateCount / (double)widthCount);
+            int Count = (int)Math.Ceiling(_MProTypeNameList.Count / (double)widthCount);
             if (Count == nowSecondClassPage) return;
             nowSecondClassPage++;
             //显示当前页的商品类型
             int startNumber = (nowSecondClassPage - 1) * widthCount;
             lbProductListName.ItemsSource = Count == nowSecondClassPage
-                ? _MProTypeNameList.GetRange(startNumber, mCateCount - startNumber)
+                ? _MProTypeNameList.GetRange(startNumber, _MProTypeNameList.Count - startNumber)
                 : _MProTypeNameList.GetRange(startNumber, widthCount);
         }
 
@@ -552,8 +550,7 @@ namespace Ride.view.window {
             // modes page through one list.
             List<Product> products = GetProListByCateId(mCateId);
             if (NewModel.Equals("预设模式")) {
-                products.Clear();
-                products.AddRange(mPresetProducts);
+                products = new List<Product>(mPresetProducts);
             }
 
             nowPage++;
@@ -639,16 +636,8 @@ namespace Ride.view.window {
                 temp = 2;
             }
             else {
-                // Only whether this value is zero matters; it picks between rounding the remaining
-                // page count up by one page or not.
-                int v = (allInProSize - oldNumber - 1) % oldNumber - 2; //左翻按钮占用掉2个位置
-                if (v != 0) {
-                    // Example: n=20 and 60 products gives (60-21)/18 + 2 = 4 pages.
-                    temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 2;
-                }
-                else {
-                    temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 1;
-                }
+                // Example: n=20 and 60 products gives (60-21)/18 + 2 = 4 pages.
+                temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 2; //左翻按钮占用掉2个位置
             }
 
             return temp;
@@ -666,13 +655,7 @@ namespace Ride.view.window {
                 temp = 2;
             }
             else {
-                int v = (allInProSize - oldNumber - 1) % oldNumber - 2; //左翻按钮占用掉2个位置
-                if (v != 0) {
-                    temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 2;
-                }
-                else {
-                    temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 1;
-                }
+                temp = (allInProSize - oldNumber - 1) / (oldNumber - 2) + 2; //左翻按钮占用掉2个位置
             }
 
             return temp;
@@ -683,8 +666,7 @@ namespace Ride.view.window {
             if (nowPage <= 0) return;
             List<Product> products = GetProListByCateId(mCateId);
             if (NewModel.Equals("预设模式")) {
-                products.Clear();
-                products.AddRange(mPresetProducts);
+                products = new List<Product>(mPresetProducts);
             }
 
             nowPage--;
