@@ -18,11 +18,10 @@ namespace Ride.Tests
         public void WithoutTheTerminalNothingIsChargedRefundedOrFoundAsPaid()
         {
             SaleShop.LogIn();
-            SaleShop.Saved(() => ShopConfigUtils.Get().saveShop(new Shop { id = "156143", name = "测试小店" }));
-            GlobalSetting.SetEmpty();
+            ShopConfigUtils.Get().saveShop(new Shop { id = "156143", name = "测试小店" });
             try
             {
-                SaleShop.Saved(() => GlobalSetting.Get().CashierSetting.IsAllowBankPay = true);
+                GlobalSetting.Get().CashierSetting.IsAllowBankPay = true;
                 using var server = new LocalServer((path, form) => "");
 
                 var pay = new MicroPayTask(12.5f, "134567890123456789", "B1001", false).Exec();

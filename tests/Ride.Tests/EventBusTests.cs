@@ -10,9 +10,8 @@ namespace Ride.Tests
 {
     /// <summary>
     /// The three buses: every registered watcher hears each notice once, in the order it registered;
-    /// Clear (and for the order bus, Init at login) ends delivery. OrderManager and Order notify the
-    /// order bus only after the database or the operation log, which need Windows (Config's ini file),
-    /// so that bus and the pay window's bus are driven directly; the member search runs for real.
+    /// Clear (and for the order bus, Init at login) ends delivery. The order bus and the pay window's
+    /// bus are driven directly; the member search runs for real.
     /// </summary>
     public class EventBusTests
     {

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using Ride.module.database.dbhelper;
 using Ride.module.member.model;
 using Ride.module.order.model.hanguporder;
+using Ride.module.shop;
+using Ride.module.shop.model;
 using Ride.util;
 using Xunit;
 
@@ -9,21 +11,18 @@ namespace Ride.Tests
 {
     /// <summary>
     /// Hang up an order and take it back: HangupOrderManager keeps the cashier's held orders keyed by
-    /// hang-up time and mirrors them to hangup_order through HangupOrderDao. Under Mono hangUp does
-    /// not run (Order.getHangUpNoStr reads the kernel32 ini file), nor can a held order with goods be
-    /// stored: JsonUtils writes every OrderPro getter, and UIRealPrice prices through
+    /// hang-up time and mirrors them to hangup_order through HangupOrderDao. Under Mono a held order
+    /// with goods cannot be stored: JsonUtils writes every OrderPro getter, and UIRealPrice prices through
     /// OrderPro.GetPostSetPrice, which reads the cashier window's rounding flags
     /// (PresentationFramework). So the tests store goods-less held orders as Save2db does.
     /// </summary>
     public class HangupOrderTests
     {
-        private static HangupOrderDao Open(string staffNo)
+        private static HangupOrderDao Open()
         {
-            DaoManager.SetEmpty();
-            SaleShop.LogIn(staffNo);
-            var dao = ShopDb.Use("_mDaoHangupOrder", new ShopDb.HangupOrders());
+            SaleShop.LogIn();
             HangupOrderManager.SetEmpty();
-            return dao;
+            return DaoManager.Get().HangupOrderDao();
         }
 
         private static HangupOrder Held(string time, string orderNo) => new HangupOrder
@@ -41,8 +40,7 @@ namespace Ride.Tests
         [Fact]
         public void HeldOrderIsTakenBackWithItsMemberAndLeavesTheStore()
         {
-            var dao = Open("1001");
-            dao.DeleteByStaffNo("1001");
+            var dao = Open();
             dao.UpdateByStaffNo("1001", new Map<string, HangupOrder> { { "1700000000001", Held("1700000000001", "B1001") } });
 
             var manager = HangupOrderManager.Get();
@@ -53,33 +51,30 @@ namespace Ride.Tests
             Assert.Equal("V100", back.member.vip_no);
             Assert.Equal("第3笔挂单", back.hangup_no);
             Assert.Equal(0, manager.getSize());
-            Assert.True(ShopDb.Eventually(() => Stored(dao, "1001")?.Count == 0));
-            DaoManager.SetEmpty();
+            Assert.True(SaleShop.Eventually(() => Stored(dao, "1001")?.Count == 0));
         }
 
         [Fact]
         public void OnlyTheCashiersOwnOrdersLoadAndTwoRowsOfOneCashierBecomeOne()
         {
-            var dao = Open("1001");
-            dao.DeleteByStaffNo("1001", "1002");
+            var dao = Open();
             dao.Insert(new HangupOrderTableModel("1001", JsonUtils.ToJson(new Map<string, HangupOrder> { { "1", Held("1", "A") } })));
             dao.Insert(new HangupOrderTableModel("1001", JsonUtils.ToJson(new Map<string, HangupOrder> { { "2", Held("2", "B") } })));
             dao.Insert(new HangupOrderTableModel("1002", JsonUtils.ToJson(new Map<string, HangupOrder> { { "3", Held("3", "C") } })));
 
             Assert.Equal(new[] { "1" }, HangupOrderManager.Get().getMap().Keys);
-            Assert.True(ShopDb.Eventually(() => dao.QueryByStaffNo("1001").Count == 1));
+            Assert.True(SaleShop.Eventually(() => dao.QueryByStaffNo("1001").Count == 1));
             Assert.Equal(new[] { "1" }, Stored(dao, "1001").Keys);
 
-            SaleShop.LogIn("1002");
+            ShopConfigUtils.Get().saveStaffInfo(new Staff { id = "9", no = "1002" });
             HangupOrderManager.SetEmpty();
             Assert.Equal("C", HangupOrderManager.Get().getMap()["3"].order_no);
-            DaoManager.SetEmpty();
         }
 
         [Fact]
         public void RemoveAndClearAreSavedAndAnUnknownKeyGivesAnEmptyOrder()
         {
-            var dao = Open("1001");
+            var dao = Open();
             dao.UpdateByStaffNo("1001", new Map<string, HangupOrder> { { "1", Held("1", "A") }, { "2", Held("2", "B") } });
             var manager = HangupOrderManager.Get();
 
@@ -87,15 +82,14 @@ namespace Ride.Tests
             Assert.NotNull(none);
             Assert.Null(none.order_no);
             manager.remove("1");
-            Assert.True(ShopDb.Eventually(() => Stored(dao, "1001")?.Count == 1));
+            Assert.True(SaleShop.Eventually(() => Stored(dao, "1001")?.Count == 1));
             Assert.Equal(new[] { "2" }, Stored(dao, "1001").Keys);
 
             manager.clear();
             Assert.Equal(0, manager.getSize());
-            Assert.True(ShopDb.Eventually(() => Stored(dao, "1001")?.Count == 0));
+            Assert.True(SaleShop.Eventually(() => Stored(dao, "1001")?.Count == 0));
             dao.UpdateByStaffNo("1001", null);
             Assert.Single(dao.QueryByStaffNo("1001"));
-            DaoManager.SetEmpty();
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Ride.module.database.dbhelper;
-using Ride.module.hotkey;
 using Ride.module.member.model;
 using Ride.module.order;
 using Ride.module.order.model;
@@ -30,18 +29,13 @@ namespace Ride.Tests
     /// </summary>
     public class PromotionTests
     {
-        private class Carts : ShoppingCartProDao { protected override string DbPath() => ShopDb.Source; }
-        private class Activities : PromotionActivityDao { protected override string DbPath() => ShopDb.Source; }
-
         /// <summary>
-        /// The shop of SaleShop with an empty cart for its cashier and these activities. Order.clear
-        /// ends by writing through LocalData (kernel32 ini path), after everything is cleared.
+        /// The shop of SaleShop with an empty cart for its cashier and these activities.
         /// </summary>
         private static Order Open(params PromotionActivity[] activities)
         {
             SaleShop.Open();
-            ShopDb.Use("_mDaoShoppingCartPro", new Carts()).DeleteByStaffNo("1001");
-            SaleShop.Saved(OrderManager.SetEmpty);
+            OrderManager.SetEmpty();
             var order = OrderManager.Get().GetOrder();
             order.setNo("B1TEST0001");
             PromotionManager.Get().Replace(activities.ToList());
@@ -85,7 +79,7 @@ namespace Ride.Tests
             order.pro_list.Select(line => line.GetSingleRealPrice()).OrderBy(price => price).ToArray();
 
         /// <summary>Sets the shop's cart to add a repeated scan onto its line (累积结算).</summary>
-        private static void Overlay() => SaleShop.Saved(() => GlobalSetting.Get().ShoppingCartSetting.Overlay = true);
+        private static void Overlay() => GlobalSetting.Get().ShoppingCartSetting.Overlay = true;
 
         [Fact]
         public void DiscountActivityTakesItsRateOffTheProductAndBooksItAsTheDiscountLine()
@@ -392,9 +386,6 @@ namespace Ride.Tests
                 return Scan(cola).PromotionId == "51";
             }
 
-            // "C" reads the friend-price grade off the pay hotkeys, whose defaults are in place
-            // before their save through LocalData (kernel32 ini path) fails.
-            SaleShop.Saved(() => PayShotCut.Get());
             Assert.True(Applies(null, null, null));
             Assert.False(Applies("Y", null, null));
             Assert.True(Applies("Y", null, "1"));
@@ -487,8 +478,6 @@ namespace Ride.Tests
             var meet = Activity("62", "满件活动");
             meet.pro_result = new List<PromotionPro> { Pro(SaleShop.Cola(), p => { p.per_order_limit = 2; p.price = "3.00"; }) };
             var order = Open();
-            var dao = ShopDb.Use("_mDaoPromotionActivity", new Activities());
-            dao.DeleteAll();
             using (new LocalServer((path, form) => path.EndsWith("/Marketing/getCurrentActivity")
                        ? "{\"errcode\":\"0\",\"result\":{\"template_list\":[],\"activity\":" + new List<PromotionActivity> { meet }.ToJson() + "}}"
                        : "{\"errcode\":\"1\",\"errmsg\":\"no plans\"}"))
@@ -497,8 +486,9 @@ namespace Ride.Tests
             Assert.Equal(1f, Pay(order, "满件活动"));
 
             // OfflineLoginTask reads the stored list back into Replace.
+            var stored = DaoManager.Get().PromotionActivityDao().Query()[0].content;
             order = Open();
-            PromotionManager.Get().Replace(JsonUtils.FromJson<List<PromotionActivity>>(dao.Query()[0].content));
+            PromotionManager.Get().Replace(JsonUtils.FromJson<List<PromotionActivity>>(stored));
             Scan(SaleShop.Cola(), 2);
             Assert.Equal(1f, Pay(order, "满件活动"));
         }
@@ -514,8 +504,8 @@ namespace Ride.Tests
                 special.pro_result = new List<PromotionPro> { Pro(cola, p => p.price = "2.80") };
                 var order = Open(special);
                 var shop = ShopConfigUtils.Get();
-                SaleShop.Saved(() => shop.saveShopConfig(new ShopConf { vip_discount = new List<string> { "discount" } }));
-                SaleShop.Saved(() => shop.SaveShopConfigList(new ShopConfigList { special_price_on_vip_level = onVipLevel }));
+                shop.saveShopConfig(new ShopConf { vip_discount = new List<string> { "discount" } });
+                shop.SaveShopConfigList(new ShopConfigList { special_price_on_vip_level = onVipLevel });
                 order.member = new Member { card_no = "V1", discount_rate = 0.9f };
                 return Scan(cola).DiscountRate;
             }

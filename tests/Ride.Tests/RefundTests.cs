@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Ride.module.database.dbhelper;
 using Ride.module.member.model;
 using Ride.module.order.model;
 using Ride.module.runnable.task.refund;
@@ -95,7 +96,8 @@ namespace Ride.Tests
         [Fact]
         public void ACouponIsCancelledWithTheShopOrderAndVerifyId()
         {
-            SaleShop.Saved(() => Ride.module.shop.ShopConfigUtils.Get().saveShop(new Shop { id = "77" }));
+            SaleShop.LogIn();
+            Ride.module.shop.ShopConfigUtils.Get().saveShop(new Shop { id = "77" });
             using (var server = new LocalServer((path, form) => "{\"errcode\":\"0\"}"))
             {
                 var order = Order(null);
@@ -121,8 +123,8 @@ namespace Ride.Tests
         [Fact]
         public void ARefundedSaleIsMarkedInTheLocalOrderStoreAndAnOtherSaleIsNot()
         {
-            var dao = new ShopDb.LocalOrders();
-            dao.DeleteByNo("L1", "L2");
+            SaleShop.LogIn();
+            var dao = DaoManager.Get().OnlineOrderLocalDao();
             dao.Insert(new OnlineOrder { no = "L1", type = "销售单", price = "10.00" }, new OnlineOrder { no = "L2", type = "销售单", price = "5.00" });
 
             dao.UpdataByNo(new[] { "L1" }, 1, "R1");
@@ -133,7 +135,6 @@ namespace Ride.Tests
             var today = dao.QueryAll(Ride.util.DateUtils.FormatDate(System.DateTime.Now, "yyyy-MM-dd"));
             Assert.True(today.Single(o => o.no == "L1").IsRefundOrder);
             Assert.False(today.Single(o => o.no == "L2").IsRefundOrder);
-            dao.DeleteByNo("L1", "L2");
         }
     }
 }

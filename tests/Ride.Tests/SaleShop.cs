@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Threading;
+using Ride.module.database.dbhelper;
 using Ride.module.promotion.promotionplan;
 using Ride.module.product;
 using Ride.module.product.model;
@@ -40,33 +43,55 @@ namespace Ride.Tests
         public static void Open(params Product[] products)
         {
             LogIn();
-            Saved(() => ShopConfigUtils.Get().saveShop(new Shop { id = "1", name = "测试小店" }));
-            Saved(() => ShopConfigUtils.Get().saveShopConfig(new ShopConf()));
-            GlobalSetting.SetEmpty();
-            Saved(() => PromotionUtils.get().replace(new List<PromotionPlan>()));
+            ShopConfigUtils.Get().saveShop(new Shop { id = ShopId, name = "测试小店" });
+            ShopConfigUtils.Get().saveShopConfig(new ShopConf());
+            PromotionUtils.get().replace(new List<PromotionPlan>());
             Ride.@global.Global.sOfflineMode = false;
 
             ProPool.SetEmpty();
             Load(products.Length > 0 ? products : new[] { Cola(), Chips(), Apple() });
         }
 
-        /// <summary>The logged-in cashier and an empty config list, and nothing else of a shop.</summary>
-        public static void LogIn(string staffNo = "1001")
+        /// <summary>
+        /// Deletes the ini file util/Config.cs keeps its settings in (under Mono, that name in the
+        /// current directory) and the shop's database (BaseDBHelper's file for the shop id).
+        /// </summary>
+        public static void Fresh(string shopId)
         {
-            ShopConfigUtils.SetEmpty();
-            Saved(() => ShopConfigUtils.Get().saveStaffInfo(new Staff { id = "9", no = staffNo, name = "收银员甲" }));
-            Saved(() => ShopConfigUtils.Get().SaveShopConfigList(new ShopConfigList()));
+            File.Delete(Environment.GetFolderPath(Environment.SpecialFolder.SystemX86) + "\\lorsalia_pos_config.ini");
+            File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "database", shopId + "_brabera_local.db"));
         }
 
+        private static int shops;
+        public static string ShopId { get; private set; }
+
         /// <summary>
-        /// Runs one of the code's save calls: each keeps the value in memory first, then writes it to
-        /// the shop database, whose path comes from the ini file that Config reads through kernel32
-        /// (Windows only), so under Mono the write fails after the value is in place.
+        /// A new shop from its own ini file and database, set up as LoginTask does (LocalData.Init with
+        /// the shop id, then the saves): the logged-in cashier and an empty config list, and nothing
+        /// else. BaseDBHelper keeps a database open for the whole run, so each call takes the next shop id.
         /// </summary>
-        public static void Saved(Action save)
+        public static void LogIn()
         {
-            try { save(); }
-            catch (DllNotFoundException) { }
+            ShopId = (9000 + ++shops).ToString();
+            Fresh(ShopId);
+            DaoManager.SetEmpty();
+            ShopConfigUtils.SetEmpty();
+            GlobalSetting.SetEmpty();
+            LocalData.Init(ShopId);
+            ShopConfigUtils.Get().saveStaffInfo(new Staff { id = "9", no = "1001", name = "收银员甲" });
+            ShopConfigUtils.Get().SaveShopConfigList(new ShopConfigList());
+        }
+
+        /// <summary>Waits (bounded) for what the code writes on its background tasks.</summary>
+        public static bool Eventually(Func<bool> done, int timeoutMs = 5000)
+        {
+            var until = DateTime.Now.AddMilliseconds(timeoutMs);
+            while (!done())
+            {
+                if (DateTime.Now > until) return false;
+                Thread.Sleep(20);
+            }
+            return true;
         }
 
         /// <summary>Runs the product load against a local server that lists these products.</summary>
@@ -85,7 +110,6 @@ namespace Ride.Tests
                 return "{\"errcode\":\"0\",\"result\":{\"current_page\":1,\"last_page\":1,\"data\":[]}}";
             }))
             {
-                // The task fills the pool, then stores the version through LocalData (kernel32 under Mono).
                 new LoadProListTask().setIsActive(false).setForceOnlineLoad(false).setProcessCallback(true).Exec();
             }
         }

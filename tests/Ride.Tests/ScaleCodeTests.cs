@@ -33,7 +33,7 @@ namespace Ride.Tests
         public void ThirteenDigitWeightCodeReadsGrams()
         {
             SaleShop.Open();
-            SaleShop.Saved(() => GlobalSetting.Get().CommonSetting.IsLooseCode13 = "13位重量码");
+            GlobalSetting.Get().CommonSetting.IsLooseCode13 = "13位重量码";
 
             var pro = ProPool.Get().GetProduct("2000001007501");
 
@@ -58,7 +58,7 @@ namespace Ride.Tests
         public void EighteenDigitCodeReadsWeightThenAmountWhenSetSo()
         {
             SaleShop.Open();
-            SaleShop.Saved(() => GlobalSetting.Get().CommonSetting.IsLooseCode18 = "18位金额码(重量 + 金额)");
+            GlobalSetting.Get().CommonSetting.IsLooseCode18 = "18位金额码(重量 + 金额)";
 
             var pro = ProPool.Get().GetProduct("200000101250018750");
 

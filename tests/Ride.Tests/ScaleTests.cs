@@ -61,11 +61,12 @@ namespace Ride.Tests
         [Fact]
         public void AScaleThatCannotOpenIsNotRunningAndPassesNothingOn()
         {
+            SaleShop.LogIn();
             foreach (var brand in new[] { "顶尖", "七华" })
             {
                 GlobalSetting.SetEmpty();
-                SaleShop.Saved(() => GlobalSetting.Get().DeviceSetting.ScaleBrand = brand);
-                SaleShop.Saved(() => GlobalSetting.Get().DeviceSetting.ScalePort = "COM7");
+                GlobalSetting.Get().DeviceSetting.ScaleBrand = brand;
+                GlobalSetting.Get().DeviceSetting.ScalePort = "COM7";
                 ScaleManager.Get().UnregisterWatcher(null); // drops any manager built before
                 var heard = new Heard();
                 try

@@ -1,5 +1,6 @@
 using System.Data.SQLite;
 using System.Linq;
+using Ride.module.database.dbhelper;
 using Ride.module.product.model;
 using Ride.util;
 using Xunit;
@@ -22,8 +23,8 @@ namespace Ride.Tests
         [Fact]
         public void AdjustmentListKeepsTheScannedGoodsTheirCountAndDirection()
         {
-            var dao = new ShopDb.InventoryAdjusts();
-            dao.DeleteAll();
+            SaleShop.LogIn();
+            var dao = DaoManager.Get().InventoryAdjustDao();
             var scanned = Cola();
             scanned.IsOutbound = true;
             dao.Insert(scanned);
@@ -44,12 +45,10 @@ namespace Ride.Tests
         [Fact]
         public void EachListIsItsOwnTableAndABarCodeIsStagedOnce()
         {
-            var adjust = new ShopDb.InventoryAdjusts();
-            var count = new ShopDb.LotCounts();
-            var intake = new ShopDb.BatchInStocks();
-            adjust.DeleteAll();
-            count.DeleteAll();
-            intake.DeleteAll();
+            SaleShop.LogIn();
+            var adjust = DaoManager.Get().InventoryAdjustDao();
+            var count = DaoManager.Get().LotCountDao();
+            var intake = DaoManager.Get().BatchInStockDao();
 
             adjust.Insert(Cola());
             Assert.Throws<SQLiteException>(() => adjust.Insert(Cola()));
