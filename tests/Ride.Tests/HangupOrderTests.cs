@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Ride.module.database.dbhelper;
 using Ride.module.member.model;
 using Ride.module.order.model.hanguporder;
+using Ride.module.setting;
 using Ride.module.shop;
 using Ride.module.shop.model;
 using Ride.util;
@@ -90,6 +91,32 @@ namespace Ride.Tests
             Assert.True(SaleShop.Eventually(() => Stored(dao, "1001")?.Count == 0));
             dao.UpdateByStaffNo("1001", null);
             Assert.Single(dao.QueryByStaffNo("1001"));
+        }
+
+        /// <summary>
+        /// Hang-up numbers as the cashier window takes them: the held order is numbered by
+        /// createHangUpNo (Order.getHangUpNoStr) and the number stored by saveHangUpNo, under the
+        /// day's key in the ini file; practice mode counts on its own key.
+        /// </summary>
+        [Fact]
+        public void HangUpNumbersCountOnAndPracticeModeCountsItsOwn()
+        {
+            Open();
+            var shop = ShopConfigUtils.Get();
+            int HangUp()
+            {
+                var no = shop.createHangUpNo();
+                shop.saveHangUpNo(no);
+                return no;
+            }
+
+            Assert.Equal(1, HangUp());
+            Assert.Equal(2, HangUp());
+            GlobalSetting.Get().CommonSetting.PracticeMode = true;
+            Assert.Equal(1, HangUp());
+            Assert.Equal(2, HangUp());
+            GlobalSetting.Get().CommonSetting.PracticeMode = false;
+            Assert.Equal(3, HangUp());
         }
     }
 }

@@ -221,16 +221,15 @@ namespace Ride.module.shop
 
         /// <summary>
         /// Returns the next hold number for today: one more than the stored value, or 1 when
-        /// nothing is stored. The key is the date plus the HANGUP_NO value.
+        /// nothing is stored. The key is the date plus the HANGUP_NO value, with saveHangUpNo's
+        /// practice suffix in practice mode.
         /// </summary>
         public int createHangUpNo()
         {
             string date = DateTime.Now.ToString("yyyy-MM-dd");
             string staffId = LocalData.Get("HANGUP_NO", "");
-            string hangUpSerialNo = date + staffId;
+            string hangUpSerialNo = date + staffId + (GlobalSetting.Get().CommonSetting.PracticeMode ? "practice" : "");
 
-            // The practice suffix is not added when reading, although saveHangUpNo adds it when
-            // writing. In practice mode the two therefore use different keys.
             string index = Config.get(hangUpSerialNo, "", "app");
             if (!string.IsNullOrEmpty(index))
             {
