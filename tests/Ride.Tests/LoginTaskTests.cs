@@ -1,7 +1,11 @@
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Ride.module.runnable.task;
+using Ride.module.shop;
 using Ride.net.util;
+using Ride.net.websocket;
+using Ride.util;
 using Xunit;
 
 namespace Ride.Tests
@@ -14,16 +18,25 @@ namespace Ride.Tests
     public class LoginTaskTests
     {
         [Fact]
-        public void LoginPostsShopStaffAndMd5PasswordAndMapsRefusalUnknownTillAndNoServer()
+        public void LoginPostsShopStaffAndMd5PasswordMapsRefusalUnknownTillAndNoServerAndStoresTheShopForAnOfflineLogin()
         {
             var wwj = DomainUtils.HOST_WWJ;
             var netCheck = DomainUtils.HOST_NET_CHECK;
+            var mk = DomainUtils.HOST_MK;
+            var socket = WebSocketManager.mCurrentStatus;
             var answer = "";
+            SaleShop.Fresh("1001");
+            LocalData.Init(Config.get("SHOP_ID")); // as the login window opens: no shop yet
             try
             {
                 DomainUtils.HOST_NET_CHECK = "127.0.0.1";
-                using (var server = new LocalServer((path, form) => answer))
+                // The push socket counts as open, so the login opens none to its host.
+                WebSocketManager.mCurrentStatus = WebSocketManager.STATUS_CONNECTED;
+                using (var server = new LocalServer((path, form) => path == "/FastApi/loginCompany" ? answer
+                           : path == "/FastApi/setShop" ? "{\"errcode\":\"0\",\"shop\":{\"id\":\"1001\",\"name\":\"测试小店\"},\"shop_conf\":{}}"
+                           : ""))
                 {
+                    DomainUtils.HOST_MK = server.Url; // the after-sales query at login
 
                     answer = "{\"errcode\":\"1\",\"errmsg\":\"密码错误\"}";
                     var refused = new LoginTask("1001", "8", "123456").Exec();
@@ -46,9 +59,25 @@ namespace Ride.Tests
                     var noPassword = new LoginTask("1001", "8", "").Exec();
                     Assert.Equal("密码不能为空", noPassword.ErrMsg);
                     Assert.Equal(2, server.Requests.Count);
+
+                    answer = "{\"errcode\":\"0\",\"sessionid\":\"S1\",\"jwt_token\":\"T1\",\"staff\":{\"id\":\"9\",\"no\":\"8\",\"name\":\"收银员甲\"},\"shoplist\":[{\"id\":\"1001\"}]}";
+                    var ok = new LoginTask("1001", "8", "123456").Exec();
+                    Assert.True(ok.IsSucceed, ok.ErrMsg);
+                    Assert.Equal(LoginTask.RESULT_OK, ok.Data);
+                    Assert.Equal("1001", server.Requests.Single(r => r.Key == "/FastApi/setShop").Value["shop_id"]);
+                    // The members load on a background task; its request comes before the server goes.
+                    Assert.True(SaleShop.Eventually(() => server.Requests.Any(r => r.Key == "/api/Vip/getVipList")));
                 }
 
-                // Nothing listens: the window offers offline login.
+                // What the login stored, read back from the shop's store.
+                LocalData.Init("1001");
+                ShopConfigUtils.SetEmpty();
+                Assert.Equal("S1", LocalData.Get("SESSIONS_ID"));
+                Assert.Equal("8", LocalData.Get("STAFF_NO"));
+                Assert.Equal("测试小店", ShopConfigUtils.Get().GetShop().name);
+                Assert.Equal("收银员甲", ShopConfigUtils.Get().GetCurStaff().name);
+
+                // Nothing listens: the window offers offline login, which finds the shop stored at login.
                 var probe = new TcpListener(IPAddress.Loopback, 0);
                 probe.Start();
                 DomainUtils.HOST_WWJ = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -56,11 +85,19 @@ namespace Ride.Tests
                 var offline = new LoginTask("1001", "8", "123456").Exec();
                 Assert.True(offline.IsSucceed);
                 Assert.Equal(LoginTask.RESULT_OFFLINE, offline.Data);
+                ShopConfigUtils.SetEmpty();
+                var offlineLogin = new OfflineLoginTask("1001", "8", "123456").Exec();
+                Assert.True(offlineLogin.IsSucceed, offlineLogin.ErrMsg);
+                Assert.Equal("测试小店", ShopConfigUtils.Get().GetShop().name);
+                Assert.Equal("密码错误", new OfflineLoginTask("1001", "8", "654321").Exec().ErrMsg);
             }
             finally
             {
                 DomainUtils.HOST_WWJ = wwj;
                 DomainUtils.HOST_NET_CHECK = netCheck;
+                DomainUtils.HOST_MK = mk;
+                WebSocketManager.mCurrentStatus = socket;
+                GetDomainNameUtil.CloseTimer(); // the log-report timer the login started, as the logout stops it
             }
         }
     }
