@@ -94,12 +94,13 @@ namespace Ride.Tests
         }
 
         /// <summary>
-        /// Hang-up numbers as the cashier window takes them: the held order is numbered by
-        /// createHangUpNo (Order.getHangUpNoStr) and the number stored by saveHangUpNo, under the
-        /// day's key in the ini file; practice mode counts on its own key.
+        /// Hang-up and receipt serial numbers as the cashier window takes them: the held order is
+        /// numbered by createHangUpNo (Order.getHangUpNoStr) and the number stored by saveHangUpNo,
+        /// the paid order by createSerialNo and saveSerialNo, under the day's keys in the ini file;
+        /// practice mode counts on its own keys.
         /// </summary>
         [Fact]
-        public void HangUpNumbersCountOnAndPracticeModeCountsItsOwn()
+        public void HangUpAndSerialNumbersCountOnAndPracticeModeCountsItsOwn()
         {
             Open();
             var shop = ShopConfigUtils.Get();
@@ -109,14 +110,24 @@ namespace Ride.Tests
                 shop.saveHangUpNo(no);
                 return no;
             }
+            int Serial()
+            {
+                var no = shop.createSerialNo();
+                shop.saveSerialNo(no);
+                return no;
+            }
 
             Assert.Equal(1, HangUp());
             Assert.Equal(2, HangUp());
+            Assert.Equal(1, Serial());
             GlobalSetting.Get().CommonSetting.PracticeMode = true;
             Assert.Equal(1, HangUp());
             Assert.Equal(2, HangUp());
+            Assert.Equal(1, Serial());
+            Assert.Equal(2, Serial());
             GlobalSetting.Get().CommonSetting.PracticeMode = false;
             Assert.Equal(3, HangUp());
+            Assert.Equal(2, Serial());
         }
     }
 }

@@ -264,9 +264,8 @@ namespace Ride.module.shop
         {
             string date = DateTime.Now.ToString("yyyy-MM-dd");
             string shopId = LocalData.Get("SHOP_ID", "");
-            string serialNoName=date+shopId;
+            string serialNoName=date+shopId + (GlobalSetting.Get().CommonSetting.PracticeMode ? "practice" : "");
 
-            // As with hold numbers, this read ignores the practice suffix that saveSerialNo adds.
             string index = Config.get("SERIAL_NO" + serialNoName, "", "app");
             if (!string.IsNullOrEmpty(index))
             {
