@@ -5,12 +5,16 @@
  * Mono finds this library, built as libkernel32.so beside the assembly, in its place (CharSet.Auto
  * strings arrive as UTF-8). It keeps a plain ini file at the path it is given, as Windows does:
  * "[section]" lines and "key=value" lines, names matched without regard to ASCII case, blanks
- * around names and values ignored. No other kernel32 call is here.
+ * around names and values ignored. Calls are serialized, as Windows does, so that a reader on one
+ * thread never sees the file half rewritten by another. No other kernel32 call is here.
  */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
 #include <strings.h>
+#include <pthread.h>
+
+static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 
 /* The whole file as one string, "" when there is none; the caller frees it. */
 static char *load(const char *path)
@@ -70,6 +74,7 @@ static struct spot find(const char *text, const char *section, const char *key)
  * bytes (not inside a UTF-8 character) and ended with a 0; returns the bytes copied. */
 long GetPrivateProfileString(const char *section, const char *key, const char *def, char *out, int size, const char *path)
 {
+    pthread_mutex_lock(&lock);
     char *text = load(path);
     struct spot s = find(text, section, key);
     const char *v = s.line ? s.value : def ? def : "";
@@ -81,6 +86,7 @@ long GetPrivateProfileString(const char *section, const char *key, const char *d
     memcpy(out, v, n);
     out[n] = 0;
     free(text);
+    pthread_mutex_unlock(&lock);
     return (long)n;
 }
 
@@ -89,21 +95,23 @@ long GetPrivateProfileString(const char *section, const char *key, const char *d
  * on success. */
 long WritePrivateProfileString(const char *section, const char *key, const char *val, const char *path)
 {
+    pthread_mutex_lock(&lock);
     char *text = load(path);
     struct spot s = find(text, section, key);
     const char *at = s.line ? s.line : s.insert ? s.insert : text + strlen(text);
     FILE *f = fopen(path, "wb");
-    if (!f) {
-        free(text);
-        return 0;
+    long ok = 0;
+    if (f) {
+        fwrite(text, 1, at - text, f);
+        if (val) {
+            if (at > text && at[-1] != '\n') fputs("\r\n", f);
+            if (!s.line && !s.insert) fprintf(f, "[%s]\r\n", section);
+            fprintf(f, "%s=%s\r\n", key, val);
+        }
+        fputs(s.line ? s.next : at, f);
+        ok = fclose(f) == 0;
     }
-    fwrite(text, 1, at - text, f);
-    if (val) {
-        if (at > text && at[-1] != '\n') fputs("\r\n", f);
-        if (!s.line && !s.insert) fprintf(f, "[%s]\r\n", section);
-        fprintf(f, "%s=%s\r\n", key, val);
-    }
-    fputs(s.line ? s.next : at, f);
     free(text);
-    return fclose(f) == 0;
+    pthread_mutex_unlock(&lock);
+    return ok;
 }
