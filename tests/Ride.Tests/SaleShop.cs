@@ -74,6 +74,9 @@ namespace Ride.Tests
         {
             ShopId = (9000 + ++shops).ToString();
             Fresh(ShopId);
+            // The shop id before the stores go: a store that a background task of an earlier test
+            // opens from here on makes its table in this shop's database, not in the one of no shop.
+            Config.set("SHOP_ID", ShopId, "app");
             DaoManager.SetEmpty();
             ShopConfigUtils.SetEmpty();
             GlobalSetting.SetEmpty();
