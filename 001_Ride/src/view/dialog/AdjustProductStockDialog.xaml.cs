@@ -522,7 +522,7 @@ namespace Ride.view.dialog
                             if (auditResult.IsSucceed())
                             {
                                 Toast.SuccessGlobal("调整库存成功");
-                                mProduct.curr_stock = mProduct.UINewCurrStock;
+                                mProduct.curr_stock = (string)proJson["pd_stock"];
                                 mProduct.ChangeNum = "1";
                                 mProduct.IsOutbound = false;
                                 var saveProList = new List<Product> { mProduct };
