@@ -739,13 +739,12 @@ namespace Ride.view.window
         private void LastSecondClassPage()
         {
             if (_MProTypeNameList.Count <= widthCount) return;
-            // Uses mCateCount, set when the category was chosen, not the current list size.
-            var totalPage = (int)Math.Ceiling(mCateCount / Convert.ToDouble(widthCount));
+            var totalPage = (int)Math.Ceiling(_MProTypeNameList.Count / Convert.ToDouble(widthCount));
             if (totalPage == nowSecondClassPage) return;
             nowSecondClassPage++;
             var startIndex = (nowSecondClassPage - 1) * widthCount;
             lbProductListName.ItemsSource = totalPage == nowSecondClassPage
-                ? _MProTypeNameList.GetRange(startIndex, mCateCount - startIndex)
+                ? _MProTypeNameList.GetRange(startIndex, _MProTypeNameList.Count - startIndex)
                 : _MProTypeNameList.GetRange(startIndex, widthCount);
         }
 

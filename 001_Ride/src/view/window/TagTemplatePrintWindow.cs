@@ -617,13 +617,11 @@ namespace Ride.view.window
         /// </summary>
         private void LastSecondClassPage() {
             if (this._MProTypeNameList.Count <= this.widthCount) return;
-            // This page count uses mCateCount, the child count recorded when the category was
-            // selected, not the current length of _MProTypeNameList.
-            int maxPage = (int)Math.Ceiling((double)mCateCount / (double)widthCount);
+            int maxPage = (int)Math.Ceiling((double)_MProTypeNameList.Count / (double)widthCount);
             if (maxPage == nowSecondClassPage) return;
             this.nowSecondClassPage++;
             int first = (nowSecondClassPage - 1) * widthCount;
-            lbProductListName.ItemsSource = (maxPage == nowSecondClassPage ? _MProTypeNameList.GetRange(first, mCateCount - first) : _MProTypeNameList.GetRange(first, widthCount));
+            lbProductListName.ItemsSource = (maxPage == nowSecondClassPage ? _MProTypeNameList.GetRange(first, _MProTypeNameList.Count - first) : _MProTypeNameList.GetRange(first, widthCount));
         }
         /// <summary>
         /// 点击后一页
