@@ -342,6 +342,7 @@ namespace Ride.view.window {
             }
 
             lbProductListName.ItemsSource = _MProTypeNameList;
+            nowSecondClassPage = 1;
             List<Cate> mProTypeNameList = _MProTypeNameList;
             if (mProTypeNameList != null && mProTypeNameList.Count > 0) {
                 mCateCount = _MProTypeNameList.Count;
@@ -407,8 +408,9 @@ namespace Ride.view.window {
             if (cateId.IsEmpty()) return new List<Product>();
             List<Product> list =
                 IsShowLoosePro ? ProPool.Get().GetLooseProListByCateId(cateId) : ProPool.Get().GetProListByCateId(cateId);
-            // A sort mode of 0 keeps the pool order.
-            if (ProSortMode != 0) HeapSortWayV2.Sort(list, ProSortMode);
+            // A sort mode of 0 keeps the pool order; otherwise a copy is sorted, so every page click
+            // slices the same order and the pool's list keeps its own.
+            if (ProSortMode != 0 && list != null) list = HeapSortWayV2.Sort(new List<Product>(list), ProSortMode);
             return list;
         }
 
@@ -443,6 +445,7 @@ namespace Ride.view.window {
             // The first child is shown; the parent id is used only when there are no children.
             string id = proGeneralities.child.Count > 0 ? proGeneralities.child[0]?.id : proGeneralities?.id;
             nowPage = 0;
+            nowSecondClassPage = 1;
             if (_MProTypeNameList.Count > 0) {
                 lbProductListName.ItemsSource = _MProTypeNameList;
                 lbProductListName.SelectedIndex = 0;
