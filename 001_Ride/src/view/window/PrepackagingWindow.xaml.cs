@@ -623,6 +623,7 @@ namespace Ride.view.window
             }
 
             nowPage = 0;
+            nowSecondClassPage = 1;
             if (_MProTypeNameList.Count > 0)
             {
                 lbProductListName.Height = 50;

@@ -508,6 +508,7 @@ namespace Ride.view.window
             }//移除没有商品的类型（不识别“常购与新品传值”）
 
             this.nowPage = 0;
+            this.nowSecondClassPage = 1;
             if (this._MProTypeNameList.Count > 0)
             {
                 this.lbProductListName.Height = 50;
