@@ -211,24 +211,28 @@ namespace Ride.view.control.settingwindow
         }
 
         /// <summary>
-        /// Registers this page as a scale weight listener before the controls are built, but only
-        /// when a scale brand is stored and it is not the "无" (none) entry. Any failure is only
-        /// logged, so the page still opens without a working scale.
+        /// Registers this page as a scale weight listener each time it is shown (the settings window
+        /// keeps one page per tab, which unregisters when it unloads), but only when a scale brand
+        /// is stored and it is not the "无" (none) entry. Any failure is only logged, so the page
+        /// still opens without a working scale.
         /// </summary>
         public DeviceSettingFragment()
         {
-            try
+            this.Loaded += (sender, args) =>
             {
-                var scale = GlobalSetting.Get().DeviceSetting.ScaleBrand;
-                if (scale.NotEmpty() && !scale.Equals("无"))
+                try
                 {
-                    ScaleManager.Get().RegisterWatcher(this, true);
+                    var scale = GlobalSetting.Get().DeviceSetting.ScaleBrand;
+                    if (scale.NotEmpty() && !scale.Equals("无"))
+                    {
+                        ScaleManager.Get().RegisterWatcher(this, true);
+                    }
                 }
-            }
-            catch (Exception e)
-            {
-                LogHelper.Warn("初始化称失败", e.Message);
-            }
+                catch (Exception e)
+                {
+                    LogHelper.Warn("初始化称失败", e.Message);
+                }
+            };
 
 
             InitializeComponent();
