@@ -12,6 +12,7 @@ using Ride.module.runnable.task;
 using Ride.module.setting;
 using Ride.module.shop;
 using Ride.module.shop.model;
+using Ride.net.Result;
 using Ride.util;
 using Xunit;
 
@@ -485,10 +486,13 @@ namespace Ride.Tests
             Scan(SaleShop.Cola(), 2);
             Assert.Equal(1f, Pay(order, "满件活动"));
 
-            // OfflineLoginTask reads the stored list back into Replace.
-            var stored = DaoManager.Get().PromotionActivityDao().Query()[0].content;
-            order = Open();
-            PromotionManager.Get().Replace(JsonUtils.FromJson<List<PromotionActivity>>(stored));
+            // An offline login (of the staff the login stored) reads the stored list back.
+            PromotionManager.Get().Replace(new List<PromotionActivity>());
+            DaoManager.Get().LocalStaffInfoDao().Insert(new LocalStaffInfo { shopid = SaleShop.ShopId, staffid = "1001",
+                pswMd5 = EncryptUtils.MD5("123456"), shopInfo = new GetShopInfoResult { shop = new Shop(), shop_conf = new ShopConf() } });
+            Assert.True(new OfflineLoginTask(SaleShop.ShopId, "1001", "123456").Exec().IsSucceed);
+            OrderManager.SetEmpty();
+            order = OrderManager.Get().GetOrder();
             Scan(SaleShop.Cola(), 2);
             Assert.Equal(1f, Pay(order, "满件活动"));
         }
