@@ -1,5 +1,6 @@
 using System;
 using System.Drawing;
+using System.IO;
 using System.Net;
 
 public static class ImageExtensions
@@ -30,7 +31,10 @@ public static class ImageExtensions
                 }
                 else
                 {
-                    return Image.FromStream(response.GetResponseStream());
+                    MemoryStream memoryStream = new MemoryStream();
+                    response.GetResponseStream().CopyTo(memoryStream);
+                    memoryStream.Position = 0;
+                    return Image.FromStream(memoryStream);
                 }
             }
         }
