@@ -61,6 +61,7 @@ namespace Ride.Resources
                 // parent scrolls instead of the list's own scroll viewer.
                 view.PreviewMouseWheel += (sender, args) =>
                 {
+                    args.Handled = true;
                     var eventArg = new MouseWheelEventArgs(args.MouseDevice, args.Timestamp, args.Delta)
                     {
                         RoutedEvent = UIElement.MouseWheelEvent, Source = sender
