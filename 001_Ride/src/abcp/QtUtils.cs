@@ -839,19 +839,18 @@ namespace Ride.abcp
                     joPayMth.Add("amount", DecimalUtils.parse2fen(payWay.price));
                     payMthList.Add(joPayMth);
                 }
-                // The comparator looks only at o1. It returns 10 when o1 is a discount and -10
-                // when o1 is Alipay or WeChat. The name of the first entry after sorting becomes
-                // "payment".
-                payMthList.Sort((object o, object o1) =>
+                // Entries sort by rank: Alipay or WeChat -10, a discount 10, others 0. The name of
+                // the first entry after sorting becomes "payment".
+                int Rank(object o)
                 {
-                    if (((JObject)o1).GetValue("type")?.ToString() == "优惠")
+                    if (((JObject)o).GetValue("type")?.ToString() == "优惠")
                         return 10;
-                    var address = ((JObject)o1).GetValue("name")?.ToString();
+                    var address = ((JObject)o).GetValue("name")?.ToString();
                     if (address != null && (address.Equals("支付宝支付") || address.Equals("微信支付")))
                         return -10;
                     return 0;
                 }
-                 );
+                payMthList.Sort((object o, object o1) => Rank(o) - Rank(o1));
                 if (payMthList.Count > 0)
                 {
                     joOrder.Add("payment", ((JObject)payMthList[0]).GetValue("name")?.ToString());
@@ -920,7 +919,7 @@ namespace Ride.abcp
             joPayinfo.Add("payChannel", "pos_offline");
             // The discount list is added only when it is not empty.
             if (discountList.Count > 0)
-                joPayinfo.Add("discountList", Ride.util.JsonUtils.FromJson<JObject>(discountList.ToString()));
+                joPayinfo.Add("discountList", new JArray(discountList));
 
             JObject joConfig = new JObject
             {
