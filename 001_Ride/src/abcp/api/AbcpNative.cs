@@ -98,10 +98,11 @@ namespace Ride.abcp.api
         public void InitAPIDylib(string dylib)
         {
             mDylibFile = dylib;
-            string folderDepends = PathFolderSysDepends();
+            string folderDepends = Path.GetFullPath(PathFolderSysDepends());
             string currentDirectory = Directory.GetCurrentDirectory();
-            // Changes the working directory to the relative folder. The folder paths that follow
-            // are then taken from inside it. If the folder is missing this call throws, and the
+            string dylibPath = string.IsNullOrEmpty(dylib) ? dylib : Path.GetFullPath(dylib);
+            // Changes the working directory to the dependency folder. The folder path was made
+            // absolute beforehand. If the folder is missing this call throws, and the
             // directory is not restored.
             Directory.SetCurrentDirectory(folderDepends);
             if (Directory.Exists(folderDepends))
@@ -127,9 +128,9 @@ namespace Ride.abcp.api
                 }
             }
 
-            if (File.Exists(dylib))
+            if (File.Exists(dylibPath))
             {
-                mDylibAPI = LoadLibrary(dylib);
+                mDylibAPI = LoadLibrary(dylibPath);
             }
             else
             {
@@ -137,7 +138,7 @@ namespace Ride.abcp.api
             }
 
             // Puts back the directory saved before the change. A relative dylib path is taken from
-            // inside the dependency folder.
+            // the original directory.
             Directory.SetCurrentDirectory(currentDirectory);
         }
 
