@@ -22,10 +22,10 @@ namespace Ride.abcp.task
             // object, and the object is serialized with its default indentation.
             string serviceParams = "";
             JObject serviceParamsTemp = new JObject();
-            serviceParamsTemp.Add("startPosX ", "100");
-            serviceParamsTemp.Add("startPosY ", "100");
-            serviceParamsTemp.Add("width     ", "500");
-            serviceParamsTemp.Add("height    ", "500");
+            serviceParamsTemp.Add("startPosX", "100");
+            serviceParamsTemp.Add("startPosY", "100");
+            serviceParamsTemp.Add("width", "500");
+            serviceParamsTemp.Add("height", "500");
             serviceParamsTemp.Add("boothToken", "YOUR_BOOTH_TOKEN");
             serviceParams = serviceParamsTemp.ToString();
             // The first callback receives progress updates and the second receives the final
