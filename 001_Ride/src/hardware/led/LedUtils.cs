@@ -18,6 +18,8 @@ namespace Ride.hardware.led
         public static LedUtils Get() => mInstance ?? (mInstance = new LedUtils());
 
         Led led = null;
+        string ledPort = null;
+        string ledBaudRate = null;
 
         private LedUtils()
         {
@@ -26,6 +28,8 @@ namespace Ride.hardware.led
             // With no port or baud rate configured, led stays null and is created on first Show.
             if (port.IsEmpty() || baudRate.IsEmpty()) return;
             this.led = new Led(port, baudRate.ParseInt(), StopBits.One.ToString(), 8);
+            this.ledPort = port;
+            this.ledBaudRate = baudRate;
         }
 
         public void RegisterEventWatcher()
@@ -55,9 +59,14 @@ namespace Ride.hardware.led
 
             TaskManager.Get().Add2Stack(new module.runnable.task.result.SimpleTask(() =>
             {
-                // Once led is created it keeps its first port, so later port or baudRate
-                // arguments, including those from Test, are ignored.
-                if (this.led == null) this.led = new Led(port, baudRate.ParseInt(), StopBits.One.ToString(), 8);
+                // led is created again when the port or baudRate differs from the one it was
+                // created with, including those from Test.
+                if (this.led == null || port != this.ledPort || baudRate != this.ledBaudRate)
+                {
+                    this.led = new Led(port, baudRate.ParseInt(), StopBits.One.ToString(), 8);
+                    this.ledPort = port;
+                    this.ledBaudRate = baudRate;
+                }
 
                 this.led.Display(content, type);
             }), "led", 50);
