@@ -63,7 +63,7 @@ namespace Ride.hardware.osd
         private string editOrderProData(OrderPro pro)
         {
             TextFormatUtil TextFormatUtil = new TextFormatUtil(lineByteSize);
-            return endLine(null, '修' + "改商品:" + pro.Name + "," + "数量:" + format(pro.Num) + "," + "小计:" + format(pro.GetRealPrice()), TextFormatUtil);
+            return endLine(new System.Text.StringBuilder(), '修' + "改商品:" + pro.Name + "," + "数量:" + format(pro.Num) + "," + "小计:" + format(pro.GetRealPrice()), TextFormatUtil);
         }
 
         private static string format(float value)
@@ -209,8 +209,13 @@ namespace Ride.hardware.osd
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             // A drawer opened by hand from the menu says so, as Reporter logs it ("手动开钱箱").
             string action = manual ? "手动开钱箱" : "开钱箱";
-            // staff() can return null; unlike logout, nothing checks it here.
-            string log = action + " " + '收' + '银' + '员' + ":" + staff().no;
+            // staff() can return null; the cashier part is only added when a staff member is set.
+            string log = action;
+            Staff curStaff = staff();
+            if (curStaff != null)
+            {
+                log += " " + '收' + '银' + '员' + ":" + curStaff.no;
+            }
             endLine(sb, log, TextFormatUtil);
             return sb.ToString();
         }
