@@ -45,9 +45,9 @@ namespace Ride.hardware.osd
         }
 
         /// <summary>
-        /// mIP starts as "", not null, so getIp never loads the stored value.
+        /// mIP starts as null, so getIp loads the stored value on first use.
         /// </summary>
-        private string mIP = "";
+        private string mIP = null;
 
         public void setIP(string ip)
         {
