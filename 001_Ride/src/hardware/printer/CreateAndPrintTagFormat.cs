@@ -78,6 +78,11 @@ namespace Ride.hardware.printer {
                     // and skip the text step through continue.
                     docToPrint.PrintPage += delegate(object sender, PrintPageEventArgs args) {
                         var g = args.Graphics;
+                        // 非正向时先旋转画布，再绘制内容
+                        if (printDirection.NotEmpty() && !printDirection.Equals("正向") ) {
+                            g.TranslateTransform(args.PageBounds.Width, args.PageBounds.Height);
+                            g.RotateTransform(180);
+                        }
                         foreach (var tag in printTagList.android_config_value) {
                             var text = "";
                             var key = tag.key;
@@ -180,9 +185,6 @@ namespace Ride.hardware.printer {
                             // 绘制文本
                             g.DrawString(text, font, Brushes.Black, new PointF(tag.left, tag.top));
                         }
-                        // The rotation is applied after everything is drawn, so it has no effect
-                        // on this page's output.
-                        if (printDirection.NotEmpty() && !printDirection.Equals("正向") ) g.RotateTransform(180);
                     };
                     docToPrint.Print();
                 }
