@@ -95,10 +95,9 @@ namespace Ride.hardware.printer
             tf.WriteLine();
             sb.Append(tf.endLine());
             sb.AppendLine("次卡名称："+order.count_card_name);
-            // The expiry shows the first 10 characters of create_time, so create_time must hold at
-            // least 10 characters here, even though the creation-time line above tolerates an
-            // empty value.
-            sb.AppendLine("有效期至："+order.create_time.Substring(0,10));
+            // The expiry shows the first 10 characters of create_time; a shorter, empty or missing
+            // value is printed as it is, matching the creation-time line above.
+            sb.AppendLine("有效期至："+(order.create_time != null && order.create_time.Length >= 10 ? order.create_time.Substring(0,10) : order.create_time));
             sb.AppendLine("消费次数："+order.num);
             sb.AppendLine("价格："+order.price);
             tf.WriteLine();
