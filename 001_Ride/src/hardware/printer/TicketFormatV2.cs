@@ -143,42 +143,41 @@ namespace Ride.hardware.printer
 		    paramsMap.Put("phone", string1).Put("vip_no", string1);
 		    //网络拉取会员信息
 		    var queryMemberResult = net.RestCsharp.HttpRequester.PostSync<net.Result.QueryMemberResult>(net.ApiClient.QUERY_MEMBER, paramsMap, 10);
-		    var member = queryMemberResult.result;
-		    // With no member found the whole receipt is dropped, including the refund lines
-		    // already built.
-		    if (member == null)
+		    var member = queryMemberResult?.result;
+		    // The member lines are printed only when a member is found; the refund lines, bottom
+		    // text, feed and cut are printed either way.
+		    if (member != null)
 		    {
-			    return new List<string[]>();
-		    }
-		    if (!string.IsNullOrEmpty(member.vip_no))
-		    {
-			    member.card_no = member.vip_no;
-		    }
-
-		    var memberName = member.name;
-		    var namePartLength = memberName.Length;
-		    memberName = namePartLength switch
-		    {
-			    <= 1 => memberName,
-			    2 => "*" + memberName.Substring(1),
-			    _ => memberName.Substring(0, 1) + "*" + memberName.Substring(namePartLength - 1)
-		    };
-		    var memberCardNo = member.vip_no;
-		    var cardPartLength = memberCardNo.Length;
-		    // Unlike the checkout receipt, card numbers of length 2 or 3 are left unmasked here.
-		    if (GlobalSetting.Get().DeviceSetting.IsShowMemberCardNo == false)
-			    memberCardNo = cardPartLength switch
+			    if (!string.IsNullOrEmpty(member.vip_no))
 			    {
-				    >= 4 and < 11 => memberCardNo.Substring(0, 2) + "****" + memberCardNo.Substring(cardPartLength - 2,
-					    2),
-				    >= 11 => memberCardNo.Substring(0, 3) + "****" + memberCardNo.Substring(7, 4),
-				    _ => memberCardNo
+				    member.card_no = member.vip_no;
+			    }
+
+			    var memberName = member.name;
+			    var namePartLength = memberName.Length;
+			    memberName = namePartLength switch
+			    {
+				    <= 1 => memberName,
+				    2 => "*" + memberName.Substring(1),
+				    _ => memberName.Substring(0, 1) + "*" + memberName.Substring(namePartLength - 1)
 			    };
-		    printData.print("会员：" + memberName, true);
-		    printData.print("会员号：" + memberCardNo, true);
-		    printData.print("会员余额：" + member.wallet, true);
-		    printData.print("会员积分：" + member.bonus, true);
-		    printData.printLine();
+			    var memberCardNo = member.vip_no ?? string.Empty;
+			    var cardPartLength = memberCardNo.Length;
+			    // Unlike the checkout receipt, card numbers of length 2 or 3 are left unmasked here.
+			    if (GlobalSetting.Get().DeviceSetting.IsShowMemberCardNo == false)
+				    memberCardNo = cardPartLength switch
+				    {
+					    >= 4 and < 11 => memberCardNo.Substring(0, 2) + "****" + memberCardNo.Substring(cardPartLength - 2,
+						    2),
+					    >= 11 => memberCardNo.Substring(0, 3) + "****" + memberCardNo.Substring(7, 4),
+					    _ => memberCardNo
+				    };
+			    printData.print("会员：" + memberName, true);
+			    printData.print("会员号：" + memberCardNo, true);
+			    printData.print("会员余额：" + member.wallet, true);
+			    printData.print("会员积分：" + member.bonus, true);
+			    printData.printLine();
+		    }
 		    var ticket_bottom_text = GlobalSetting.Get().DeviceSetting.ReceiptBottomInfo;
 		    if (ticket_bottom_text.NotEmpty()) printData.Center(ticket_bottom_text, printer.spe, "小号");
 
