@@ -10,6 +10,9 @@ namespace Ride.hardware.printer.model
     public class LabelCommand
     {
         private PrintDocument printDocument;
+        private string labelProductName;
+        private string labelPrice;
+        private string labelDescription;
 
         public LabelCommand()
         {
@@ -19,9 +22,11 @@ namespace Ride.hardware.printer.model
 
         public void PrintLabel(string productName, string price, string description)
         {
-            // labelContent is built but never passed to the page handler, so the page draws its
-            // own fixed text.
+            // labelContent is built for reference; the page handler draws the values stored below.
             string labelContent = "Product: " + productName + "\nPrice: " + price + "\nDescription: " + description;
+            labelProductName = productName;
+            labelPrice = price;
+            labelDescription = description;
             
             // The job always goes to the printer with this fixed queue name; if no queue by that
             // name exists, Print throws.
@@ -42,7 +47,7 @@ namespace Ride.hardware.printer.model
             }
         }
 
-        private static void OnPrintPage(object sender, PrintPageEventArgs e)
+        private void OnPrintPage(object sender, PrintPageEventArgs e)
         {
             // Paper size is in hundredths of an inch, so 118 by 157 is about 1.18 by 1.57 inches.
             e.PageSettings.PaperSize = new PaperSize("Custom", 118, 157);
@@ -58,13 +63,13 @@ namespace Ride.hardware.printer.model
             // make the lines overlap.
             y += 20;
 
-            graphics.DrawString("Product Name: Product A", font, Brushes.Black, x, y);
+            graphics.DrawString("Product Name: " + labelProductName, font, Brushes.Black, x, y);
             y += 20;
 
-            graphics.DrawString("Price: $19.99", font, Brushes.Black, x, y);
+            graphics.DrawString("Price: " + labelPrice, font, Brushes.Black, x, y);
             y += 20;
 
-            graphics.DrawString("Description: Lorem ipsum...", font, Brushes.Black, x, y);
+            graphics.DrawString("Description: " + labelDescription, font, Brushes.Black, x, y);
         }
     }
 }
