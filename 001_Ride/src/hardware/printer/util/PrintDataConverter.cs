@@ -141,12 +141,12 @@ public class PrintDataConverter
                     // they set their own.
                     printer.setAlignCenter();
                     String qrUrl = eachPrintData[1];
-                    // QR codes and barcodes share one 10-entry cache keyed by their raw text.
-                    Bitmap qrBitmap = Bitmaps.Get(qrUrl);
+                    // QR codes and barcodes share one 10-entry cache keyed by kind prefix plus text.
+                    Bitmap qrBitmap = Bitmaps.Get("qr:" + qrUrl);
                     if (qrBitmap == null && mEncode != null)
                     {
                         qrBitmap = mEncode.url2Bitmap(qrUrl);
-                        if (qrBitmap != null) Bitmaps.Put(qrUrl, qrBitmap, KeyAlreadyExistAction.REPLACE);
+                        if (qrBitmap != null) Bitmaps.Put("qr:" + qrUrl, qrBitmap, KeyAlreadyExistAction.REPLACE);
                     }
                     if (qrBitmap == null) break;
                     printer.printBitmap(qrBitmap);
@@ -185,13 +185,13 @@ public class PrintDataConverter
                     String barcode = eachPrintData[1];
                     bool showHRI = false;
                     if (eachPrintData.Length > 2) showHRI = eachPrintData[2].Equals("True");
-                    // The key is the barcode text alone, so a cached bitmap is reused whatever
-                    // showHRI the later entry carries.
-                    Bitmap barcodeBitmap = Bitmaps.Get(barcode);
+                    // The key is the barcode text with no showHRI part, so a cached bitmap is reused
+                    // whatever showHRI the later entry carries.
+                    Bitmap barcodeBitmap = Bitmaps.Get("bar:" + barcode);
                     if (barcodeBitmap == null && mEncode != null)
                     {
                         barcodeBitmap = mEncode.barcode2Bitmap(barcode, showHRI);
-                        if (barcodeBitmap != null) Bitmaps.Put(barcode, barcodeBitmap, KeyAlreadyExistAction.REPLACE);
+                        if (barcodeBitmap != null) Bitmaps.Put("bar:" + barcode, barcodeBitmap, KeyAlreadyExistAction.REPLACE);
                     }
                     if (barcodeBitmap == null) break;
                     printer.printBitmap(barcodeBitmap);
@@ -261,11 +261,11 @@ public class PrintDataConverter
                         String barcode = eachPrintData[1];
                         bool showHRI = false;
                         if (eachPrintData.Length > 2) showHRI = eachPrintData[2].Equals("True");
-                        Bitmap barcodeBitmap = Bitmaps.Get(barcode);
+                        Bitmap barcodeBitmap = Bitmaps.Get("bar:" + barcode);
                         if (barcodeBitmap == null && mEncode != null)
                         {
                             barcodeBitmap = mEncode.barcode2Bitmap(barcode, showHRI);
-                            if (barcodeBitmap != null) Bitmaps.Put(barcode, barcodeBitmap, KeyAlreadyExistAction.REPLACE);
+                            if (barcodeBitmap != null) Bitmaps.Put("bar:" + barcode, barcodeBitmap, KeyAlreadyExistAction.REPLACE);
                         }
                         if (barcodeBitmap == null) break;
                         printer.printBitmap(barcodeBitmap);
