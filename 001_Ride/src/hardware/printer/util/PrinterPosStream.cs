@@ -172,9 +172,9 @@ public class PrinterPosStream
         if (title == null) return;
 
         var etail = new StringBuilder();
-        // Width is counted in encoded bytes of the title, not characters, then halved again. At
-        // 80mm, size 0 and a 10-byte title: (41 / 2) - 10 = 10, then 10 / 2 = 5 leading spaces.
-        var center = (getLineStringWidth(textSize) + 1) / 2 - title.GetBytesLenght(encoding); //保证取整是一样的
+        // Width is counted in encoded bytes of the title, not characters. At 80mm, size 0 and a
+        // 10-byte title: (40 - 10 + 1) / 2 = 15 leading spaces.
+        var center = getLineStringWidth(textSize) - title.GetBytesLenght(encoding) + 1; //保证取整是一样的
         center = center / 2;
         for (var j = 0; j < center; j++) etail.Append(" ");
 
@@ -342,7 +342,7 @@ public class PrinterPosStream
 
         try
         {
-            for (var y = 0; y < newBitmap.Height; y++)
+            for (var y = 0; y < (newBitmap.Height + 7) / 8; y++)
             {
                 imageData.Add(0x1B); // Command
                 imageData.Add(0x2A); // '*'
@@ -352,16 +352,18 @@ public class PrinterPosStream
 
                 for (var x = 0; x < newBitmap.Width; x++)
                 {
+                    byte column = 0;
                     for (byte k = 0; k < 8; k++)
                     {
                         if (y * 8 + k >= newBitmap.Height)
                             continue;
 
                         var pixel = newBitmap.GetPixel(x, y * 8 + k).R;
-                        imageData.Add(Convert.ToByte((pixel < 127 ? 1 : 0) << 7));
+                        column |= (byte)((pixel < 127 ? 1 : 0) << (7 - k));
                     }
+                    imageData.Add(column);
 
-                    // Data is flushed only every eighth row; bytes left over are written once the
+                    // Data is flushed only every eighth band; bytes left over are written once the
                     // loops finish.
                     if (y % 8 != 7) continue;
 
