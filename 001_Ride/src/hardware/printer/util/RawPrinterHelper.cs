@@ -154,8 +154,8 @@ public class RawPrinterHelper
 
     public static bool SendFileToPrinter(string szPrinterName, string szFileName)
     {
-        var fs = new FileStream(szFileName, FileMode.Open);
-        var br = new BinaryReader(fs);
+        using var fs = new FileStream(szFileName, FileMode.Open);
+        using var br = new BinaryReader(fs);
         var bytes = new byte[fs.Length];
         var success = false;
         var unmanagedBytes = new IntPtr(0);
