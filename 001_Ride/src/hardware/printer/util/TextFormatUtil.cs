@@ -135,6 +135,7 @@ public class TextFormatUtil
         var len = 0;
         var idx = 0;
         var ellipsesLen = getBytesLength(".."); //..省略号
+        if (holdSize < ellipsesLen) return holdSize > 0 ? "." : "";
 
         for (var i = 0; i < showText.Length; i++)
         {
