@@ -51,9 +51,10 @@ public class ZxQrEncode : BitmapEncode
 
         // 从内存流中读取压缩后的图片
         memoryStream.Position = 0;
-        // The stream is disposed when the method returns, while the returned Bitmap still depends
-        // on it under GDI+.
-        var compressedBitmap = new Bitmap(memoryStream);
+        // The stream is disposed when the method returns, so the returned Bitmap is a copy
+        // that does not depend on it under GDI+.
+        using var decodedBitmap = new Bitmap(memoryStream);
+        var compressedBitmap = new Bitmap(decodedBitmap);
         return compressedBitmap;
     }
     /// <summary>
