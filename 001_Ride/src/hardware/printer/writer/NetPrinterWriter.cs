@@ -27,8 +27,8 @@ namespace Ride.hardware.printer.writer
         }
 
         /// <summary>
-        /// Opens a fresh TCP connection for every job. Connect or send errors are only logged, and
-        /// true is returned regardless.
+        /// Opens a fresh TCP connection for every job. Connect or send errors are logged, and
+        /// false is returned.
         /// </summary>
         public bool Write(byte[] bytes)
         {
@@ -46,6 +46,7 @@ namespace Ride.hardware.printer.writer
             catch (Exception ex)
             {
                 LogHelper.Error("网络打印机打印失败" + ex.Message);
+                return false;
             }
             return true;
         }
