@@ -46,12 +46,13 @@ namespace Ride.hardware.printer.writer
             catch (Exception ex)
             {
                 LogHelper.Error("串口打印机打印失败" + ex.Message);
+                return false;
             }
             finally
             {
                 sp1.Close();
             }
-            // Open or write errors are logged and swallowed, so this always returns true.
+            // Open or write errors are logged and reported by returning false.
             return true;
         }
     }
