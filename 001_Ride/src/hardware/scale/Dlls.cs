@@ -149,6 +149,9 @@ namespace Ride.hardware.scale
         DjNewDll.SensorInfo sendorinfo;
         DjNewDll.IS1Info is1Info;
         StringBuilder receivedDataBuffer = new StringBuilder();
+
+        [DllImport("extend/scale/SensorDll.dll", EntryPoint = "__GetWeight")]
+        private static extern IntPtr GetWeightPtr();
         /// <summary>
         /// 计量单位
         /// </summary>
@@ -347,7 +350,7 @@ namespace Ride.hardware.scale
             // "1.2345" gives -1234.5.
             float weight = DecimalUtils.Trim(w, 4) * 1000;
             // 净重
-            mListener.OnGet(weight);
+            mListener?.OnGet(weight);
             switch (str)
             {
                 // Status codes: F is a fault, S is stable, U is floating. F leaves mIsKeep
@@ -382,7 +385,7 @@ namespace Ride.hardware.scale
                 strs = Marshal.PtrToStringAnsi(intPtr);
                 if (strs.IsEmpty())
                 {
-                    strs = DjNewDll.__GetWeight();
+                    strs = Marshal.PtrToStringAnsi(GetWeightPtr());
                     if (strs.IsEmpty() && DjNewDll.__GetWeightEx(receivedDataBuffer))
                     {
                         strs = receivedDataBuffer.ToString();
@@ -396,7 +399,7 @@ namespace Ride.hardware.scale
                                 strs = Marshal.PtrToStringAnsi(intPtr);
                                 if (strs.IsEmpty())
                                 {
-                                    strs = DjNewDll.__GetWeight();
+                                    strs = Marshal.PtrToStringAnsi(GetWeightPtr());
                                     if (strs.IsEmpty() && DjNewDll.__GetWeightEx(receivedDataBuffer))
                                     {
                                         strs = receivedDataBuffer.ToString();
