@@ -36,8 +36,9 @@ namespace Ride.hardware.scale.aiscale.sfai {
             // A call without force does nothing once a successful init has been recorded; force
             // always re-runs the handshake.
             if (!force & initResult) return;
-            // Cleared before the handshake, so the retry check in the catch block is false by the
-            // time it runs and a failed handshake is not retried from here.
+            // Cleared before the handshake; the value read here decides whether the catch block
+            // retries once, so only the first failed handshake is retried from here.
+            bool firstInit = FirstInit;
             FirstInit = false;
             String filePath =
                 AppDomain.CurrentDomain.BaseDirectory + "extend/sf/bin/SFScalePlugin.exe";
@@ -78,7 +79,7 @@ namespace Ride.hardware.scale.aiscale.sfai {
             }
             catch (Exception e) {
                 LogHelper.Warn(e, "食方Ai初始化异常,3s后重试");
-                if (FirstInit) {
+                if (firstInit) {
                     System.Threading.Thread.Sleep(3000);
                     init(true);
                 }
