@@ -153,6 +153,7 @@ namespace Ride.hardware.scale.bls
 
         public void CallBackWeight()
         {
+            if (mPause) return;
             Char[] errMsg = CreatChar();
             // The SDK fills this buffer; an empty result means no reading this poll.
             System.Text.StringBuilder builder = new System.Text.StringBuilder(500);
