@@ -117,9 +117,9 @@ namespace Ride.hardware.scale.dh
                                                   select c).ToArray());
                 if (validContent.IsEmpty()) return;
                 string[] receivedContentArray = receivedContent.Split(separators, StringSplitOptions.None);
-                // Takes the text after the last "KG". When the data ends in "KG" that segment has
-                // no digits and is dropped after cleanup.
-                string weight = receivedContentArray.Length > 1 ? receivedContentArray[receivedContentArray.Length - 1]
+                // Takes the segment that ends at the last "KG" marker: the line end of any earlier
+                // frame, then the latest weight.
+                string weight = receivedContentArray.Length > 1 ? receivedContentArray[receivedContentArray.Length - 2]
                     : receivedContentArray[0];
                 // The buffer is cleared before parsing, so a dropped segment is not retried.
                 receivedDataBuffer.Clear();
@@ -160,6 +160,7 @@ namespace Ride.hardware.scale.dh
                 if (Math.Abs(FirstResult - finalW) > 0.0001)
                 {
                     FirstResult = finalW;
+                    mIsKeep = false;
 
                     mListener?.OnFloating();
                 }
