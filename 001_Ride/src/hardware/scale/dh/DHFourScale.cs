@@ -143,8 +143,8 @@ namespace Ride.hardware.scale.dh
                                 }
                             }
                         }
-                        // If fewer than 22 bytes follow the marker, SubArray throws, the empty
-                        // catch keeps the whole read, and the parse continues on it.
+                        // If fewer than 22 bytes follow the marker, SubArray returns an empty
+                        // array and the read is dropped below.
                         buffor = buffor.SubArray(newIndex, 22);
                     }
                     catch (Exception) { }
@@ -171,11 +171,12 @@ namespace Ride.hardware.scale.dh
                 mListener?.OnGet(itemOne);
 
                 // Stable means the same value as the previous handled reading: a change reports
-                // floating and stores the new value, and a repeat reports keep. mIsKeep is set but
-                // never cleared here.
+                // floating and stores the new value, and a repeat reports keep. mIsKeep follows
+                // the same state.
                 if (Math.Abs(FirstResult - itemOne) > 0.0001)
                 {
                     FirstResult = itemOne;
+                    mIsKeep = false;
                     mListener?.OnFloating();
                 }
                 else
