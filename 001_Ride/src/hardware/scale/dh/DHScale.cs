@@ -138,8 +138,8 @@ namespace Ride.hardware.scale.dh
                                 }
                             }
                         }
-                        // If fewer than 22 bytes follow the marker, SubArray throws and the empty
-                        // catch keeps the whole read.
+                        // If fewer than 22 bytes follow the marker, SubArray returns an empty
+                        // array and the read is dropped below.
                         buffor = buffor.SubArray(newIndex, 22);
                     }
                     catch (Exception) { }
@@ -166,10 +166,11 @@ namespace Ride.hardware.scale.dh
                 mListener?.OnGet(itemOne);
 
                 // A repeat of the previous value counts as stable and a change counts as floating.
-                // mIsKeep is never cleared here.
+                // mIsKeep is cleared when the weight floats.
                 if (Math.Abs(FirstResult - itemOne) > 0.0001)
                 {
                     FirstResult = itemOne;
+                    mIsKeep = false;
                     mListener?.OnFloating();
                 }
                 else
