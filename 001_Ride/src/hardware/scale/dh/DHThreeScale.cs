@@ -124,6 +124,7 @@ namespace Ride.hardware.scale.dh
                     return;
                 }
                 string bufferStr = receivedDataBuffer.ToString();
+                bufferStr = bufferStr.Substring(0, bufferStr.LastIndexOf('\n')).Split('\n').Last();
                 receivedDataBuffer.Clear();
                 // After a full line, pending bytes in both directions are dropped, so only data
                 // arriving after this point is used next.
@@ -152,10 +153,11 @@ namespace Ride.hardware.scale.dh
                 mListener?.OnGet(itemOne);
 
                 // A repeat of the previous value counts as stable and a change counts as floating.
-                // mIsKeep is never cleared here.
+                // mIsKeep is cleared when the value changes.
                 if (Math.Abs(FirstResult - itemOne) > 0.0001)
                 {
                     FirstResult = itemOne;
+                    mIsKeep = false;
                     mListener?.OnFloating();
                 }
                 else
