@@ -80,12 +80,12 @@ namespace Ride.hardware.scale.dh
                     //创建一个定时器用于接收数据使用，因为大华电子称接收有时候未及时刷新电子称屏幕，只有LED刷新后立刻重量才会读取，所以通过定时来处理
                     staTimer?.Stop();
                     staTimer = new System.Timers.Timer(200);
-                    // Each tick writes a line to the scale and then allows the next DataReceived
-                    // to be handled.
+                    // Each tick writes a line to the scale and then, unless paused, allows the next
+                    // DataReceived to be handled.
                     staTimer.Elapsed += delegate
                     {
                         serialPort.WriteLine("Heartbeat");
-                        unUsed = false;
+                        if (!mPause) unUsed = false;
                     };
                     staTimer.Start();
                 }
@@ -125,9 +125,8 @@ namespace Ride.hardware.scale.dh
                 sp.DiscardOutBuffer();
                 sp.DiscardInBuffer();
                 string[] strings = bufferStr.Split(new string[] { "\n", "\r\n" }, StringSplitOptions.None);
-                // Keeps only the text after the last line break. When the data ends with a
-                // newline, this is an empty string and the early return below skips it.
-                bufferStr = strings.Last();
+                // Keeps only the last non-blank piece of the split text.
+                bufferStr = strings.LastOrDefault(s => !string.IsNullOrWhiteSpace(s)) ?? "";
 
                 bufferStr = bufferStr.Replace("\t", "");
                 bufferStr = bufferStr.Replace("\n", "");
@@ -148,10 +147,11 @@ namespace Ride.hardware.scale.dh
                 mListener?.OnGet(itemOne);
 
                 // A repeat of the previous value counts as stable and a change counts as floating.
-                // mIsKeep is never cleared here.
+                // mIsKeep is cleared when the value changes.
                 if (Math.Abs(FirstResult - itemOne) > 0.0001)
                 {
                     FirstResult = itemOne;
+                    mIsKeep = false;
                     mListener?.OnFloating();
                 }
                 else
