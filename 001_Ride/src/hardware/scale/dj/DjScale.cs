@@ -257,11 +257,11 @@ namespace Ride.hardware.scale.dj
         }
 
         /// <summary>
-        /// Tare sends the same __Zero command as zero().
+        /// Tare sends the __Tare command.
         /// </summary>
         public void tare()
         {
-            DllClass.__Zero("1");
+            DllClass.__Tare("1");
         }
 
         public void zero()
