@@ -133,7 +133,7 @@ namespace Ride.hardware.scale.hh
                                         pweight = pweight.Split('P')[0];
 
                                     float f = DecimalUtils.Parse(pweight);
-                                    if (isMin)
+                                    if (isMin && f > 0)
                                         f = -f;
 
                                     // Last weight in grams, kept so zero() can skip when it is
@@ -225,14 +225,15 @@ namespace Ride.hardware.scale.hh
         }
 
         /// <summary>
-        /// The old task is not put in the cancel list here. Because loopTask is replaced, a later
-        /// close() cancels only the new task.
+        /// The old task is put in the cancel list here before loopTask is replaced, so a later
+        /// close() only needs to cancel the new task.
         /// </summary>
         public void tare()
         {
             // mIsOpen is false only briefly around the native call, then a fresh poll task is
             // queued.
             mIsOpen = false;
+            if (loopTask != null) mListCancelList.Add(loopTask.ID);
             loopTask = null;
             HhDll.clear_tare(new StringBuilder());
             mIsOpen = true;
@@ -246,6 +247,7 @@ namespace Ride.hardware.scale.hh
             // arrived.
             if (mWeight == 0) return;
             mIsOpen = false;
+            if (loopTask != null) mListCancelList.Add(loopTask.ID);
             loopTask = null;
             int result = HhDll.send_zero();
             LogHelper.Info("置零结果：" + result);
