@@ -111,7 +111,7 @@ namespace Ride.hardware.scale.hs
                                     Boolean isMin = byteStr[1] == 0x002D;
                                     // Reads 16 bytes from index 1 in the ANSI code page. Anything
                                     // from the first 'P' on is cut off before parsing.
-                                    string pweight = Encoding.Default.GetString(byteStr, 1, 16).Trim();
+                                    string pweight = Encoding.Default.GetString(byteStr, 1, 16).Trim().TrimStart('-');
                                     if (pweight.Contains("P")) pweight = pweight.Split('P')[0];
 
                                     float f = DecimalUtils.Parse(pweight);
