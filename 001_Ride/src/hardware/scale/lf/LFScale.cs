@@ -156,6 +156,8 @@ namespace Ride.hardware.scale.lf
         /// </summary>
         private void GetScale()
         {
+            if (mPause)
+                return;
             var sb = CreatStringBuilder();
             var res = LFDll.read_standard(sb);
             if (res != HS_OK)
