@@ -124,12 +124,12 @@ namespace Ride.hardware.scale.qh
                 // NetWeight drops the first character and the result is scaled by 1000. For
                 // example, "+0.500" gives 500.
                 mListener?.OnGet(DecimalUtils.Trim(m_kg.NetWeight, 3) * 1000);
-                // "S" reports the weight as kept and sets mIsKeep. "N" only reports floating and
-                // leaves mIsKeep unchanged. Any other flag clears mIsKeep without notifying.
+                // "S" reports the weight as kept and sets mIsKeep. "N" reports floating and
+                // clears mIsKeep. Any other flag clears mIsKeep without notifying.
                 switch (m_kg.Stab_flag)
                 {
                     case "S": mListener?.OnKeep(DecimalUtils.Trim(m_kg.NetWeight, 3) * 1000); mIsKeep = true; break;
-                    case "N": mListener?.OnFloating(); break;
+                    case "N": mListener?.OnFloating(); mIsKeep = false; break;
                     default:
                         mIsKeep = false;
                         break;
