@@ -94,8 +94,8 @@ namespace Ride.hardware.scale.tld
                                     bool isZero = false;
                                     bool isHold = false;
                                     bool isStable = false;
-                                    // Byte 0 holds status flags; only bit 0, the zero flag,
-                                    // decides the stable or floating callback below.
+                                    // Byte 0 holds status flags; the stable flag decides the
+                                    // stable or floating callback below.
                                     byte czByte = byRcvData[0];
                                     if ((czByte & 0x01) == 0x01)
                                     {
@@ -128,7 +128,7 @@ namespace Ride.hardware.scale.tld
                                     float gWeigh = value * 1000;
 
                                     mListener?.OnGet(gWeigh);
-                                    if (isZero)
+                                    if (isStable)
                                     {
                                         //持续存
                                         mIsKeep = true;
