@@ -66,14 +66,23 @@ namespace Ride.hardware.scale.zkyt
 
             staTimer.Elapsed += (o, e) =>
             {
-                GetWeight();
+                if (!Monitor.TryEnter(receivedDataBuffer))
+                    return;
+                try
+                {
+                    GetWeight();
+                }
+                finally
+                {
+                    Monitor.Exit(receivedDataBuffer);
+                }
             };
             staTimer.Start();
         }
 
         private void GetWeight()
         {
-            // Runs directly on the timer thread, so a slow read can overlap the next tick on the
+            // Runs on the timer thread; a tick is skipped while a previous read still holds the
             // shared buffer.
             int flag = ZKYTDll.read_standard_stdcall(receivedDataBuffer);
             switch (flag)
@@ -103,12 +112,13 @@ namespace Ride.hardware.scale.zkyt
                             if (Math.Abs(FirstResult - gelResult) > 0.001)
                             {
                                 FirstResult = gelResult;
+                                mIsKeep = false;
                                 mListener?.OnFloating();
                             }
                             else
                             {
                                 mListener?.OnKeep(gelResult);
-                                // mIsKeep is never reset to false once it has been set here.
+                                // mIsKeep is reset to false when the weight floats.
                                 mIsKeep = true;
                             }
                         }
