@@ -55,13 +55,15 @@ namespace Ride.module.database.dbhelper
         /// and no error is raised.
         /// </summary>
         public void UpData(Product product) {
-            SQLiteConnection conn = GetConn();
-            String content = Base64Utils.encode(JsonUtils.ToJson(product));
-            String sql = "UPDATE " + TableName() + " SET content = @content WHERE bar_code = @bar_code";
-            SQLiteCommand command = new SQLiteCommand(sql, conn);
-            command.Parameters.AddWithValue("@content", content);
-            command.Parameters.AddWithValue("@bar_code", product.bar_code ?? "");
-            command.ExecuteNonQuery();
+            lock (locker) {
+                SQLiteConnection conn = GetConn();
+                String content = Base64Utils.encode(JsonUtils.ToJson(product));
+                String sql = "UPDATE " + TableName() + " SET content = @content WHERE bar_code = @bar_code";
+                SQLiteCommand command = new SQLiteCommand(sql, conn);
+                command.Parameters.AddWithValue("@content", content);
+                command.Parameters.AddWithValue("@bar_code", product.bar_code ?? "");
+                command.ExecuteNonQuery();
+            }
 
         }
 
@@ -91,7 +93,7 @@ namespace Ride.module.database.dbhelper
 
         public void Delete(String bar_code)
         {
-            lock ("lock" + TableName()) {
+            lock (locker) {
                 string sql = "delete from " + TableName() + " where bar_code = (@bar_code)";
                 SQLiteCommand command = new SQLiteCommand(sql, GetConn());
                 command.Parameters.AddWithValue("@bar_code", bar_code ?? "");
