@@ -35,7 +35,7 @@ namespace Ride.module.database.dbhelper
             string sql = "select * from " + TableName() + " where staff_no = @staff_no";
             SQLiteCommand command = new SQLiteCommand(sql, conn);
             command.Parameters.AddWithValue("@staff_no", staffNo);
-            SQLiteDataReader reader = command.ExecuteReader();
+            using (SQLiteDataReader reader = command.ExecuteReader())
             while (reader.Read()) {
                 HangupOrderTableModel hangupOrderInfo = new HangupOrderTableModel();
                 hangupOrderInfo.id = reader.GetInt32(0);
