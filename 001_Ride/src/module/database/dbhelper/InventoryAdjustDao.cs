@@ -78,12 +78,14 @@ namespace Ride.module.database.dbhelper
                     sql += " where " + where;
                 }
                 SQLiteCommand command = new SQLiteCommand(sql, GetConn());
-                SQLiteDataReader reader = command.ExecuteReader();
-                while (reader.Read())
+                using (SQLiteDataReader reader = command.ExecuteReader())
                 {
-                    String content = reader.GetString(1);
-                    Product model = JsonUtils.FromJson<Product>(Base64Utils.decode(content), false);
-                    list.Add(model);
+                    while (reader.Read())
+                    {
+                        String content = reader.GetString(1);
+                        Product model = JsonUtils.FromJson<Product>(Base64Utils.decode(content), false);
+                        list.Add(model);
+                    }
                 }
                 return list;
             }
