@@ -50,7 +50,7 @@ namespace Ride.module.database.dbhelper
                     while (reader.Read())
                     {
                         OrderVipInfo q = new OrderVipInfo();
-                        q.id = reader.GetInt16(0);
+                        q.id = reader.GetInt32(0);
                         q.vip_no = reader.GetString(1);
                         q.appid = reader.GetString(2);
                         q.pay_info_json = reader.GetString(3);
