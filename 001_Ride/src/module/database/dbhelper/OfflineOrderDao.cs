@@ -87,7 +87,7 @@ namespace Ride.module.database.dbhelper
                         q.id = reader.GetInt32(0);
                         q.no = reader.GetString(1);
                         q.content = reader.GetString(2);
-                        q.isManuallyAffirm = reader.GetInt32(4) == 1;
+                        q.isManuallyAffirm = !reader.IsDBNull(4) && reader.GetInt32(4) == 1;
                         q.content = Base64Utils.decode(q.content);
                         result.Add(q);
                     }
@@ -152,7 +152,7 @@ namespace Ride.module.database.dbhelper
                 {
                     while (reader.Read())
                     {
-                        return reader.GetInt32(3);
+                        return reader.IsDBNull(3) ? 0 : reader.GetInt32(3);
                     }
 
                     return 0;
