@@ -104,7 +104,7 @@ namespace Ride.module.database.dbhelper
         /// </summary>
         public void Delete(List<OpLogModel> list)
         {
-            lock ("lock"+TableName())
+            lock (locker)
             {
                 var keysstr = "";
                 var keys = new List<string>();
