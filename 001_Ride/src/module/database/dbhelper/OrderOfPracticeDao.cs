@@ -16,10 +16,41 @@ namespace Ride.module.database.dbhelper
         public OrderOfPracticeDao(): base()
         {
             //保留最近8天的模式订单数据
-            string date = DateTime.Now.AddDays(-8).Date.ToString(CultureInfo.CurrentCulture);
-            // Runs on every construction and removes only the orders dated exactly eight days ago,
-            // not the days before that.
-            DeleteByDate(date);
+            var today = DateTime.Now.Date;
+            var keep = new List<string>();
+            for (int i = 0; i < 8; i++)
+            {
+                keep.Add(today.AddDays(-i).ToString(CultureInfo.CurrentCulture));
+            }
+            // Runs on every construction and removes every order whose date is not one of the last
+            // eight days in the current culture format.
+            DeleteDatesNotIn(keep);
+        }
+
+        private void DeleteDatesNotIn(List<string> dates)
+        {
+            try
+            {
+                lock (locker)
+                {
+                    var conn = GetConn();
+                    var names = new List<string>();
+                    using (var cmd = new SQLiteCommand(conn))
+                    {
+                        for (int i = 0; i < dates.Count; i++)
+                        {
+                            names.Add("@D" + i);
+                            cmd.Parameters.AddWithValue("@D" + i, dates[i]);
+                        }
+                        cmd.CommandText = "DELETE FROM  " + TableName() + " WHERE date NOT IN (" + string.Join(",", names) + ")";
+                        cmd.ExecuteNonQuery();
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                LogHelper.Error(e, "DeleteDatesNotIn异常：" + JsonUtils.ToJson(dates));
+            }
         }
         public override string TableName()
         {
