@@ -61,7 +61,7 @@ namespace Ride.module.database.dbhelper
             string sql = "select * from " + TableName();
             SQLiteCommand cmd = new SQLiteCommand(sql, conn);
 
-            SQLiteDataReader reader = cmd.ExecuteReader();
+            using (SQLiteDataReader reader = cmd.ExecuteReader())
             while (reader.Read())
             {
                 PromotionPlanTableModel model = new PromotionPlanTableModel();
