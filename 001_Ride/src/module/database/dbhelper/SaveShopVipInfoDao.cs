@@ -107,8 +107,9 @@ namespace Ride.module.database.dbhelper
                     cmd.Parameters.AddWithValue("@Info" + i, Base64Utils.encode(JsonUtils.ToJson(m)));
                     return current + "( @VipNo" + i + ",@Info" + i + "),";
                 });
-            // Drops the trailing comma. An empty array leaves an empty string, so callers must
-            // pass at least one member.
+            // Drops the trailing comma. An empty array leaves an empty string, and nothing is
+            // written.
+            if (sql.Length == 0) return;
             sql = sql.Remove(sql.Length - 1);
             // REPLACE overwrites members whose vip_no already exists; a null vip_no is stored as
             // an empty string.
