@@ -107,7 +107,7 @@ namespace Ride.module.database.dbhelper
                         // expire_time.
                         String key = reader.GetString(0);
                         String value = reader.GetString(1);
-                        long expire_time = reader.GetInt64(2);
+                        long expire_time = reader.IsDBNull(2) ? 0 : reader.GetInt64(2);
                         // A row counts as expired only when expire_time is positive and already
                         // passed; 0 keeps it forever.
                         if ((expire_time > 0) && (timestemp > expire_time))
