@@ -34,13 +34,13 @@ namespace Ride.module.database.dbhelper
         }
 
         /// <summary>
-        /// Selects a column named content, but the table defines content_json.
+        /// Selects the content_json column of every row.
         /// </summary>
         public List<String> QueryAll()
         {
             SQLiteConnection conn = GetConn();
             List<String> list = new List<string>();
-            String sql = "select content from " + TableName();
+            String sql = "select content_json from " + TableName();
             SQLiteCommand command = new SQLiteCommand(sql, conn);
             using (var reader = command.ExecuteReader())
             {
