@@ -29,9 +29,9 @@ namespace Ride.module.hotkey {
             var containsKey = m != null && m.ContainsKey(key);
 
 
-            // Z is swallowed as handled without running its action or marking the event,
-            // regardless of binding.
-            if (key == Key.Z) return true;
+            // An unbound Z is swallowed as handled without marking the event;
+            // a bound Z runs its action below.
+            if (key == Key.Z && !containsKey) return true;
 
             // 连续快速输入，熔断1秒
             if (enableHotKeyFuse) {
