@@ -53,7 +53,7 @@ namespace Ride.module.member.model {
         }
 
         public int getLoginTimes() {
-            return util.DecimalUtils.parse2fen(login_times);
+            return util.DecimalUtils.ParseInt(login_times);
         }
 
         public string right_rule_nums { get; set; }
