@@ -205,10 +205,11 @@ namespace Ride.module.order
                                                      !pro2.Barcode.IsEmpty()).Where(pro2 =>
                                                      pro2.Equals(orderPro)))
                     {
-                        // Quantity goes onto the existing line, but the promotion and member-price
-                        // steps below still act on the incoming orderPro.
+                        // Quantity goes onto the existing line, and the promotion and member-price
+                        // steps below act on that line.
                         orderPro2.AddNum(orderPro.Num);
                         orderPro2.OriginalNum += orderPro.Num;
+                        orderPro = orderPro2;
                         var setup2 = PromotionManager.Get().setup(orderPro);
                         if (mOrder.isLogined())
                         {
@@ -319,6 +320,7 @@ namespace Ride.module.order
                         // The j-- makes up for RemoveAt so the next item is not skipped. After a
                         // removal, the same index is checked again.
                         pros.RemoveAt(j--);
+                        break;
                     }
                 }
 
