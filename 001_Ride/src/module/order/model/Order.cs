@@ -479,10 +479,10 @@ namespace Ride.module.order.model
 					// Only when the member's points cover all_points is the points-trade line
 					// refreshed. A line that is kept but not covered is left untouched here, and
 					// since fd_bonustrade_applyed stays false, the branch below recomputes it.
-					if (points > 0)
+					if (points > 0 && isLogined())
 					{
-						// member is dereferenced without a login check, so a points-trade line can
-						// only be here while a member is set.
+						// member is set here, because this branch requires a login; without one
+						// the points-trade line is removed.
 						if (member.bonus >= all_points)
 						{
 							method.price = DecimalUtils.Trim(points, 2);
@@ -836,9 +836,9 @@ namespace Ride.module.order.model
 						{
 							// On a promotion item that takes part in the special price, the member
 							// rate is multiplied onto the item's own rate. For example, 0.9 × 0.8
-							// gives 0.72. discountRate is reassigned for each item, so this
-							// compounding carries into the next item only through this branch.
-							discountRate = DecimalUtils.Trim(discountRate * pro.DiscountRate, 5);
+							// gives 0.72. The rate starts from the member rate for each item, so
+							// no compounding carries into the next item.
+							discountRate = DecimalUtils.Trim(member.getDiscountRate() * pro.DiscountRate, 5);
 						}
 						else
 						{
