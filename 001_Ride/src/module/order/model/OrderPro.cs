@@ -618,7 +618,7 @@ namespace Ride.module.order.model
                 discountRate = discountRate, DiscountFrom = DiscountFrom, StockNum = StockNum, Type = Type, StyleId = StyleId,
                 IsLoose = IsLoose, CateId = CateId, BrandId = BrandId, ProId = ProId, Id = Id, UnitName = UnitName,
                 VipPriceIndex = VipPriceIndex,IsCurrentPrices = IsCurrentPrices, Barcode = Barcode, SaleStaff = SaleStaff,
-                No = No, isFriendPro = isFriendPro, isFriendPrice = isFriendPrice, PromotionId = PromotionId,
+                No = No, Spe = Spe, isFriendPro = isFriendPro, isFriendPrice = isFriendPrice, PromotionId = PromotionId,
                 PromotionPlanNo = PromotionPlanNo, PromotionDiffPrice = PromotionDiffPrice, PreferenceDiffPrice = PreferenceDiffPrice,
                 PromotionStagedDiffPrice = PromotionStagedDiffPrice, MassRetailDiffPrice = MassRetailDiffPrice,
                 PromotionComboDiffPrice = PromotionComboDiffPrice, ExtraSpecialDiffPrice = ExtraSpecialDiffPrice,
