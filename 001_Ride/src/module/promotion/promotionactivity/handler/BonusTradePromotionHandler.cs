@@ -66,10 +66,6 @@ namespace Ride.module.promotion.promotionactivity.handler
             {
                 var pro = pros[i];
                 if (!isOnSale(pro)) continue;
-                // VIP pricing is dropped for every line that qualifies, before the eligibility
-                // checks below run.
-                if (pro.UseVipPrice())
-                    pro.CancelVipPrice();
                 // Lines already held by a promotion, gifts, discounted, reduced or undiscountable
                 // lines are left alone.
                 if (TextUtils.isEmpty(pro.PromotionId) && !pro.IsGift && !pro.IsDiscounted() && !pro.HasReduceOfPromotion() && !pro.IsUnDiscount())
@@ -228,6 +224,8 @@ namespace Ride.module.promotion.promotionactivity.handler
 
                     // 设置商品锁定价格
                     bonusTrade.reduce_price = DecimalUtils.Trim(proPrice - promoPrice, 2);
+                    if (cAll || conditionMap.Count != 0)
+                        bonusTrade.trade_bonus = DecimalUtils.Trim(perYuanNeedBonus * bonusTrade.reduce_price, 2);
 
                     // 价格区间为空时，不去做遍历处理
                     if (promoPrice >= proPrice || promoPrice < 0)
@@ -238,14 +236,15 @@ namespace Ride.module.promotion.promotionactivity.handler
                     // quantity times the per-unit bonus is checked against the member's points.
                     if (orderValue >= proNum)
                     {
-                        // member is dereferenced here, so this path assumes the order has a
-                        // member.
-                        if (IsMoreThanMemberBouns(DecimalExtensions.ToDecimal(member.bonus, 5), proNum * DecimalExtensions.ToDecimal(DecimalUtils.Trim(bonusTrade.trade_bonus, 2), 5)))
+                        // Without a member there are no points to spend, so the line is skipped.
+                        if (member == null || IsMoreThanMemberBouns(DecimalExtensions.ToDecimal(member.bonus, 5), proNum * DecimalExtensions.ToDecimal(DecimalUtils.Trim(bonusTrade.trade_bonus, 2), 5)))
                             continue;
                         setBonus(pro, bonusTrade);
                     }
                     else
                     {
+                        if (member == null || IsMoreThanMemberBouns(DecimalExtensions.ToDecimal(member.bonus, 5), orderValue * DecimalExtensions.ToDecimal(DecimalUtils.Trim(bonusTrade.trade_bonus, 2), 5)))
+                            continue;
                         var pro_data1 = DecimalUtils.Trim(orderValue, 5); // 参与活动数量
                         var pro_data2 = DecimalUtils.Trim(proNum - orderValue, 5);// 剩余数量
                         // Only the allowed quantity takes the offer. The remainder goes to a copy
@@ -255,8 +254,8 @@ namespace Ride.module.promotion.promotionactivity.handler
                         pro.Num = pro_data1; // 参与活动数量
                         opro.Num = pro_data2; // 计算后剩余数量
                         opro.PromotionId = "";
-                        // Unlike the branch above, the split path does not check the member's
-                        // points balance.
+                        // As in the branch above, the member's points balance was checked for
+                        // the allowed quantity.
                         setBonus(pro, bonusTrade);
                         pros.Insert(++i, opro);
                     }
@@ -286,6 +285,9 @@ namespace Ride.module.promotion.promotionactivity.handler
 
         private void setBonus(OrderPro pro, BonusTrade bonusTrade)
         {
+            // VIP pricing is dropped only for lines that take the promotion.
+            if (pro.UseVipPrice())
+                pro.CancelVipPrice();
             pro.SetUseBonus(true);
             pro.trade_bonus = bonusTrade.trade_bonus;
             pro.trade_price = bonusTrade.reduce_price;
