@@ -216,6 +216,9 @@ namespace Ride.module.promotion.promotionactivity.handler
                         && !discountFrom.Equals("会员折扣"))
                         continue;
 
+                    // At priority 0, a better member discount wins over this promotion.
+                    if (promotionPriority == 0 && discountFrom.Equals("会员折扣") && pro.GetDiscountRate() < discount_rate)
+                        continue;
                     //特价促销 或者 打折促销商品 不能打折
                     if (discountFrom.Equals("会员折扣"))
                         pro.SetDiscountRate(1);
@@ -322,6 +325,10 @@ namespace Ride.module.promotion.promotionactivity.handler
             {
                 condition_key = pro.SupplierId;
             }
+            else if (type.Equals("brand"))
+            {
+                condition_key = pro?.BrandId;
+            }
 
             float discount_rate = DecimalUtils.Trim(mPromotion.discount_rate);
             if (map_condition.Count != 0)
@@ -342,7 +349,7 @@ namespace Ride.module.promotion.promotionactivity.handler
             if (!string.IsNullOrEmpty(active_price_set))
             {
                 //金额
-                float newBeforeRound = DecimalUtils.Trim(pro.Price * discount_rate * 0.1f, 2);
+                float newBeforeRound = DecimalUtils.Trim(pro.Price * discount_rate, 2);
                 float afterRound = newBeforeRound;
                 switch (active_price_set)
                 {
@@ -366,12 +373,12 @@ namespace Ride.module.promotion.promotionactivity.handler
                 //算出折扣率 两位效验
                 if (afterRound.Diff(newBeforeRound, 2) > 0)//是否相等
                 {
-                    discount_rate = DecimalUtils.Trim(afterRound / pro.Price * 10, 4);
+                    discount_rate = DecimalUtils.Trim(afterRound / pro.Price, 4);
                 }
             }
             if (discount_rate >= 1 || discount_rate < 0)
                 return pro.Price;
-            return pro.Num * discount_rate;
+            return pro.Price * discount_rate;
         }
 
         /// <summary>
