@@ -240,9 +240,9 @@ namespace Ride.module.promotion.promotionactivity.handler
                     }
                     else
                     {
-                        // Only reached inside the same-product branch; the group is then skipped
-                        // by the next check, so the value from earlier groups is overwritten.
-                        changed = false;
+                        // Only reached inside the same-product branch; the group is skipped and
+                        // the value from earlier groups is kept.
+                        continue;
                     }
                 }
                 // Same-product groups are fully handled above; the general multi-product path
@@ -338,14 +338,15 @@ namespace Ride.module.promotion.promotionactivity.handler
                         }
                         foreach (var pro in list)
                         {
-                            var isGift = true;
+                            var isGift = false;
                             if (giftOderProList != null && giftOderProList.Count > 0)
                             {
                                 // Only the first gift line with enough quantity is consumed per
-                                // order line; if none qualifies, isGift stays true and the order
-                                // line is still marked as a gift.
+                                // order line; if none qualifies, isGift stays false and the loop
+                                // stops.
                                 foreach (var giftOrderPro in giftOderProList.Where(pro1 => pro1.ProId.Equals(pro.ProId) && pro1.Num >= pro.Num))
                                 {
+                                    isGift = true;
                                     giftOrderPro.Num -= pro.Num;
                                     if (giftOrderPro.Num <= 0)
                                     {
@@ -470,11 +471,12 @@ namespace Ride.module.promotion.promotionactivity.handler
                         }
                         foreach (var pro in list)
                         {
-                            var isGift = true;
+                            var isGift = false;
                             if (giftOderProList != null && giftOderProList.Count > 0)
                             {
                                 foreach (var giftOrderPro in giftOderProList.Where(pro1 => pro1.ProId.Equals(pro.ProId) && pro1.Num >= pro.Num))
                                 {
+                                    isGift = true;
                                     giftOrderPro.Num -= pro.Num;
                                     if (giftOrderPro.Num <= 0)
                                     {
