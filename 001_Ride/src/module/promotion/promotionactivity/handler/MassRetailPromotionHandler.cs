@@ -54,6 +54,7 @@ namespace Ride.module.promotion.promotionactivity.handler
             var pros = OrderManager.Get().GetPros();
 
 
+            var totalNum = pros.Where(isOnSale).Sum(o => o.Num);
             foreach (var pro in pros)
             {
                 //过滤已改价和已参加促销活动的商品
@@ -70,13 +71,14 @@ namespace Ride.module.promotion.promotionactivity.handler
                 promotionPros.Sort((o1, o2) => o2.num.CompareTo(o1.num));
 
                 //当前可参加活动的商品总数量
-                var finalNum = pros.Where(isOnSale).Sum(o => o.Num);
+                var finalNum = totalNum;
 
                 //将总件数与规定的件数进行对比
                 //如等于或大于，则参加活动
                 foreach (var aPro in pros.Select(o => new {pro = o, keys = o.ProId + o.StyleId}).Where(a => a.keys.Equals(key)).
                            Select(a => a.pro))
                 {
+                    if (!isOnSale(aPro)) continue;
                     // promotionPros is sorted by num in descending order, so the first tier
                     // reached is the largest. With tiers of 10 and 5 and finalNum 7, the tier of 5
                     // applies.
