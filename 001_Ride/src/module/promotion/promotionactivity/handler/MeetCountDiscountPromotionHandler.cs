@@ -191,6 +191,7 @@ namespace Ride.module.promotion.promotionactivity.handler
                 var pro = pros[i];
 
                 //过滤已改价和已参加促销活动的商品
+                if (!isOnSale(pro)) continue;
                 if ((!string.IsNullOrEmpty(pro.PromotionId) || pro.IsGift || pro.IsDiscounted() || pro.IsMarkdownOfPromotion()) || pro.IsUnDiscount()) continue;
                 //将购物车商品货号款号合并
                 var key = pro.ProId + pro.StyleId;
@@ -310,6 +311,15 @@ namespace Ride.module.promotion.promotionactivity.handler
                 {
                     foreach (var pro in availablePros)
                     {
+                        //商品分享会员折扣
+                        if (!sharedDiscount)
+                        {
+                            //取消会员价
+                            if (pro.UseVipPrice())
+                            {
+                                pro.CancelVipPrice();
+                            }
+                        }
                         //计算折扣
                         SetDiscount(pro, fullFold.rate, "满件折扣");
                     }
