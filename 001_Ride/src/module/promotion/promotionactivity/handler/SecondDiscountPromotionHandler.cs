@@ -42,8 +42,8 @@ namespace Ride.module.promotion.promotionactivity.handler
             var changed = false;
             var pros = OrderManager.Get().GetPros();
             var productMap = GetConditionProMap();
-            // The stored rate is scaled by 10. A per-product discount can replace it for later
-            // lines too, because the variable is never reset.
+            // The stored rate is scaled by 10. A per-product discount replaces it for that line
+            // only, because the variable is reset for each line.
             var discount = mPromotion.discount_rate * 10;
             var alreadyDiscountNumMaps = new Map<string, int>();
             foreach (var pro in pros)
@@ -98,6 +98,7 @@ namespace Ride.module.promotion.promotionactivity.handler
                     || pro.IsUnDiscount()) continue;
                 var num = alreadyDiscountNumMaps.Get(pId);
                 var proNum = pro.Num;
+                discount = mPromotion.discount_rate * 10;
                 if (productMap.ContainsKey(pId))
                 {
                     var promotionPro = productMap.Get(pId);
