@@ -64,14 +64,15 @@ namespace Ride.module.runnable
                 taskStack.Add(task);
                 if (taskStack.Count > maxCount)
                 {
-                    for (int i = 0; i < taskStack.Count / 2; i++)
+                    var discardCount = taskStack.Count / 2;
+                    for (int i = 0; i < discardCount; i++)
                     {
-                        taskStack[i]?.OnDiscard();
-                        taskStack.RemoveAt(i);
+                        taskStack[1]?.OnDiscard();
+                        taskStack.RemoveAt(1);
                     }
                 }
 
-                if (taskStack.Count == 1)
+                if (taskStack.Count == 1 && taskStack[0] == task)
                 {
                     CheckAndRunStack(queueTag);
                 }
