@@ -26,7 +26,7 @@ namespace Ride.module.runnable.task
         protected override FetchLogTask Go()
         {
             if(IsEmpty(date)) Error("date不能为空");
-            lock ("commitOpLog" + date)
+            lock (string.Intern("commitOpLog" + date))
             {
                 var task = new FetchLogTask();
                 var dao = DaoManager.Get().OpDetailLogDao();
@@ -67,6 +67,7 @@ namespace Ride.module.runnable.task
                     var res =
                         Net.RestCsharp.HttpRequester.PostSync<LorsaliaResult<Dictionary<string, string>>>(
                             ApiClient.COMMIT_DETAIL_OP_LOG, data);
+                    CheckResult(res);
                     if (!isToday)
                     {
                         data.Put("suc_count", offset.ToString(), KeyAlreadyExistAction.REPLACE);
