@@ -45,7 +45,7 @@ namespace Ride.module.runnable.task
                 fileName = GetFileName(_url);
             }
             var filePath = parentPath + "/" + fileName;
-            abs_path = Directory.GetCurrentDirectory() + "/" + filePath;
+            abs_path = Path.Combine(Directory.GetCurrentDirectory(), filePath);
             status = Status.DOWNLOADING;
 
             Stream dataStream = null;
@@ -79,7 +79,7 @@ namespace Ride.module.runnable.task
                     }
 
                 }
-                abs_path = Directory.GetCurrentDirectory() + "/" + filePath;
+                abs_path = Path.Combine(Directory.GetCurrentDirectory(), filePath);
 
 
 
@@ -128,6 +128,11 @@ namespace Ride.module.runnable.task
 
         private string GetFileName(string url)
         {
+            int queryIndex = url.IndexOf("?");
+            if (queryIndex >= 0)
+            {
+                url = url.Substring(0, queryIndex);
+            }
             int dotIndex = url.LastIndexOf("/");
             var intactFileName = "";
             if (dotIndex > 0)
