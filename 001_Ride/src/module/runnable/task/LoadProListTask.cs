@@ -94,7 +94,9 @@ namespace Ride.module.runnable.task
                 // how far the versions differ.
                 try
                 {
-                    LoadOfLocal(latest_version_id, cur_version_id, proList);
+                    proList.Clear();
+                    if (LoadOfLocal(latest_version_id, cur_version_id, proList))
+                        latest_version_id = cur_version_id;
                 }
                 catch (Exception e1)
                 {
