@@ -42,6 +42,7 @@ namespace Ride.module.runnable.task
         public PrintOnlineOrderTask(OnlineOrder order)
         {
             this.order = order;
+            Remark = order?.remark;
         }
 
         protected override PrintTaskResult Go()
@@ -64,8 +65,8 @@ namespace Ride.module.runnable.task
                 this.order = result.order;
             }
 
-            // Remark and refund flag overwrite the order's values, so an order passed in directly
-            // gets an empty remark.
+            // Remark and refund flag overwrite the order's values; an order passed in directly
+            // keeps its own remark.
             this.order.remark = Remark;
             this.order.IsRefundOrder = isRefundOrder;
 
