@@ -91,11 +91,12 @@ namespace Ride.module.runnable.task
                         printData.paperCut();
                     }
                     // With this scale brand the raw text goes to its own library, so the extra
-                    // feed and cut built above are not sent, and Succeed is not set, leaving it
-                    // false for that printer.
+                    // feed and cut built above are not sent, and Succeed is set once that library
+                    // returns without an error.
                     if (GlobalSetting.Get().DeviceSetting.ScaleBrand.Equals("托利多"))
                     {
                         TldPrintDll.Print(formatText, printer.spe);
+                        taskResult.Succeed = true;
                     }
                     else
                     {
