@@ -195,9 +195,8 @@ namespace Ride.module.runnable.task
                 LogHelper.Warn(mErrMsg);
             }
 
-            // Always returns false whether or not the refresh succeeded; the outcome is only
-            // logged.
-            return false;
+            // Returns whether the refresh succeeded; failures are also logged.
+            return isSuccess;
         }
     }
 }
