@@ -107,5 +107,6 @@ namespace Ride.module.runnable.task.pay;
      public void Release()
      {
          mReleased = true;
+         mTaskQuery?.Release();
      }
  }
