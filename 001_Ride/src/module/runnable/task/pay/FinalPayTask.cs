@@ -190,7 +190,7 @@ namespace Ride.module.runnable.task.pay
         {
             // Groups lines by card number, so one card's 购物卡 and 购物卡赠送金 lines become one entry
             // with price and handsel_price. A second line of the same name on the same card
-            // replaces the earlier amount rather than adding to it.
+            // adds its amount to the earlier one.
             Map<string, Map<string, object>> map = new Map<string, Map<string, object>>();
             foreach (var method in list)
             {
@@ -207,7 +207,8 @@ namespace Ride.module.runnable.task.pay
                     map.Put(methodCardNo, value, KeyAlreadyExistAction.REPLACE);
                 }
                 var info = map.Get(methodCardNo);
-                info.Put(name.Equals("购物卡赠送金") ? "handsel_price" : "price", price, KeyAlreadyExistAction.REPLACE);
+                var key = name.Equals("购物卡赠送金") ? "handsel_price" : "price";
+                info.Put(key, Convert.ToSingle(info.Get(key)) + price, KeyAlreadyExistAction.REPLACE);
             }
 
             ParamsMap params1 = Map("staff_id", ShopConfigUtils.Get().GetCurStaff().id)
