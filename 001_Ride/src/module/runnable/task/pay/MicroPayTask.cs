@@ -289,8 +289,8 @@ namespace Ride.module.runnable.task.pay
                 else
                 {
                     var tran = value.respData?.tranSts;
-                    // respData is dereferenced without a null check here, unlike the line above.
-                    var bizCode = value.respData.bizCode.Equals("0000");
+                    // A missing respData or biz code counts as a biz code other than "0000".
+                    var bizCode = "0000".Equals(value.respData?.bizCode);
                     switch (tran)
                     {
                         // Success needs both the SUCCESS status and biz code "0000"; SUCCESS with
@@ -303,7 +303,7 @@ namespace Ride.module.runnable.task.pay
                             Sleep(1000);
                             return LoopQuery(orderNum, true);
                         default:
-                            var err = value.respData.bizMsg;
+                            var err = value.respData?.bizMsg;
                             if (IsEmpty(err))
                                 err = "支付失败，取消支付";
                             string text = $"刷码支付失败：{err},单号{mOrderNo},金额：{mPrice},付款码：{authCode}";
