@@ -75,6 +75,8 @@ public class MicroPayTp5Task : BaseTask<module.order.model.PayMethod>
             LogHelper.Info($"刷码支付轮询({reason})，单号{mOrderNo}，金额：{mPrice} ，付款码：{MaskedAuthCode()}");
             mActionQuery?.Invoke(msg);
             Sleep(3000);
+            if (mReleased)
+                Error("取消支付", "1");
             tryCount++;
             // Resubmits the same order number and code after the wait; each retry adds a stack
             // frame, bounded only by MAX_TRY_COUNT.
