@@ -11,7 +11,7 @@ namespace Ride.module.runnable.thread
 
         public static void StartNewThread(ThreadWorkDelegate workDelegate, object parameter)
         {
-            while (_isRunning)
+            if (_isRunning)
             {
                 if (_thread == null || !_thread.IsAlive)
                 {
