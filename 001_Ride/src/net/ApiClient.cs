@@ -63,7 +63,7 @@ namespace Ride.net {
         public static string PRODUCT_IOT_DEFPRICE_TAG_TEMPLIST => Tp5("/Product/iotDefPriceTagTempList");
         public static string PRODUCT_PRICE_TAGEDRTAIL => Tp5("/Product/priceTagDetail");
         public static string GET_BONUS_SWITCH_PRO => Tp5("/BonusProduct/getAvailableBonusProList");
-        public static string BONUS_SWITCH_PRO => Tp5("/BonusProduct/bonusSwitchPro ");
+        public static string BONUS_SWITCH_PRO => Tp5("/BonusProduct/bonusSwitchPro");
 
         public static string EDIT_PRODUC => Tp5("/CashApi/editProduct");
 
@@ -428,7 +428,7 @@ namespace Ride.net {
         /// 退款
         /// </summary>
         public static string REFUND => Wwj("/refund", "/FastOrderApi");
-        public static string TQ_REFUND => Wwj("/offlinePaySyncRefund ");
+        public static string TQ_REFUND => Wwj("/offlinePaySyncRefund");
         public static string TQ_ORDER_SCRAP => Wwj("/offlinePaySyncScrap");
         #endregion
 
