@@ -59,7 +59,7 @@ namespace Ride.net.RestCsharp
             data.Add(new KeyValuePair<string, string>("nonce_str", "ssx2eHsojxss"));
             data.Add(new KeyValuePair<string, string>("timestamp", getTimestamp()));
             data.Add(new KeyValuePair<string, string>("sign", sign(data, key2)));
-            string text = data.Aggregate("", (string current, KeyValuePair<string, string> k) => current + k.Key + "=" + k.Value + "&");
+            string text = data.Aggregate("", (string current, KeyValuePair<string, string> k) => current + Uri.EscapeDataString(k.Key ?? "") + "=" + Uri.EscapeDataString(k.Value ?? "") + "&");
             text = text.TrimEnd('&');
             byte[] bytes = Encoding.GetEncoding("utf-8").GetBytes(text);
             Stream requestStream = httpWebRequest.GetRequestStream();
