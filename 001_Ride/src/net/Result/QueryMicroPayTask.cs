@@ -103,10 +103,9 @@ namespace Ride.net.result
                         queryCount++;
                         continue;
                     }
-                    // respData may be null here, which gives a null tranSts, but the next line
-                    // reads respData without a null check.
+                    // respData may be null here, which gives a null tranSts and a false flag.
                     var tranSts = result.respData?.tranSts;
-                    var falg = result.respData.bizCode.Equals("0000");
+                    var falg = "0000".Equals(result.respData?.bizCode);
 
                     if ("PAYING".Equals(tranSts))
                     {
