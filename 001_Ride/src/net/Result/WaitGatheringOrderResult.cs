@@ -34,7 +34,7 @@ namespace Ride.net.result
         /// shows "2小时内".
         /// </summary>
         public string UIWaitTime => DecimalUtils.Trim(wait_time) > 7200 ? "超过2小时" : "2小时内";
-        public bool IsPayComplete => StringExtensions.NotEmpty(status) && !status.Equals("已确认");
+        public bool IsPayComplete => StringExtensions.NotEmpty(status) && status.Equals("已确认");
 
 
     }
