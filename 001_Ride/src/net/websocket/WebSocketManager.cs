@@ -73,8 +73,9 @@ namespace Ride.net.websocket {
         /// 连接 websocket
         /// </summary>
         private void Connect() {
-            // Only CONNECTED returns early; a call while an earlier attempt is pending builds a
-            // new socket.
+            // Returns early when CONNECTED or when reconnecting is switched off; a call while an
+            // earlier attempt is pending builds a new socket.
+            if (!mNeedReconnect) return;
             if (mCurrentStatus == STATUS_CONNECTED) return;
 
             Map<string, string> mapParams = new Map<string, string>();
