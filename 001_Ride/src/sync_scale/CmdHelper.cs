@@ -37,8 +37,9 @@ namespace Ride.sync_scale
                 // Setting AutoFlush after WriteLine still flushes nothing pending, but the input
                 // stream stays open until the process ends.
                 p.StandardInput.AutoFlush = true;
-                // Only stdout is read while stderr is also redirected; a command writing a lot to
-                // stderr can fill that pipe and stall before exit.
+                // stderr is drained asynchronously while stdout is read, so a command writing a lot
+                // to stderr cannot fill that pipe and stall before exit.
+                p.BeginErrorReadLine();
                 output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 p.Close();
