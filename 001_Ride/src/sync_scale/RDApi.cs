@@ -33,9 +33,14 @@ namespace Ride.sync_scale
             // back to the caller without an upload; other nonzero states are treated as connected.
             if (connectResult.failCount < 0) return connectResult;
 
-            var result = UploadPlu(prolist, progressAction);
-            disconnect(ip);
-            return result;
+            try
+            {
+                return UploadPlu(prolist, progressAction);
+            }
+            finally
+            {
+                disconnect(ip);
+            }
         }
 
         private static ImportResult connect(string ipAdr)
@@ -127,8 +132,8 @@ namespace Ride.sync_scale
                     var lfCode = product.plu;
                     // Without a PLU, characters 2..6 of bar_code are used, so a bar_code needs at
                     // least 7 characters.
-                    if (string.IsNullOrEmpty(lfCode)) lfCode = product.bar_code.Substring(2, 5);
-                    if (lfCode.Length > 6)
+                    if (string.IsNullOrEmpty(lfCode)) lfCode = product.bar_code != null && product.bar_code.Length >= 7 ? product.bar_code.Substring(2, 5) : null;
+                    if (lfCode == null || lfCode.Length > 6)
                     {
                         failBarCode += product.bar_code + ",";
                         LogHelper.Info("传送PLU-容大-编码长度超出第" + successCount + "个 bar_code=" + product.bar_code);
