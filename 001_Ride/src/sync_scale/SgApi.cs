@@ -187,7 +187,7 @@ namespace Ride.sync_scale
                 var sb = "";
                 foreach (var product in products)
                 {
-                    var proName = product.name;
+                    var proName = product.name?.Replace(",", "，");
                     var bar_code = product.bar_code;
                     var plu = product.plu;
                     var price = product.price;
@@ -254,8 +254,9 @@ namespace Ride.sync_scale
             }
             catch (Exception exception)
             {
-                // Errors are only logged; import() still runs the tool on whatever file is there.
+                // Errors are logged and rethrown, so import() does not run the tool on an old file.
                 LogHelper.Info(exception.Message);
+                throw;
             }
             finally
             {
