@@ -141,7 +141,7 @@ namespace Ride.sync_scale
             while (true)
             {
                 // 如果超过一定次数(每次200ms)跳出循环
-                if (count > 1200) break;
+                if (count > 1200) throw new Exception("托利多任务执行超时");
                 try
                 {
                     Thread.Sleep(200);
@@ -220,6 +220,7 @@ namespace Ride.sync_scale
             }
 
             result.succCount = succResult;
+            result.failCount = failedResult;
             scale.succCount = succResult;
 			syncProgressAction?.Invoke(succResult, failedResult, totalResult);
             LogHelper.Info("---------------------------------------succ：" + succTask + "  -----------succCount：" +
