@@ -24,20 +24,20 @@ public static class DateUtils
     /// </summary>
     public static DateTime FormatDate(string timeStamp, bool isSeconds = false)
     {
-        var dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+        var dtStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         var lTime = long.Parse(timeStamp + (isSeconds ? "0000000" : "0000"));
         var toNow = new TimeSpan(lTime);
-        return dtStart.Add(toNow);
+        return dtStart.Add(toNow).ToLocalTime();
     }
 
     public static string GetCurFormatDate()
     {
-        var dtStart = TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1));
+        var dtStart = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         // Truncated to whole seconds before formatting, so the result matches the
         // second-resolution timestamp.
         var lTime = long.Parse(getTimeStampSeconds() + "0000000");
         var toNow = new TimeSpan(lTime);
-        return dtStart.Add(toNow).ToString("yyyy-MM-dd HH:mm:ss");
+        return dtStart.Add(toNow).ToLocalTime().ToString("yyyy-MM-dd HH:mm:ss");
     }
     
     public static string GetCurFormatDateTo()
