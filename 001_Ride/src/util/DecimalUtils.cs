@@ -85,7 +85,7 @@ public static class DecimalUtils
     public static float Down(double value, int decimals = 2)
     {
         var b = Math.Pow(10, decimals);
-        return (float)(Math.Floor(value * b) / b);
+        return (float)(Math.Floor(Math.Round(value * b, 4)) / b);
     }
 
     public static string Format(float value)
