@@ -104,6 +104,7 @@ namespace Ride.util
                                 return;
                             }
 
+                            exceptionOrder.content = JsonUtils.ToJson(order);
                             var order_list = SetSyncOrderInfo(exceptionOrder);
                             var offLineOrder = new OffLineOrder(order_list, orderNo);
                             OfflineOrderDao dao = DaoManager.Get().OfflineOrderDao();
