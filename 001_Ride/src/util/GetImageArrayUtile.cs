@@ -3,6 +3,7 @@
     using System.Drawing.Imaging;
     using System.Windows.Media.Imaging;
     using System.IO;
+    using System.Net;
 
     namespace Ride.util
     {
@@ -27,7 +28,19 @@
             /// </summary>
             public static BitmapImage getQr_bitmap(string link_url)
             {
-                return new BitmapImage(new Uri(link_url));
+                var uri = new Uri(link_url);
+                if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps)
+                    return new BitmapImage(uri);
+                using (var client = new WebClient())
+                {
+                    var data = client.DownloadData(uri);
+                    var bitmap = new BitmapImage();
+                    bitmap.BeginInit();
+                    bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                    bitmap.StreamSource = new MemoryStream(data);
+                    bitmap.EndInit();
+                    return bitmap;
+                }
             }
 
             /// <summary>
@@ -44,8 +57,10 @@
                     // The stream must be rewound after encoding, or Image.FromStream starts
                     // reading at the end.
                     ms.Seek(0, SeekOrigin.Begin);
-                    System.Drawing.Image img = System.Drawing.Image.FromStream(ms);
-                    return img;
+                    using (System.Drawing.Image img = System.Drawing.Image.FromStream(ms))
+                    {
+                        return new Bitmap(img);
+                    }
                 }
             }
 
