@@ -55,7 +55,7 @@ namespace Ride.util {
                 }
 
                 if (sMapCache.ContainsKey(key)) return sMapCache.Get(key) ?? def;
-                var valueString = Dao().QueryValue(key, "");
+                var valueString = Dao().QueryValue(key, null);
                 // The database result is cached even when empty, so a missing key is not queried
                 // twice.
                 sMapCache.Put(key, valueString);
