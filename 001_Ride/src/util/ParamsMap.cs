@@ -15,8 +15,8 @@ namespace Ride.util {
         }
 
         public ParamsMap Put(string key, float value) {
-            // float.ToString uses the current culture, so the decimal mark can be a comma.
-            return Put(key, value.ToString() ?? "");
+            // Formatted with the invariant culture, so the decimal mark is always a point.
+            return Put(key, value.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? "");
         }
     }
 }
