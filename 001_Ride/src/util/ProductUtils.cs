@@ -28,6 +28,7 @@ namespace Ride.util
                     case "斤":
                     case "500g":
                     case "500G":
+                    case "500克":
                         gWeight /= 500;
                         break;
                     case "两":
@@ -46,8 +47,7 @@ namespace Ride.util
                 return false;
             }
 
-            // Accepts "500克" ignoring case, while getWeightByUnit has no case for it and leaves
-            // the grams unconverted.
+            // Accepts "500克" ignoring case, and getWeightByUnit divides the grams by 500 for it.
             return unit.Equals("斤") || unit.Equals("两") || unit.Equals("克") || unit.Equals("公斤")
                 || unit.Equals("千克") || StringExtensions.EqualsIgnoreCase(unit, "g")
                 || StringExtensions.EqualsIgnoreCase(unit, "kg") || StringExtensions.EqualsIgnoreCase(unit, "500g")
