@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Media;
 
 namespace Ride.util
@@ -23,6 +24,10 @@ namespace Ride.util
                 if (window.Content is Control control)//当前对象为Control
                 {
                     control.FontFamily = targetFont;
+                }
+                else if (window.Content is DependencyObject content)
+                {
+                    TextElement.SetFontFamily(content, targetFont);
                 }
             }
         }
