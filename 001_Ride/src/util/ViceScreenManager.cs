@@ -39,7 +39,7 @@ public class ViceScreenManager
         var bounds = mScreenVice.WorkingArea;
         var form = new Form
         {
-            StartPosition = FormStartPosition.CenterScreen,
+            StartPosition = FormStartPosition.Manual,
             FormBorderStyle = FormBorderStyle.FixedSingle,
             DesktopLocation = new System.Drawing.Point(bounds.Left, bounds.Top)
         };
