@@ -310,6 +310,14 @@ public class VipBsProxy : OrderEventWatcher
         if (!string.IsNullOrEmpty(no))
         {
             OrderManager.Get().GetPros().RemoveAll(pro => pro.isRights);
+            if (pros != null)
+            {
+                foreach (var orderPro in pros)
+                {
+                    TouchScreenMainWindowDialog.mOrderPros.Remove(orderPro);
+                }
+            }
+
             OrderManager.Get().GetOrder().recountDiscountPrice();
             OrderEventBus.Get().NotifyForOrderDataChanged();
         }
