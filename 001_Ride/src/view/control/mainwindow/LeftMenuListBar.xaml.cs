@@ -148,7 +148,7 @@ namespace Ride.view.control.mainwindow
                                 if (LocalData.Get("IGNORE_UPDATE_VERSION","").Equals(latest_version)) return;
                                 tvVersion.Text = "有新版本";
                             }
-                            if (!soft.status.Equals("-1") && string.CompareOrdinal(latest_version, AppInfo.getVerNo()) <= 0) return;
+                            if (!soft.status.Equals("-1") && new System.Version(latest_version) <= new System.Version(AppInfo.getVerNo())) return;
 
                                 string cancel = active ? "取消": "近期不提醒";
                                      
