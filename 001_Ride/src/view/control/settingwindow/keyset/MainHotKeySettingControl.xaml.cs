@@ -413,6 +413,7 @@ namespace Ride.view.control.settingwindow.keyset
             bkAddVipPay.ReplaceKey(payHotKeySettingModel.bkAddVipPay);
 
             // When no grade is stored, the prompt text is shown instead of a name.
+            nowGrade = null;
             tvMemberGrade.Text = payHotKeySettingModel.SetFriendPirceGiade == null ? "请选择好友会员价" : payHotKeySettingModel.SetFriendPirceGiade.vip_name;
 
             var handOverHotKeySettingModel = HandOverShotCut.Get();
@@ -879,7 +880,7 @@ namespace Ride.view.control.settingwindow.keyset
             };
 
             // The grade is saved on every text change while nowGrade is set, whether it was picked
-            // by mouse, by Return or by download refresh.
+            // by mouse or by Return.
             tvMemberGrade.TextChanged += (sender, args) =>
             {
                 // 更新选中等级
@@ -1120,6 +1121,8 @@ namespace Ride.view.control.settingwindow.keyset
             // This reverses the upload mapping: WriteOffInMain goes back into the main model's
             // WriteOff, and the pay WriteOff is handled further down.
             mainShotCut.WriteOff = cutConfig.WriteOffInMain;
+            mainShotCut.ProcessStart = cutConfig.ProcessStart;
+            mainShotCut.ConfirmPayOrder = cutConfig.ConfirmPayOrder;
             mainShotCut.ExchangePro = cutConfig.ExchangePro;
             mainShotCut.QuickRefun = cutConfig.QuickRefun;
             mainShotCut.Save();
@@ -1156,6 +1159,8 @@ namespace Ride.view.control.settingwindow.keyset
             touchScreenMainShotCut.ThirdPartyLogistics = cutConfig.ThirdPartyLogistics;
             touchScreenMainShotCut.EditProDuct = cutConfig.EditProDuct;
             touchScreenMainShotCut.WriteOff = cutConfig.WriteOffInMain;
+            touchScreenMainShotCut.ProcessStart = cutConfig.ProcessStart;
+            touchScreenMainShotCut.ConfirmPayOrder = cutConfig.ConfirmPayOrder;
             touchScreenMainShotCut.ExchangePro = cutConfig.ExchangePro;
             touchScreenMainShotCut.QuickRefun = cutConfig.QuickRefun;
             touchScreenMainShotCut.Save();
