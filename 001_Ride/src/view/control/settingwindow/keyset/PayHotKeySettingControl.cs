@@ -19,10 +19,10 @@ namespace Ride.view.control.settingwindow.keyset
         protected override void InitData()
         {
             // Controls in this list get the shared focus handlers and take part in the
-            // duplicate-key check; bkPay is left out, so it gets no focus handlers.
+            // duplicate-key check.
             mListPayAllBindControl = new List<BindKeyControl>
             {
-                bkCashPay, bkBankCardPay, bkMicroPay, bkWalletPay, bkShoppingCardPay,
+                bkCashPay, bkBankCardPay, bkMicroPay, bkWalletPay, bkShoppingCardPay, bkPay,
                 bkPaymentCodePay, bkCustomPay1,bkMorePay, bkSelectSaleStaff, bkLoginMember, bkHangupOrder,bkDiscount,bkErase,bkCoupon,
                 WriteOff, shortcutKeyTable
             };
