@@ -28,8 +28,9 @@ namespace Ride.view.converter {
                 //20为主菜列数
                 int width=DecimalUtils.ParseInt(GlobalSetting.Get().TouchMainSetting.WidthNumber);
                 if (width > 20) width=20;
+                if (width < 1) width=1;
                 // With 5 columns, indexes 0–4 are transparent, 5–9 are coloured, and so on. A
-                // configured width of 0 would divide by zero here.
+                // configured width below 1 is treated as a single column.
                 int b = (int)index / width;
                 if (b % 2 == 0)
                 {
