@@ -92,6 +92,7 @@ namespace Ride.view.dialog {
             } catch (Exception) {
                 
             }
+            base.OnClosed(e);
         }
 
         /// <summary>
