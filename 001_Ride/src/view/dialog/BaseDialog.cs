@@ -39,13 +39,13 @@ namespace Ride.view.dialog
                     var ww = SystemParameters.FullPrimaryScreenWidth;
                     var wh = SystemParameters.FullPrimaryScreenHeight;
                     // Shrinks to 80% of screen width while keeping the aspect ratio; e.g. 1600x900
-                    // on a 1366-wide screen becomes about 1093x615. Height is not checked again
-                    // afterwards, so a very tall dialog can still exceed the screen height.
+                    // on a 1366-wide screen becomes about 1093x615. Width is also capped so that
+                    // the scaled height does not exceed the screen height.
                     if (this.Width > ww || this.Height > wh)
                     {
                         //保持高宽比
                         var z = this.Height / this.Width;
-                        this.Width = ww * 0.8f;
+                        this.Width = Math.Min(ww * 0.8f, wh / z);
                         this.Height = this.Width * z;
                         Scaled = true;
                         //重新居中
