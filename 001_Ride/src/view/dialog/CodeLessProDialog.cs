@@ -52,7 +52,8 @@ namespace Ride.view.dialog
             };
 
             // With no saved value, the default unit is Kg.
-            mIsKg = JsonUtils.FromJson<bool>(LocalData.Get("CODE_LESS_PRO_CASUAL_MODE_IS_KG", ""), false);
+            var savedIsKg = LocalData.Get("CODE_LESS_PRO_CASUAL_MODE_IS_KG", "");
+            mIsKg = StringExtensions.IsEmpty(savedIsKg) || JsonUtils.FromJson<bool>(savedIsKg, false);
 
             Map<System.Windows.Input.Key, Action> keyMap = new Map<System.Windows.Input.Key, Action>();
 
