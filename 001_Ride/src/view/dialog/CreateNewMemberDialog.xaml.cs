@@ -228,13 +228,17 @@ namespace Ride.view.dialog
             cbGirl.IsChecked = true;
         }
         /// <summary>
-        /// Only the phone number is checked here; every other field may be empty.
+        /// Only the phone number and a chosen grade are checked here; every other field may be empty.
         /// </summary>
         public void OnSubmit()
         {
             if (String.IsNullOrEmpty(tbCellPhoneNumber.PropValue))
             {
                 ToastWaring("手机号不能为空", 2);
+            }
+            else if (nowGrade == null)
+            {
+                ToastWaring("请选择会员等级", 2);
             }
             else GoToCreatVip();
         }
