@@ -165,7 +165,7 @@ namespace Ride.view.dialog
                 if (tItem is PlusConfig plus)
                 {
                     nowPlusConfig = plus;
-                    SeletMemberGradeV2();
+                    if (IsPlusVip) SeletMemberGradeV2();
                 }
                 args.Handled = true;
             };
