@@ -237,7 +237,7 @@ namespace Ride.view.dialog
             else
             {
                 if (isSelectInput) return;
-                if(lvBonusSwitchPro.SelectedIndex == 0)
+                if(lvBonusSwitchPro.SelectedIndex <= 0)
                 {
                     isSelectInput = true;
                     lvBonusSwitchPro.SelectedIndex = -1;
