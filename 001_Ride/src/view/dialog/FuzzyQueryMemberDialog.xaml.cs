@@ -136,8 +136,8 @@ namespace Ride.view.dialog
 
         private void Search(string code)
         {
-            // Offline lookup runs on the calling thread. Only the success path is sent to the UI
-            // thread, while the empty path touches the list directly.
+            // Offline lookup runs on the calling thread. Both the success and empty paths are sent
+            // to the UI thread.
             if (Global.sOfflineMode)
             {
                 var memberList = DaoManager.Get().SaveShopVipInfoDao().FurryQueryOrderByVipNo(code);
@@ -153,9 +153,12 @@ namespace Ride.view.dialog
                 }
                 else
                 {
-                    lvMember.ItemsSource = new List<Member>();
-                    lvMember.Items.Refresh();
-                    ToastWaring("未找到该会员");
+                    RunOnUiThread(() =>
+                    {
+                        lvMember.ItemsSource = new List<Member>();
+                        lvMember.Items.Refresh();
+                        ToastWaring("未找到该会员");
+                    });
                 }
             }
             else
