@@ -59,9 +59,10 @@ namespace Ride.view.dialog.InputDialog
             tvInput.FontSize = 20;
             tvInput.FontWeight = FontWeights.Normal;
             tvInput.Margin = new Thickness(0, 0, 10, 0);
-            // Typing a code does not trigger the base handler; nothing happens until the user
-            // confirms.
+            // Typing a code does not trigger the base handler; it only clears usable, so the new
+            // code is queried when the user confirms.
             tvInput.TextChanged -= TextBox_TextChanged;
+            tvInput.TextChanged += (sender, args) => usable = false;
 
             // Without custom prices the price and remark boxes stay hidden, and no Up/Down keys
             // are registered.
@@ -189,6 +190,15 @@ namespace Ride.view.dialog.InputDialog
                 //如果可用，则核销
                 if (type.Equals("折扣券") )
                 {
+                    Map<string, string> map = new Map<string, string>();
+                    map.Put("order_no", OrderManager.Get().GetOrder().getNo());
+                    map.Put("no", voucher.no);
+                    // This is a blocking call with a timeout of 10. A failed result throws and
+                    // goes to the catch below before any line is discounted.
+                    var result = HttpRequester.PostSync<VerifyCouponResult>(ApiClient.VERIFY_COUPON_BY_NO_CPT, map, 10, "");
+                    if (result?.result == null) throw new TaskException("优惠券核销失败：" + voucher.name,"1");
+                    if (!result.IsSucceed()) throw new TaskException(result.getErrMsg(), "1");
+
                     List<OrderPro> pros = OrderManager.Get().GetPros();
                     foreach (var pro in pros)
                     {
@@ -196,15 +206,6 @@ namespace Ride.view.dialog.InputDialog
                         pro.SetDiscountRate(voucher.price.Trim(2) / 100, "优惠券折扣");
                     }
                     OrderManager.Get().GetOrder().recountDiscountPrice();
-
-                    Map<string, string> map = new Map<string, string>();
-                    map.Put("order_no", OrderManager.Get().GetOrder().getNo());
-                    map.Put("no", voucher.no);
-                    // This is a blocking call with a timeout of 10. A failed result throws and
-                    // goes to the catch below.
-                    var result = HttpRequester.PostSync<VerifyCouponResult>(ApiClient.VERIFY_COUPON_BY_NO_CPT, map, 10, "");
-                    if (result?.result == null) throw new TaskException("优惠券核销失败：" + voucher.name,"1");
-                    if (!result.IsSucceed()) throw new TaskException(result.getErrMsg(), "1");
                     ActionOk?.Invoke(null);
                     this.Close();
                     return;
