@@ -127,6 +127,7 @@ public partial class InventoryAdjustmentFragment : BaseUserControl, KeyboardEven
             foreach (var product in mProducts)
             {
                 product.IsOutbound = true;
+                mInventoryAdjustDao.UpData(product);
             }
 
             lvOrderPro.ItemsSource = mProducts;
@@ -141,6 +142,7 @@ public partial class InventoryAdjustmentFragment : BaseUserControl, KeyboardEven
             foreach (var product in mProducts)
             {
                 product.IsOutbound = false;
+                mInventoryAdjustDao.UpData(product);
             }
 
             lvOrderPro.ItemsSource = mProducts;
