@@ -46,6 +46,7 @@ namespace Ride.view.dialog
                 // Searching always restarts at page 1, because the old page may not exist among
                 // the filtered results.
                 NowPage = 1;
+                tbNowPage.Text = NowPage.ToString();
                 OnEnter();
                 args.Handled = true;
             });
