@@ -96,7 +96,7 @@ namespace Ride.view.dialog
             if (!lvOrderPro.HasItems) return;
             lvOrderPro.Focus();
             int index = lvOrderPro.SelectedIndex;
-            if (index == 0) return;
+            if (index <= 0) return;
             lvOrderPro.SelectedIndex = index - 1;
             OnAutoScrollToCurrentItem(lvOrderPro, index - 1);
         }
