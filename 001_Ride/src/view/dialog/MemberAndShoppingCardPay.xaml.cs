@@ -387,6 +387,7 @@ namespace Ride.view.dialog
                         if (result.IsSucceed)
                         {
                             ShoppingCard shoppingCard = result.Data;
+                            isFirstInputTime = true;
                             if (shoppingCard.isPreSaleStatus())
                             {
                                 ToastWaring("预售状态的购物卡不能直接使用，请先出售");
