@@ -211,9 +211,9 @@ namespace Ride.view.dialog
                 if (mCurPayItem.Name.Equals("刷码支付")) OnClickRecharge(); //刷码支付比较特殊
                 else
                 {
-                    // Cleared before the prompt because OnClickRecharge rejects the request while
-                    // mIsPaying is set.
-                    mIsPaying = false;//即将进行支付
+                    // No prompt while a request is in flight; OnClickRecharge also rejects the
+                    // request while mIsPaying is set.
+                    if (mIsPaying) { ToastWaring("正在支付，请稍后"); return; }//即将进行支付
                     AlertDialog("充值金额为：" + etChargeValue.Text + "\n确认使用" + mCurPayItem.Name + "支付吗", OnClickRecharge, () => { SelectInputBox(etPayValue); });
                 }
             }
@@ -296,7 +296,7 @@ namespace Ride.view.dialog
             }
 
             // Set before any request so a second Enter or click during payment is rejected;
-            // cleared in OnRechargeResult, or when the scan dialog closes.
+            // cleared in OnRechargeResult, on a request error, or when the scan dialog closes.
             mIsPaying = true;
             if (mCurPayItem.Name.Equals("刷码支付"))
             {
@@ -328,7 +328,7 @@ namespace Ride.view.dialog
             HttpRequester.Post<MemberRechargeResult>(ApiClient.RECHARGE, map, (data) =>
             {
                 OnRechargeResult(data, payPrice, map);
-            });
+            }, err => mIsPaying = false);
         }
 
         private void OnRechargeResult(MemberRechargeResult data, decimal payPrice, ParamsMap map = null)
