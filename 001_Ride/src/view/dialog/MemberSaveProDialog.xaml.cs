@@ -129,8 +129,13 @@ namespace Ride.view.dialog
                 ToastWaring("寄存数量有误，请重新输入");
                 return;
             }
+            if (mProduct == null)
+            {
+                ToastWaring("请先扫描商品条码");
+                return;
+            }
             var prolist = new JsonArray();
-            // With no product scanned, every product field is sent as null.
+            // A product has been scanned here, so its fields are sent.
             prolist.Add(new JsonObject()
             {
                 { "unit", mProduct?.unit_name },
