@@ -439,13 +439,13 @@ namespace Ride.view.dialog
                 Toast.Waring("练习模式下不支持撤单");
                 return;
             }
-            // The number is captured now, so that a password or permission dialog that finishes
+            // The sale is captured now, so that a password or permission dialog that finishes
             // later refunds this sale even if the selection changes.
-            var orderNo = _onlineOrder.no;
+            var order = _onlineOrder;
             if (AuthManager.Get().unable("撤单"))
             {
                 var applyForRightDialog = new ApplyForRightDialog(this, "撤单");
-                applyForRightDialog.SetListener(param => { Refund(orderNo); });
+                applyForRightDialog.SetListener(param => { Refund(order); });
                 applyForRightDialog.ShowDialog();
                 return;
             }
@@ -457,7 +457,7 @@ namespace Ride.view.dialog
                 {
                     var dialog = new RefundOrderPswDialog(() =>
                     {
-                        Refund(orderNo);
+                        Refund(order);
                     }, this);
                     dialog.ShowDialog();
                 }
@@ -470,7 +470,7 @@ namespace Ride.view.dialog
                     {
                         var crlPwdDialog = new RefundOrderPswDialog(() =>
                         {
-                            Refund(orderNo);
+                            Refund(order);
                         }, this);
                         crlPwdDialog.ShowDialog();
                     });
@@ -481,7 +481,7 @@ namespace Ride.view.dialog
             {
                 this.AlertDialog("确定要撤销订单？撤单后所有支付的款项将退还给客人，包括移动支付和会员支付", () =>
                 {
-                    Refund(orderNo);
+                    Refund(order);
                 });
             }
         }
@@ -493,17 +493,18 @@ namespace Ride.view.dialog
         /// then is the sale scrapped on the server. A sale already marked as refunded in the local
         /// database is refused before any money moves.
         /// </summary>
-        private void Refund(string orderNo)
+        private void Refund(OnlineOrder order)
         {
+            var orderNo = order.no;
             List<RefundPay> refundPayList = new List<RefundPay>();
             List<RefundPay> direct_refund_pay_list = new List<RefundPay>();
 
-            if (_onlineOrder?.paymethod_list != null)
+            if (order.paymethod_list != null)
             {
                 // Only the first qualifying direct payment is taken because of the break. This
                 // list is therefore never longer than one, so the multi-payment branch below
                 // cannot be reached from here.
-                foreach (var pay in _onlineOrder.paymethod_list.Where(pay =>
+                foreach (var pay in order.paymethod_list.Where(pay =>
                              pay.type.Equals("支付") && pay.direct_payment != 0 && pay.name != "余额支付" &&
                              pay.pay_no.NotEmpty()))
                 {
@@ -513,7 +514,7 @@ namespace Ride.view.dialog
 
                 // Every 支付 entry is kept here, direct or not. The terminal refund path filters
                 // this list by payment name.
-                refundPayList.AddRange((from payMethod in _onlineOrder.paymethod_list
+                refundPayList.AddRange((from payMethod in order.paymethod_list
                                         where payMethod.type.Equals("支付")
                                         select new RefundPay(payMethod)).ToList());
             }
@@ -592,7 +593,7 @@ namespace Ride.view.dialog
 
                     // Quantities are trimmed to 5 decimals and prices to 2 for the receipt payload
                     // only.
-                    var pro_list = _onlineOrder.prolist.Select((pro) => new RefundGoods()
+                    var pro_list = order.prolist.Select((pro) => new RefundGoods()
                     {
                         Name = pro.name,
                         num = pro.num.Trim(5),
@@ -601,7 +602,7 @@ namespace Ride.view.dialog
                         bar_code = pro.bar_code
                     }).ToList();
                     _map.Put("refund_proList", JsonUtils.ToJson(pro_list));
-                    var list = _onlineOrder.paymethod_list.Select(method => new RefundPay
+                    var list = order.paymethod_list.Select(method => new RefundPay
                     {
                         pay_no = method?.pay_no,
                         type = method.type,
@@ -611,19 +612,24 @@ namespace Ride.view.dialog
                     }).ToList();
 
                     _map.Put("refund_payList", JsonUtils.ToJson(list));
-                    if (_onlineOrder.member != null)
-                        _map.Put("member", JsonUtils.ToJson(_onlineOrder.member));
-                    // This pending row keeps orderNo with "payNo,refundNo" until the scrap
-                    // callback deletes it. If the scrap never calls back, the row remains.
+                    if (order.member != null)
+                        _map.Put("member", JsonUtils.ToJson(order.member));
+                    // This pending row keeps orderNo with "payNo,refundNo" until a successful
+                    // scrap callback deletes it. If the scrap fails or never calls back, the row
+                    // remains.
                     DaoManager.Get().TqRefundOrderDao().Insert(new OffLineOrderToLocal
                     {
                         no = orderNo, content = payNo + "," + refundNo, status = 2
                     });
-                    // No error handler is passed, and the callback does not check IsSucceed or
-                    // isClosed. Printing and cleanup run on any response that reaches this
-                    // callback.
+                    // The callback does not check isClosed. Printing and cleanup run only on a
+                    // successful response.
                     HttpRequester.Post<RefundResult>(ApiClient.TQ_ORDER_SCRAP, Map("scrap_list", JsonUtils.ToJson(scrapList)), data =>
                     {
+                        if (!data.IsSucceed())
+                        {
+                            ToastWaring(data.errmsg);
+                            return;
+                        }
                         Reporter.Get().WithdrawOrder("订单撤单，订单号" + orderNo);
                         PrintManager.Get().PrintTQrderByMap(_map, false, true);
                         DaoManager.Get().SaveOrderForUnusualDao().UpdataByNo(new string[] { orderNo }, 2);
@@ -633,7 +639,10 @@ namespace Ride.view.dialog
                         // Input is disabled first so no second cancel can start during the
                         // one-second delay before closing.
                         PostDelay(Close, 1000);
-                    }, null);
+                    }, msg =>
+                    {
+                        ToastWaring(msg);
+                    });
                 }
                 else
                 {
