@@ -2374,7 +2374,7 @@ namespace Ride.view.dialog
                 var maxLoginTimes = ShopConfigUtils.Get().GetMaxMemberLoginTimes();
                 if (StringExtensions.NotEmpty(maxLoginTimes))
                 {
-                    if (DecimalUtils.parse2fen(maxLoginTimes) > member.getLoginTimes())
+                    if (DecimalUtils.Trim(maxLoginTimes, 2) > member.getLoginTimes())
                     {
                         Login();
                     }
