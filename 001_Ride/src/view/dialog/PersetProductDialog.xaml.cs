@@ -300,10 +300,10 @@ namespace Ride.view.dialog
                 is ListBoxItem item && (item.DataContext is PresetProduct pre)))
                 return;
 
-            // Every preset with this barcode gets the text of the box that was clicked last.
+            // Every preset with this barcode gets the text of the box whose text changed.
             foreach (var prePro in mProductList.Where(prePro => prePro.bar_code.Equals(pre.bar_code)))
             {
-                prePro.remark = mTextbox.Text;
+                if (e.OriginalSource is TextBox box) prePro.remark = box.Text;
             }
         }
 
