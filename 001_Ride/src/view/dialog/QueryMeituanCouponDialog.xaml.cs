@@ -233,7 +233,7 @@ namespace Ride.view.dialog
                     }
                     //验证价值
                     var priceUserCouponPrice = OneCoupontotalPrice * DecimalUtils.ParseInt(tbUseNum.Text);
-                    if (priceUserCouponPrice < DecimalUtils.Trim(entity.income, 2))
+                    if (priceUserCouponPrice < DecimalUtils.Trim(entity.income, 2) * DecimalUtils.ParseInt(tbUseNum.Text))
                     {
                         Toast.WaringGlobal("订单金额小于团购券的入账金额", 2);
                         return;
@@ -396,7 +396,7 @@ namespace Ride.view.dialog
                 if (isVoucher)
                 {
                     //套餐券处理
-                    MtAndDy entity = voucher.coupon_list[0];
+                    MtAndDy entity = voucher.coupon_list.FirstOrDefault();
                     if (entity == null)
                     {
                         mHold = false;
@@ -472,7 +472,7 @@ namespace Ride.view.dialog
                 }
                 else
                 {
-                    MtAndDy entity = voucher.coupon_list[0];
+                    MtAndDy entity = voucher.coupon_list.FirstOrDefault();
                     if (entity == null)
                     {
                         mHold = false;
