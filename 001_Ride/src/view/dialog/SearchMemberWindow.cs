@@ -175,6 +175,7 @@ namespace Ride.view.dialog
             base.OnPreviewTextInput(e);
             var newInput = e.Text;
             this.crlSearch.AppendText(newInput);
+            mScanGunHelper.Analysis(e);
             e.Handled = true;
         }
 
