@@ -276,6 +276,7 @@ namespace Ride.view.dialog
         protected override void OnPreviewTextInput(TextCompositionEventArgs e)
         {
             base.OnPreviewTextInput(e);
+            if (tbSearch.IsKeyboardFocusWithin) return;
             string originalCode = e.Text;
             tbSearch.AppendText(originalCode);
         }
