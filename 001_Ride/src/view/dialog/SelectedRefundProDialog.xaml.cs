@@ -41,6 +41,8 @@ namespace Ride.view.dialog
 
         private OnlineOrder mOrder;
 
+        private Dictionary<Product, float> mSoldCount = new Dictionary<Product, float>();
+
         /// <summary>
         /// orderNo is the past order whose items are fetched in AfterInit. remark is copied onto
         /// the return order on confirm.
@@ -122,13 +124,13 @@ namespace Ride.view.dialog
                 pro.is_refund_pro = true;
                 pros.Add(new OrderPro(pro));
 
-                // Removes only the first entry with the same proid, so two checked rows sharing
-                // one proid remove two entries. What stays in need_refund_pro_list is what was not
+                // Removes only the entry that is this same product object, so each checked row
+                // removes its own entry. What stays in need_refund_pro_list is what was not
                 // returned.
                 for (int index = 0; index < need_refund_pro_list.Count; index++)
                 {
                     Product item = need_refund_pro_list[index];
-                    if (!item.proid.Equals(pro.proid))
+                    if (!ReferenceEquals(item, pro))
                     {
                         continue;
                     }
@@ -292,6 +294,11 @@ namespace Ride.view.dialog
             need_refund_pro_list.Clear();
             lvProList.ItemsSource = mProList = mOrder.prolist;
             need_refund_pro_list.AddRange(mProList);
+            mSoldCount.Clear();
+            foreach (Product p in mProList)
+            {
+                mSoldCount[p] = p.num.Trim(3);
+            }
             lvProList.Items.Refresh();
         }
 
@@ -323,9 +330,9 @@ namespace Ride.view.dialog
             listBoxItem.IsSelected = true;
             if (listBoxItem.DataContext is Product pro)
             {
-                // The row's current quantity is passed as the input limit. A result of zero leaves
-                // num unchanged, and the row is checked either way.
-                string count = SetCountValue(pro.num.Trim(3));
+                // The sold quantity is passed as the input limit. A result of zero leaves num
+                // unchanged, and the row is checked either way.
+                string count = SetCountValue(mSoldCount.TryGetValue(pro, out float sold) ? sold : pro.num.Trim(3));
                 if (count.Trim(2) != 0f)
                 {
                     pro.num = count;
@@ -366,10 +373,11 @@ namespace Ride.view.dialog
             if (listBoxItem.DataContext is Product pro)
             {
                 float newCount = value.Trim(2);
+                float soldCount = mSoldCount.TryGetValue(pro, out float sold) ? sold : newCount;
 
-                // A quantity more than 0.001 above the captured one is reverted. For example,
-                // captured "2" and typed "3" puts the row back to "2".
-                if(pro.num.Trim(2) - newCount > 0.001)
+                // A quantity more than 0.001 above the sold one is reverted to the captured one.
+                // For example, sold "2", captured "2" and typed "3" puts the row back to "2".
+                if(pro.num.Trim(2) - soldCount > 0.001)
                 {
                     pro.num = value;
 
