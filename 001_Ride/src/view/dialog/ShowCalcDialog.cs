@@ -516,11 +516,13 @@ namespace Ride.view.dialog
         }
 
         /// <summary>
-        /// Rows whose text does not parse are left out of the map. A value from an earlier print
-        /// stays unless Clear has run.
+        /// Rows whose text does not parse are left out of the map. Values from an earlier print
+        /// are dropped before the map is filled again.
         /// </summary>
         private void Print()
         {
+            mPrintDataMap.Clear();
+            CounterTotal();
             mPrintDataMap.Put("begintime", begin_time);
             mPrintDataMap.Put("endtime", end_time);
             mPrintDataMap.Put("staffno", LoginWindow.staffid);
