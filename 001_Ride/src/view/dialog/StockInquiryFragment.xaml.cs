@@ -33,6 +33,10 @@ public partial class StockInquiryFragment : BaseUserControl, KeyboardEventListen
     /// being appended.
     /// </summary>
     private bool IsFirstInput = true;
+    /// <summary>
+    /// Search key of the last submitted search, kept so paging stays on the filtered list.
+    /// </summary>
+    private string searchKey = "";
 
     public StockInquiryFragment()
     {
@@ -119,9 +123,11 @@ public partial class StockInquiryFragment : BaseUserControl, KeyboardEventListen
 
     public void OnEnter()
     {
+        this.NowPage = 1;
+        this.searchKey = this.crlSearch.Text ?? "";
         this.LoadingProStock();
-        // LoadingProStock reads crlSearch.Text synchronously before the request is sent, so
-        // clearing the box here does not affect this query.
+        // LoadingProStock reads searchKey, so clearing the box here does not affect this query
+        // or later page loads.
         this.crlSearch?.Clear();
     }
 
@@ -158,7 +164,7 @@ public partial class StockInquiryFragment : BaseUserControl, KeyboardEventListen
         map.Put("_page", this.NowPage.ToString());
 
         var search = new List<List<string>>();
-        var key = this.crlSearch.Text;
+        var key = this.searchKey;
         if (key.NotEmpty())
         {
             // Searches name or bar_code with a contains match: key "12" becomes "%12%". With an
