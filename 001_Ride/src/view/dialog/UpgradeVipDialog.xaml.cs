@@ -625,6 +625,7 @@ namespace Ride.view.dialog
             }
 
             string num = old + input;
+            mRestInput = false;
             field.Text = num;
             field.ScrollToEnd();
             field.SelectionStart = field.Text.Length;
