@@ -217,8 +217,8 @@ namespace Ride.view.dialog
         }
 
         /// <summary>
-        /// Loads the member's count cards. The list and selection are replaced only when the server
-        /// returns at least one card. On failure or an empty list, the previous list stays shown.
+        /// Loads the member's count cards. An empty list clears the shown list and selection. On
+        /// failure, the previous list stays shown.
         /// </summary>
         private void GetSecondCard()
         {
@@ -235,6 +235,10 @@ namespace Ride.view.dialog
                     List<SecondaryCard> list = data.list;
                     if (null == list || list.Count == 0)
                     {
+                        MSecondaryCardList = new List<SecondaryCard>();
+                        lvSecondaryCard.ItemsSource = MSecondaryCardList;
+                        mSecondaryCard = null;
+                        btSurplusCount.Text = "";
                         ToastWaring("当前会员无次卡", 2);
                         return;
                     }
