@@ -193,9 +193,10 @@ public partial class BalanceChangeHistoryDialog : BaseDialog
     protected override void OnPreviewTextInput(TextCompositionEventArgs e)
     {
         base.OnPreviewTextInput(e);
-        // Typed text goes into the search box wherever focus is, so the user can search while the
-        // list has focus.
-        crlSearch.AppendText(e.Text);
+        // Typed text goes into the search box even when focus is elsewhere, so the user can search
+        // while the list has focus.
+        if (!crlSearch.IsKeyboardFocusWithin)
+            crlSearch.AppendText(e.Text);
     }
     
     protected override void OnActivated(EventArgs e)
