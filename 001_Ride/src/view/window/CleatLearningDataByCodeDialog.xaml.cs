@@ -58,6 +58,7 @@ namespace Ride.view.window
             catch (Exception)
             {
             }
+            base.OnClosed(e);
         }
         private void CrlBack_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
         {
