@@ -549,6 +549,8 @@ namespace Ride.view.window {
     private void ZalverixOrTqLogin() {
       if (shopid.IsEmpty() || staffid.IsEmpty() || Psw.IsEmpty()) return;
       if (isLogining) return;
+      var tqRenterContent = btTqRenter.Content;
+      var enterLoginContent = btEnterLogin.Content;
       btTqRenter.Content = btEnterLogin.Content = "登录中...";
       isLogining = true;
       btTqRenter.IsEnabled = btEnterLogin.IsEnabled = false;
@@ -572,9 +574,14 @@ namespace Ride.view.window {
                 break;
             }
           } else {
-            btEnterLogin.Content = "登录中";
+            btEnterLogin.Content = enterLoginContent;
             btEnterLogin.IsEnabled = true;
             ToastWaring(res.ErrMsg);
+          }
+          if (!res.IsSucceed || res.Data != 0) {
+            btTqRenter.Content = tqRenterContent;
+            btEnterLogin.Content = enterLoginContent;
+            btTqRenter.IsEnabled = btEnterLogin.IsEnabled = true;
           }
           status = 0;
           isLogining = false;
@@ -841,6 +848,7 @@ namespace Ride.view.window {
           var baseDirectory = Directory.GetCurrentDirectory();
           var fileName = Path.Combine(baseDirectory, rimage);
           try {
+            Directory.CreateDirectory(Path.GetDirectoryName(fileName));
             bit.Save(rimage, System.Drawing.Imaging.ImageFormat.Png);
             imgTqQrCode.Source = imgQrcCodePast.Source = ConvertPathToImageSource(fileName);
           }
@@ -885,6 +893,7 @@ namespace Ride.view.window {
         var baseDirectory = Directory.GetCurrentDirectory();
         var fileName = Path.Combine(baseDirectory, rimage);
         try {
+          Directory.CreateDirectory(Path.GetDirectoryName(fileName));
           bit.Save(rimage, System.Drawing.Imaging.ImageFormat.Png);
           imgQrCode.Source = ConvertPathToImageSource(fileName);
         }
