@@ -65,8 +65,8 @@ public partial class MemberSelectCouponDialog : BaseDialog
                 return;
             }
 
-            // The scanned code is passed as no, but only gates the lookup; the request itself
-            // sends the search box text.
+            // The scanned code is passed as no; when present, the request sends it instead of the
+            // search box text.
             OnClickEnter(code);
         });
         Map<Key, Action> map = new();
@@ -181,7 +181,7 @@ public partial class MemberSelectCouponDialog : BaseDialog
 
         if (((TextBox)crlSearch).Text.NotEmpty() || no.NotEmpty())
         {
-            ParamsMap extMap = new ParamsMap().Put("no", ((TextBox)crlSearch).Text).Put("order_no", mOrder.getNo()).Put("appid", "YOUR_APP_ID");
+            ParamsMap extMap = new ParamsMap().Put("no", no.NotEmpty() ? no : ((TextBox)crlSearch).Text).Put("order_no", mOrder.getNo()).Put("appid", "YOUR_APP_ID");
 
             HttpRequester.Post<QueryCouponResult>(ApiClient.QUERY_COUPON_BY_NO_CPT, extMap, (data) =>
             {
@@ -584,9 +584,9 @@ public partial class MemberSelectCouponDialog : BaseDialog
         }
 
         // Vouchers whose minimum spend is above the unpaid amount become unavailable, unless they
-        // are already used. Because of the filter, the else branch never runs.
+        // are already used. The others are set back to available.
         foreach (Voucher item3 in from voucher in voucherList
-                                  where voucher.limit.Trim(2) > mOrder.getUnpaidPrice()
+                                  where !voucher.isAbleUsed.Equals(used)
                                   select voucher)
         {
             if (item3.isAbleUsed.Equals(used))
