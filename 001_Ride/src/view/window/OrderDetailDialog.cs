@@ -294,8 +294,8 @@ namespace Ride.view.window
                             new BrushCardInputPswDialog(this, "退货撤单");
                         _brushCardInputPswDialog.SetListing(isRight =>
                         {
-                            new RefundOrderPswDialog(() => Refund(orderNo), this)
-                                .ShowDialog();
+                            if (isRight)
+                                Refund(orderNo);
                         });
                         _brushCardInputPswDialog.ShowDialog();
                     }
@@ -436,6 +436,11 @@ namespace Ride.view.window
                                 Map("scrap_list", JsonUtils.ToJson(scrapTQList)),
                                 data =>
                                 {
+                                    if (!data.IsSucceed())
+                                    {
+                                        ToastWaring(data.errmsg, 2);
+                                        return;
+                                    }
                                     Reporter.Get().WithdrawOrder("订单撤单，订单号" + orderNo);
                                     PrintManager.Get().PrintTQrderByMap(_map2, false, true);
                                     DaoManager.Get().SaveOrderForUnusualDao()
