@@ -342,7 +342,8 @@ namespace Ride.view.window
             btShowBills.Background = Brushes.White;
             btOrderList.Foreground = Brushes.White;
             btShowBills.Foreground = new SolidColorBrush() { Color = Color.FromRgb(30, 48, 73) };
-            // Switching back always starts again at page one, but mPage keeps its old value.
+            // Switching back always starts again at page one.
+            mPage = 1;
             PagingQueryOrder(mDate,1, false);
         }
 
