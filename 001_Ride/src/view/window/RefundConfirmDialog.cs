@@ -87,6 +87,11 @@ namespace Ride.view.window
         private bool mLock = true;
 
         /// <summary>
+        /// 好买购终端是否已退款成功
+        /// </summary>
+        private bool mHmgRefunded;
+
+        /// <summary>
         /// 红色
         /// </summary>
         private SolidColorBrush red = new SolidColorBrush { Color = Colors.IndianRed };
@@ -249,6 +254,7 @@ namespace Ride.view.window
             bool hasCash = false;
             // Payments left at zero are skipped entirely; they add nothing to payPrice and produce
             // no entry in the pay JSON.
+            mTQListPay.Clear();
             foreach (RefundPay refundPay in mListPay.Where(pay => pay.refund_price > 0))
             {
                 payPrice += refundPay.refund_price;
@@ -266,9 +272,7 @@ namespace Ride.view.window
                 if (refundPay.pay_no.NotEmpty())
                 {
                     payItem.Add("pay_no", refundPay.pay_no);
-                    // mTQListPay is appended on every click and never cleared here. A second
-                    // attempt after a failure adds the same payment again, making Count 2 and
-                    // taking the "multiple mobile payments" branch.
+                    // mTQListPay is cleared before this loop and rebuilt on every click.
                     if (refundPay.direct_payment != 0) mTQListPay.Add(refundPay);
                 }
                 payItem.Add("price", refundPay.refund_price);
@@ -336,9 +340,9 @@ namespace Ride.view.window
                 url = ApiClient.REFUND;
             }
 
-            // The lock and disabled button are restored only on the server-failure and 好买购-failure
-            // paths. After a successful refund, or a failure on the mobile-payment path, the
-            // dialog stays locked.
+            // The lock and disabled button are restored on the server-failure, 好买购-failure and
+            // mobile-payment request-error paths. After a successful refund, or a rejected
+            // mobile-payment refund, the dialog stays locked.
             mLock = true;
             btnRefund.IsEnabled = false;
 
@@ -384,9 +388,11 @@ namespace Ride.view.window
                         catch (Exception e)
                         {
                             LogHelper.Warn($"天阙发起退款失败，退款单号：{mOrder.no}，金额：{amt}", e);
-                            // The exception is rethrown rather than shown as a toast, and the lock
-                            // and button stay set.
-                            throw new Exception("天阙发起退款失败:" + e.Message);
+                            // The error is shown as a toast, and the lock and button are released.
+                            btnRefund.IsEnabled = true;
+                            mLock = false;
+                            ToastWaring("天阙发起退款失败:" + e.Message);
+                            return;
                         }
                         string resultTranStat = result.respData.tranSts;
                         bool resultBizCode = result.respData.bizCode.Equals("0000");
@@ -477,17 +483,18 @@ namespace Ride.view.window
                 else
                 {
                     //处理好买购的退款
-                    bool hmg = false;
+                    bool hmg = mHmgRefunded;
                     // list is filled only by name "好买购支付", including entries with zero refund; the
                     // sum below counts only positive amounts. The terminal refund runs first, and
                     // the server is called only if it reports success.
-                    if (list != null && list.Count > 0)
+                    if (!hmg && list != null && list.Count > 0)
                     {
                         float sum = list.Where(pay => pay.refund_price > 0).Sum(pay => pay.refund_price);
                         // All 好买购 amounts are refunded against the first such payment's pay_no.
                         string payNo = list[0].pay_no;
                         string formatSum = sum.Format();
                         hmg = HmgPos.HMGRefund(formatSum, payNo);
+                        mHmgRefunded = hmg;
                     }
 
                     // On terminal failure the lock is released so the user can retry, and no
