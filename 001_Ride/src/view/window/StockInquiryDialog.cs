@@ -44,6 +44,10 @@ namespace Ride.view.window
 		int NowPage = 1;
 		String CateId = "";
 		/// <summary>
+		/// Barcode keyword of the last query, so paging stays on the list that was shown.
+		/// </summary>
+		String SearchKey = "";
+		/// <summary>
 		/// Set for the whole time a request is in flight; paging and category clicks are ignored
 		/// while it is true, so they cannot stack a second request.
 		/// </summary>
@@ -136,7 +140,7 @@ namespace Ride.view.window
 				if (NowPage <= 1) return;
 				if (IsSearching) return;
 				NowPage--;
-				QueryProListByCateId(CateId, NowPage);
+				QueryProListByCateId(CateId, NowPage, SearchKey);
 				RefreshUI();
 				args.Handled = true;
 			};
@@ -148,7 +152,7 @@ namespace Ride.view.window
 				if (NowPage == TotalPage) return;
 				if (IsSearching) return;
 				NowPage++;
-				QueryProListByCateId(CateId, NowPage);
+				QueryProListByCateId(CateId, NowPage, SearchKey);
 				RefreshUI();
 				args.Handled = true;
 			};
@@ -245,6 +249,7 @@ namespace Ride.view.window
 		public void QueryProListByCateId(String cateId = "", int page = 1, String bar_code = "")
 		{
 			IsSearching = true;
+			SearchKey = bar_code;
 			ParamsMap pm = new ParamsMap();
 			pm.Put("_page", page);
 			pm.Put("_page_size", "20");
