@@ -386,7 +386,7 @@ namespace Ride.view.window
                     // Reloads with the status tab that was active, so changes made in the detail
                     // dialog show up. Before any tab is clicked, status is "", which sends no
                     // status filter.
-                    QueryOrderDelivery(status);
+                    QueryOrderDelivery(status == "全部" ? "" : status);
                 };
                 detailDialog.ShowDialog();
             
@@ -609,9 +609,12 @@ namespace Ride.view.window
                 if (data.IsSucceed())
                 {
                     mOrderDeliveryList = data.List;
-                    // After this line both fields point to the same list from the response, until
-                    // a source toggle or a search replaces mNowOrderDeliveryList with a new list.
-                    mNowOrderDeliveryList = mOrderDeliveryList;
+                    // mNowOrderDeliveryList holds the response's orders minus those from sources
+                    // that are turned off, until a source toggle or a search replaces it.
+                    mNowOrderDeliveryList = mOrderDeliveryList.Where(o => (isOnLineOrde || !o.isMallOrder())
+                        && (isInStoreOrder || !o.isInStoreOrder())
+                        && (isThirdPartyOrder || !o.isThirdPartyOrder())
+                        && (isOutsideOrder || !o.isOutsideOrder())).ToList();
                     // The list box gets a copy, so later changes to mNowOrderDeliveryList or
                     // mOrderDeliveryList do not reach the displayed items until ItemsSource is set
                     // again.
