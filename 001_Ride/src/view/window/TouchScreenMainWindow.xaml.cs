@@ -208,19 +208,28 @@ namespace Ride.view.window
         private bool touchUsed = false;
         private bool isReportProName = false;
         private bool isDragging = false;
+        //全局鼠标抬起事件的当前接收窗口
+        private static TouchScreenMainWindowDialog sMouseUpTarget;
+        private static bool sMouseUpHandlerRegistered = false;
 
     public TouchScreenMainWindowDialog()
         {
             InitializeComponent();
             // The handler is registered for every UIElement in the application, not only this
             // window, and handledEventsToo is true, so it runs even for events already marked
-            // handled. Class handlers cannot be unregistered, so each construction of this window
-            // adds another one.
-            EventManager.RegisterClassHandler(typeof(UIElement), PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler(GlobalPreviewMouseLeftButtonDown), true);
+            // handled. Class handlers cannot be unregistered, so it is registered once and forwards
+            // to the most recently loaded window until that window closes.
+            if (!sMouseUpHandlerRegistered)
+            {
+                sMouseUpHandlerRegistered = true;
+                EventManager.RegisterClassHandler(typeof(UIElement), PreviewMouseLeftButtonUpEvent, new MouseButtonEventHandler((s, e) => sMouseUpTarget?.GlobalPreviewMouseLeftButtonDown(s, e)), true);
+            }
+            this.Closed += (s, e) => { if (sMouseUpTarget == this) sMouseUpTarget = null; };
             // Search gets keyboard focus once the window is loaded, so scanner input typed as keys
             // lands in the search box.
             this.Loaded += (sender, args) =>
             {
+                sMouseUpTarget = this;
                 crlSearch.Focus();
                 args.Handled = true;
             };
