@@ -397,7 +397,7 @@ namespace Ride.view.window
                                 // "5.00".
                                 var addProList = currentProductList.Where(pro => pro.price.Contains(input)).ToList();
                                 var pros = ProPool.Get().MapPro.Values;
-                                addProList.AddRange(pros.Where(pro => pro.price.Contains(input)));
+                                addProList.AddRange(pros.Where(pro => pro.price.Contains(input) && !addProList.Any(a => a.proid == pro.proid)).ToList());
                                 // Matches are capped at one page of tiles, as in the mnemonic
                                 // search.
                                 if (addProList.Count > WNumber * HNumber) addProList = new List<Product>(addProList.GetRange(0, WNumber * HNumber));
