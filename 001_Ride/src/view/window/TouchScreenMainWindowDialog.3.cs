@@ -68,12 +68,14 @@ namespace Ride.view.window
                             {
                                 ProEditorMessageDialog dialog = new ProEditorMessageDialog(this, new OrderPro(pro));
                                 dialog.SetUnused();
-                                // The dialog result is written back into the shared Product before
-                                // it is added, so pro.num keeps the typed value afterwards.
+                                // The dialog result is written into the shared Product while it is
+                                // added, then the earlier pro.num is put back.
                                 dialog.SetListener((p) =>
                                 {
+                                    string oldNum = pro.num;
                                     pro.num = p.UINum;
                                     Add2ShoppingCart(pro);
+                                    pro.num = oldNum;
                                 });
                                 dialog.ShowDialog();
                             }
@@ -273,13 +275,13 @@ namespace Ride.view.window
                 PayBsProxy.LoginMember(this, member =>
                 {
                     // An empty max-times setting means logins are not limited. Otherwise the limit
-                    // is parsed with parse2fen and compared with the member's login count for the
+                    // is parsed as a number and compared with the member's login count for the
                     // day. Over the limit, login needs the override password if one is configured;
                     // with no password it is refused.
                     string maxTime = ShopConfigUtils.Get().GetMaxMemberLoginTimes();
                     if (maxTime.NotEmpty())
                     {
-                        if (DecimalUtils.parse2fen(maxTime) > member.getLoginTimes())//次数未超过限制时
+                        if (DecimalUtils.Trim(maxTime) > member.getLoginTimes())//次数未超过限制时
                         {
                             mOrder.loginMember(member, false);
                             ShowHintMessage("会员: " + member.vip_no + " 已登录");
