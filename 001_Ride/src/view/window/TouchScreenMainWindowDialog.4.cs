@@ -33,7 +33,10 @@ namespace Ride.view.window
             // Only a logged-in member has a card number to re-query; a logout needs no lookup
             // here.
             if (!mOrder.isLogined())
+            {
+                RunOnUiThread(() => MemberLoginRefreshUI());
                 return;
+            }
             // The task is queued from the UI thread, and its callback touches the cart views.
             RunOnUiThread(() =>
             {
