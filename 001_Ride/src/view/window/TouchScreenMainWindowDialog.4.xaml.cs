@@ -664,7 +664,7 @@ namespace Ride.view.window
                         tpTopInfo.tvVersion.Text = "有新版本";
                         ShowHintMessage("有新版本");
                     }
-                    if (soft.status.Equals("-1") || string.Compare(latestVersion, AppInfo.getVerNo(), StringComparison.Ordinal) > 0)
+                    if (soft.status.Equals("-1") || new Version(latestVersion) > new Version(AppInfo.getVerNo()))
                     {
                         String negativeText = active ? "取消" : "近期不提醒";
                         AlertDialog("检查到新版本,是否下载更新? \r\n" +
