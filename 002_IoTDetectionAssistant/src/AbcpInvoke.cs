@@ -63,6 +63,8 @@ namespace IoTDetectionAssistant
             }
         }
 
+        private static AbcpNative.CallbackAbcpString msCallbackAbcpString = new AbcpNative.CallbackAbcpString(AbcpInvoke.OnAbcpString);
+
         public static void AbcpZimIdInitTest(string metainfo, string smileType, string smileFlag, AbcpInvoke.CallbackString callback)
         {
             int num = 0;
@@ -71,9 +73,9 @@ namespace IoTDetectionAssistant
                 num = AbcpInvoke.msSeedId++;
                 AbcpInvoke.msMapAbcpString[num] = callback;
             }
-            // This delegate is passed straight into native code, and no managed field keeps a
+            // This delegate is passed straight into native code, and a static field keeps a
             // reference to it.
-            AbcpNative.CallbackAbcpString callbackAbcpString = new AbcpNative.CallbackAbcpString(AbcpInvoke.OnAbcpString);
+            AbcpNative.CallbackAbcpString callbackAbcpString = AbcpInvoke.msCallbackAbcpString;
             AbcpInvoke.msAbcpNative.ZimIdInitTest(num, metainfo, smileType, smileFlag, callbackAbcpString);
         }
 
