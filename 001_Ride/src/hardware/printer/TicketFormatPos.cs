@@ -416,7 +416,7 @@ namespace Ride.hardware.printer
                     2 => "*" + name.Substring(1),
                     _ => name.Substring(0, 1) + "*" + name.Substring(namePartLength - 1)
                 };
-                var cardNo = member.vip_no;
+                var cardNo = member.vip_no ?? string.Empty;
                 var cardPartLength = cardNo.Length;
                 // With card numbers hidden, lengths 4 to 10 keep the first two and last two, e.g.
                 // 12345678 becomes 12****78; 11 or more keep the first three and characters 8 to
