@@ -83,12 +83,12 @@ namespace Ride.hardware.scale.dh
                     //创建一个定时器用于接收数据使用，因为大华电子称接收有时候未及时刷新电子称屏幕，只有LED刷新后立刻重量才会读取，所以通过定时来处理
                     staTimer?.Stop();
                     staTimer = new System.Timers.Timer(200);
-                    // Each tick writes a line to the scale and then allows the next DataReceived
-                    // to be handled.
+                    // Each tick writes a line to the scale and then, unless paused, allows the next
+                    // DataReceived to be handled.
                     staTimer.Elapsed += delegate
                     {
                         serialPort.WriteLine("Heartbeat");
-                        unUsed = false;
+                        if (!mPause) unUsed = false;
                     };
                     staTimer.Start();
                 }
