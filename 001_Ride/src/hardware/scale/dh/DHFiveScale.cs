@@ -66,9 +66,10 @@ namespace Ride.hardware.scale.dh
                     staTimer.Elapsed += (o, e) =>
                     {
 
-                        // Each poll re-arms unUsed so the next DataReceived event is processed.
+                        // Each poll, unless paused, re-arms unUsed so the next DataReceived event is
+                        // processed.
                         serialPort.WriteLine("P");
-                        unUsed = false;
+                        if (!mPause) unUsed = false;
                     };
                     staTimer.Start();
 
