@@ -96,7 +96,7 @@ namespace Ride.hardware.scale.qh
         /// </summary>
         public void sp_OnReceiveData(byte[] data)
         {
-            if (canInvoke) return;
+            if (canInvoke || mPause) return;
             canInvoke = true;
             int i = 0, j = 0;
             WeightMessage m_kg = new WeightMessage();
