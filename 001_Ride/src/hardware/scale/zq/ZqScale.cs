@@ -51,7 +51,7 @@ namespace Ride.hardware.scale.zq
                 staTimer?.Stop();
                 staTimer = new System.Timers.Timer(200);
                 // Elapsed runs on a thread-pool thread, so each tick only queues a read task.
-                staTimer.Elapsed += (o, e) => { GetWeight(); };
+                staTimer.Elapsed += (o, e) => { if (!mPause) GetWeight(); };
                 staTimer.Start();
             }
             else
