@@ -113,7 +113,7 @@ namespace Ride.hardware.scale.tld
                                     // negative weight.
                                     bool isNegative = (45 == byRcvData[1]);
 
-                                    string weigh = Encoding.Default.GetString(byRcvData, 1, 16).Trim();
+                                    string weigh = Encoding.Default.GetString(byRcvData, 1, 16).Trim().TrimStart('-');
                                     if (weigh.Contains("P"))
                                     {
                                         // Drops the trailing part that starts at 'P'.
