@@ -55,13 +55,15 @@ namespace Ride.module.database.dbhelper
         /// Only updates a bar code that already exists; if none matches, nothing happens.
         /// </summary>
         public void UpData(Product product) {
-            SQLiteConnection conn = GetConn();
-            String content = Base64Utils.encode(JsonUtils.ToJson(product));
-            String sql = "UPDATE " + TableName() + " SET content = @content WHERE bar_code = @bar_code";
-            SQLiteCommand command = new SQLiteCommand(sql, conn);
-            command.Parameters.AddWithValue("@content", content);
-            command.Parameters.AddWithValue("@bar_code", product.bar_code ?? "");
-            command.ExecuteNonQuery();
+            lock (locker) {
+                SQLiteConnection conn = GetConn();
+                String content = Base64Utils.encode(JsonUtils.ToJson(product));
+                String sql = "UPDATE " + TableName() + " SET content = @content WHERE bar_code = @bar_code";
+                SQLiteCommand command = new SQLiteCommand(sql, conn);
+                command.Parameters.AddWithValue("@content", content);
+                command.Parameters.AddWithValue("@bar_code", product.bar_code ?? "");
+                command.ExecuteNonQuery();
+            }
 
         }
 
@@ -91,12 +93,9 @@ namespace Ride.module.database.dbhelper
             }
         }
 
-        /// <summary>
-        /// This lock uses a string built at runtime, not the shared locker used by Query.
-        /// </summary>
         public void Delete(String bar_code)
         {
-            lock ("lock" + TableName()) {
+            lock (locker) {
                 string sql = "delete from " + TableName() + " where bar_code = (@bar_code)";
                 SQLiteCommand command = new SQLiteCommand(sql, GetConn());
                 command.Parameters.AddWithValue("@bar_code", bar_code ?? "");
