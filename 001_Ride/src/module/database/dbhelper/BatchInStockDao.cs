@@ -78,7 +78,7 @@ namespace Ride.module.database.dbhelper
                 string sql = "select * from " + TableName();
                 if (where != null) sql += " where " + where;
                 SQLiteCommand command = new SQLiteCommand(sql, GetConn());
-                SQLiteDataReader reader = command.ExecuteReader();
+                using (SQLiteDataReader reader = command.ExecuteReader())
                 while (reader.Read())
                 {
                     // Column 1 is content; this depends on the column order in
