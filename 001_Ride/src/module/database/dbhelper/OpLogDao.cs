@@ -74,7 +74,7 @@ namespace Ride.module.database.dbhelper
                 sql += string.Format(" limit {0} offset {1}", limit, offset);
                 SQLiteCommand cmd = new SQLiteCommand(sql, GetConn());
 
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
                 while (reader.Read())
                 {
                     OpLogModel obj = ReadRecord(reader);
