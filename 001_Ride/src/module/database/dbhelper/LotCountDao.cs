@@ -48,16 +48,19 @@ namespace Ride.module.database.dbhelper
 
         public void UpData(Product product)
         {
-            SQLiteConnection conn = GetConn();
+            lock (locker)
+            {
+                SQLiteConnection conn = GetConn();
 
-            string json = JsonUtils.ToJson(product);
-            string content = Base64Utils.encode(json);
+                string json = JsonUtils.ToJson(product);
+                string content = Base64Utils.encode(json);
 
-            string sql = "UPDATE " + TableName() + " SET content = @content WHERE bar_code = @bar_code";
-            SQLiteCommand cmd = new SQLiteCommand(sql, conn);
-            cmd.Parameters.AddWithValue("@content", $"{content}");
-            cmd.Parameters.AddWithValue("@bar_code", $"{product.bar_code}");
-            cmd.ExecuteNonQuery();
+                string sql = "UPDATE " + TableName() + " SET content = @content WHERE bar_code = @bar_code";
+                SQLiteCommand cmd = new SQLiteCommand(sql, conn);
+                cmd.Parameters.AddWithValue("@content", $"{content}");
+                cmd.Parameters.AddWithValue("@bar_code", $"{product.bar_code}");
+                cmd.ExecuteNonQuery();
+            }
         }
 
         public List<Product> Query(string where = null)
@@ -74,7 +77,7 @@ namespace Ride.module.database.dbhelper
                 }
 
                 SQLiteCommand cmd = new SQLiteCommand(sql, GetConn());
-                SQLiteDataReader reader = cmd.ExecuteReader();
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
                 while (reader.Read())
                 {
                     string strProduct = reader.GetString(1);
@@ -91,7 +94,7 @@ namespace Ride.module.database.dbhelper
         /// </summary>
         public void Delete(string bar_code)
         {
-            lock ("lock" + TableName())
+            lock (locker)
             {
                 string sql = "delete from " + TableName() + " where bar_code = (@bar_code)";
 
