@@ -44,7 +44,8 @@ namespace Ride.module.database.dbhelper
                 command.Parameters.AddWithValue("@weight" + i, m.weight);
             }
             // Strips the trailing comma. An empty array leaves an empty string here, and
-            // Remove(-1) then throws.
+            // nothing is written.
+            if (joinStr.Length == 0) return;
             joinStr = joinStr.Remove(joinStr.Length - 1);
             command.CommandText = "REPLACE INTO " + TableName()
                                   + " (protocol,domain,is_active,weight) VALUES" + joinStr;
