@@ -28,8 +28,8 @@ namespace Ride.module.database.dbhelper
         }
 
         /// <summary>
-        /// Single multi-row statement with six parameters per row. An empty array throws at the
-        /// Remove below, and very large batches can exceed SQLite's parameter limit.
+        /// Single multi-row statement with six parameters per row. An empty array writes nothing,
+        /// and very large batches can exceed SQLite's parameter limit.
         /// </summary>
         public override void Insert(params DomainNameLog[] content) {
             SQLiteConnection conn = GetConn();
@@ -46,6 +46,7 @@ namespace Ride.module.database.dbhelper
                 command.Parameters.AddWithValue("@pool" + i, m.pool ?? "");
                 command.Parameters.AddWithValue("@create_time" + i, m.create_time ?? "");
             }
+            if (joinStr.Length == 0) return;
             joinStr = joinStr.Remove(joinStr.Length - 1);
             command.CommandText = "REPLACE INTO " + TableName()
                                   + " (type,desc,domain,request_url,pool,create_time) VALUES" + joinStr;
