@@ -104,7 +104,7 @@ namespace Ride.module.runnable.task
 
             //更新促销
             var result2 = new RefreshPromotionTask().Exec();
-            if (result2.IsSucceed)
+            if (result2.IsSucceed && result2.Data)
                 CommitVersionId("", newPromotionVerId);
             else if (mIsActive) Error("更新促销数据失败:" + result2.ErrMsg);
 
