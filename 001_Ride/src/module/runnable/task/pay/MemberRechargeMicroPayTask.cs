@@ -140,6 +140,7 @@ namespace Ride.module.runnable.task.pay
             // Checked only at the top of the retry loop, so a request or sleep already running
             // still completes.
             mReleased = true;
+            mTaskQuery?.Release();
         }
     }
 }
