@@ -102,8 +102,7 @@ namespace Ride.module.runnable.task.pay
 
 
         /// <summary>
-        /// Replaces any earlier poll task; Release on this class does not stop it, because it only
-        /// sets the flag.
+        /// Replaces any earlier poll task; Release on this class also stops the running poll.
         /// </summary>
         private UpgradeVipResult LoopQuery(string payNo)
         {
@@ -121,6 +120,7 @@ namespace Ride.module.runnable.task.pay
         public void Release()
         {
             mReleased = true;
+            mTaskQuery?.Release();
         }
     }
 }
