@@ -27,8 +27,9 @@ namespace Ride.sync_scale
             int department, int shelfDays);
 
         /// <summary>
-        /// Items whose PLU (or, without one, characters 2..6 of bar_code) is not a number of at
-        /// most 6 digits are skipped and counted as failed.
+        /// Items whose bar_code is shorter than 7 characters, or whose PLU (or, without one,
+        /// characters 2..6 of bar_code) is not a number of at most 6 digits, are skipped and counted
+        /// as failed.
         /// </summary>
         public ImportResult importProduct(SyncScale scale, List<SyncProduct> prolist)
         {
@@ -46,9 +47,9 @@ namespace Ride.sync_scale
                 foreach (var product in prolist)
                 {
                     var lfCode = product.plu;
-                    if (string.IsNullOrEmpty(lfCode)) lfCode = product.bar_code.Substring(2, 5);
+                    if (string.IsNullOrEmpty(lfCode)) lfCode = product.bar_code?.Length >= 7 ? product.bar_code.Substring(2, 5) : "";
                     var ret = -1;
-                    if (lfCode.Length <= 6 && int.TryParse(lfCode, out var pluNo))
+                    if (lfCode.Length <= 6 && product.bar_code?.Length >= 7 && int.TryParse(lfCode, out var pluNo))
                     {
                         ret = Yjy_SendPLU(pluNo, product.bar_code.Substring(2, 5), product.name,
                             ComUtils.getNoDecimalProPrice(product), DecimalUtils.ParseInt(ComUtils.getUnit(product.unit_name)),
