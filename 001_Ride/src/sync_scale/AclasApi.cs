@@ -52,8 +52,8 @@ namespace Ride.sync_scale
         private uint _lastError = ERR_SUCCESS;
 
         /// <summary>
-        /// Items whose PLU (or, without one, characters 2..6 of bar_code) is not a number are left
-        /// out and reported as failed.
+        /// Items whose bar_code is shorter than 7 characters, or whose PLU (or, without one,
+        /// characters 2..6 of bar_code) is not a number, are left out and reported as failed.
         /// </summary>
         public ImportResult importProduct(SyncScale scale, List<SyncProduct> prolist)
         {
@@ -67,8 +67,8 @@ namespace Ride.sync_scale
             foreach (var product in prolist)
             {
                 var lfCode = product.plu;
-                if (string.IsNullOrEmpty(lfCode)) lfCode = product.bar_code.Substring(2, 5);
-                if (!int.TryParse(lfCode, out var pluNo))
+                if (string.IsNullOrEmpty(lfCode)) lfCode = product.bar_code?.Length >= 7 ? product.bar_code.Substring(2, 5) : "";
+                if (!(product.bar_code?.Length >= 7) || !int.TryParse(lfCode, out var pluNo))
                 {
                     failBarCode += product.bar_code + ",";
                     result.failCount++;
