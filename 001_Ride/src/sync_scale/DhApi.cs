@@ -13,7 +13,8 @@ namespace Ride.sync_scale
     static class DhApi
     {
         /// <summary>
-        /// Products of the current call that have no PLU; emptied at the start of each call.
+        /// Products of the current call that have no PLU or a bar_code shorter than 7 characters;
+        /// emptied at the start of each call.
         /// </summary>
         private static List<SyncProduct> mFailProductList = new List<SyncProduct>();
         public static ImportResult importProduct(SyncScale scale, List<SyncProduct> prolist,
@@ -21,12 +22,12 @@ namespace Ride.sync_scale
         {
             var result = new ImportResult();
             mFailProductList.Clear();
-            // Items without a PLU are removed from the caller's list itself, which the caller will
-            // see afterwards.
+            // Items without a PLU or with a bar_code shorter than 7 characters are removed from the
+            // caller's list itself, which the caller will see afterwards.
             for (int i = 0; i < prolist.Count;)
             {
                 var pro = prolist[i];
-                if (string.IsNullOrEmpty(pro.plu))
+                if (string.IsNullOrEmpty(pro.plu) || !(pro.bar_code?.Length >= 7))
                 {
                     mFailProductList.Add(pro);
                     prolist.RemoveAt(i--);
