@@ -264,6 +264,7 @@ namespace Ride.module.product {
                                             {
                                                 case "斤":
                                                 case "500g":
+                                                case "500克":
                                                     num *= 2;
                                                     break;
                                                 case "两":
@@ -306,6 +307,7 @@ namespace Ride.module.product {
                                                     break;
                                                 case "斤":
                                                 case "500g":
+                                                case "500克":
                                                     num /= 500;
                                                     break;
                                                 case "两":
