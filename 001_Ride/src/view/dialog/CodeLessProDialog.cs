@@ -526,6 +526,7 @@ namespace Ride.view.dialog
             catch (Exception)
             {
             }
+            base.OnClosed(e);
         }
     }
 }
