@@ -275,6 +275,7 @@ namespace Ride.view.dialog
             {
 
             }
+            base.OnClosed(e);
         }
 
         public void SetUnused()
