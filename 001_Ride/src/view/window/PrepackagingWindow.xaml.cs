@@ -373,6 +373,7 @@ namespace Ride.view.window
             catch (Exception ex)
             {
             }
+            base.OnClosed(e);
         }
 
         /// <summary>
