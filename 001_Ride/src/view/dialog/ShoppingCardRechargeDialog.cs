@@ -123,7 +123,7 @@ namespace Ride.view.dialog
                 }
                 else
                 {
-                    mIsPaying = false;
+                    if (mIsPaying) { ToastWaring("正在支付，请稍后"); return; }
                     this.AlertDialog("充值金额为：" + etChargeValue.Text + "\n确认使用" + mCurPayItem.Name + "支付吗",
                         () => OnClickRecharge(), () => { SelectInputBox(etPayValue); }, "确定", "取消");
                 }
@@ -255,7 +255,7 @@ namespace Ride.view.dialog
             parma.Put("pay_method", payName);
             parma.Put("price", chargePrice.ToString("F"));
             HttpRequester.Post(ApiClient.SHOPPING_CARD_RECHARGE, parma,
-                (ShoppingCardRechargeResult data) => { OnRechargeResult(data, chargePrice); });
+                (ShoppingCardRechargeResult data) => { OnRechargeResult(data, chargePrice); }, err => mIsPaying = false);
         }
 
         private void OnRechargeResult(ShoppingCardRechargeResult data, decimal payPrice)
