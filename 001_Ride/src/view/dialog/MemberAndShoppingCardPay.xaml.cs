@@ -263,7 +263,7 @@ namespace Ride.view.dialog
                             string maxLoginTime = ShopConfigUtils.Get().GetMaxMemberLoginTimes();
                             if (StringExtensions.NotEmpty(maxLoginTime))
                             {
-                                if (DecimalUtils.parse2fen(maxLoginTime) > member.getLoginTimes())
+                                if (DecimalUtils.Trim(maxLoginTime, 2) > member.getLoginTimes())
                                 {
                                     //登录次数小于最大限制时  通过选项进入输入会员密码
                                     if (ShopConfigUtils.Get().GetCheckVipSmacode())
