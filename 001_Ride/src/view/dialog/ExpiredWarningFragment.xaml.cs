@@ -71,12 +71,13 @@ namespace Ride.view.dialog
                     }, 200, "LoadingExpiredWarn");
                 args.Handled = true;
             };
-            // The search button calls OnEnter, which confirms the page box rather than running a
-            // search, so the list only reloads when the page text is a valid page.
+            // The search button puts page 1 in the page box and confirms it through OnEnter, so
+            // the search starts at page 1.
             ViewOnClick.OnClickDown(
                 bdEnter, (sender, args) =>
                 {
                     NowPage = 1;
+                    tbNowPage.Text = NowPage.ToString();
                     OnEnter();
                     args.Handled = true;
                 }
