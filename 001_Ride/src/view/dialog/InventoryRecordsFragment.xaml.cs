@@ -85,9 +85,10 @@ namespace Ride.view.dialog
 
             ViewOnClick.OnClickDown(bdEnter, (sender, args) =>
             {
-                // The Search button resets NowPage and then confirms. OnClickConfirm still reads
-                // the number shown in the page box, not NowPage.
+                // The Search button resets NowPage and the page box, then confirms, since
+                // OnClickConfirm reads the number shown in the page box, not NowPage.
                 NowPage = 1;
+                tbNowPage.Text = NowPage.ToString();
                 OnEnter();
                 args.Handled = true;
             });
