@@ -40,6 +40,10 @@ namespace Ride.view.window
         private string _type;
         private bool mIsRefundOrder;
         private bool mIsAllowRefund;
+        /// <summary>
+        /// 好买购终端是否已退款成功
+        /// </summary>
+        private bool mHmgRefunded;
         public OrderDetailDialog(Window owner, string orderNo, string type, bool isLoadLocal = false) : base(owner)
         {
             _orderNo = orderNo;
@@ -464,9 +468,9 @@ namespace Ride.view.window
                 var hmgPaymethod_list =
                     RefundPaymethod_list.Where((pay) => pay != null && pay.name == "好买购支付").ToList();
                 // Stays false when there are no HmgPos payments. The check below then lets the
-                // server void go ahead.
-                var hmgState = false;
-                if (hmgPaymethod_list is { Count: > 0 })
+                // server void go ahead. A terminal refund that already succeeded is not repeated.
+                var hmgState = mHmgRefunded;
+                if (!hmgState && hmgPaymethod_list is { Count: > 0 })
                 {
                     // Only positive amounts are summed. The first entry's pay_no is used as the
                     // reference for the whole refund.
@@ -474,6 +478,7 @@ namespace Ride.view.window
                     var refundNo = hmgPaymethod_list[0].pay_no;
                     var refundAmount = amt.Format();
                     hmgState = hardware.bankpos.hmg.HmgPos.HMGRefund(refundAmount, refundNo);
+                    mHmgRefunded = hmgState;
                 }
 
                 // The HmgPos refund runs synchronously before the server void. If it fails, the
