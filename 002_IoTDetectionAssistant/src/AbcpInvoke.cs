@@ -65,6 +65,10 @@ namespace IoTDetectionAssistant
 
         private static AbcpNative.CallbackAbcpString msCallbackAbcpString = new AbcpNative.CallbackAbcpString(AbcpInvoke.OnAbcpString);
 
+        private static AbcpNative.CallbackAbcpResponse msCallbackAbcpProcess = new AbcpNative.CallbackAbcpResponse(AbcpInvoke.OnAbcpProcess);
+
+        private static AbcpNative.CallbackAbcpResponse msCallbackAbcpFinish = new AbcpNative.CallbackAbcpResponse(AbcpInvoke.OnAbcpFinish);
+
         public static void AbcpZimIdInitTest(string metainfo, string smileType, string smileFlag, AbcpInvoke.CallbackString callback)
         {
             int num = 0;
@@ -145,8 +149,8 @@ namespace IoTDetectionAssistant
                 num = AbcpInvoke.msSeedId++;
                 AbcpInvoke.msMapAbcpCallback[num] = value;
             }
-            AbcpNative.CallbackAbcpResponse process2 = new AbcpNative.CallbackAbcpResponse(AbcpInvoke.OnAbcpProcess);
-            AbcpNative.CallbackAbcpResponse finish2 = new AbcpNative.CallbackAbcpResponse(AbcpInvoke.OnAbcpFinish);
+            AbcpNative.CallbackAbcpResponse process2 = AbcpInvoke.msCallbackAbcpProcess;
+            AbcpNative.CallbackAbcpResponse finish2 = AbcpInvoke.msCallbackAbcpFinish;
             AbcpInvoke.msAbcpNative.BPCallInit(num, appId, appVersion, json, process2, finish2);
         }
 
@@ -161,8 +165,8 @@ namespace IoTDetectionAssistant
                 num = AbcpInvoke.msSeedId++;
                 AbcpInvoke.msMapAbcpCallback[num] = value;
             }
-            AbcpNative.CallbackAbcpResponse process2 = new AbcpNative.CallbackAbcpResponse(AbcpInvoke.OnAbcpProcess);
-            AbcpNative.CallbackAbcpResponse finish2 = new AbcpNative.CallbackAbcpResponse(AbcpInvoke.OnAbcpFinish);
+            AbcpNative.CallbackAbcpResponse process2 = AbcpInvoke.msCallbackAbcpProcess;
+            AbcpNative.CallbackAbcpResponse finish2 = AbcpInvoke.msCallbackAbcpFinish;
             AbcpInvoke.msAbcpNative.BPGetMetaInfo(num, appId, json, process2, finish2);
         }
 
@@ -177,8 +181,8 @@ namespace IoTDetectionAssistant
                 num = AbcpInvoke.msSeedId++;
                 AbcpInvoke.msMapAbcpCallback[num] = value;
             }
-            AbcpNative.CallbackAbcpResponse process2 = new AbcpNative.CallbackAbcpResponse(AbcpInvoke.OnAbcpProcess);
-            AbcpNative.CallbackAbcpResponse finish2 = new AbcpNative.CallbackAbcpResponse(AbcpInvoke.OnAbcpFinish);
+            AbcpNative.CallbackAbcpResponse process2 = AbcpInvoke.msCallbackAbcpProcess;
+            AbcpNative.CallbackAbcpResponse finish2 = AbcpInvoke.msCallbackAbcpFinish;
             AbcpInvoke.msAbcpNative.BPStartService(num, appId, serviceCode, json, process2, finish2);
         }
 
@@ -193,8 +197,8 @@ namespace IoTDetectionAssistant
                 num = AbcpInvoke.msSeedId++;
                 AbcpInvoke.msMapAbcpCallback[num] = value;
             }
-            AbcpNative.CallbackAbcpResponse process2 = new AbcpNative.CallbackAbcpResponse(AbcpInvoke.OnAbcpProcess);
-            AbcpNative.CallbackAbcpResponse finish2 = new AbcpNative.CallbackAbcpResponse(AbcpInvoke.OnAbcpFinish);
+            AbcpNative.CallbackAbcpResponse process2 = AbcpInvoke.msCallbackAbcpProcess;
+            AbcpNative.CallbackAbcpResponse finish2 = AbcpInvoke.msCallbackAbcpFinish;
             AbcpInvoke.msAbcpNative.BPStopService(num, appId, serviceCode, json, process2, finish2);
         }
     }
