@@ -44,6 +44,10 @@ namespace Ride.view.dialog
         public TextBox mCurTextBox;
 
         private OnlineOrder _onlineOrder = null;
+        /// <summary>
+        /// 好买购终端已退款成功的订单号
+        /// </summary>
+        private readonly HashSet<string> mHmgRefundedNos = new HashSet<string>();
 
         public NewRefundDialogV2(Window owner) : base(owner)
         {
@@ -464,15 +468,10 @@ namespace Ride.view.dialog
                 else
                 {
                     var dialog = new BrushCardInputPswDialog(this, "退货撤单");
-                    // The card dialog's result flag is not checked here. The password dialog still
-                    // has to succeed before Refund runs.
                     dialog.SetListing((isRight) =>
                     {
-                        var crlPwdDialog = new RefundOrderPswDialog(() =>
-                        {
+                        if (isRight)
                             Refund(order);
-                        }, this);
-                        crlPwdDialog.ShowDialog();
                     });
                     dialog.ShowDialog();
                 }
@@ -562,13 +561,13 @@ namespace Ride.view.dialog
                         LogHelper.Warn($"天阙发起退款失败，退款单号：{orderNo}，金额：{refundPrice}", e);
                         throw new Exception($"天阙发起退款失败:{e.Message}");
                     }
-                    string tranSts = tqPayResultEntity.respData.tranSts;
-                    var isBizSucc = tqPayResultEntity.respData.bizCode.Equals("0000");
+                    string tranSts = tqPayResultEntity.respData?.tranSts;
+                    var isBizSucc = "0000".Equals(tqPayResultEntity.respData?.bizCode);
                     // An empty tranSts is accepted as long as bizCode is 0000. A non-empty tranSts
                     // must be REFUNDSUC.
                     if ((tranSts.NotEmpty() && !tranSts.Equals("REFUNDSUC")) || !isBizSucc)
                     {
-                        ToastWaring("天阙发起退款失败：" + tqPayResultEntity.respData.bizMsg);
+                        ToastWaring("天阙发起退款失败：" + tqPayResultEntity.respData?.bizMsg);
                         return;
                     }
                     var scrapList = new List<TQResult>()
@@ -652,10 +651,11 @@ namespace Ride.view.dialog
             else
             {
                 // The terminal refund runs before the server scrap. If the scrap then fails, the
-                // terminal money has already been returned.
+                // terminal money has already been returned. A terminal refund that already
+                // succeeded for this sale is not repeated.
                 var hmgPayList = refundPayList.Where(pay => pay is { name: "好买购支付" }).ToList();
-                bool isHmgRefund = false;
-                if (hmgPayList.Count > 0)
+                bool isHmgRefund = mHmgRefundedNos.Contains(orderNo);
+                if (!isHmgRefund && hmgPayList.Count > 0)
                 {
                     // Zero and negative entries are excluded from the amount, yet the first
                     // entry's pay_no is used regardless of its price.
@@ -663,6 +663,7 @@ namespace Ride.view.dialog
                     string pay_no = hmgPayList[0].pay_no;
                     string refundPriceStr = refundPrice.Format();
                     isHmgRefund = HmgPos.HMGRefund(refundPriceStr, pay_no);
+                    if (isHmgRefund) mHmgRefundedNos.Add(orderNo);
                 }
                 // A failed terminal refund stops here, so the sale is not scrapped and local
                 // records stay unchanged.
