@@ -142,6 +142,8 @@ namespace Ride.hardware.scale.dj
 
         private ScaleWeighListener mListener;
 
+        [DllImport("extend/scale/SensorDll.dll", EntryPoint = "__GetWeight")]
+        private static extern IntPtr GetWeightPtr();
 
         private Boolean mIsKeep = false;
 
@@ -320,7 +322,7 @@ namespace Ride.hardware.scale.dj
         {
             // Expects "status,sign,value,unit", for example "S,-,0.300,kg", with at least three
             // fields. An empty string skips this tick.
-            String exweight = DllClass.__GetWeight();
+            String exweight = Marshal.PtrToStringAnsi(GetWeightPtr());
             if (exweight.IsEmpty()) return;
             string[] strWeidthMsg = exweight.Split(',');
             string status = strWeidthMsg[0]; //状态
