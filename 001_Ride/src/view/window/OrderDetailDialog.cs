@@ -389,12 +389,12 @@ namespace Ride.view.window
                         // stays voidable.
                         throw new Exception("天阙发起退款失败:" + ex.Message);
                     }
-                    var tranSts = payResult.respData.tranSts;
-                    var isSuccessful = payResult.respData.bizCode.Equals("0000");
+                    var tranSts = payResult.respData?.tranSts;
+                    var isSuccessful = "0000".Equals(payResult.respData?.bizCode);
                     // Fails if bizCode is not "0000", or if a status is present and is not
                     // "REFUNDSUC". An empty tranSts with bizCode "0000" counts as success.
                     if ((tranSts.NotEmpty() && !tranSts.Equals("REFUNDSUC")) || !isSuccessful)
-                        ToastWaring("天阙发起退款失败：" + payResult.respData.bizMsg, 2);
+                        ToastWaring("天阙发起退款失败：" + payResult.respData?.bizMsg, 2);
                     else
                     {
                         var scrapTQList = new List<TQResult>()
