@@ -394,14 +394,14 @@ namespace Ride.view.window
                             ToastWaring("天阙发起退款失败:" + e.Message);
                             return;
                         }
-                        string resultTranStat = result.respData.tranSts;
-                        bool resultBizCode = result.respData.bizCode.Equals("0000");
+                        string resultTranStat = result.respData?.tranSts;
+                        bool resultBizCode = "0000".Equals(result.respData?.bizCode);
                         // Success requires bizCode "0000", and tranSts must be either empty or
                         // "REFUNDSUC". For example, bizCode "0000" with tranSts "REFUNDING" is
                         // treated as a failure.
                         if (!(!resultTranStat.NotEmpty() || resultTranStat.Equals("REFUNDSUC")) || !resultBizCode)
                         {
-                            ToastWaring("天阙发起退款失败：" + result.respData.bizMsg);
+                            ToastWaring("天阙发起退款失败：" + result.respData?.bizMsg);
                         }
                         else
                         {
