@@ -755,12 +755,12 @@ namespace Ride.view.window
                             throw new Exception("天阙发起退款失败:" + e.Message);
                         }
 
-                        string tranSts = result.respData.tranSts;
-                        bool sucess = result.respData.bizCode.Equals("0000");
+                        string tranSts = result.respData?.tranSts;
+                        bool sucess = "0000".Equals(result.respData?.bizCode);
                         //接口调用成功部分成功并不成功处理
                         if ((tranSts.NotEmpty() && !tranSts.Equals("REFUNDSUC")) || !sucess)
                         {
-                            ToastWaring("天阙发起退款失败：" + result.respData.bizMsg);
+                            ToastWaring("天阙发起退款失败：" + result.respData?.bizMsg);
                             return;
                         }
 
