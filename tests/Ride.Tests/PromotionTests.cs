@@ -133,6 +133,22 @@ namespace Ride.Tests
         }
 
         [Fact]
+        public void SecondUnitDiscountTakesTheActivitysRateForAProductListedWithoutARate()
+        {
+            var second = Activity("14", "第二件打折");
+            second.discount_rate = 0.8f;
+            second.pro_condition = new List<PromotionPro> { Pro(SaleShop.Chips(), p => p.discount = "0.5"), Pro(SaleShop.Cola()) };
+            var order = Open(second);
+
+            Scan(SaleShop.Chips());
+            Scan(SaleShop.Chips());
+            Scan(SaleShop.Cola());
+            Scan(SaleShop.Cola());
+
+            Assert.Equal(new[] { 2.8f, 3f, 3.5f, 6f }, UnitPrices(order));
+        }
+
+        [Fact]
         public void SecondUnitSpecialPriceBooksTheGapOfEverySecondUnitOnItsOwnLine()
         {
             var second = Activity("13", "第二件特价");
