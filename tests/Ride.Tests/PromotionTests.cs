@@ -206,6 +206,23 @@ namespace Ride.Tests
         }
 
         [Fact]
+        public void MassRetailCountsDifferentListedProductsTogetherTowardsTheTier()
+        {
+            var mass = Activity("24", "量贩特价");
+            mass.pro_condition = new List<PromotionPro>
+            {
+                Pro(SaleShop.Cola(), p => { p.num = 4; p.price = "3.00"; }),
+                Pro(SaleShop.Chips(), p => { p.num = 4; p.price = "5.00"; })
+            };
+            var order = Open(mass);
+
+            Scan(SaleShop.Cola(), 2);
+            Scan(SaleShop.Chips(), 2);
+
+            Assert.Equal(new[] { 3f, 5f }, UnitPrices(order));
+        }
+
+        [Fact]
         public void ExtraSpecialPriceSellsTheUnitsBeyondTheNeededCountOrEveryUnitWhenSetSo()
         {
             var extra = Activity("17", "超量特价");
