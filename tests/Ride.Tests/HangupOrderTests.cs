@@ -1,7 +1,11 @@
 using System.Collections.Generic;
+using System.Linq;
 using Ride.module.database.dbhelper;
 using Ride.module.member.model;
+using Ride.module.order;
+using Ride.module.order.model;
 using Ride.module.order.model.hanguporder;
+using Ride.module.promotion.promotionactivity;
 using Ride.module.setting;
 using Ride.module.shop;
 using Ride.module.shop.model;
@@ -70,6 +74,22 @@ namespace Ride.Tests
             ShopConfigUtils.Get().saveStaffInfo(new Staff { id = "9", no = "1002" });
             HangupOrderManager.SetEmpty();
             Assert.Equal("C", HangupOrderManager.Get().getMap()["3"].order_no);
+        }
+
+        [Fact]
+        public void GoodsAddedAsAListOntoTwoEqualCartLinesAreCountedOnce()
+        {
+            Open();
+            OrderManager.SetEmpty();
+            PromotionManager.Get().Replace(new List<PromotionActivity>());
+            var cart = OrderManager.Get();
+            cart.addPro(new OrderPro(SaleShop.Cola()), true);
+            cart.addPro(new OrderPro(SaleShop.Cola()), true);
+            GlobalSetting.Get().ShoppingCartSetting.Overlay = true;
+
+            cart.addPro(new List<OrderPro> { new OrderPro(SaleShop.Cola()) });
+
+            Assert.Equal(3f, cart.GetPros().Sum(line => line.Num));
         }
 
         [Fact]
