@@ -531,6 +531,32 @@ namespace Ride.Tests
         }
 
         [Fact]
+        public void AFailedPromotionFetchKeepsTheOldVersionSoTheNextQueryFetchesAgain()
+        {
+            var meet = Activity("65", "满件活动");
+            meet.pro_result = new List<PromotionPro> { Pro(SaleShop.Cola(), p => { p.per_order_limit = 2; p.price = "3.00"; }) };
+            var order = Open();
+            LocalData.Put("PROMOTION_VER_ID", "4");
+            var online = false;
+            using (new LocalServer((path, form) => path.EndsWith("/productUpdateVersion")
+                       ? "{\"errcode\":\"0\",\"latest_version_id\":\"0\",\"promotion_version_id\":\"5\"}"
+                       : !online ? "{\"errcode\":\"1\",\"errmsg\":\"busy\"}"
+                       : path.EndsWith("/Marketing/getCurrentActivity")
+                           ? "{\"errcode\":\"0\",\"result\":{\"template_list\":[],\"activity\":" + new List<PromotionActivity> { meet }.ToJson() + "}}"
+                           : "{\"errcode\":\"0\",\"list\":[],\"total\":0}"))
+            {
+                new QueryAndReportVerIdTask().Exec();
+                Assert.Equal("4", LocalData.Get("PROMOTION_VER_ID"));
+
+                online = true;
+                new QueryAndReportVerIdTask().Exec();
+                Assert.Equal("5", LocalData.Get("PROMOTION_VER_ID"));
+            }
+            Scan(SaleShop.Cola(), 2);
+            Assert.Equal(1f, Pay(order, "满件活动"));
+        }
+
+        [Fact]
         public void AMembersRateStacksOnASpecialPriceOnlyWhenTheShopSaysSo()
         {
             float Rate(string onVipLevel)
