@@ -62,6 +62,27 @@ namespace Ride.Tests
         }
 
         [Fact]
+        public void TwoCardLinesOfOneCardAreChargedAsTheirSum()
+        {
+            SaleShop.LogIn();
+            using (var server = new LocalServer((path, form) =>
+                       "{\"errcode\":\"0\",\"result\":{\"no\":\"P1\",\"info\":[{\"no\":\"SC001\",\"price\":\"27.00\",\"handsel_price\":\"5.00\"}]}}"))
+            {
+                var order = new Order();
+                order.setNo("B1001");
+                order.pay_list.Add(new PayMethod("购物卡", 10f, 0) { card_no = "SC001", paid = false });
+                order.pay_list.Add(new PayMethod("购物卡", 13f, 0) { card_no = "SC001", paid = false });
+                order.pay_list.Add(new PayMethod("购物卡赠送金", 5f, 0) { card_no = "SC001", paid = false });
+
+                new FinalPayTask(order).Exec();
+
+                var info = (JObject)Assert.Single(JArray.Parse(Assert.Single(server.Requests).Value["card_info"]));
+                Assert.Equal(23f, (float)info["price"]);
+                Assert.Equal(5f, (float)info["handsel_price"]);
+            }
+        }
+
+        [Fact]
         public void MemberBalanceIsChargedWithThePresentPartAndGivesThePayNo()
         {
             using (var server = new LocalServer((path, form) => path.EndsWith("/FastApi/offlinePay")
