@@ -1,10 +1,15 @@
+using System;
 using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
 using System.Linq;
 using Ride.module.database.dbhelper;
 using Ride.module.member.model;
 using Ride.module.order.model;
+using Ride.module.runnable.task;
 using Ride.module.runnable.task.refund;
 using Ride.module.shop.model;
+using Ride.util;
 using Xunit;
 
 namespace Ride.Tests
@@ -135,6 +140,37 @@ namespace Ride.Tests
             var today = dao.QueryAll(Ride.util.DateUtils.FormatDate(System.DateTime.Now, "yyyy-MM-dd"));
             Assert.True(today.Single(o => o.no == "L1").IsRefundOrder);
             Assert.False(today.Single(o => o.no == "L2").IsRefundOrder);
+        }
+
+        /// <summary>
+        /// A sale kept offline by an older version sits in a table without the order_type and
+        /// isManuallyAffirm columns; the store adds them empty, and the sale is still read back and
+        /// uploaded as SyncOfflineOrderUtils does.
+        /// </summary>
+        [Fact]
+        public void AnOfflineSaleKeptBeforeTheOrderTypeColumnsIsStillUploaded()
+        {
+            SaleShop.LogIn();
+            var file = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "database", SaleShop.ShopId + "_brabera_local.db");
+            using (var conn = new SQLiteConnection("Data Source=" + file))
+            {
+                conn.Open();
+                new SQLiteCommand("CREATE TABLE IF NOT EXISTS offline_order(id integer primary key autoincrement, no text, content text)", conn).ExecuteNonQuery();
+                new SQLiteCommand("INSERT INTO offline_order (no, content) VALUES ('B1001', '" + Base64Utils.encode("[{\"no\":\"B1001\"}]") + "')", conn).ExecuteNonQuery();
+            }
+            using (var server = new LocalServer((path, form) => "{\"errcode\":\"0\"}"))
+            {
+                var dao = DaoManager.Get().OfflineOrderDao();
+
+                var result = new SyncOfflineOrderTask(dao.QueryAll()).Exec();
+
+                Assert.Equal(new[] { 1, 0 }, result.Data);
+                var sent = Assert.Single(server.Requests);
+                Assert.Equal("/FastApi/synchroOrder", sent.Key);
+                Assert.Equal("[{\"no\":\"B1001\"}]", sent.Value["order_list"]);
+                Assert.False(sent.Value.ContainsKey("sync_type"));
+                Assert.Empty(dao.QueryAll());
+            }
         }
     }
 }
