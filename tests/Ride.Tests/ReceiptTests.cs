@@ -4,6 +4,8 @@ using Ride.hardware.printer.model;
 using System.Collections.Generic;
 using Ride.module.order.model;
 using Ride.module.product.model;
+using Ride.module.setting;
+using Ride.util;
 using Xunit;
 
 namespace Ride.Tests
@@ -33,6 +35,30 @@ namespace Ride.Tests
             Assert.Contains(rows, r => r.SequenceEqual(new[] { "TAG_2STR", "实    收：", "20.00" }));
             Assert.Contains(rows, r => r[0] == "TAG_2STR" && r[1].Replace(" ", "") == "找零：" && r[2] == "13.00");
             Assert.Contains(rows, r => r[0] == "TAG_NORMAL" && r[1] == "现金支付:7.00");
+        }
+
+        [Fact]
+        public void RefundSlipKeepsItsLinesBottomTextAndCutWhenTheMemberIsNotFound()
+        {
+            // PrintMemberRefundTask's slip for a refunded top-up: the member is looked up again by
+            // the number the refund was made for, only to add the member lines.
+            SaleShop.Open();
+            GlobalSetting.Get().DeviceSetting.ReceiptBottomInfo = "谢谢惠顾";
+            GlobalSetting.Get().DeviceSetting.CutPaper = true;
+            using (var server = new LocalServer((path, form) => "{\"errcode\":\"0\"}"))
+            {
+                var map = new ParamsMap().Put("vip_no", "13800000000").Put("no", "CZ1001").Put("pay_method", "现金")
+                    .Put("price", "5.00").Put("original_price", "5.00").Put("create_time", "2026-01-01 12:00:00");
+
+                var rows = TicketFormatV2.Format(map, new Printer { spe = "58mm" });
+
+                Assert.Equal("13800000000", Assert.Single(server.Requests).Value["vip_no"]);
+                Assert.Contains(rows, r => r[0] == "TAG_NORMAL" && r[1] == "原充值单号：CZ1001");
+                Assert.Contains(rows, r => r[0] == "TAG_NORMAL" && r[1] == "退款金额：5.00");
+                Assert.Contains(rows, r => r[0] == "TAG_NORMAL" && r[1].Trim() == "谢谢惠顾");
+                Assert.DoesNotContain(rows, r => r[0] == "TAG_NORMAL" && r[1].StartsWith("会员"));
+                Assert.Equal(new[] { "TAG_PAPERCUT" }, rows.Last());
+            }
         }
 
         [Fact]
