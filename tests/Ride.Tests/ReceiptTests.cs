@@ -2,6 +2,7 @@ using System.Linq;
 using Ride.hardware.printer;
 using Ride.hardware.printer.model;
 using System.Collections.Generic;
+using Ride.module.member.model;
 using Ride.module.order.model;
 using Ride.module.product.model;
 using Ride.module.setting;
@@ -35,6 +36,21 @@ namespace Ride.Tests
             Assert.Contains(rows, r => r.SequenceEqual(new[] { "TAG_2STR", "实    收：", "20.00" }));
             Assert.Contains(rows, r => r[0] == "TAG_2STR" && r[1].Replace(" ", "") == "找零：" && r[2] == "13.00");
             Assert.Contains(rows, r => r[0] == "TAG_NORMAL" && r[1] == "现金支付:7.00");
+        }
+
+        [Fact]
+        public void ReceiptShowsAMemberWithoutAMemberNumber()
+        {
+            SaleShop.Open();
+            var order = new Order();
+            order.setNo("B1202601011200001234");
+            order.pay_list.Add(new PayMethod("现金支付", 7f, 7f));
+            order.member = new Member { name = "张三", card_no = "C100", wallet = "70.00" };
+
+            var rows = TicketFormatV2.Format(order, new Printer { spe = "58mm" });
+
+            Assert.Contains(rows, r => r[0] == "TAG_NORMAL" && r[1] == "会员姓名：*三 会员号：");
+            Assert.Contains(rows, r => r[0] == "TAG_NORMAL" && r[1].StartsWith("会员总余额：70.00 "));
         }
 
         [Fact]
