@@ -10,6 +10,7 @@ namespace Ride.Tests
         {
             Assert.Equal(2.35f, DecimalUtils.Trim(2.345m));
             Assert.Equal(1.23f, DecimalUtils.Down(1.239));
+            Assert.Equal(0.29f, DecimalUtils.Down(0.29));
             Assert.Equal(0f, DecimalUtils.Parse("abc"));
             Assert.Equal("12.50", DecimalUtils.Format("12.5"));
         }
