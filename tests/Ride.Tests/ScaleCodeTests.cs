@@ -81,6 +81,20 @@ namespace Ride.Tests
         }
 
         [Fact]
+        public void WeightIsTurnedIntoHalfKilosForGoodsSoldPer500GramsWrittenInChinese()
+        {
+            var apple = SaleShop.Apple();
+            apple.unit_name = "500克";
+            apple.price = "7.50";
+            SaleShop.Open(apple);
+
+            var pro = ProPool.Get().GetProduct("200000101875012500");
+
+            Assert.Equal("2.5", pro.num);
+            Assert.Equal("7.50", pro.price);
+        }
+
+        [Fact]
         public void PrintedAmountWinsOverPriceTimesWeightWithoutTouchingThePool()
         {
             SaleShop.Open();
