@@ -66,25 +66,13 @@ namespace Ride.Tests
             Assert.Equal(18.75f, pro.total_price);
         }
 
-        [Fact]
-        public void WeightIsTurnedIntoTheProductsSellingUnit()
+        [Theory]
+        [InlineData("斤")]
+        [InlineData("500克")]
+        public void WeightIsTurnedIntoTheProductsSellingUnit(string unit)
         {
             var apple = SaleShop.Apple();
-            apple.unit_name = "斤";
-            apple.price = "7.50";
-            SaleShop.Open(apple);
-
-            var pro = ProPool.Get().GetProduct("200000101875012500");
-
-            Assert.Equal("2.5", pro.num);
-            Assert.Equal("7.50", pro.price);
-        }
-
-        [Fact]
-        public void WeightIsTurnedIntoHalfKilosForGoodsSoldPer500GramsWrittenInChinese()
-        {
-            var apple = SaleShop.Apple();
-            apple.unit_name = "500克";
+            apple.unit_name = unit;
             apple.price = "7.50";
             SaleShop.Open(apple);
 
