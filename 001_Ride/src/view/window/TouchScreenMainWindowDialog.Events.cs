@@ -37,7 +37,7 @@ using Ride.hardware.printer.util;
 namespace Ride.view.window
 {
     /// <summary>
-    /// TouchScreenMainWindowDialog.xaml 的交互逻辑
+    /// TouchScreenMainWindow.xaml 的交互逻辑
     /// </summary>
     public partial class TouchScreenMainWindowDialog : BaseWindow, WebSocketWatcher, ScaleWeighListener, KeyboardEventListener
     {
