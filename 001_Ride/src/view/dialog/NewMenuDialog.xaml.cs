@@ -13,7 +13,7 @@ using Ride.view.model;
 namespace Ride.view.dialog
 {
     /// <summary>
-    /// Interaction logic for NewMenuItemModel.xaml
+    /// Interaction logic for NewMenuDialog.xaml
     /// </summary>
     public partial class NewMenuDialog : BaseDialog
     {
