@@ -22,7 +22,6 @@ using Ride.module.product;
 using Ride.module.runnable;
 using Ride.hardware.scale;
 using Window = System.Windows.Window;
-using void_t = System.Int32;
 using Ride.module.other;
 using Ride.module.order.model;
 using System.Collections.ObjectModel;
@@ -39,8 +38,6 @@ using Path = System.Windows.Shapes.Path;
 
 using Ride.@base.route.annotation;
 using Ride.view.control.touchScreenMaindow;
-using Button_t = System.Windows.Controls.Button;
-using FontFamily_t = System.Windows.Media.FontFamily;
 using System.Windows.Media.Animation;
 using log4net.Repository.Hierarchy;
 using System.Windows.Input;
@@ -59,17 +56,16 @@ namespace Ride.view.window
     [Route("TouchScreenMainWindowDialog", "触屏收银主页面", "TouchScreenMainWindow.xaml")]
     public partial class TouchScreenMainWindowDialog : BaseWindow, WebSocketWatcher, ScaleWeighListener, KeyboardEventListener, INotifyPropertyChanged
     {
-        private void_t widthCount = 0;
+        private int widthCount = 0;
         private double IXPoint = 0.0;
         private double IIXPoint = 0.0;
         private bool forceLogoutFlag;
         private string forceLogoutMsg;
         private Point startPoint;
         /// <summary>
-        /// The void_t alias is Int32, so these are plain ints. ProSortMode takes 0 to 3, set from
-        /// TouchMainSetting.ProSort in InitData.
+        /// ProSortMode takes 0 to 3, set from TouchMainSetting.ProSort in InitData.
         /// </summary>
-        private void_t WNumber = 6, HNumber = 5, ProSortMode = 0;
+        private int WNumber = 6, HNumber = 5, ProSortMode = 0;
         private double productWidth = 116, productHeight = 98, KeyBordHeight = 230;
 
         private Ride.module.runnable.task.LoadProListTask mTaskLoadProList;
