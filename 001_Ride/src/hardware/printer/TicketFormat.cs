@@ -79,7 +79,7 @@ namespace Ride.hardware.printer
                 .addLineElement("小计", w, 2);
             sb.Append(txt.endLine());
 
-            var distinctls = new List<OrderPro>();
+            var mergedPros = new List<OrderPro>();
 
             #region 商品明细小票(累加相同商品)
             bool isAccumulated = ShopConfigUtils.Get().GetCommonGoodsAccumulatedPrinted();
@@ -90,34 +90,34 @@ namespace Ride.hardware.printer
                     // Weighed items ("散称") and items without a barcode are never merged and always
                     // get their own line. Only items with a barcode are checked against the lines
                     // already collected.
-                    if (distinctls.Count > 0 && pro.Barcode.NotEmpty() && !pro.Type.Equals("散称"))
+                    if (mergedPros.Count > 0 && pro.Barcode.NotEmpty() && !pro.Type.Equals("散称"))
                     {
                         var AccSame = true;
-                        foreach (var prow in distinctls.Where(prow => prow.Barcode.NotEmpty() && prow.Barcode.Equals(pro.Barcode)))
+                        foreach (var merged in mergedPros.Where(merged => merged.Barcode.NotEmpty() && merged.Barcode.Equals(pro.Barcode)))
                         {
                             // The barcode must match and the items must also agree on gift flag,
                             // unit price, discounted unit price, discount rate and member pricing.
                             // A match on barcode alone stays a separate line.
-                            if (!Equals(prow, pro))
+                            if (!Equals(merged, pro))
                             {
                                 continue;
                             }
 
-                            // Adds the quantity onto the copy in distinctls. The copies are made
+                            // Adds the quantity onto the copy in mergedPros. The copies are made
                             // with pro.Copy(), so the lines in order.pro_list are meant to stay as
                             // they were.
-                            prow.Num += pro.Num;
+                            merged.Num += pro.Num;
                             AccSame = false;
                             break;
                         }
 
                         // No equal line was found, so this item starts a new accumulated line. It
                         // is copied so that later additions do not change the order's own item.
-                        if (AccSame) distinctls.Add(pro.Copy());
+                        if (AccSame) mergedPros.Add(pro.Copy());
                     }
                     else
                     {
-                        distinctls.Add(pro.Copy());
+                        mergedPros.Add(pro.Copy());
                     }
                 }
             }
@@ -125,7 +125,7 @@ namespace Ride.hardware.printer
 
             // From here on, ls2 is the list that is printed and counted. "件数" is therefore the
             // number of merged lines, not the number of raw order items, when accumulation is on.
-            ls2 = isAccumulated ? new List<OrderPro>(distinctls) : ls;
+            ls2 = isAccumulated ? new List<OrderPro>(mergedPros) : ls;
             var price = 0f;
             for (var i = 0; i < ls2.Count; i++)
             {
@@ -197,25 +197,25 @@ namespace Ride.hardware.printer
 
             //计算优惠
             var payPriceTotal = 0f;  // 实收总计
-            var zhTotaoPrice = 0f;   // 优惠 
-            var lcztye = 0f;// 零抹
+            var discountTotal = 0f;   // 优惠 
+            var eraseTotal = 0f;// 零抹
             foreach (PayMethod method in order.pay_list)
             {
                 // Entries of type "支付" are tender and count as money received. Every other type is
-                // treated as a discount and added to zhTotaoPrice.
+                // treated as a discount and added to discountTotal.
                 if (method.type.Equals("支付"))
                 {
                     payPriceTotal += method.price;
                 }
                 else
                 {
-                    zhTotaoPrice += method.price;
+                    discountTotal += method.price;
 
                     // The rounding discount "抹零" is also tracked on its own, so the original total
                     // can leave it out.
                     if (method.name.Equals("抹零"))
                     {
-                        lcztye += method.price;
+                        eraseTotal += method.price;
                     }
                 }
 
@@ -238,7 +238,7 @@ namespace Ride.hardware.printer
             if (ShopConfigUtils.Get().GetTicketIsDisplaytotalPrice())
             {
                 txt.addLineElement("原价合计：", 1f)
-                    .addLineElement(Format(price + zhTotaoPrice - lcztye), 1f, 2);
+                    .addLineElement(Format(price + discountTotal - eraseTotal), 1f, 2);
                 sb.Append(txt.endLine());
             }
 
@@ -246,9 +246,9 @@ namespace Ride.hardware.printer
                 .addLineElement(Format(price), 1f, 2);
             sb.Append(txt.endLine());
             //优惠
-            if (zhTotaoPrice != 0)
+            if (discountTotal != 0)
             {
-                txt.addLineElement("总计优惠：", 1f).addLineElement(Format(zhTotaoPrice), 1f, 2);
+                txt.addLineElement("总计优惠：", 1f).addLineElement(Format(discountTotal), 1f, 2);
                 sb.Append(txt.endLine());
             }
 
@@ -554,8 +554,8 @@ namespace Ride.hardware.printer
 
             //计算优惠
             var payPriceTotal = 0f;  // 实收总计
-            var zhTotaoPrice = 0f;   // 优惠
-            var lcztye = 0f;// 零抹
+            var discountTotal = 0f;   // 优惠
+            var eraseTotal = 0f;// 零抹
             var paywayList = order.paymethod_list;
             if (paywayList != null)
             {
@@ -567,10 +567,10 @@ namespace Ride.hardware.printer
                     }
                     else
                     {
-                        zhTotaoPrice += method.price;
+                        discountTotal += method.price;
                         if (method.name.Equals("抹零"))
                         {
-                            lcztye += method.price;
+                            eraseTotal += method.price;
                         }
                     }
                 }
@@ -589,9 +589,9 @@ namespace Ride.hardware.printer
                 payPriceTotal = DecimalUtils.Trim(payPriceTotal + changePrice, 2);
             }
 
-            if (zhTotaoPrice != 0)
+            if (discountTotal != 0)
             {
-                txt.addLineElement("总计优惠：", 1f).addLineElement(Format(zhTotaoPrice), 1f, 2);
+                txt.addLineElement("总计优惠：", 1f).addLineElement(Format(discountTotal), 1f, 2);
                 sb.Append(txt.endLine());
             }
 
@@ -805,16 +805,16 @@ namespace Ride.hardware.printer
             sb.Append(txt.endLine());
 
 
-            var zhTotaoPrice = 0f;   // 优惠
+            var refundPaidTotal = 0f;   // 退款实付合计
 
             string refund_payList = map.Get("refund_payList");
             var paywayList = JsonUtils.FromJson<List<RefundPay>>(refund_payList, false);
 
             if (paywayList != null)
-                zhTotaoPrice += paywayList.Where(method => method.type.Equals("支付")).Sum(method => method.refund_price);
+                refundPaidTotal += paywayList.Where(method => method.type.Equals("支付")).Sum(method => method.refund_price);
 
             txt.addLineElement("合计：", 1f)
-                .addLineElement(Format(-zhTotaoPrice), 1f, 2);
+                .addLineElement(Format(-refundPaidTotal), 1f, 2);
             sb.Append(txt.endLine());
             txt.WriteLine();
             sb.Append(txt.endLine());

@@ -99,7 +99,7 @@ namespace Ride.hardware.printer
 
                     var notExists = true;
                     foreach (var oldPro in ticketProSourceList
-                        .Where(prow => prow.Barcode.NotEmpty() && prow.Barcode.Equals(pro.Barcode)))
+                        .Where(merged => merged.Barcode.NotEmpty() && merged.Barcode.Equals(pro.Barcode)))
                     {
                         // Same barcode alone is not enough; gift flag, prices, discount rate and
                         // member-price use must match too, else a discounted unit would merge with
