@@ -303,9 +303,9 @@ namespace Ride.view.dialog {
                 if (AuthManager.Get().unable("密码设置")) {
                     //新建一个结果回调
                     bool comeOn = false;
-                    ApplyForRightDialog dialogx = new ApplyForRightDialog(this, "密码设置");
-                    dialogx.SetListener((param) => { comeOn = true; });
-                    dialogx.ShowDialog();   ///弹窗授权
+                    ApplyForRightDialog rightDialog = new ApplyForRightDialog(this, "密码设置");
+                    rightDialog.SetListener((param) => { comeOn = true; });
+                    rightDialog.ShowDialog();   ///弹窗授权
                                             //如果结果回调不为true 则结束函数接下来的操作
                     if (!comeOn) return;
                 }

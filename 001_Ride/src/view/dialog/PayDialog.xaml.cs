@@ -1488,11 +1488,11 @@ namespace Ride.view.dialog
                     break;
             }
 
-            var ocm = this.ggMemberSaveChangePrice.Visibility == Visibility.Visible &&
+            var saveChangeToMember = this.ggMemberSaveChangePrice.Visibility == Visibility.Visible &&
                              this.cbMemberSaveChangePrice.IsChecked.HasValue
                              && this.cbMemberSaveChangePrice.IsChecked.Value;
 
-            if (ocm)
+            if (saveChangeToMember)
             {
                 if (MemberRemnantStrategy > 0)
                 {
@@ -2467,10 +2467,10 @@ namespace Ride.view.dialog
         public void ShowOrderBargainDialog(float limiting = 0)
         {
             if (mOrder.orderRealityPrice <= 0) mOrder.orderRealityPrice = mOrder.getTotalPrice();
-            SetProBargainDialog sbd =
+            SetProBargainDialog bargainDialog =
                 new SetProBargainDialog(mOrder.orderRealityPrice, null);
-            sbd.SetLimiting(limiting <= 0 ? AuthManager.Get().getMinBargainPrice() : limiting);
-            sbd.SetAction(f =>
+            bargainDialog.SetLimiting(limiting <= 0 ? AuthManager.Get().getMinBargainPrice() : limiting);
+            bargainDialog.SetAction(f =>
             {
                 if (isClosed) return;
                 foreach (var item in mOrder.pro_list)
@@ -2534,7 +2534,7 @@ namespace Ride.view.dialog
                     $"整单议价,单号{mOrder.getNo()},原订单金额：{DecimalUtils.Format(mOrder.orderRealityPrice)},议价金额：{DecimalExtensions.Format(f)}");
                 mOrder.isSetOrderBargain = true;
             });
-            sbd.ShowDialog();
+            bargainDialog.ShowDialog();
         }
 
         /**

@@ -226,12 +226,12 @@ namespace Ride.view.window
                     if (AuthManager.Get().able("增加商品数量", true))
                     {
                         //校验修改允许的最大数量
-                        float vvalue = AuthManager.Get().getMaxOrMinNum("增加商品数量");
+                        float maxChange = AuthManager.Get().getMaxOrMinNum("增加商品数量");
                         float newNum = p.Num + 1f;
-                        if (newNum - p.OriginalNum > vvalue)
+                        if (newNum - p.OriginalNum > maxChange)
                         {
-                            ShowHintMessage($"该员工增加商品数量最高为{p.OriginalNum + vvalue} ");
-                            AlertDialog($"该员工增加商品数量最高为{p.OriginalNum + vvalue}");
+                            ShowHintMessage($"该员工增加商品数量最高为{p.OriginalNum + maxChange} ");
+                            AlertDialog($"该员工增加商品数量最高为{p.OriginalNum + maxChange}");
                             return;
                         }
                         RevampProNum(p, newNum, true);
@@ -242,12 +242,12 @@ namespace Ride.view.window
                         ApplyForRightDialog dialog = new ApplyForRightDialog(this, "增加商品数量");
                         dialog.SetListener(param =>
                         {
-                            float vvalue = param.IsEmpty() ? 100f : DecimalUtils.Trim(param);
+                            float maxChange = param.IsEmpty() ? 100f : DecimalUtils.Trim(param);
                             float newNum = p.Num + 1f;
-                            if (newNum - p.OriginalNum > vvalue)
+                            if (newNum - p.OriginalNum > maxChange)
                             {
-                                ShowHintMessage($"该员工增加商品数量最高为{p.OriginalNum + vvalue}");
-                                AlertDialog($"该员工增加商品数量最高为{p.OriginalNum + vvalue}");
+                                ShowHintMessage($"该员工增加商品数量最高为{p.OriginalNum + maxChange}");
+                                AlertDialog($"该员工增加商品数量最高为{p.OriginalNum + maxChange}");
                             }
                             else
                             {
@@ -306,13 +306,13 @@ namespace Ride.view.window
                     if (AuthManager.Get().able("减少商品数量", true))
                     {
                         //校验修改允许的最低数量
-                        float vvalue = AuthManager.Get().getMaxOrMinNum("减少商品数量");
+                        float maxChange = AuthManager.Get().getMaxOrMinNum("减少商品数量");
                         float newOrigNum = p.Num;
-                        if (p.OriginalNum - vvalue > p.Num - 1f)
+                        if (p.OriginalNum - maxChange > p.Num - 1f)
                         {
-                            float vvalue1 = p.OriginalNum - vvalue < 0f ? 0f : p.OriginalNum - vvalue;
-                            ShowHintMessage($"该员工减少商品数量最低为{vvalue1}");
-                            AlertDialog($"该员工减少商品数量最低为{vvalue1}");
+                            float minNum = p.OriginalNum - maxChange < 0f ? 0f : p.OriginalNum - maxChange;
+                            ShowHintMessage($"该员工减少商品数量最低为{minNum}");
+                            AlertDialog($"该员工减少商品数量最低为{minNum}");
                             return;
                         }
                         if (newOrigNum <= 1f)
@@ -337,8 +337,8 @@ namespace Ride.view.window
                                 }
                                 else
                                 {
-                                    BrushCardInputPswDialog bidialog = new BrushCardInputPswDialog(this, "");
-                                    bidialog.SetListing(isRight =>
+                                    BrushCardInputPswDialog pswDialog = new BrushCardInputPswDialog(this, "");
+                                    pswDialog.SetListing(isRight =>
                                     {
                                         MOrderPros.Remove(p);
                                         mOrderMng.DelPro(p);
@@ -351,7 +351,7 @@ namespace Ride.view.window
                                         lvOrderPro.SelectedIndex = lvOrderPro.Items.Count - 1;
                                         OnAutoScrollToCurrentItem(lvOrderPro, lvOrderPro.Items.Count - 1);
                                     });
-                                    bidialog.ShowDialog();
+                                    pswDialog.ShowDialog();
                                 }
                                 return;
                             }
@@ -375,13 +375,13 @@ namespace Ride.view.window
                         ApplyForRightDialog dialog = new ApplyForRightDialog(this, "减少商品数量");
                         dialog.SetListener(param =>
                         {
-                            float vvalue = param.IsEmpty() ? 100f : DecimalUtils.Trim(param);
+                            float maxChange = param.IsEmpty() ? 100f : DecimalUtils.Trim(param);
                             float newOrigNum = p.Num;
-                            if (p.OriginalNum - vvalue > p.Num - 1f)
+                            if (p.OriginalNum - maxChange > p.Num - 1f)
                             {
-                                float vvalue1 = p.OriginalNum - vvalue < 0f ? 0f : p.OriginalNum - vvalue;
-                                ShowHintMessage($"该员工减少商品数量最低为{vvalue1}");
-                                AlertDialog($"该员工减少商品数量最低为{vvalue1}");
+                                float minNum = p.OriginalNum - maxChange < 0f ? 0f : p.OriginalNum - maxChange;
+                                ShowHintMessage($"该员工减少商品数量最低为{minNum}");
+                                AlertDialog($"该员工减少商品数量最低为{minNum}");
                             }
                             else if (p.Num - 1f <= 0f)
                             {

@@ -394,7 +394,7 @@ namespace Ride.module.order.model
 			// 10.
 			if (FriendVip_temp > 0) discount -= FriendVip_temp;
 			if (FriendVipPrice_temp > 0) meberprice_tmp -= FriendVipPrice_temp;
-			float frids = FriendVipPrice_temp + FriendVip_temp;
+			float friendVipTotal = FriendVipPrice_temp + FriendVip_temp;
 			bool fd_discount_applyed = false, fd_gift_applyed = false, fd_vipprice_applyed = false;
 			bool fd_promotion_applyed = false, fd_meetcountreduce_applyed = false;
 			bool fd_combo_applyed = false, fd_specialcombo_applyed = false;
@@ -404,7 +404,7 @@ namespace Ride.module.order.model
 			bool fd_SecondSpecial_applyed = false;
 			bool fd_MassRetailPrice_applyed = false;
 
-			// The friend line is always removed first and then rebuilt from frids, so it is never
+			// The friend line is always removed first and then rebuilt from friendVipTotal, so it is never
 			// counted twice.
 			RemovePayByName("好友会员价优惠");
 
@@ -535,7 +535,7 @@ namespace Ride.module.order.model
 				}
 			}
 
-			if (frids > 0) pay_list.Add(PayMethod.newFriendVipPricePaymethod(frids));
+			if (friendVipTotal > 0) pay_list.Add(PayMethod.newFriendVipPricePaymethod(friendVipTotal));
 			if (!fd_discount_applyed && discount > 0) pay_list.Add(PayMethod.newDiscountPaymethod(discount));
 			if (!fd_gift_applyed && gift_amount > 0) pay_list.Add(PayMethod.newGiftPaymethod(gift_amount));
 			// ReSharper disable once CompareOfFloatsByEqualityOperator
