@@ -588,13 +588,13 @@ namespace Ride.view.dialog
                 //权限相关逻辑
                 if (AuthManager.Get().unable("选择销售员"))
                 {
-                    var conmeOn = false;
+                    var comeOn = false;
 
                     var d = new ApplyForRightDialog(this, "选择销售员");
-                    d.SetListener(param => { conmeOn = true; });
+                    d.SetListener(param => { comeOn = true; });
                     d.ShowDialog();
 
-                    if (!conmeOn) return;
+                    if (!comeOn) return;
                 }
 
                 ShowSaleStaffListPop();

@@ -279,7 +279,7 @@ namespace Ride.view.dialog
         private void OnClickSaleStaff()
         {
             // Clicking the staff card clears an assigned assistant. Assigning one may first need a
-            // permission grant through ApplyForRightDialog; the dialog is modal, so conmeOn is
+            // permission grant through ApplyForRightDialog; the dialog is modal, so comeOn is
             // already set when it returns.
             if (mOrder.sale_staff != null)
             {
@@ -291,14 +291,14 @@ namespace Ride.view.dialog
             {
                 if (AuthManager.Get().unable("选择销售员"))
                 {
-                    var conmeOn = false;
+                    var comeOn = false;
                     var d = new ApplyForRightDialog(this, "选择销售员");
                     d.SetListener((param) =>
                     {
-                        conmeOn = true;
+                        comeOn = true;
                     });
                     d.ShowDialog();
-                    if (!conmeOn) return;
+                    if (!comeOn) return;
                 }
                 ShowSaleStaffListPop();
             }

@@ -609,18 +609,18 @@ namespace Ride.view.dialog
                             }
                             else
                             {
-                                bool conmeOn = false;
+                                bool comeOn = false;
                                 float maxNum = 0;
                                 ApplyForRightDialog dialog2 = new ApplyForRightDialog(this, "增加商品数量");
                                 dialog2.SetListener(param =>
                                 {
-                                    conmeOn = true;
+                                    comeOn = true;
                                     // An empty grant means a limit of 100.
                                     maxNum = param.IsEmpty() ? 100 : DecimalUtils.Trim(param, 3);
-                                    if (quantity - pro.OriginalNum > maxNum) conmeOn = false;
+                                    if (quantity - pro.OriginalNum > maxNum) comeOn = false;
                                 });
                                 dialog2.ShowDialog();
-                                if (!conmeOn)
+                                if (!comeOn)
                                 {
                                     // maxNum stays 0 when the rights dialog closes without
                                     // approval. The dialog then just returns without an alert.
@@ -647,21 +647,21 @@ namespace Ride.view.dialog
                             }
                             else
                             {
-                                bool conmeOn = false;
+                                bool comeOn = false;
                                 float quantityMin = 0;
                                 ApplyForRightDialog dialog2 = new ApplyForRightDialog(this, "减少商品数量");
                                 dialog2.SetListener(param =>
                                 {
-                                    conmeOn = true;
+                                    comeOn = true;
                                     float num = param.IsEmpty() ? 100 : DecimalUtils.Trim(param, 3);
                                     if (pro.OriginalNum - num > quantity)
                                     {
-                                        conmeOn = false;
+                                        comeOn = false;
                                         quantityMin = (pro.OriginalNum-num) < 0 ? 0 : (pro.OriginalNum-num);
                                     }
                                 });
                                 dialog2.ShowDialog();
-                                if (!conmeOn)
+                                if (!comeOn)
                                 {
                                     // A zero floor, from cancellation or clamping, returns without
                                     // an alert.
@@ -894,16 +894,16 @@ namespace Ride.view.dialog
                 {
                     if (!AuthManager.Get().able("修改商品数据"))
                     {
-                        bool conmeOn = false;
+                        bool comeOn = false;
                         ApplyForRightDialog dialog2 = new ApplyForRightDialog(this, "修改商品数据");
                         dialog2.SetListener(param =>
                         {
-                            conmeOn = true;
+                            comeOn = true;
                         });
                         dialog2.ShowDialog();
                         // Without approval, the line edits are still returned and the dialog
                         // closes. Only the catalogue save is skipped.
-                        if (!conmeOn)
+                        if (!comeOn)
                         {
                             this.mProduct?.Invoke(pro);
                             this.Close();
@@ -1002,14 +1002,14 @@ namespace Ride.view.dialog
             {
                 if (AuthManager.Get().unable("选择销售员"))
                 {
-                    bool conmeOn = false;
+                    bool comeOn = false;
                     ApplyForRightDialog dialog2 = new ApplyForRightDialog(this, "选择销售员");
                     dialog2.SetListener(param =>
                     {
-                        conmeOn = true;
+                        comeOn = true;
                     });
                     dialog2.ShowDialog();
-                    if (!conmeOn) return;
+                    if (!comeOn) return;
                 }
                 
             }

@@ -539,21 +539,21 @@ namespace Ride.view.window
                 }
                 else
                 {
-                    var conmeOn = false;
+                    var comeOn = false;
                     float quantity = 0;
                     var dialog = new ApplyForRightDialog(this, "减少商品数量");
                     dialog.SetListener(param =>
                     {
-                        conmeOn = true;
+                        comeOn = true;
                         var a = param.IsEmpty() ? 100 : param.Trim(3);
                         if (pro.OriginalNum - a > num)
                         {
-                            conmeOn = false;
+                            comeOn = false;
                             quantity = pro.OriginalNum - a < 0 ? 0 : pro.OriginalNum - a;
                         }
                     });
                     dialog.ShowDialog();
-                    if (!conmeOn)
+                    if (!comeOn)
                     {
                         // quantity is only set when an authorized limit was exceeded; zero means
                         // cancelled, or a floor that clamped to 0, and the message is skipped in
