@@ -210,8 +210,8 @@ namespace Ride.view.dialog
         private bool IsHandInputNoQuery()
         {
             if (firstInputTime == 0) return false;
-            var timestamp = (newTime - firstInputTime) / etNo.Text.Length > 200;
-            return timestamp;
+            var isHandInput = (newTime - firstInputTime) / etNo.Text.Length > 200;
+            return isHandInput;
         }
         private bool isFirstQueryMember = true;
 

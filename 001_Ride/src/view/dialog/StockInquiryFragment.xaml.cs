@@ -284,9 +284,9 @@ public partial class StockInquiryFragment : BaseUserControl, KeyboardEventListen
             return;
         var inStockDialog = new
             AdjustProductStockDialog(pro, "商品入库", System.Windows.Window.GetWindow(this));
-        inStockDialog.SetListener(drity =>
+        inStockDialog.SetListener(succeeded =>
         {
-            if (!drity) return;
+            if (!succeeded) return;
             //刷新列表
             this.NowPage = 1;
             this.LoadingProStock();
@@ -306,9 +306,9 @@ public partial class StockInquiryFragment : BaseUserControl, KeyboardEventListen
                 item || item.DataContext is not Product pro)
             return;
         var inStockDialog = new AdjustProductStockDialog(pro, "库存调整", System.Windows.Window.GetWindow(this));
-        inStockDialog.SetListener(drity =>
+        inStockDialog.SetListener(succeeded =>
         {
-            if (!drity) return;
+            if (!succeeded) return;
             //刷新列表
             this.NowPage = 1;
             this.LoadingProStock();
@@ -329,9 +329,9 @@ public partial class StockInquiryFragment : BaseUserControl, KeyboardEventListen
             return;
         var inStockDialog =
             new AdjustProductStockDialog(pro, "库存盘点", System.Windows.Window.GetWindow(this));
-        inStockDialog.SetListener(drity =>
+        inStockDialog.SetListener(succeeded =>
         {
-            if (!drity) return;
+            if (!succeeded) return;
             //刷新列表
             this.NowPage = 1;
             this.LoadingProStock();

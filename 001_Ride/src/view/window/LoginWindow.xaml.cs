@@ -502,13 +502,13 @@ namespace Ride.view.window {
       }
       else {
         LoadingBar.Value = 10;
-        var loginINfo = new LoginTask(shopId, staffId, psw, cgPCModel.IsChecked.GetValueOrDefault(), false);
-        loginINfo.SetListing(delegate(string s) {
+        var loginTask = new LoginTask(shopId, staffId, psw, cgPCModel.IsChecked.GetValueOrDefault(), false);
+        loginTask.SetListing(delegate(string s) {
           RunOnUiThread(delegate {
             tbLoadingHint.Text = s;
           });
         });
-        loginINfo.SetDoneAction(delegate (TaskResult<int> res) {
+        loginTask.SetDoneAction(delegate (TaskResult<int> res) {
           RunOnUiThread(delegate {
             if (res.IsSucceed){
               LoadingBar.Value = 30;
@@ -541,7 +541,7 @@ namespace Ride.view.window {
             }
           });
         });
-        TaskManager.Get().Enqueue(loginINfo);
+        TaskManager.Get().Enqueue(loginTask);
       }
     }
 
@@ -554,8 +554,8 @@ namespace Ride.view.window {
       btTqRenter.Content = btEnterLogin.Content = "登录中...";
       isLogining = true;
       btTqRenter.IsEnabled = btEnterLogin.IsEnabled = false;
-      var loginINfo = new LoginTask(shopid, staffid, Psw, true, false);
-      loginINfo.SetDoneAction(delegate (TaskResult<int> res) {
+      var loginTask = new LoginTask(shopid, staffid, Psw, true, false);
+      loginTask.SetDoneAction(delegate (TaskResult<int> res) {
         RunOnUiThread(delegate {
           if (res.IsSucceed) {
             var state = res.Data;
@@ -587,7 +587,7 @@ namespace Ride.view.window {
           isLogining = false;
         });
       });
-      TaskManager.Get().Enqueue(loginINfo);
+      TaskManager.Get().Enqueue(loginTask);
     }
 
     /// <summary>
@@ -844,12 +844,12 @@ namespace Ride.view.window {
           var bit = GenerateQrCodeUtlis.GenerateQrCode(qrcodeUrl);
           var firstStr = DateUtils.getTimeStamp().ToString();
           //图片保存到当前项目bin目录下
-          var rimage = "tqloginpng/tq_login_qrcode" + firstStr + ".png";
+          var imagePath = "tqloginpng/tq_login_qrcode" + firstStr + ".png";
           var baseDirectory = Directory.GetCurrentDirectory();
-          var fileName = Path.Combine(baseDirectory, rimage);
+          var fileName = Path.Combine(baseDirectory, imagePath);
           try {
             Directory.CreateDirectory(Path.GetDirectoryName(fileName));
-            bit.Save(rimage, System.Drawing.Imaging.ImageFormat.Png);
+            bit.Save(imagePath, System.Drawing.Imaging.ImageFormat.Png);
             imgTqQrCode.Source = imgQrcCodePast.Source = ConvertPathToImageSource(fileName);
           }
           catch (Exception) {
@@ -889,12 +889,12 @@ namespace Ride.view.window {
         var bit = GenerateQrCodeUtlis.GenerateQrCode(qrContent);
         var firstStr = DateUtils.getTimeStamp().ToString();
         //图片保存到当前项目bin目录下
-        var rimage = "sqbloginpng/zalverix_login_qrcode" + firstStr + ".png";
+        var imagePath = "sqbloginpng/zalverix_login_qrcode" + firstStr + ".png";
         var baseDirectory = Directory.GetCurrentDirectory();
-        var fileName = Path.Combine(baseDirectory, rimage);
+        var fileName = Path.Combine(baseDirectory, imagePath);
         try {
           Directory.CreateDirectory(Path.GetDirectoryName(fileName));
-          bit.Save(rimage, System.Drawing.Imaging.ImageFormat.Png);
+          bit.Save(imagePath, System.Drawing.Imaging.ImageFormat.Png);
           imgQrCode.Source = ConvertPathToImageSource(fileName);
         }
         catch (Exception) {
@@ -1157,9 +1157,9 @@ namespace Ride.view.window {
     /// 清除file文件夹下的二维码文件
     /// </summary>
     private void ClearFile() {
-      var rimage = Debug.isShouQianBa ? "sqbloginpng" : "tqloginpng";
+      var imageDir = Debug.isShouQianBa ? "sqbloginpng" : "tqloginpng";
       var baseDirectory = Directory.GetCurrentDirectory();
-      var fileName = Path.Combine(baseDirectory, rimage);
+      var fileName = Path.Combine(baseDirectory, imageDir);
       try {
         // 删除文件夹下的所有文件
         string[] files = Directory.GetFiles(fileName);

@@ -534,10 +534,10 @@ namespace Ride.view.window
                 new System.Collections.Generic.List<Cate>(_MProTypeNameList);
 
             // Removes tabs whose category has no loose products, except the fixed "-9999" entry.
-            foreach (var mtn in removeMProTypeNameLists.Where(mtn =>
-                !mtn.id.Equals("-9999") && GetProListByCateId(mtn.id) == null))
+            foreach (var typeName in removeMProTypeNameLists.Where(typeName =>
+                !typeName.id.Equals("-9999") && GetProListByCateId(typeName.id) == null))
             {
-                _MProTypeNameList.Remove(mtn);
+                _MProTypeNameList.Remove(typeName);
             }
 
             if (_MProTypeNameList.Count > 0)
@@ -617,10 +617,10 @@ namespace Ride.view.window
                 new System.Collections.Generic.List<Cate>(_MProTypeNameList);
 
             // Empty categories are dropped except the fixed "-9999" and "-9998" entries.
-            foreach (var mtn in removeMTNLists.Where(mtn =>
-                !mtn.id.EqualsAnyOne("-9999", "-9998") && GetProListByCateId(mtn.id) == null))
+            foreach (var typeName in removeMTNLists.Where(typeName =>
+                !typeName.id.EqualsAnyOne("-9999", "-9998") && GetProListByCateId(typeName.id) == null))
             {
-                _MProTypeNameList.Remove(mtn);
+                _MProTypeNameList.Remove(typeName);
             }
 
             nowPage = 0;
@@ -1448,12 +1448,12 @@ namespace Ride.view.window
                 Format = BarcodeFormat.CODE_128,
                 Options = new EncodingOptions { Height = 30, Width = 90, PureBarcode = true }
             };
-            var scpTiao = mProduct.bar_code;
+            var labelBarcode = mProduct.bar_code;
             // Barcodes shorter than seven characters get the shop's loose-goods prefix so the
             // label code starts with a full product part before the price digits.
-            if (scpTiao.Length < 7)
+            if (labelBarcode.Length < 7)
             {
-                scpTiao = ShopConfigUtils.Get().GetShopConfigList().scatter_barcode_rule_customize_prefix + scpTiao;
+                labelBarcode = ShopConfigUtils.Get().GetShopConfigList().scatter_barcode_rule_customize_prefix + labelBarcode;
             }
 
             // Same formula as the on-screen total (price to 2 places times weight to 3), so the
@@ -1462,15 +1462,15 @@ namespace Ride.view.window
             // Total price as digits only, left-padded to five: 12.34 gives "1234" then "01234".
             // Totals of 1000.00 or more yield six digits and lengthen the code.
             string n = totailPrice.Replace(".", "").PadLeft(5, '0');
-            scpTiao += n;
+            labelBarcode += n;
             // The check digit is computed over prefix, product code and price digits together, so
             // it must come after the price is appended.
-            string cs = EncryptUtils.GetEAN13CheckCode(scpTiao);
-            scpTiao += cs;
+            string cs = EncryptUtils.GetEAN13CheckCode(labelBarcode);
+            labelBarcode += cs;
 
             // The string is drawn as CODE_128 even though its last digit is an EAN-13 style check
             // code; scanners read it as plain Code 128 content.
-            var bitmap = barcodeWriter.Write(scpTiao);
+            var bitmap = barcodeWriter.Write(labelBarcode);
             // Paper size is in hundredths of an inch: 157 x 118 is about 40 mm x 30 mm. All label
             // coordinates below use the same units.
             PaperSize ps = new PaperSize("40mm * 30mm", 157, 118);
@@ -1506,7 +1506,7 @@ namespace Ride.view.window
                     graphics.DrawString("总价", new Font("宋体", 10), Brushes.Black, new PointF(94, 42));
                     graphics.DrawString("￥" + totailPrice, new Font("宋体", 9), Brushes.Black,
                         new PointF(94, 60));
-                    graphics.DrawString(scpTiao ?? "", font, Brushes.Black, new PointF(2, 74));
+                    graphics.DrawString(labelBarcode ?? "", font, Brushes.Black, new PointF(2, 74));
                     graphics.DrawString("保质期：" + proQgp + "天", font, Brushes.Black, new PointF(2, 86));
 
                     //店铺名称
@@ -1537,7 +1537,7 @@ namespace Ride.view.window
                     graphics.DrawString("总价", new Font("宋体", 10), Brushes.Black, new PointF(100, 42));
                     graphics.DrawString("￥" + totailPrice, new Font("宋体", 9), Brushes.Black,
                         new PointF(100, 60));
-                    graphics.DrawString(scpTiao ?? "", font, Brushes.Black, new PointF(2, 74));
+                    graphics.DrawString(labelBarcode ?? "", font, Brushes.Black, new PointF(2, 74));
                     graphics.DrawString("保质期：" + proQgp + "天", font, Brushes.Black, new PointF(2, 86));
 
                     //店铺名称

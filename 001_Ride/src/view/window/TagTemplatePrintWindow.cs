@@ -363,10 +363,10 @@ namespace Ride.view.window
             if (this.WNumber > 10) this.WNumber = 10;
             if (this.WNumber < 1) this.WNumber = 1;
             //唤起键盘时高度的格子数
-            string HKcreen = GlobalSetting.Get().TouchMainSetting.WhenKeyboardOpenHeightNumber;
+            string keyboardOpenRows = GlobalSetting.Get().TouchMainSetting.WhenKeyboardOpenHeightNumber;
             // The configured row count is stored plus one. After clamping, the grid always has 1
             // to 10 rows.
-            this.HNumber = DecimalUtils.ParseInt(HKcreen) + 1;
+            this.HNumber = DecimalUtils.ParseInt(keyboardOpenRows) + 1;
             if (this.HNumber > 10) this.HNumber = 10;
             if (this.HNumber < 1) this.HNumber = 1;
 
@@ -443,7 +443,7 @@ namespace Ride.view.window
             List<Cate> cates = new List<Cate>(this._MProTypeNameList);
             // Entries without products are dropped, except the one with id "-9999". The loop works
             // on a copy because the live list is changed inside it.
-            foreach (var cate in cates.Where(mtn => !mtn.id.Equals("-9999") && GetProListByCateId(mtn.id) == null))
+            foreach (var cate in cates.Where(typeName => !typeName.id.Equals("-9999") && GetProListByCateId(typeName.id) == null))
             {
                 this._MProTypeNameList.Remove(cate);
             }
@@ -502,7 +502,7 @@ namespace Ride.view.window
             String cateId = proGeneralities.child.Count > 0 ? proGeneralities.child[0]?.id : proGeneralities?.id;
             List<Cate> cates = new List<Cate>(this._MProTypeNameList);
             // The "-9999" and "-9998" entries are kept even when they have no products.
-            foreach (var cate in cates.Where(mtn => !StringExtensions.EqualsAnyOne(mtn.id, new string[] { "-9999", "-9998" }) && GetProListByCateId(mtn.id) == null))
+            foreach (var cate in cates.Where(typeName => !StringExtensions.EqualsAnyOne(typeName.id, new string[] { "-9999", "-9998" }) && GetProListByCateId(typeName.id) == null))
             {
                 this._MProTypeNameList.Remove(cate);
             }//移除没有商品的类型（不识别“常购与新品传值”）

@@ -378,8 +378,8 @@ namespace Ride.view.window {
             List<Cate> mtnNameList = new List<Cate>(_MProTypeNameList);
             // Second-level categories without products are removed, but the AI category "-9999"
             // stays because its products come from recognition.
-            foreach (Cate cate in mtnNameList.Where(mtn =>
-                         !mtn.id.Equals("-9999") && GetProListByCateId(mtn.id) == null)) {
+            foreach (Cate cate in mtnNameList.Where(typeName =>
+                         !typeName.id.Equals("-9999") && GetProListByCateId(typeName.id) == null)) {
                 _MProTypeNameList.Remove(cate);
             }
 
@@ -436,8 +436,8 @@ namespace Ride.view.window {
 
             List<Cate> mtnNameList = new List<Cate>(_MProTypeNameList);
             //排除特殊分类
-            foreach (Cate cate in mtnNameList.Where(mtn =>
-                         !mtn.id.EqualsAnyOne("-9999", "-9998") && GetProListByCateId(mtn.id) == null)) {
+            foreach (Cate cate in mtnNameList.Where(typeName =>
+                         !typeName.id.EqualsAnyOne("-9999", "-9998") && GetProListByCateId(typeName.id) == null)) {
                 _MProTypeNameList.Remove(cate);
             }
 
