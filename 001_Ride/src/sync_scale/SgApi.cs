@@ -207,8 +207,8 @@ namespace Ride.sync_scale
 
                     try
                     {
-                        var qgpint = int.Parse(qgp);
-                        if (qgpint > 999) qgp = "999";
+                        var qgpDays = int.Parse(qgp);
+                        if (qgpDays > 999) qgp = "999";
                     }
                     catch (Exception)
                     {

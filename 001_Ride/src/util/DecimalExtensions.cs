@@ -54,9 +54,9 @@ namespace Ride.util
         /// <summary>
         /// Exact comparisons with no tolerance. float.CompareTo orders NaN below every number.
         /// </summary>
-        public static bool Gt(this float self, float anther)
+        public static bool Gt(this float self, float other)
         {
-            return self.CompareTo(anther) == 1;
+            return self.CompareTo(other) == 1;
         }
 
         /// <summary>
@@ -67,18 +67,18 @@ namespace Ride.util
             return self.Gt(v1) && self.Lt(v2);
         }
 
-        public static bool Lt(this float self, float anther)
+        public static bool Lt(this float self, float other)
         {
-            return self.CompareTo(anther) == -1;
+            return self.CompareTo(other) == -1;
         }
 
         /// <summary>
         /// Values that differ only in low bits are unequal, so trim both sides first when comparing
         /// money.
         /// </summary>
-        public static bool Eq(this float self, float anther)
+        public static bool Eq(this float self, float other)
         {
-            return self.CompareTo(anther) == 0;
+            return self.CompareTo(other) == 0;
         }
     }
 }

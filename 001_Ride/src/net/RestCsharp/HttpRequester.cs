@@ -215,7 +215,7 @@ namespace Ride.net.RestCsharp
                     if(r.IsSucceed()) return new BaseResult() { errcode = "0" };
                     else
                     {
-                        ChangeDrarorenDomainNale(url, res);
+                        ChangeDrarorenDomainName(url, res);
                         return new BaseResult() { errcode = "1", errmsg = "请求失败，请重试" };
                     }
                 }
@@ -233,7 +233,7 @@ namespace Ride.net.RestCsharp
                     if (r.IsSucceed()) return new BaseResult() { errcode = "0" };
                     else
                     {
-                        ChangeDrarorenDomainNale(url, res);
+                        ChangeDrarorenDomainName(url, res);
 
                         return new BaseResult() { errcode = "1", errmsg = "请求失败，请重试" };
                     }
@@ -254,7 +254,7 @@ namespace Ride.net.RestCsharp
         /// </summary>
         /// <param name="url"></param>
         /// <param name="res"></param>
-        private static void ChangeDrarorenDomainNale(string url, IRestResponse res)
+        private static void ChangeDrarorenDomainName(string url, IRestResponse res)
         {
             // Marks the failed domain inactive, picks a new main domain from the pool, falls back
             // to the built-in list when none is usable, and writes one log row per step.

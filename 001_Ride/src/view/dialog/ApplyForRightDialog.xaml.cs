@@ -203,12 +203,12 @@ namespace Ride.view.dialog
                 return;
             }
 
-            ParamsMap pmap = new ParamsMap();
+            ParamsMap paramsMap = new ParamsMap();
             // The server receives the staff record's id, not the staff number typed.
-            pmap.Put("staffId", staffModel.id);
-            pmap.Put("pwd", pwd);
-            pmap.Put("module_no",auth.no);
-            HttpRequester.Post<GetAuthResult>(ApiClient.GET_STAFF_AUTH, pmap, data =>
+            paramsMap.Put("staffId", staffModel.id);
+            paramsMap.Put("pwd", pwd);
+            paramsMap.Put("module_no",auth.no);
+            HttpRequester.Post<GetAuthResult>(ApiClient.GET_STAFF_AUTH, paramsMap, data =>
             {
                 if (data.IsSucceed())
                 {

@@ -82,12 +82,12 @@ namespace Ride.view.dialog
         protected override void AfterInit()
         {
             var shopId = ShopConfigUtils.Get().GetShop().id;
-            ParamsMap parmas = new ParamsMap().Put("shop_id", shopId);
+            ParamsMap paramsMap = new ParamsMap().Put("shop_id", shopId);
             switch (Type)
             {
                 case "单位":
                     tbSearch.SetValue(HandyControl.Controls.InfoElement.PlaceholderProperty, "请输入单位名称");
-                    HttpRequester.Post(ApiClient.GET_PRODUCT_UNITLIST, parmas, (GetProUnitResult data) =>
+                    HttpRequester.Post(ApiClient.GET_PRODUCT_UNITLIST, paramsMap, (GetProUnitResult data) =>
                     {
                         if (isClosed) return;
                         if (data.IsSucceed())
@@ -109,7 +109,7 @@ namespace Ride.view.dialog
                     break;
                 case "供应商":
                     tbSearch.SetValue(HandyControl.Controls.InfoElement.PlaceholderProperty, "请输入供应商编号");
-                    HttpRequester.Post(ApiClient.GET_ALL_SUPPLIER, parmas, (GetSupplierResult data) =>
+                    HttpRequester.Post(ApiClient.GET_ALL_SUPPLIER, paramsMap, (GetSupplierResult data) =>
                     {
                         if (isClosed) return;
                         if (data.IsSucceed())
@@ -131,7 +131,7 @@ namespace Ride.view.dialog
                     break;
                 case "分类":
                     tbSearch.SetValue(HandyControl.Controls.InfoElement.PlaceholderProperty, "请输入分类编号");
-                    HttpRequester.Post(ApiClient.GET_ALL_CATE, parmas, (GetProCateResult data) =>
+                    HttpRequester.Post(ApiClient.GET_ALL_CATE, paramsMap, (GetProCateResult data) =>
                     {
                         if (isClosed) return;
                         if (data.IsSucceed())

@@ -249,12 +249,12 @@ namespace Ride.view.dialog
                 return;
             }
 
-            var parma = new ParamsMap();
-            parma.Put("handsel_price", payPrice.ToString("F"));
-            parma.Put("card_no", card.no);
-            parma.Put("pay_method", payName);
-            parma.Put("price", chargePrice.ToString("F"));
-            HttpRequester.Post(ApiClient.SHOPPING_CARD_RECHARGE, parma,
+            var paramsMap = new ParamsMap();
+            paramsMap.Put("handsel_price", payPrice.ToString("F"));
+            paramsMap.Put("card_no", card.no);
+            paramsMap.Put("pay_method", payName);
+            paramsMap.Put("price", chargePrice.ToString("F"));
+            HttpRequester.Post(ApiClient.SHOPPING_CARD_RECHARGE, paramsMap,
                 (ShoppingCardRechargeResult data) => { OnRechargeResult(data, chargePrice); }, err => mIsPaying = false);
         }
 
@@ -308,8 +308,8 @@ namespace Ride.view.dialog
                 return;
             }
 
-            ParamsMap parmas = Map("card_no", card.no).Put("chip_id", id);
-            HttpRequester.Post(ApiClient.BIND_SHOPPING_CARD, parmas, (BaseResult data) =>
+            ParamsMap paramsMap = Map("card_no", card.no).Put("chip_id", id);
+            HttpRequester.Post(ApiClient.BIND_SHOPPING_CARD, paramsMap, (BaseResult data) =>
             {
                 if (data.IsSucceed())
                 {

@@ -19,7 +19,7 @@ namespace Ride.hardware.printer.util;
 public class PrinterPosStream
 {
     private static readonly Encoding encoding = Global.TICKET_ENCODING;
-    private BinaryWriter bos;
+    private BinaryWriter writer;
     private MemoryStream output;
     private readonly string spe;
     private int size = 1;
@@ -487,11 +487,11 @@ public class PrinterPosStream
     {
         // Closing the writer also closes the previous MemoryStream. A new stream always begins
         // with the printer-init command.
-        bos?.Flush();
-        bos?.Close();
+        writer?.Flush();
+        writer?.Close();
 
         output = new MemoryStream();
-        bos = new BinaryWriter(output, Global.TICKET_ENCODING);
+        writer = new BinaryWriter(output, Global.TICKET_ENCODING);
         write(PrinterPosCmd.init_printer());
     }
 
@@ -499,19 +499,19 @@ public class PrinterPosStream
     {
         //删除最后一次打印设置的大小值，并且设置初始大小
         setFontSize(0);
-        bos.Flush();
+        writer.Flush();
         var data = output.ToArray();
         // The writer is set to null, so a later write calls reset and starts a new buffer.
-        bos.Close();
-        bos = null;
+        writer.Close();
+        writer = null;
         return data;
     }
 
     public void write(byte[] data)
     {
-        if (bos == null) reset();
+        if (writer == null) reset();
 
-        bos.Write(data);
+        writer.Write(data);
     }
 
     public void write(string text)

@@ -117,9 +117,9 @@ namespace Ride.hardware.scale.dh
                 // the next allowed event.
                 if (bytesToRead < 22) return;
 
-                byte[] buffor = new byte[bytesToRead];
+                byte[] buffer = new byte[bytesToRead];
 
-                sp.Read(buffor, 0, bytesToRead);
+                sp.Read(buffer, 0, bytesToRead);
 
                 if (bytesToRead > 22)
                 {        //把多余的数据去掉
@@ -131,11 +131,11 @@ namespace Ride.hardware.scale.dh
                         // used.
                         for (int i = 0; i < bytesToRead - 1; i++)
                         {
-                            byte by1 = buffor[i];
+                            byte by1 = buffer[i];
                             //判断是否是非固定字节
                             if (Check0A(by1) && i < (bytesToRead - 2))
                             {
-                                byte by2 = buffor[i + 1];
+                                byte by2 = buffer[i + 1];
                                 if (Check0D(by2))
                                 {
                                     newIndex = i + 2;
@@ -145,12 +145,12 @@ namespace Ride.hardware.scale.dh
                         }
                         // If fewer than 22 bytes follow the marker, SubArray returns an empty
                         // array and the read is dropped below.
-                        buffor = buffor.SubArray(newIndex, 22);
+                        buffer = buffer.SubArray(newIndex, 22);
                     }
                     catch (Exception) { }
                 }
 
-                string bufferStr = System.Text.Encoding.UTF8.GetString(buffor);
+                string bufferStr = System.Text.Encoding.UTF8.GetString(buffer);
 
                 bufferStr = bufferStr.Replace("\t", "");
                 bufferStr = bufferStr.Replace("\n", "");

@@ -111,10 +111,10 @@ namespace Ride.hardware.scale.dh
 
                 int bytesToRead = sp.BytesToRead;
 
-                byte[] buffor = new byte[bytesToRead];
+                byte[] buffer = new byte[bytesToRead];
 
-                sp.Read(buffor, 0, bytesToRead);
-                string receivedData = System.Text.Encoding.UTF8.GetString(buffor);
+                sp.Read(buffer, 0, bytesToRead);
+                string receivedData = System.Text.Encoding.UTF8.GetString(buffer);
 
                 receivedDataBuffer.Append(receivedData);
                 // Without a newline yet, the partial text stays buffered and waits for a later

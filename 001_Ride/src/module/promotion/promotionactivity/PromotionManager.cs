@@ -277,9 +277,9 @@ namespace Ride.module.promotion.promotionactivity
             string brandId = pro?.BrandId;
             // Walks the condition types in map order. "all" matches at once; a key the item has no
             // value for is passed over.
-            foreach (var kry in mMap)
+            foreach (var entry in mMap)
             {
-                string key = kry.Key;
+                string key = entry.Key;
                 if (string.IsNullOrEmpty(key)) continue;
                 if (key.Equals("all"))
                     return true;
@@ -306,7 +306,7 @@ namespace Ride.module.promotion.promotionactivity
 
                 if (string.IsNullOrEmpty(v))
                     continue;
-                string value = kry.Value;
+                string value = entry.Value;
                 // Each map value is stored as ",a,b,", so the comma-wrapped lookup matches only a
                 // whole id.
                 if (value.Contains("," + v + ","))

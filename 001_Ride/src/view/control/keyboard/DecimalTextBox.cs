@@ -19,19 +19,19 @@ namespace Ride.view.control.keyboard
             TextBox? oTxt = sender as TextBox;
             if (oTxt != null)
             {
-                TextChange[] tcs = new TextChange[e.Changes.Count];
-                e.Changes.CopyTo(tcs, 0);
+                TextChange[] changes = new TextChange[e.Changes.Count];
+                e.Changes.CopyTo(changes, 0);
                 // Only the first change is checked; typed text that would not parse as a number is
                 // removed and the caret is put back where it was.
-                int offset = tcs[0].Offset;
-                if (tcs[0].AddedLength > 0)
+                int offset = changes[0].Offset;
+                if (changes[0].AddedLength > 0)
                 {
                     Double cur;
                     // A blank box after deletion is never checked, because only added text is
                     // validated.
                     if (!Double.TryParse(oTxt.Text, out cur))
                     {
-                        oTxt.Text = oTxt.Text.Remove(offset, tcs[0].AddedLength);
+                        oTxt.Text = oTxt.Text.Remove(offset, changes[0].AddedLength);
                         oTxt.Select(offset, 0);
                     }
                 }
