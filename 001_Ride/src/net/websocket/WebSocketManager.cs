@@ -27,8 +27,7 @@ namespace Ride.net.websocket {
 
         #region 连接相关字段/常量
         /// <summary>
-        /// Public and static. STATUS_CONNECTED is 0, which the message handler writes as a literal;
-        /// only CONNECTED and DISCONNECTED are assigned here.
+        /// Public and static. Only CONNECTED and DISCONNECTED are assigned here.
         /// </summary>
         public static int mCurrentStatus = STATUS_DISCONNECTED;
         /// <summary>
@@ -155,9 +154,8 @@ namespace Ride.net.websocket {
 
                 if (string.IsNullOrEmpty(message)) return;
 
-                // Same value as STATUS_CONNECTED: any non-empty message counts as the link being
-                // up.
-                mCurrentStatus = 0;
+                // Any non-empty message counts as the link being up.
+                mCurrentStatus = STATUS_CONNECTED;
 
                 foreach (WebSocketWatcher watcher in mListWatcher) {
                     watcher.OnMessage(message);
