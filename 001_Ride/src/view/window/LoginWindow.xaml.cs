@@ -514,11 +514,11 @@ namespace Ride.view.window {
               LoadingBar.Value = 30;
               var state = res.Data;
               switch(state){
-                case 0:
+                case LoginTask.RESULT_OK:
                   Global.sOfflineMode = false;
                   GotoMainWindow();
                   break;
-                case 1:
+                case LoginTask.RESULT_OFFLINE:
                   pbLoading.Visibility = Visibility.Collapsed;
                   ResetLoginButton();
                   AlertDialog("找不到可用网络，是否以离线模式登录?", OfflineLogin,
@@ -560,12 +560,12 @@ namespace Ride.view.window {
           if (res.IsSucceed) {
             var state = res.Data;
             switch (state) {
-              case 0:
+              case LoginTask.RESULT_OK:
                 Global.sOfflineMode = false;
                 if (Debug.isTianQue) GotoMainWindow();
                 if (Debug.isShouQianBa) GotoTouchScreenMainWindowDialog();
                 break;
-              case 1:
+              case LoginTask.RESULT_OFFLINE:
                 AlertDialog("找不到可用网络，是否以离线模式登录?", OfflineLogin,
                              () => LoadingBar.Value = 0, "离线登录");
                 break;
@@ -1095,7 +1095,7 @@ namespace Ride.view.window {
           if (res.IsSucceed) {
             var state = res.Data;
             switch (state) {
-              case 0:
+              case LoginTask.RESULT_OK:
                 var settingWindow = new SettingWindow(this);
                 settingWindow.Closed += (sender, args) => { Focus(); };
                 if (ShopConfigUtils.Get().DynamicOpPassword() && !Debug.psw_ignore) {
@@ -1106,7 +1106,7 @@ namespace Ride.view.window {
                 else
                   settingWindow.ShowDialog();
                 break;
-              case 1:
+              case LoginTask.RESULT_OFFLINE:
                 ToastWaring("账号验证失败");
                 break;
               case -999:
