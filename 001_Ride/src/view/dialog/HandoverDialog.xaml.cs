@@ -177,7 +177,7 @@ namespace Ride.view.dialog
                     List<string> jsonList = new List<string> { };
                     // Products are serialised in pages of 2000 to keep each JSON row bounded. For
                     // example, 4500 products give ceil(4500/2000) = 3 rows of 2000, 2000 and 500.
-                    if (list != null && list.Count > 2000)
+                    if (list != null && list.Count > pageSize)
                     {
                         double totalPage = Math.Ceiling((double)list.Count / (double)pageSize);
                         for (int page = 0; page < totalPage; page++)
