@@ -78,7 +78,7 @@ namespace Ride.hardware.osd
             {
                 // The length is counted in GB2312 bytes, not in chars. For example, two Chinese
                 // characters count as 4.
-                int iLen = (int)(System.Text.Encoding.GetEncoding("GB2312").GetBytes(content).Length);
+                int iLen = System.Text.Encoding.GetEncoding("GB2312").GetBytes(content).Length;
                 short lResult = DjOsdDll.WFOSD_set(mIp, port(), content, iLen, x, y);
                 callback?.Invoke(ParseCode(lResult));
             });

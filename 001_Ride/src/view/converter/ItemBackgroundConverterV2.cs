@@ -31,7 +31,7 @@ namespace Ride.view.converter {
                 if (width < 1) width=1;
                 // With 5 columns, indexes 0–4 are transparent, 5–9 are coloured, and so on. A
                 // configured width below 1 is treated as a single column.
-                int b = (int)index / width;
+                int b = index / width;
                 if (b % 2 == 0)
                 {
                     bg.Color = (Color)ColorConverter.ConvertFromString("#00FFFFFF");

@@ -179,7 +179,7 @@ namespace Ride.view.dialog
                     // example, 4500 products give ceil(4500/2000) = 3 rows of 2000, 2000 and 500.
                     if (list != null && list.Count > pageSize)
                     {
-                        double totalPage = Math.Ceiling((double)list.Count / (double)pageSize);
+                        double totalPage = Math.Ceiling((double)list.Count / pageSize);
                         for (int page = 0; page < totalPage; page++)
                         {
                             List<Product> li = list.Skip(page * pageSize).Take(pageSize).ToList();
@@ -423,7 +423,7 @@ namespace Ride.view.dialog
                 {
                     RunOnUiThread(() =>
                     {
-                        ProgressBar.Value = ((float) cur / (float) total) * 100;
+                        ProgressBar.Value = ((float) cur / total) * 100;
                         ProgressBar.Text = cur.ToString();
                     });
                 }

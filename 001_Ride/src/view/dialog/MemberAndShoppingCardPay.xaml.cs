@@ -120,7 +120,7 @@ namespace Ride.view.dialog
                 map.Put(item.HotKey, () => SelectPayItem(item));
             }
 
-            mListTextBox = new List<TextBox> { (TextBox)etNo, (TextBox)etPayValue };
+            mListTextBox = new List<TextBox> { etNo, etPayValue };
             map.Put(Key.F11, OnClickFunctionButton);
             map.Put(Key.Back, BackSpace);
             map.Put(Key.Return, OnClickConfirm);
@@ -583,7 +583,7 @@ namespace Ride.view.dialog
                     if (mReducePrice > 0)
                     {
 
-                        PayMethod _payMethod = new PayMethod("购物卡赠送金", DecimalUtils.Trim((double)mReducePrice), 0)
+                        PayMethod _payMethod = new PayMethod("购物卡赠送金", DecimalUtils.Trim(mReducePrice), 0)
                         {
                             card_no = mShoppingCard.no,
                             paid = false

@@ -333,7 +333,7 @@ namespace Ride.view.dialog
             if (Pop.IsOpen)
             {
 
-                Object o = (Object)ListPlusConfig.SelectedItem;
+                Object o = ListPlusConfig.SelectedItem;
                 PlusConfig item = o as PlusConfig;
                 if (item == null) return;
                 tbSelectType.Text = item.GetVipNameAndCardType;

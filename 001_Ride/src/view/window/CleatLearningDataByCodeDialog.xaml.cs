@@ -146,7 +146,7 @@ namespace Ride.view.window
         {
             // The clicked row is found from the element actually hit, and clicks outside any row
             // do nothing.
-            var sourceItem = ItemsControl.ContainerFromElement((ListBox)lbProductList, e.OriginalSource as DependencyObject) as ListBoxItem;
+            var sourceItem = ItemsControl.ContainerFromElement(lbProductList, e.OriginalSource as DependencyObject) as ListBoxItem;
             if (sourceItem == null) return;
             Product product = sourceItem.DataContext as Product;
             if (product != null)

@@ -598,7 +598,7 @@ namespace Ride.view.window
             // The page count comes from the general category list. The last page takes only the
             // remaining items, so GetRange stays within bounds.
             if (this._MProGeneralitiesTypeNameList.Count <= this.widthCount) return;
-            int maxPage = (int)Math.Ceiling((double)_MProGeneralitiesTypeNameList.Count / (double)widthCount);
+            int maxPage = (int)Math.Ceiling((double)_MProGeneralitiesTypeNameList.Count / widthCount);
             if (maxPage == nowFirstClassPage) return;
             this.nowFirstClassPage++;
             int first = (nowFirstClassPage - 1) * widthCount;
@@ -618,7 +618,7 @@ namespace Ride.view.window
         /// </summary>
         private void LastSecondClassPage() {
             if (this._MProTypeNameList.Count <= this.widthCount) return;
-            int maxPage = (int)Math.Ceiling((double)_MProTypeNameList.Count / (double)widthCount);
+            int maxPage = (int)Math.Ceiling((double)_MProTypeNameList.Count / widthCount);
             if (maxPage == nowSecondClassPage) return;
             this.nowSecondClassPage++;
             int first = (nowSecondClassPage - 1) * widthCount;
@@ -999,7 +999,7 @@ namespace Ride.view.window
             base.OnActivated(e);
             // The Growl parent is not reattached once the window has closed.
             if (this.isClosed) return;
-            HandyControl.Controls.Growl.SetGrowlParent((System.Windows.DependencyObject)this.GrowlPanel, true);
+            HandyControl.Controls.Growl.SetGrowlParent(this.GrowlPanel, true);
         }
         /// <summary>
         /// 当活动窗口变成非活动状态时发生。
@@ -1007,7 +1007,7 @@ namespace Ride.view.window
         /// <param name="e"></param>
         protected override void OnDeactivated(EventArgs e) {
             base.OnDeactivated(e);
-            HandyControl.Controls.Growl.SetGrowlParent((System.Windows.DependencyObject)this.GrowlPanel, false);
+            HandyControl.Controls.Growl.SetGrowlParent(this.GrowlPanel, false);
         }
 
         /// <summary>

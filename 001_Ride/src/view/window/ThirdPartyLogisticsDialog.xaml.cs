@@ -212,7 +212,7 @@ namespace Ride.view.window
             {
                 // Finds the row under the click. Clicks on empty list space hit no row and are
                 // ignored.
-                var item = ItemsControl.ContainerFromElement((ListBox)lvOrderDelivery, args.OriginalSource as DependencyObject) as ListBoxItem;
+                var item = ItemsControl.ContainerFromElement(lvOrderDelivery, args.OriginalSource as DependencyObject) as ListBoxItem;
                 if (null == item)
                 {
                     return;

@@ -158,7 +158,7 @@ namespace Ride.view.control.settingwindow
         {
             // The click comes from inside the item template, so the owning ListBoxItem is resolved
             // to reach its bound SyncScale.
-            var item = ItemsControl.ContainerFromElement((ItemsControl)lvSyncScale, e.OriginalSource as DependencyObject) as ListBoxItem;
+            var item = ItemsControl.ContainerFromElement(lvSyncScale, e.OriginalSource as DependencyObject) as ListBoxItem;
             if (item == null) return;
             var obj = item.DataContext;
             SyncScale scale = obj as SyncScale;
