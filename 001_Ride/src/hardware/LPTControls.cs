@@ -101,8 +101,7 @@ namespace Ride.hardware
             {
                 int num = 0;
                 OVERLAPPED overA = new OVERLAPPED();
-                bool blo = WriteBt(bytes);
-                return blo;
+                return WriteBt(bytes);
             }
             else
             {

@@ -52,8 +52,7 @@ namespace Ride.util
 
             var shopId = ShopConfigUtils.Get().GetShopId();
             var objsave = LocalData.Get("DIRECT_PAY_CHANNEL_INFO" + shopId, "");
-            var mInfo = JsonUtils.FromJson<DirectPayChannelInfo>(objsave, false);
-            return mInfo;
+            return JsonUtils.FromJson<DirectPayChannelInfo>(objsave, false);
         }
 
 

@@ -22,8 +22,7 @@ namespace Ride.util
                     Margin = 0
                 }
             };
-            System.Drawing.Bitmap bmp = writer.Write(qrContent);
-            return bmp;
+            return writer.Write(qrContent);
         }
     }
 }

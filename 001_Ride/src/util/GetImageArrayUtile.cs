@@ -19,8 +19,7 @@
                 if (url.IsEmpty()) return null;
                 var getQrBitmap = getQr_bitmap(url);
                 var image = ConvertBitmapImageToDrawingImage(getQrBitmap);
-                var byteArray = ImageToByteArray(image);
-                return byteArray;
+                return ImageToByteArray(image);
             }
 
             /// <summary>

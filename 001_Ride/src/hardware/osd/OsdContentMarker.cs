@@ -478,8 +478,7 @@ namespace Ride.hardware.osd
 
         private Staff staff()
         {
-            Staff staff = ShopConfigUtils.Get().GetCurStaff();
-            return staff;
+            return ShopConfigUtils.Get().GetCurStaff();
         }
 
 

@@ -120,8 +120,7 @@ namespace Ride.module.product {
         public Product GetProByProId(string proId) {
             if (StringExtensions.IsEmpty(proId)) return null;
 
-            var pro = MapProIdPro?.Get(proId);
-            return pro;
+            return MapProIdPro?.Get(proId);
         }
 
         public void FindProByCode(string inputCode, Action<TaskResult<FindProTaskResult>> listener) {

@@ -265,9 +265,7 @@ namespace Ride.net.RestCsharp
                 var keyInfo = (RsaPrivateCrtKeyParameters)PrivateKeyFactory.CreateKey(keyBytes);
 
                 // 将 Bouncy Castle 的 RSA 参数转换为 .NET 的格式
-                var parameters = DotNetUtilities.ToRSAParameters(keyInfo);
-
-                return parameters;
+                return DotNetUtilities.ToRSAParameters(keyInfo);
             }
             catch (Exception ex)
             {

@@ -108,9 +108,7 @@ namespace Ride.net.RestCsharp
                     Org.BouncyCastle.Security.PrivateKeyFactory.CreateKey(keyBytes);
 
                 // 将 Bouncy Castle 的 RSA 参数转换为 .NET 的格式
-                var parameters = Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(keyInfo);
-
-                return parameters;
+                return Org.BouncyCastle.Security.DotNetUtilities.ToRSAParameters(keyInfo);
             }
             catch (Exception ex)
             {

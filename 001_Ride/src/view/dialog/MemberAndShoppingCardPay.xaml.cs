@@ -210,8 +210,7 @@ namespace Ride.view.dialog
         private bool IsHandInputNoQuery()
         {
             if (firstInputTime == 0) return false;
-            var isHandInput = (newTime - firstInputTime) / etNo.Text.Length > 200;
-            return isHandInput;
+            return (newTime - firstInputTime) / etNo.Text.Length > 200;
         }
         private bool isFirstQueryMember = true;
 

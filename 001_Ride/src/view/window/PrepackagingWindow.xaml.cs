@@ -570,9 +570,7 @@ namespace Ride.view.window
         {
             if (cateId.IsEmpty()) return new System.Collections.Generic.List<Product>();
 
-            System.Collections.Generic.List<Product> list = ProPool.Get().GetLooseProListByCateId(cateId);
-
-            return list;
+            return ProPool.Get().GetLooseProListByCateId(cateId);
         }
 
         /// <summary>

@@ -469,8 +469,7 @@ namespace Ride.view.window
         //获取当前分类商品
         private List<Product> GetProListByCateId(string cateId) {
             if (cateId.IsEmpty()) return new List<Product>();
-            var productList = ProPool.Get().GetProListByCateId(cateId);
-            return productList;
+            return ProPool.Get().GetProListByCateId(cateId);
         }
         /// <summary>
         /// 选中一类型调用

@@ -215,8 +215,7 @@ public class TextFormatUtil
         var leftSpace = l / 2 - inputSize / 2;
         for (var i = 0; i < leftSpace; i++) space += " ";
 
-        var result = space + input;
-        return result;
+        return space + input;
     }
 
     public string FontSize(string input)

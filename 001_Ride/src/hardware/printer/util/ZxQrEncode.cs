@@ -29,8 +29,7 @@ public class ZxQrEncode : BitmapEncode
             Options = new EncodingOptions { Height = 80, PureBarcode = showHri, Width = 360, Margin = 4 }
         };
 
-        var bitmap = bw.Write(content);
-        return bitmap;
+        return bw.Write(content);
     }
 
     /// <summary>
@@ -54,8 +53,7 @@ public class ZxQrEncode : BitmapEncode
         // The stream is disposed when the method returns, so the returned Bitmap is a copy
         // that does not depend on it under GDI+.
         using var decodedBitmap = new Bitmap(memoryStream);
-        var compressedBitmap = new Bitmap(decodedBitmap);
-        return compressedBitmap;
+        return new Bitmap(decodedBitmap);
     }
     /// <summary>
     ///  获取编码器信息

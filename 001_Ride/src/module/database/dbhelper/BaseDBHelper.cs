@@ -168,8 +168,7 @@ namespace Ride.module.database.dbhelper
                 var sqLiteCommand = new SQLiteCommand(sql, conn);
                 sqLiteCommand.Parameters.AddWithValue("@name", TableName());
                 var sqLiteDataReader = sqLiteCommand.ExecuteReader();
-                var hasRows = sqLiteDataReader.HasRows;
-                return hasRows;
+                return sqLiteDataReader.HasRows;
             }
         }
     }

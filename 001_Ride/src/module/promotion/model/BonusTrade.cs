@@ -10,10 +10,9 @@ namespace Ride.module.promotion.model
         public float reduce_price { get; set; }
 
         public BonusTrade copy() {
-            BonusTrade bonusTrade = new BonusTrade() {
+            return new BonusTrade() {
                 trade_bonus = trade_bonus, reduce_price = reduce_price
             };
-            return bonusTrade;
         }
 
         public BonusTrade()

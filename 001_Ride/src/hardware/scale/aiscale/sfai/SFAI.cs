@@ -230,8 +230,7 @@ namespace Ride.hardware.scale.aiscale.sfai {
                     license = license
                 };
                 string json = JsonConvert.SerializeObject(jsonObject);
-                SfResult sfResult = SfHttpRequester.PostSync<SfResult>(json);
-                return sfResult;
+                return SfHttpRequester.PostSync<SfResult>(json);
             }
             catch (Exception e) {
             }
@@ -299,8 +298,7 @@ namespace Ride.hardware.scale.aiscale.sfai {
             jsonObject["outputDir"] = "C:/";
             try {
                 string json = JsonConvert.SerializeObject(jsonObject);
-                ReturnEduceMessage sfResult = SfHttpRequester.PostSync<ReturnEduceMessage>(json);
-                return sfResult;
+                return SfHttpRequester.PostSync<ReturnEduceMessage>(json);
             }
             catch (Exception e) {
                 return null;
@@ -345,33 +343,28 @@ namespace Ride.hardware.scale.aiscale.sfai {
 
         public ReturnMessage AcceptRequest() {
             string receiveRelust = AcceptRequestFormat();
-            ReturnMessage returnMessage = JsonUtils.FromJson<ReturnMessage>(receiveRelust);
-            return returnMessage;
+            return JsonUtils.FromJson<ReturnMessage>(receiveRelust);
         }
 
         public ReturnEduceMessage AcceptEduceRequest() {
             string receiveRelust = AcceptRequestFormat();
-            ReturnEduceMessage returnMessage = JsonUtils.FromJson<ReturnEduceMessage>(receiveRelust);
-            return returnMessage;
+            return JsonUtils.FromJson<ReturnEduceMessage>(receiveRelust);
         }
 
         public ReturnActiveMessage AcceptActiveRequest() {
             string receiveRelust = AcceptRequestFormat();
-            ReturnActiveMessage returnMessage = JsonUtils.FromJson<ReturnActiveMessage>(receiveRelust);
-            return returnMessage;
+            return JsonUtils.FromJson<ReturnActiveMessage>(receiveRelust);
         }
 
         public ReturnProMessage AcceptProRequest() {
             string receiveRelust = AcceptRequestFormat();
-            ReturnProMessage returnMessage = JsonUtils.FromJson<ReturnProMessage>(receiveRelust);
-            return returnMessage;
+            return JsonUtils.FromJson<ReturnProMessage>(receiveRelust);
         }
 
 
         public T AcceptRequet<T>() {
             string receiveRelust = AcceptRequestFormat();
-            T returnMessage = JsonUtils.FromJson<T>(receiveRelust);
-            return returnMessage;
+            return JsonUtils.FromJson<T>(receiveRelust);
         }
 
         public string AcceptRequestFormat() {
@@ -384,8 +377,7 @@ namespace Ride.hardware.scale.aiscale.sfai {
             // Drops the 5-character "FEEE_" prefix and throws if fewer than 5 characters arrived.
             receiveRelust = receiveRelust.Substring(5);
             // Removes every "_EEEF", including any that appear inside the payload.
-            string receiveRelustFormat = receiveRelust.Replace("_EEEF", "");
-            return receiveRelustFormat;
+            return receiveRelust.Replace("_EEEF", "");
         }
     }
 }
