@@ -99,8 +99,6 @@ namespace Ride.hardware
             // Throws rather than returning false when the port is not open.
             if (iHandle != -1)
             {
-                int num = 0;
-                OVERLAPPED overA = new OVERLAPPED();
                 return WriteBt(bytes);
             }
             else

@@ -294,7 +294,6 @@ namespace Ride.view.dialog
             if (editText == null)
                 return;
             var text = editText.Text;
-            var length = text.Length;
 
             if (mRestInput)
             {

@@ -226,7 +226,6 @@ namespace Ride.view.dialog
                 return;
             }
             string inputStr = curPasswordBox.Password;
-            int length = inputStr.Length;
             if (mRestInput)
             {
                 curPasswordBox.Password = input;

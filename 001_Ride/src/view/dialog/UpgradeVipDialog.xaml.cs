@@ -180,7 +180,6 @@ namespace Ride.view.dialog
 
             string cNo = "";
             string cName = "";
-            string cBirth = "";
             string cTel = "";
             string cWallet = "";
             string cBonus = "";

@@ -214,7 +214,6 @@ namespace Ride.view.window
             // The customer display fits 40 characters per line at size 8.
             var textFormatUtil = new TextFormatUtil(40);//40个字数长度（8号字体，一行最多40个字）
             var builder = new StringBuilder();
-            float price = 0;
             // The loop runs over a copy so changes to mListPro during the display update do not
             // break the enumeration.
             var refundGoodss = new List<RefundGoods>(mListPro);

@@ -362,14 +362,6 @@ namespace Ride.view.window
         {
             bool logined = mOrder.isLogined();
             string memberInfo = "登录会员";
-            SolidColorBrush solidColorBrush = new SolidColorBrush()
-            {
-                Color = MediaColor.FromRgb(0xff, 0xff, 0xff)
-            };
-            SolidColorBrush solidColorBrush2 = new SolidColorBrush()
-            {
-                Color = MediaColor.FromRgb(0x1E, 0x30, 0x49)
-            };
             if (logined)
             {
                 memberInfo = mOrder.member.tel;

@@ -22,8 +22,7 @@ namespace Ride.hardware.printer.model
 
         public void PrintLabel(string productName, string price, string description)
         {
-            // labelContent is built for reference; the page handler draws the values stored below.
-            string labelContent = "Product: " + productName + "\nPrice: " + price + "\nDescription: " + description;
+            // The page handler draws the values stored below.
             labelProductName = productName;
             labelPrice = price;
             labelDescription = description;

@@ -262,8 +262,6 @@ public class PrinterPosStream
     /// <returns></returns>
     private Bitmap scalingBitmap(int maxWidth)
     {
-        var options = System.Windows.Media.Imaging.BitmapCreateOptions.IgnoreColorProfile;
-
         return null;
     }
 

@@ -34,10 +34,6 @@ namespace Ride.module.runnable.task
             if (mListOfflineOrderVipInfos == null || mListOfflineOrderVipInfos.Count <= 0)
                 return null;
 
-            var successCount = 0;
-            var failCount = 0;
-            var failedOrders = "";
-
             var param = Map();
 
             // The param map is reused, but all three keys are overwritten on every pass.

@@ -37,14 +37,6 @@ namespace Ride.view.control.mainwindow
         {
             var isLogin = mOrder.isLogined();
             string tvInfo = "会员登录";
-            var white = new SolidColorBrush
-            {
-                Color = Color.FromRgb(255,255,255)
-            };
-            var blackBlue = new SolidColorBrush
-            {
-                Color = Color.FromRgb(30,48,72)
-            };
             if (isLogin)
             {
                 crlMemberContainer.Visibility = Visibility.Visible;

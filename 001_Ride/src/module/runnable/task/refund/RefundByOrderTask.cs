@@ -27,7 +27,6 @@ public class RefundByOrderTask : BaseTask<bool>
     protected override bool Go()
     {
         if (mListPay == null || mListPay.Count == 0) Error("没有需要退款的支付");
-        var hasRefund = false;
         foreach (var payMethod in mListPay)
         {
             if (!payMethod.paid)
