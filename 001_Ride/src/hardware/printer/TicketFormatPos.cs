@@ -324,7 +324,6 @@ namespace Ride.hardware.printer
 
             // Counts printed lines, so merged goods count once.
             printData.print("件数：" + ticketProList.Count, true);
-            //#1042 相关
             if (ShopConfigUtils.Get().GetTicketIsDisplaytotalnum()) printData.print($"订单商品总数量：{order.getProSum()}\n", true);
             if (order.sale_staff != null) printData.print("导购员：" + order.sale_staff.no, true);
             if (order.staff != null) printData.print("收银员：" + order.staff.no, true);
