@@ -143,7 +143,7 @@ namespace Ride.view.window
                 price += (float)DecimalUtils.Trim(refundGoods.TotalPrice);
             }
             mRefundCount = num;
-            mRefundPrice = (float)DecimalUtils.Trim((double)price);
+            mRefundPrice = DecimalUtils.Trim((double)price);
 
             tvRefundNum.Text = DecimalUtils.Format(mRefundPrice);
 
