@@ -94,7 +94,9 @@ namespace Ride.Tests
 
                 answer = "{\"code\":\"40001\",\"msg\":\"积分单不存在\"}";
                 var again = new PayMethod("积分支付", 2f, 0) { card_no = "V100", pay_no = "BP2", paid = true };
+                order.pay_list.Add(again);
                 Assert.Equal("积分退款失败：积分单不存在", new RefundByOrderTask(order, again).Exec().ErrMsg);
+                Assert.Contains(again, order.pay_list);
             }
         }
 

@@ -104,7 +104,6 @@ public class RefundByOrderTask : BaseTask<bool>
 
             if (payMethod.isBonusPay())
             {
-                mOrder.pay_list.Remove(payMethod);
                 var payNo = payMethod.pay_no;
                 if (!string.IsNullOrEmpty(payNo))
                 {
@@ -126,6 +125,7 @@ public class RefundByOrderTask : BaseTask<bool>
                     }
                 }
 
+                mOrder.pay_list.Remove(payMethod);
                 continue;
             }
 
