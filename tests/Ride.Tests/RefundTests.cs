@@ -9,6 +9,7 @@ using Ride.module.order.model;
 using Ride.module.runnable.task;
 using Ride.module.runnable.task.refund;
 using Ride.module.shop.model;
+using Ride.net.result;
 using Ride.util;
 using Xunit;
 
@@ -142,6 +143,18 @@ namespace Ride.Tests
             var today = dao.QueryAll(Ride.util.DateUtils.FormatDate(System.DateTime.Now, "yyyy-MM-dd"));
             Assert.True(today.Single(o => o.no == "L1").IsRefundOrder);
             Assert.False(today.Single(o => o.no == "L2").IsRefundOrder);
+        }
+
+        /// <summary>
+        /// The refund window's search keeps the sales (a 点餐单 counts as one) among the orders the
+        /// server's history list sends; an order sent without a type is no sale, and the search goes on.
+        /// </summary>
+        [Fact]
+        public void TheHistorySearchTellsSalesByTypeAndPassesAnOrderWithoutOne()
+        {
+            var data = JsonUtils.FromJson<OrderListResult>("{\"errcode\":\"0\",\"list\":[{\"no\":\"B1\",\"type\":\"点餐单\"},{\"no\":\"B2\"}]}");
+
+            Assert.Equal(new[] { "销售单", null }, data.list.Select(o => o.OrderType));
         }
 
         /// <summary>

@@ -385,7 +385,7 @@ namespace Ride.view.dialog
                     {
                         // The server result is filtered again so that only 销售单 entries whose
                         // number contains the typed digits are kept, capped to the first 6.
-                        var newList = beans.Where(order => order.no.Contains(code) && order.OrderType.Equals("销售单")).ToList();
+                        var newList = beans.Where(order => order.no.Contains(code) && "销售单".Equals(order.OrderType)).ToList();
 
                         if (newList is { Count: >= 1 })
                         {

@@ -125,7 +125,7 @@ namespace Ride.view.window
                 case "店内订单":
                     if (status.Equals("已完成"))
                     {
-                        if (order.OrderType.Equals("堂食") || order.OrderType.Equals("自取"))
+                        if ("堂食".Equals(order.OrderType) || "自取".Equals(order.OrderType))
                         {
                             gDistributionMessage.Visibility = Visibility.Collapsed;
                         }

@@ -100,9 +100,8 @@ namespace Ride.module.order.model
         /// </summary>
         public string getOrderType()
         {
-            // Throws NullReferenceException when type is null; calling Equals on the literal
-            // instead would avoid that.
-            return type.Equals("点餐单") ? "销售单" : type;
+            // A missing type passes through as null.
+            return "点餐单".Equals(type) ? "销售单" : type;
         }
 
         /// <summary>
