@@ -88,6 +88,21 @@ namespace Ride.Tests
 
             Assert.True(result.IsSucceed, result.ErrMsg);
             Assert.Equal(new[] { "可乐", "薯片" }, result.Data.ProList.ConvertAll(p => p.name));
+
+            // A deprecated product is not offered, whether its group is scanned by the shared code
+            // or by the barcode of a product in it.
+            var chips = SaleShop.Chips();
+            chips.deprecated = true;
+            SaleShop.Open(SaleShop.Cola(), chips);
+            ProPool.Get().ReplaceMultiCode(new Dictionary<string, List<string>>
+            {
+                ["6900000000017"] = new List<string> { "6901234567892", "6909876543212" },
+                ["6901234567892"] = new List<string> { "6909876543212" }
+            });
+            Assert.Equal(new[] { "可乐" }, new FindProByCodeTask("6900000000017").Exec().Data.ProList.ConvertAll(p => p.name));
+            TaskResult<FindProTaskResult> found = null;
+            ProPool.Get().FindProByCode("6901234567892", r => found = r);
+            Assert.Equal(new[] { "可乐" }, found.Data.ProList.ConvertAll(p => p.name));
         }
 
         [Fact]

@@ -28,9 +28,9 @@ namespace Ride.module.product {
             if (multiProductMap != null && multiProductMap.ContainsKey(inputCode)) {
                 var list = multiProductMap[inputCode];
                 if (list.Count != 0) {
-                    // Barcodes in a multi-code group that no longer resolve are dropped; if none
-                    // resolve, lookup falls through to the single code.
-                    var multiProducts = list.Select(barCodee => pool.GetProduct(barCodee)).Where(product => product != null).ToList();
+                    // Barcodes in a multi-code group that no longer resolve, or whose product is
+                    // deprecated, are dropped; if none are left, lookup falls through to the single code.
+                    var multiProducts = list.Select(barCodee => pool.GetProduct(barCodee)).Where(product => product != null && !product.deprecated).ToList();
                     if (multiProducts.Count != 0) {
                         return new FindProTaskResult(multiProducts);
                     }

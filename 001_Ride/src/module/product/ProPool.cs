@@ -137,12 +137,13 @@ namespace Ride.module.product {
             if (Contains(inputCode)) {
                 var product = GetProduct(inputCode);
                 // For a multi-code barcode, the directly matched product is put first, followed by
-                // the other products in its group.
+                // the other products in its group; deprecated ones are left out, as for a single
+                // product.
                 if (MapMultiCode != null && MapMultiCode.ContainsKey(inputCode)) {
                     var list = MapMultiCode[inputCode];
                     if (list.Count != 0) {
-                        var multiProducts = list.Select(GetProduct).Where(pro => pro != null).ToList();
-                        multiProducts.Insert(0, product);
+                        var multiProducts = list.Select(GetProduct).Where(pro => pro != null && !pro.deprecated).ToList();
+                        if (product is { deprecated: false }) multiProducts.Insert(0, product);
                         if (multiProducts.Count != 0) {
                             var taskResult = new TaskResult<FindProTaskResult>() {
                                 Data = new FindProTaskResult(multiProducts)
