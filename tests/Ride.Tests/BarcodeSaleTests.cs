@@ -3,7 +3,9 @@ using Ride.@global;
 using Ride.module.order.model;
 using Ride.module.product;
 using Ride.module.product.model;
+using Ride.module.runnable.task;
 using Ride.module.runnable.task.result;
+using Ride.util;
 using Xunit;
 
 namespace Ride.Tests
@@ -73,6 +75,32 @@ namespace Ride.Tests
 
             found = false;
             Assert.Equal("未找到商品，请检查条码是否正确：6905550001116", new FindProByCodeTask("6905550001116").Exec().ErrMsg);
+        }
+
+        /// <summary>
+        /// The version query (QueryAndReportVerIdTask, run by the cashier window's timer) fetches the
+        /// products changed since the pool's version and only then stores the new version.
+        /// </summary>
+        [Fact]
+        public void AFailedProductDiffFetchKeepsTheOldVersionSoTheNextQueryFetchesItAgain()
+        {
+            SaleShop.Open();
+            LocalData.Put("PRO_VER_ID_TEMP", "7");
+            LocalData.Put("PROMOTION_VER_ID", "5");
+            var online = false;
+            using var server = new LocalServer((path, form) => path.EndsWith("/productUpdateVersion")
+                ? "{\"errcode\":\"0\",\"latest_version_id\":\"8\",\"promotion_version_id\":\"5\",\"prolist\":[]}"
+                : !online ? "{\"code\":\"1\",\"msg\":\"busy\"}"
+                : "{\"code\":\"0\",\"data\":[{\"proid\":\"103\",\"no\":\"A103\",\"name\":\"矿泉水\"," +
+                  "\"bar_code\":\"6905550001115\",\"type\":\"普通\",\"cate_id\":\"1\",\"price\":\"2.00\"}]}");
+
+            new QueryAndReportVerIdTask().Exec();
+            Assert.Equal("7", LocalData.Get("PRO_VER_ID_TEMP"));
+
+            online = true;
+            new QueryAndReportVerIdTask().Exec();
+            Assert.Equal("8", LocalData.Get("PRO_VER_ID_TEMP"));
+            Assert.Equal("矿泉水", ProPool.Get().GetProduct("6905550001115").name);
         }
 
         [Fact]

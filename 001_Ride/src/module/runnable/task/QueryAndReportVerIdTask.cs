@@ -45,9 +45,6 @@ namespace Ride.module.runnable.task
             //服务器端商品版本号和本地商品版本号不一致
             if (!proVerIdTemp.Equals(newVerId) && result.prolist != null)
             {
-                // The new version is stored and reported before the diff is fetched, so a failed
-                // diff is not retried on the next query.
-                CommitVersionId(newVerId, "");
                 var needLoadAllProList = false;
                 foreach (var patchPro in result.prolist)
                 {
@@ -91,6 +88,9 @@ namespace Ride.module.runnable.task
                         foreach (var product in data.pro_list)
                             ProPool.Get().Put(product);
                     }
+                    // The new version is stored and reported only once its diff is in, so a
+                    // failed diff is fetched again on the next query.
+                    CommitVersionId(newVerId, "");
                 }
             }
 
