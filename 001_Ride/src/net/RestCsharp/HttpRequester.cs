@@ -196,11 +196,11 @@ namespace Ride.net.RestCsharp
 
         /// <summary>
         /// Returns errcode "0" when the caller may go on and "1" with a message when it should
-        /// fail; only URLs under the current main host are checked.
+        /// fail; only URLs under the current main host are checked, the health check itself aside.
         /// </summary>
         private static BaseResult SwitchAvailableHost(string url,IRestResponse res)
         {
-            if (!url.StartsWith(DomainUtils.HOST_WWJ)) return new BaseResult() { errcode = "0" };
+            if (!url.StartsWith(DomainUtils.HOST_WWJ) || url.Equals(DomainUtils.wwj("/FastApi/healthCheck"))) return new BaseResult() { errcode = "0" };
             
             // Status 0 means no HTTP response was received at all.
             if (res.StatusCode.ToString().Equals("0"))
@@ -210,9 +210,10 @@ namespace Ride.net.RestCsharp
                 if (CheckNetStatus())
                 {
                     // A one-second health check on the main host; if it succeeds the failure is
-                    // treated as passing and no switch is made.
-                    var r = PostSync<BaseResult>(DomainUtils.wwj("/FastApi/healthCheck"),null,1);
-                    if(r.IsSucceed()) return new BaseResult() { errcode = "0" };
+                    // treated as passing and no switch is made. A check that gets no answer fails.
+                    BaseResult r = null;
+                    try { r = PostSync<BaseResult>(DomainUtils.wwj("/FastApi/healthCheck"),null,1); } catch (Exception) { }
+                    if(r != null && r.IsSucceed()) return new BaseResult() { errcode = "0" };
                     else
                     {
                         ChangeDrarorenDomainName(url, res);
@@ -229,8 +230,9 @@ namespace Ride.net.RestCsharp
             {
                 if (CheckNetStatus())
                 {
-                    var r = PostSync<BaseResult>(DomainUtils.wwj("/FastApi/healthCheck"), null, 1);
-                    if (r.IsSucceed()) return new BaseResult() { errcode = "0" };
+                    BaseResult r = null;
+                    try { r = PostSync<BaseResult>(DomainUtils.wwj("/FastApi/healthCheck"), null, 1); } catch (Exception) { }
+                    if (r != null && r.IsSucceed()) return new BaseResult() { errcode = "0" };
                     else
                     {
                         ChangeDrarorenDomainName(url, res);
@@ -330,8 +332,8 @@ namespace Ride.net.RestCsharp
                     {
                         List<HttpRequestInfo> httpRequests = Global.mIsUsedNotActiveHttpRequest;
 
-                        // Once inactive domains have been tried, the candidate list is rebuilt
-                        // from the tried list.
+                        // Once inactive domains have been tried, they are left out of the
+                        // candidates.
                         if (httpRequests != null && httpRequests.Count > 0)
                         {
                             List<HttpRequestInfo> httpRequestInfos = new List<HttpRequestInfo>();
@@ -339,9 +341,8 @@ namespace Ride.net.RestCsharp
                             foreach (HttpRequestInfo requestInfo in requestInfos)
                             {
 
-                                httpRequestInfos.AddRange(httpRequests
-                                    .Where(info => !(requestInfo.domain + requestInfo.protocol).Equals(info.domain + info.protocol))
-                                    .Select(info => requestInfo));
+                                if (!httpRequests.Any(info => (requestInfo.domain + requestInfo.protocol).Equals(info.domain + info.protocol)))
+                                    httpRequestInfos.Add(requestInfo);
                             }
 
                             requestInfos = httpRequestInfos;
