@@ -276,6 +276,15 @@ namespace Ride.Tests
             order = Open(combo);
             Scan(SaleShop.Cola(), 4);
             Assert.Equal(2f, Pay(order, "组合活动"));
+
+            // Cola fixed in a bundle of cola and chips: two colas alone are no bundle, and the
+            // activity reports nothing applied.
+            combo.combinate_limit_count = "0";
+            combo.combinate_list[0].product_list = new List<PromotionPro> { Pro(cola, p => p.is_fixed = 1), Pro(chips) };
+            order = Open(combo);
+            var colas = Scan(SaleShop.Cola(), 2);
+            Assert.False(PromotionManager.Get().setup(colas));
+            Assert.Equal(0f, Pay(order, "组合活动"));
         }
 
         [Fact]

@@ -177,10 +177,9 @@ namespace Ride.module.promotion.promotionactivity.handler
                         var ids = sum_ids.Trim(',').Split(',');
                         // applyCombo runs only if exactly limit unit ids were collected. Each
                         // applied combo cuts units off the lines, so the next pass searches what
-                        // is left.
-                        if (ids.Length == limit)
+                        // is left; a bundle it skips ends the search.
+                        if (ids.Length == limit && applyCombo(new List<string>(ids), allPros, combo))
                         {
-                            applyCombo(new List<string>(ids), allPros, combo);
                             sum_combo++;
 
                             flag = true;
@@ -211,7 +210,7 @@ namespace Ride.module.promotion.promotionactivity.handler
             return pro.Price;
         }
 
-        private void applyCombo(List<string> ids, List<OrderPro> pros, PromotionCombo combo)
+        private bool applyCombo(List<string> ids, List<OrderPro> pros, PromotionCombo combo)
         {
             try
             {
@@ -224,7 +223,7 @@ namespace Ride.module.promotion.promotionactivity.handler
                     var comboFixedProId = combo.getFixedProId();
                     if (isSameProduct && comboFixedProId.Contains(ids[0]))
                     {
-                        return;
+                        return false;
                     }
                 }
             }
@@ -341,6 +340,7 @@ namespace Ride.module.promotion.promotionactivity.handler
                     pros.Insert(fpisiton, pro);
                 }
             }
+            return true;
         }
 
         private bool isOnSale(OrderPro pro)
