@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using Ride.hardware.printer;
 using Ride.hardware.printer.model;
 using Ride.module.order.model;
@@ -29,6 +30,28 @@ namespace Ride.Tests
 
             Assert.Contains(rows, r => r[0] == "TAG_NORMAL" && r[1] == "预约时间：2026-01-01 17:30");
             Assert.Contains(rows, r => r[0] == "TAG_NORMAL" && r[1] == "下单时间：2026-01-01 09:00:00");
+        }
+
+        /// <summary>
+        /// A dine-in order from the waiting orders (WaitDealOrderUtils) prints through
+        /// InStoreOrderFormat: the total before its discount, then what was received after it.
+        /// </summary>
+        [Fact]
+        public void DineInSlipShowsTheTotalBeforeTheDiscountAndTheMoneyReceivedAfterIt()
+        {
+            SaleShop.Open();
+            var order = new Dinner
+            {
+                no = "D1", table_no = "3", original_price = "20.00", price = "18.00",
+                prolist = new List<WaitDealOrderPro> { new WaitDealOrderPro { name = "面条", num = "2", unit_name = "碗", product_price = "10.00", price = "20.00" } },
+                discount_detail = new List<DiscountDetail> { new DiscountDetail { name = "整单折扣", price = "-2.00" } },
+                pay_detail = new List<PayDetail> { new PayDetail { pay_method = "现金", price = "18.00" } }
+            };
+
+            var lines = InStoreOrderFormat.Format(order, "58mm").Split('\n').Select(line => line.Replace(" ", "")).ToList();
+
+            Assert.Contains("合计：20.00", lines);
+            Assert.Contains("实收：18.00", lines);
         }
     }
 }

@@ -100,10 +100,10 @@ namespace Ride.hardware.printer
             tf.WriteLine();
             sb.Append(tf.endLine());
             tf.addLineElement("合计：", 1, 0)
-                .addLineElement(order.price, 1, 2);
+                .addLineElement(order.original_price, 1, 2);
             sb.Append(tf.endLine());
             tf.addLineElement("实收：", 1, 0)
-                .addLineElement(order.original_price, 1, 2);
+                .addLineElement(order.price, 1, 2);
             sb.Append(tf.endLine());
 
             var discount_detail = order.discount_detail;
