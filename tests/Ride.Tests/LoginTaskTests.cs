@@ -1,6 +1,7 @@
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using Ride.module.database.dbhelper;
 using Ride.module.runnable.task;
 using Ride.module.shop;
 using Ride.net.util;
@@ -76,6 +77,8 @@ namespace Ride.Tests
                 Assert.Equal("8", LocalData.Get("STAFF_NO"));
                 Assert.Equal("测试小店", ShopConfigUtils.Get().GetShop().name);
                 Assert.Equal("收银员甲", ShopConfigUtils.Get().GetCurStaff().name);
+                // The offline login's staff record keeps the password's MD5 and not the password.
+                Assert.Equal("", DaoManager.Get().LocalStaffInfoDao().QueryAll("1001").Single().psw);
 
                 // Nothing listens: the window offers offline login, which finds the shop stored at login.
                 var probe = new TcpListener(IPAddress.Loopback, 0);

@@ -130,7 +130,7 @@ public class LoginTask : BaseTask<int>
         {
             shopid = _shopId,
             staffid = _staffNo,
-            psw = _password,
+            psw = "",
             pswMd5 = pswMd5,
             token = result.jwt_token,
             sessionsid = result.sessionid,
