@@ -117,7 +117,7 @@ namespace Ride.hardware.scale.lf
         public void tare()
         {
             // The result is only logged, so a failed tare is not reported to the caller.
-            var res = LFDll.clear_tare(CreatStringBuilder());
+            var res = LFDll.send_tare(CreatStringBuilder());
 
             LogHelper.Info("龙飞称去皮结果：" + res.ToString());
 

@@ -179,7 +179,7 @@ namespace Ride.hardware.scale.zkyt
         public void tare()
         {
             //去皮
-            ZKYTDll.clear_tare_stdcall(new StringBuilder());
+            ZKYTDll.send_tare_stdcall(new StringBuilder());
         }
 
         public void zero()
