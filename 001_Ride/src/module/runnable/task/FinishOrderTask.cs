@@ -343,9 +343,7 @@ namespace Ride.module.runnable.task
                 {
                     if (ec.price > 999f) ec.price = 999f;
                     ec.type = "现金券";
-                    // This overwrites the 999 cap set just above with full*100; the number in the
-                    // code is then that value times 100 again.
-                    ec.price = (long)(coupon.full * 100);
+                    // The code holds the capped price in cents, e.g. 20.00 gives 002000.
                     var no = DecimalUtils.ParseLong((ec.price * 100f).ToString());
                     couponNo = 0 + string.Format("{0:D6}", no);
                 }
