@@ -10,8 +10,9 @@ namespace Ride.view.dialog.InputDialog
     //绑定购物卡
     public class BindShoppingCardDialog : BaseKeyboardInputDialog
     {
-        public BindShoppingCardDialog() : base("", null)
+        public BindShoppingCardDialog(ShoppingCard card) : base("", null)
         {
+            mCard = card;
         }
 
         public Action<Member> ActionOk { set; get; }
