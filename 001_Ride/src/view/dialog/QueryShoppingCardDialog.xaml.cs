@@ -115,15 +115,16 @@ namespace Ride.view.dialog
                     tvHint.Text = res.ErrMsg;
                 }
             });
-            mTaskQuery.ExecAsync();
             // The hint and animation are set on the UI thread because reader callbacks may arrive
-            // on another thread. mIsQuery is set after ExecAsync is started.
+            // on another thread. Both and mIsQuery are set before the task starts, so its done
+            // action always comes after them.
             RunOnUiThread(() =>
             {
                 tvHint.Text = "正在查询...";
                 StartAnim();
             });
             mIsQuery = true;
+            mTaskQuery.ExecAsync();
 
 
         }
