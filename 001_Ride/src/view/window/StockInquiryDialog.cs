@@ -286,7 +286,7 @@ namespace Ride.view.window
 				// Cleared on both success and failure so the paging buttons are released.
 				IsSearching = false;
 
-			}, null);
+			}, _ => IsSearching = false);
 
 			
 		}
