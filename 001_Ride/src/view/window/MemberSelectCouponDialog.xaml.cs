@@ -622,9 +622,9 @@ public partial class MemberSelectCouponDialog : BaseDialog
                  select entry.voucher).AsEnumerable();
         foreach (Voucher ab in q)
         {
-            // The stack limit is compared in whatever unit parse2fen returns. Once as many
-            // same-named coupons as the limit allow are applied, the voucher turns unavailable.
-            if (mOrder.getCouponDiscountCountByName(ab.name) < DecimalUtils.parse2fen(ab.stack_num))
+            // Once as many same-named coupons as stack_num allows are applied, the voucher turns
+            // unavailable.
+            if (mOrder.getCouponDiscountCountByName(ab.name) < ab.stack_num)
             {
                 ab.isAbleUsed = ableUse;
                 ab.status = "未使用";
