@@ -79,6 +79,7 @@ namespace Ride.view.window
 
 
 
+            tbProBoard.GotFocus += OnGetFocus;
             tbProName.GotFocus += OnGetFocus;
             tbProSellingPrice.GotFocus += OnGetFocus;
             // Only the two price boxes get the over-10000 check when focus leaves them.
