@@ -210,9 +210,9 @@ namespace Ride.hardware.printer {
             }
             var width = queryPrintTagById.config.width;
             var height = queryPrintTagById.config.height;
-            // Unlike CreateAndPrintTag, the width here is scaled by 8 rather than 4, e.g. a 40 mm
-            // template gives 320; the height uses the same 100/26 scale.
-            var customSize = new PaperSize($"{width}mm * {height}mm", (int)(width * 8), (int)(height * 100 / 26));
+            // As in CreateAndPrintTag, the width is scaled by 4, e.g. a 40 mm template gives 160;
+            // the height uses the same 100/26 scale.
+            var customSize = new PaperSize($"{width}mm * {height}mm", (int)(width * 4), (int)(height * 100 / 26));
 
             var docToPrint = new PrintDocument {
                 PrinterSettings = {
