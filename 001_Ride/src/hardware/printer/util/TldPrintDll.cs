@@ -44,10 +44,8 @@ public class TldPrintDll
         };
 
         SetDefaultPaperWidth(width);
-        // The text is queued twice, once at the default width and once at the explicit paper
-        // width, before BeginPrint runs.
+        // The text is queued once, at the default width set above, before BeginPrint runs.
         PrintText_stdcall(text, 24);
-        PrintTextByPaperWidth_stdcall(text, 24, width);
         var rect = BeginPrint(0);
         // 240 is the only return value treated as success; anything else throws, with the code in
         // the message.
