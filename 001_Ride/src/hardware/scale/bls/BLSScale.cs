@@ -172,8 +172,9 @@ namespace Ride.hardware.scale.bls
                 // floating.
                 int symbolsSuttleWeight = jbResult["symbolsSuttleWeight"]?.Value<int>() ?? 0;
                 int stableState = jbResult["meterageResult"]?["stableState"]?.Value<int>() ?? 0;
-                // The sign is dropped, so negative net weights are reported as positive.
-                float result = Math.Abs(symbolsSuttleWeight);
+                // The sign is kept, so a negative net weight is reported as negative, as the
+                // serial scales do.
+                float result = symbolsSuttleWeight;
                 mListener?.OnGet(result);
                 // Only stableState 1 counts as stable. Unlike the serial classes, this also clears
                 // mIsKeep when the weight floats.
