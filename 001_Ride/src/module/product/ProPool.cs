@@ -411,7 +411,8 @@ namespace Ride.module.product {
         public List<Product> GetProListByCateId(string cateId) {
             // Category "-9998" is the preset list kept in local settings. Only presets answered
             // synchronously from the cache are added before the list is returned; those that need
-            // the server arrive after it has already been returned.
+            // the server arrive after it has already been returned, and one the server can't find
+            // is left out.
             if (!StringExtensions.NotEmpty(cateId) || !cateId.Equals("-9998"))
                 return MapCatePro?.Get(cateId);
             else {
@@ -422,7 +423,7 @@ namespace Ride.module.product {
                 {
                     FindProByCode(presetProduct.bar_code, delegate (TaskResult<FindProTaskResult> result)
                     {
-                        listProduct.Add(result.Data.ProList[0]);
+                        if (result.Data?.ProList?.Count > 0) listProduct.Add(result.Data.ProList[0]);
                     });
                 }
                 return listProduct;
@@ -445,7 +446,7 @@ namespace Ride.module.product {
                 {
                     FindProByCode(presetProduct.bar_code, delegate (TaskResult<FindProTaskResult> result)
                     {
-                        listProduct.Add(result.Data.ProList[0]);
+                        if (result.Data?.ProList?.Count > 0) listProduct.Add(result.Data.ProList[0]);
                     });
                 }
                 return listProduct;
