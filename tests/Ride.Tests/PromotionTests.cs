@@ -408,9 +408,10 @@ namespace Ride.Tests
                 With("47", t => { t.cycle_type = "week"; t.cycle_detail = (((int)now.DayOfWeek + 3) % 7).ToString(); }),
                 With("48", t => { t.cycle_type = "month"; t.cycle_detail = now.Day.ToString(); }),
                 With("49", t => t.expect_date = "2000-01-01," + now.ToString("yyyy-MM-dd")),
-                With("50", t => { }, "满额返券"));
+                With("50", t => { }, "满额返券"),
+                With("51", t => { }, null));
 
-            Assert.Equal(new[] { "41", "44", "46", "48" }, PromotionManager.Get().getCurPromotions().Select(a => a.id));
+            Assert.Equal(new[] { "41", "44", "46", "48", "51" }, PromotionManager.Get().getCurPromotions().Select(a => a.id));
             Assert.Equal(new[] { "50" }, PromotionManager.Get().getCurPromotions(true).Select(a => a.id));
         }
 

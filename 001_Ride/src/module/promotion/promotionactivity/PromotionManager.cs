@@ -53,7 +53,7 @@ namespace Ride.module.promotion.promotionactivity
             {
                 // The "满额返券" templates are kept only when coupon is true, and every other template
                 // only when it is false, so each call returns one of the two disjoint sets.
-                if (!(coupon == promotion.template_type.Equals("满额返券")))
+                if (!(coupon == "满额返券".Equals(promotion.template_type)))
                 {
                     continue;
                 }
