@@ -493,9 +493,9 @@ namespace Ride.net.RestCsharp
 
         private static void Handle(string url, Map<string, string> paramsMap)
         {
-            // Locking on the URL string only serialises callers passing the same string instance,
-            // and the shared MapCache dictionary is written under that lock.
-            lock (url)
+            // One lock on the shared MapCache dictionary serialises every caller that reads or
+            // writes it, whatever the URL.
+            lock (MapCache)
             {
                 var curTs = DateUtils.getTimeStamp();
                 if (!MapCache.ContainsKey(url)) MapCache.Add(url, new Pair<long, int>(curTs, 0));
