@@ -605,12 +605,6 @@ namespace Ride.view.window
             }
 
 
-            // The first child id is shown if there is one, else the parent's own id.
-            var flag =
-                proGeneralities.child.Count > 0
-                    ? proGeneralities.child[0]?.id
-                    : proGeneralities?.id;
-
             System.Collections.Generic.List<Cate> removeMTNLists =
                 new System.Collections.Generic.List<Cate>(_MProTypeNameList);
 
@@ -620,6 +614,13 @@ namespace Ride.view.window
             {
                 _MProTypeNameList.Remove(typeName);
             }
+
+            // The first child id left after empty categories are removed is shown if there is
+            // one, else the parent's own id.
+            var flag =
+                proGeneralities.child.Count > 0
+                    ? proGeneralities.child[0]?.id
+                    : proGeneralities?.id;
 
             nowPage = 0;
             nowSecondClassPage = 1;

@@ -496,15 +496,16 @@ namespace Ride.view.window
                 }
             }
 
-            // The first child's id is taken before empty categories are removed, so the products
-            // shown may come from a child that is then dropped from the bar.
-            String cateId = proGeneralities.child.Count > 0 ? proGeneralities.child[0]?.id : proGeneralities?.id;
             List<Cate> cates = new List<Cate>(this._MProTypeNameList);
             // The "-9999" and "-9998" entries are kept even when they have no products.
             foreach (var cate in cates.Where(typeName => !StringExtensions.EqualsAnyOne(typeName.id, new string[] { "-9999", "-9998" }) && GetProListByCateId(typeName.id) == null))
             {
                 this._MProTypeNameList.Remove(cate);
             }//移除没有商品的类型（不识别“常购与新品传值”）
+
+            // The first id left on the bar is taken after empty categories are removed, as the
+            // cashier window does, so the products shown are those of the selected tab.
+            String cateId = proGeneralities.child.Count > 0 ? proGeneralities.child[0]?.id : proGeneralities?.id;
 
             this.nowPage = 0;
             this.nowSecondClassPage = 1;
