@@ -536,9 +536,8 @@ namespace Ride.view.window
             float val = DecimalUtils.Trim(total);
 
             // For a refund to the original payment, the amount may exceed the first pay entry of
-            // type "支付" by no more than 0.01. First throws if pay_list has entries but none of
-            // that type.
-            if (!cashRefund && val - Math.Abs(mOrder?.pay_list?.First(method => method.type.Equals("支付"))?.price ?? 0) > 0.01)
+            // type "支付" by no more than 0.01; with no such entry the limit is 0.
+            if (!cashRefund && val - Math.Abs(mOrder?.pay_list?.FirstOrDefault(method => method.type.Equals("支付"))?.price ?? 0) > 0.01)
             {
                 ToastWaring("退款金额不能大于支付金额");
                 return;
