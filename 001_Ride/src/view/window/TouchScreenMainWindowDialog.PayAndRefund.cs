@@ -745,13 +745,14 @@ namespace Ride.view.window
                         try
                         {
                             // This is a synchronous call on the UI thread. A failure is logged and
-                            // rethrown, and mLock stays set.
+                            // shown, and mLock is cleared.
                             result = ApiClient.TIANQUE_ORDER_REFUND.PostSync<GetRefundResult>(paramsMap, false);
                         }
                         catch (Exception e)
                         {
                             LogHelper.Warn($"天阙发起退款失败，退款单号：{mOrder.getNo()}，金额：{refundAmt}", e);
-                            throw new Exception("天阙发起退款失败:" + e.Message);
+                            scope.UnlockAndShowWarning("天阙发起退款失败:" + e.Message);
+                            return;
                         }
 
                         string tranSts = result.respData?.tranSts;
@@ -759,7 +760,7 @@ namespace Ride.view.window
                         //接口调用成功部分成功并不成功处理
                         if ((tranSts.NotEmpty() && !tranSts.Equals("REFUNDSUC")) || !sucess)
                         {
-                            ToastWaring("天阙发起退款失败：" + result.respData?.bizMsg);
+                            scope.UnlockAndShowWarning("天阙发起退款失败：" + result.respData?.bizMsg);
                             return;
                         }
 
