@@ -1480,9 +1480,8 @@ namespace Ride.view.window
                     DefaultPageSettings = { PaperSize = ps }
                 };
 
-            // SelectedDate starts at today from the XAML; reading .Value throws if the user clears
-            // the picker.
-            var mDate = DatePicker.SelectedDate.Value.SimpleFormat();
+            // SelectedDate starts at today from the XAML; a cleared picker gives an empty date.
+            var mDate = DatePicker.SelectedDate?.SimpleFormat();
 
             //是否打印商品包装日期
             if (tbIsPrintDate.IsChecked == true)
