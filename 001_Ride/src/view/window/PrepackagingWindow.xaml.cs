@@ -925,7 +925,7 @@ namespace Ride.view.window
                                         pro, proMnemonic
                                     }
                                     into a
-                                    where a.proMnemonic.Contains(input)
+                                    where a.proMnemonic.NotEmpty() && a.proMnemonic.Contains(input)
                                     select a.pro)
                                 .ToList();
                         }

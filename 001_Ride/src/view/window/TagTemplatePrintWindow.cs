@@ -782,7 +782,7 @@ namespace Ride.view.window
                         {
                             // Products in the current category whose mnemonic code contains the
                             // input are matched first.
-                            pros = productCateId.Select(pro => new { pro, proMnemonic = pro.cn_py }).Where(a => a.proMnemonic.Contains(input)).Select(a => a.pro).ToList();
+                            pros = productCateId.Select(pro => new { pro, proMnemonic = pro.cn_py }).Where(a => a.proMnemonic.NotEmpty() && a.proMnemonic.Contains(input)).Select(a => a.pro).ToList();
                         }
                     }
                     // The ids are joined as ",id1,id2," so the Contains check below matches whole

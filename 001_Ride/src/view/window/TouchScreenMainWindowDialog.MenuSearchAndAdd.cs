@@ -301,7 +301,7 @@ namespace Ride.view.window
                                     pro,
                                     proMnemonic = pro.cn_py
                                 })
-                                .Where(a => a.proMnemonic.Contains(input))
+                                .Where(a => a.proMnemonic.NotEmpty() && a.proMnemonic.Contains(input))
                                 .Select(a => a.pro)
                                 .ToList();
                         }
