@@ -148,7 +148,8 @@ namespace Ride.hardware.scale
         private bool mIsOpen = false;
         DjNewDll.SensorInfo sendorinfo;
         DjNewDll.IS1Info is1Info;
-        StringBuilder receivedDataBuffer = new StringBuilder();
+        // __GetWeightEx writes into this buffer, so it is given room for a whole weight line.
+        StringBuilder receivedDataBuffer = new StringBuilder(500);
 
         [DllImport("extend/scale/SensorDll.dll", EntryPoint = "__GetWeight")]
         private static extern IntPtr GetWeightPtr();
