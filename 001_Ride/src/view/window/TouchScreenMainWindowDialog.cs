@@ -202,8 +202,8 @@ namespace Ride.view.window {
                 // setup.
                 PostDelay(() => {
                     try {
-                        IsInitAi = true;
                         AIScaleManager.Get().Init();
+                        IsInitAi = true;
                     }
                     catch (Exception e) {
                         LogHelper.Warn("AI初始化失败", e);

@@ -30,7 +30,8 @@ public class AIScaleManager
     {
         var aiScaleType = GlobalSetting.Get().AiSetting.AIScaleType;
         // The vendor is fixed when the instance is created; changing the setting later has no
-        // effect until restart. An unlisted name leaves ai null and later calls throw.
+        // effect until restart. An unlisted name leaves ai null and later calls throw; the cashier
+        // window then counts the AI as not initialised and makes no further calls.
         ai = aiScaleType switch
         {
             "佰伦斯" => new BlsAi(),
