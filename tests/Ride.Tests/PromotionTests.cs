@@ -334,6 +334,27 @@ namespace Ride.Tests
             Assert.True(Scan(SaleShop.Cola()).IsGift);
             Assert.Equal(1f, Assert.Single(OrderManager.Get().GetGiftPros()).Num);
         }
+
+        [Fact]
+        public void SupplierGiftCountsEachSuppliersOwnGoodsTowardsItsEntry()
+        {
+            var gift = Activity("22", "搭赠促销", "supplier");
+            gift.condition_list = new List<PromotionCondition>
+            {
+                new PromotionCondition { id = "S1", per_order_limit = 2 }, new PromotionCondition { id = "S2", per_order_limit = 2 }
+            };
+            gift.pro_result = new List<PromotionPro> { Pro(SaleShop.Cola(), p => { p.num = 1; p.group_id = "g"; }) };
+            var order = Open(gift);
+            float Gifts() => order.pro_list.Concat(OrderManager.Get().GetGiftPros()).Where(line => line.IsGift).Sum(line => line.Num);
+            var cola = SaleShop.Cola();
+            cola.supplier_id = "S1";
+            Scan(cola, 3);
+            Assert.Equal(0f, Gifts());
+            var chips = SaleShop.Chips();
+            chips.supplier_id = "S2";
+            Scan(chips, 2);
+            Assert.Equal(1f, Gifts());
+        }
         [Fact]
         public void BonusTradeTakesPartOfThePriceInTheMembersPointsWhileTheyLast()
         {

@@ -403,7 +403,7 @@ namespace Ride.module.promotion.promotionactivity.handler
                     if (isCate)
                         num = orderProList.Where(orderPro => isOnSale(orderPro) && pMapValue.subset_cat_ids.Contains(orderPro?.CateId)).Sum(orderPro => orderPro.Num);
                     else
-                        num = orderProList.Where(orderPro => isOnSale(orderPro) && conditionMap.ContainsKey(orderPro?.SupplierId)).Sum(orderPro => orderPro.Num);
+                        num = orderProList.Where(orderPro => isOnSale(orderPro) && pMapValue.id.Equals(orderPro?.SupplierId)).Sum(orderPro => orderPro.Num);
 
                     if (num < pMapValue.per_order_limit)
                     {
@@ -426,7 +426,7 @@ namespace Ride.module.promotion.promotionactivity.handler
                 }
                 foreach (var pMapValue in conditionMap.Values)
                 {
-                    var list = isSupplier ? orderProList.Where(orderPro => isOnSale(orderPro) && conditionMap.ContainsKey(orderPro?.SupplierId)).ToList() : orderProList.Where(orderPro => isOnSale(orderPro) && pMapValue.subset_cat_ids.Contains(orderPro.CateId)).ToList();
+                    var list = isSupplier ? orderProList.Where(orderPro => isOnSale(orderPro) && pMapValue.id.Equals(orderPro?.SupplierId)).ToList() : orderProList.Where(orderPro => isOnSale(orderPro) && pMapValue.subset_cat_ids.Contains(orderPro.CateId)).ToList();
                     var num = giftCount * pMapValue.per_order_limit;
                     foreach (var pro in list.Where(pro => pro.Num > 1))
                     {
@@ -439,7 +439,7 @@ namespace Ride.module.promotion.promotionactivity.handler
                             orderProList.Add(p);
                         }
                     }
-                    list = isSupplier ? orderProList.Where(orderPro => isOnSale(orderPro) && conditionMap.ContainsKey(orderPro?.SupplierId)).ToList() : orderProList.Where(orderPro => isOnSale(orderPro) && pMapValue.subset_cat_ids.Contains(orderPro.CateId)).ToList();
+                    list = isSupplier ? orderProList.Where(orderPro => isOnSale(orderPro) && pMapValue.id.Equals(orderPro?.SupplierId)).ToList() : orderProList.Where(orderPro => isOnSale(orderPro) && pMapValue.subset_cat_ids.Contains(orderPro.CateId)).ToList();
                     foreach (var pro in list)
                     {
                         num -= pro.Num;
