@@ -138,9 +138,9 @@ namespace Ride.sync_scale
                         failBarCode += product.bar_code + ",";
                         LogHelper.Info("传送PLU-容大-编码长度超出第" + successCount + "个 bar_code=" + product.bar_code);
                         failCount++;
-                        // Each skipped item adds 4 to sendCount, so the error limit and the
-                        // reported failCount are counted in group units, not in items.
-                        sendCount += 4;
+                        // Each skipped item adds 1 to sendCount, so the error limit counts items;
+                        // a whole group the driver refuses adds 4.
+                        sendCount++;
                         successCount++;
                         progressAction?.Invoke(sendSuccCount, sendCount, maxSize);
                         continue;
@@ -156,7 +156,7 @@ namespace Ride.sync_scale
                         failBarCode += product.bar_code + ",";
                         LogHelper.Info("传送PLU-容大-编码转换异常第" + successCount + "个 bar_code=" + product.bar_code + " e=" + exception.Message);
                         failCount++;
-                        sendCount += 4;
+                        sendCount++;
                         successCount++;
                         progressAction?.Invoke(sendSuccCount, sendCount, maxSize);
                         continue;
