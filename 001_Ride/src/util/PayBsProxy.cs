@@ -489,8 +489,9 @@ namespace Ride.util
                 if (!res.IsSucceed()) throw new TaskException(res.getErrMsg());
                 mOrder.pay_list.Remove(pay);
 
-                // 将同批次的付款记录一起移除
-                foreach (var method in mOrder.pay_list.Where(method => method.is_coupon && method.coupon_id.NotEmpty() && method.coupon_id.Equals(pay.coupon_id)))
+                // 将同批次的付款记录一起移除: the batch's discount line goes with it; the batch's
+                // other vouchers hold their own verify ids and stay.
+                foreach (var method in mOrder.pay_list.Where(method => method.is_coupon && method.type.Equals("优惠") && method.coupon_id.NotEmpty() && method.coupon_id.Equals(pay.coupon_id)))
                 {
                     mOrder.pay_list.Remove(method);
                     break;
