@@ -453,11 +453,14 @@ namespace Ride.util
             }
             else if (pay.isBonusPay())
             {
-                // The bonus payment is removed before the refund request. A failed refund
-                // therefore throws after the payment is already gone.
-                mOrder.pay_list.Remove(pay);
+                // The bonus payment is removed only once its refund succeeds, so a failed refund
+                // throws with the payment still on the order.
                 var payNo = pay.pay_no;
-                if (string.IsNullOrEmpty(payNo)) return;
+                if (string.IsNullOrEmpty(payNo))
+                {
+                    mOrder.pay_list.Remove(pay);
+                    return;
+                }
                 ParamsMap paramsMap = new ParamsMap();
                 LorsaliaResult<Member> memberResult =
                     HttpRequester.PostSync<LorsaliaResult<Member>>(ApiClient.BONUS_REFUND,
@@ -470,6 +473,7 @@ namespace Ride.util
                 {
                     throw new TaskException("积分退款失败：" + memberResult.getErrMsg());
                 }
+                mOrder.pay_list.Remove(pay);
 
                 // 如果当前member是支付积分者
                 Member member = mOrder.member;
